@@ -1,0 +1,30 @@
+using PelteMex.Atom;
+using PelteMex.Core;
+using PelteMex.Rubicon.Rubicon;
+
+namespace PelteMex.Rubicon.Design.AtomProperties;
+
+/// <summary>
+/// Handles VerticalAlign by name, returning all values for the picker.
+/// </summary>
+public class VerticalAlignPropertyAccessor : BaseAtomPropertyAccessor
+{
+    public override Task SetPropertyValue ( Atom.Atom atom, AtomPropertyValue atomProperty )
+    {
+        // Unknown names throw, so nothing is written.
+        var enumValue = Enum.Parse ( typeof ( VerticalAlign ), atomProperty.Value!.ToString()! );
+        SetAtomValue ( atom, atomProperty.Name, enumValue );
+        return Task.CompletedTask;
+    }
+
+    public override AtomPropertyValue GetPropertyValue ( Atom.Atom atom, string propertyName, AtomPropertyType type )
+    {
+        var prop = GetPropertyInfo ( atom, propertyName );
+        object ev = new GenericEnumValues
+        {
+            Name = prop.PropertyType.Name,
+            Values = PelteMex.AseActionCommon.ActionValueEnum.ToValueArray ( prop.PropertyType )
+        };
+        return new AtomPropertyValue ( propertyName, GetAtomValue ( atom, propertyName ), type, ev );
+    }
+}

@@ -1,0 +1,15 @@
+namespace PelteMex.Rubicon.Printing
+{
+    /// <summary>
+    /// Represents how the pages of the printout should be oriented.
+    /// </summary>
+    public enum PageOrientation
+    {
+        /// <summary>
+        /// The numeric values are stored, so a new member must be added at the end.
+        /// </summary>
+        Portrait, // These values are serialized, do not re-order
+        Landscape,
+        PerPage
+    }
+}

@@ -1,0 +1,15 @@
+namespace PelteMex.Rubicon.Rubicon;
+
+/// <summary>
+/// Chooses whether the file query is an open dialog or a save dialog.
+/// </summary>
+public enum QueryFileServiceType
+{
+    Open,
+    Save
+}
+
+public interface IQueryFileService
+{
+    Task<string> QueryFile(QueryFileServiceOptions options);
+}

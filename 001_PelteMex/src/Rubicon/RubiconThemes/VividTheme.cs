@@ -1,0 +1,301 @@
+using System;
+using System.Drawing;
+using Common.Base.DataTypes;
+using PelteMex.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+	/// <summary>
+	/// Bright preset theme: one Default style set built from a ten-colour palette and four named
+	/// fill styles, plus tab, checkbox and radio button props and the control classes.
+	/// </summary>
+	public class VividTheme : PelteMex.Rubicon.Themes.Theme
+	{
+		/// <summary>
+		/// The fixed Guid becomes the theme's unique id; derived themes override this so that each
+		/// one gets its own id.
+		/// </summary>
+		protected virtual Guid GetThemeGuid()
+		{
+			return Guid.Parse("F6236E89-AF54-4094-B953-7259CEE043CE");
+		}
+
+		public override string FriendlyName
+		{
+			get
+			{
+				return "Vivid Theme";
+			}
+		}
+
+		public override string FontFamily
+		{
+			get
+			{
+				return "Tahoma";
+			}
+		}
+
+		public override int FontSize
+		{
+			get
+			{
+				return 14;
+			}
+		}
+
+		public VividTheme(PelteMex.Rubicon.Themes.Theme parentTheme) : base(parentTheme)
+		{
+			this._uniqueID = this.GetThemeGuid();
+			// The style set is built before anything reads this.Colors, since SetTabProps and
+			// GetThemePropSetup both index into it.
+			PelteMex.Rubicon.Themes.ThemeStyleSet themeStyleSet = new PelteMex.Rubicon.Themes.ThemeStyleSet((PelteMex.Rubicon.Themes.Theme)this, "Default", this.GetThemeColors());
+			this._styleSetList.Add(themeStyleSet);
+			// Indices 4 to 9 are the slots the four prop setups are generated into, passed with
+			// them to GeneratePropertySet.
+			int[] propSetIndex = new int[]
+			{
+				4,
+				5,
+				6,
+				7,
+				8,
+				9
+			};
+			themeStyleSet.GeneratePropertySet(propSetIndex, this.GetThemePropSetup());
+			this.FinalizeSubClasses();
+			// Style set 0 is the Default set added above and the only one added here.
+			this.CurStyleSet = 0;
+			this.FancyTabProps = new ThemeProp((PelteMex.Themes.ITheme)this);
+			this.SetTabProps();
+			this.CheckFrameProps = new ThemeProp((PelteMex.Themes.ITheme)this);
+			this.CheckCheckProps = new ThemeProp((PelteMex.Themes.ITheme)this);
+			this.RadioFrameProps = new ThemeProp((PelteMex.Themes.ITheme)this);
+			this.RadioCheckProps = new ThemeProp((PelteMex.Themes.ITheme)this);
+			this.SetStateCtrlProps();
+			// Each class goes to a fixed slot in _classArray, so the slot index matters, not the
+			// order of these calls.
+			this._classArray[0] = this.AddThemeClass(ThemeClassType.Window);
+			this._classArray[1] = this.AddThemeClass(ThemeClassType.Button);
+			this._classArray[6] = this.AddThemeClass(ThemeClassType.Edit);
+			this._classArray[7] = this.AddThemeClass(ThemeClassType.Groupbox);
+			this._classArray[8] = this.AddThemeClass(ThemeClassType.Line);
+			this._classArray[5] = this.AddThemeClass(ThemeClassType.TabControl);
+			this._classArray[2] = this.AddThemeClass(ThemeClassType.StateControl);
+			this._classArray[9] = this.AddThemeClass(ThemeClassType.ComboBox);
+			this._classArray[3] = this.AddThemeClass(ThemeClassType.ScrollBar);
+		}
+
+		/// <summary>
+		/// Creates the Vivid class for the given control type; a type with no case here returns
+		/// null and leaves that slot null.
+		/// </summary>
+		protected virtual PelteMex.Rubicon.Themes.ThemeClass AddThemeClass(ThemeClassType type)
+		{
+			bool flag = type == ThemeClassType.Window;
+			PelteMex.Rubicon.Themes.ThemeClass result;
+			if (flag)
+			{
+				result = new VividWindowClass(this);
+			}
+			else
+			{
+				bool flag2 = type == ThemeClassType.Button;
+				if (flag2)
+				{
+					result = new VividButtonClass(this);
+				}
+				else
+				{
+					bool flag3 = type == ThemeClassType.Edit;
+					if (flag3)
+					{
+						result = new VividEditClass(this);
+					}
+					else
+					{
+						bool flag4 = type == ThemeClassType.Groupbox;
+						if (flag4)
+						{
+							result = new VividGroupboxClass(this);
+						}
+						else
+						{
+							bool flag5 = type == ThemeClassType.Line;
+							if (flag5)
+							{
+								result = new VividLineClass(this);
+							}
+							else
+							{
+								bool flag6 = type == ThemeClassType.TabControl;
+								if (flag6)
+								{
+									result = new VividTabControlClass(this);
+								}
+								else
+								{
+									bool flag7 = type == ThemeClassType.StateControl;
+									if (flag7)
+									{
+										result = new VividStateControlClass(this);
+									}
+									else
+									{
+										bool flag8 = type == ThemeClassType.ComboBox;
+										if (flag8)
+										{
+											result = new VividComboBoxClass(this);
+										}
+										else
+										{
+											bool flag9 = type == ThemeClassType.ScrollBar;
+											if (flag9)
+											{
+												result = new VividScrollBarClass(this);
+											}
+											else
+											{
+												result = null;
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			return result;
+		}
+
+		protected virtual void SetTabProps()
+		{
+			this.TabRadius = 10;
+			// The tab border width is stored in FancyBorderWidth first, then copied into the tab
+			// props.
+			this.FancyBorderWidth = 14;
+			this.FancyTabProps.BgColor = this.Colors[4][0];
+			this.FancyTabProps.BgGradient = ThemeGradient.Rectangle2;
+			this.FancyTabProps.BgGradientColor = this.Colors[4][4];
+			this.FancyTabProps.BorderColor = this.Colors[0][6];
+			this.FancyTabProps.BorderWidth = this.FancyBorderWidth;
+			this.FancyTabProps.FontSize = 12;
+			this.FancyTabProps.FontColor = this.Colors[0][0];
+			this.FancyTabProps.FontBgColor = Color.Transparent;
+			this.FancyTabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.ArialNormal);
+		}
+
+		protected virtual void SetStateCtrlProps()
+		{
+			// ThemeColorRef(null, a, b) takes its colour from the palette entry given by the two
+			// numbers, not from a fixed colour.
+			this.CheckFrameProps.BgColor = new ThemeColorRef(null, 9, 3);
+			this.CheckFrameProps.BgGradient = ThemeGradient.DiagonalDown;
+			this.CheckFrameProps.BgGradientColor = new ThemeColorRef(null, 0, 0);
+			this.CheckFrameProps.BorderColor = new ThemeColorRef(null, 9, 6);
+			this.CheckFrameProps.BorderWidth = 2;
+			this.CheckCheckProps.BgColor = new ThemeColorRef(null, 7, 0);
+			this.CheckCheckProps.BorderColor = new ThemeColorRef(null, 1, 0);
+			this.CheckCheckProps.BorderWidth = 2;
+			this.CheckFrameRadius = 3;
+			this.RadioFrameProps.BgColor = new ThemeColorRef(null, 9, 3);
+			this.RadioFrameProps.BgGradient = ThemeGradient.EllipseDown;
+			this.RadioFrameProps.BgGradientColor = new ThemeColorRef(null, 0, 0);
+			this.RadioFrameProps.BorderColor = new ThemeColorRef(null, 9, 6);
+			this.RadioFrameProps.BorderWidth = 2;
+			this.RadioCheckProps.BgColor = new ThemeColorRef(null, 7, 0);
+			this.RadioCheckProps.BorderColor = new ThemeColorRef(null, 1, 0);
+			this.RadioCheckProps.BorderWidth = 2;
+		}
+
+		/// <summary>
+		/// The palette order is the index used by the ThemeColorRef pairs and by Colors throughout
+		/// the theme; reordering these entries changes which colour each control gets.
+		/// </summary>
+		protected virtual ThemeColor[] GetThemeColors()
+		{
+			return new ThemeColor[]
+			{
+				new ThemeColor(AtlasThemeColor.White.ToString(), Color.FromArgb(255, 255, 255, 255)),
+				new ThemeColor(AtlasThemeColor.Black.ToString(), Color.FromArgb(255, 0, 0, 0)),
+				new ThemeColor(AtlasThemeColor.WhiteBlueTone.ToString(), Color.FromArgb(255, 230, 235, 245)),
+				new ThemeColor(AtlasThemeColor.WhitishYellow1.ToString(), Color.FromArgb(255, 255, 255, 255)),
+				new ThemeColor(AtlasThemeColor.Brown.ToString(), Color.FromArgb(255, 110, 45, 5)),
+				new ThemeColor(AtlasThemeColor.Green.ToString(), Color.FromArgb(255, 0, 170, 35)),
+				new ThemeColor(AtlasThemeColor.Blue.ToString(), Color.FromArgb(255, 0, 80, 140)),
+				new ThemeColor(AtlasThemeColor.Orange.ToString(), Color.FromArgb(255, 225, 125, 0)),
+				new ThemeColor(AtlasThemeColor.SoftLavender.ToString(), Color.FromArgb(255, 140, 170, 255)),
+				new ThemeColor(AtlasThemeColor.DarkScarlet.ToString(), Color.FromArgb(255, 60, 30, 0))
+			};
+		}
+
+		protected virtual PelteMex.Rubicon.Themes.ThemePropSetup[] GetThemePropSetup()
+		{
+			PelteMex.Rubicon.Themes.ThemePropSetup[] array = new PelteMex.Rubicon.Themes.ThemePropSetup[]
+			{
+				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this),
+				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this),
+				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this),
+				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this)
+			};
+			// Settings shared by all four fill styles; each style below then overrides the fields
+			// it needs, including Shape.
+			for (int i = 0; i < array.Length; i++)
+			{
+				((ThemeProp)array[i]).Shape = ShapeType.RoundRectangle;
+				((ThemeProp)array[i]).BorderStyle = ThemeLineStyle.Single;
+				((ThemeProp)array[i]).FontSize = 14;
+				((ThemeProp)array[i]).FontColor = this.Colors[1][0];
+				((ThemeProp)array[i]).FontBgColor = Color.Transparent;
+				((ThemeProp)array[i]).FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.ArialNormal);
+			}
+			array[0].Name = "Gradient Fill";
+			((ThemeProp)array[0]).BgColor = this.Colors[0][0];
+			((ThemeProp)array[0]).BgGradient = ThemeGradient.Rectangle2;
+			((ThemeProp)array[0]).BgGradientColor = new ThemeColorRef(null, 0, 1);
+			((ThemeProp)array[0]).BorderColor = new ThemeColorRef(null, 0, 0);
+			((ThemeProp)array[0]).BorderWidth = 3;
+			((ThemeProp)array[0]).Shape = ShapeType.Rectangle;
+			array[1].Name = "Colored Fill";
+			((ThemeProp)array[1]).BgColor = new ThemeColorRef(null, 0, 0);
+			((ThemeProp)array[1]).BgGradient = ThemeGradient.Rectangle2;
+			((ThemeProp)array[1]).BgGradientColor = new ThemeColorRef(null, 0, 4);
+			((ThemeProp)array[1]).BorderColor = new ThemeColorRef(null, 0, 7);
+			((ThemeProp)array[1]).BorderWidth = 1;
+			((ThemeProp)array[1]).Shape = ShapeType.Rectangle;
+			((ThemeProp)array[1]).FontColor = this.Colors[0][0];
+			array[2].Name = "White Face";
+			((ThemeProp)array[2]).BgColor = this.Colors[0][0];
+			((ThemeProp)array[2]).BgGradient = ThemeGradient.None;
+			((ThemeProp)array[2]).BgGradientColor = this.Colors[0][0];
+			((ThemeProp)array[2]).BorderColor = new ThemeColorRef(null, 0, 0);
+			((ThemeProp)array[2]).BorderWidth = 3;
+			((ThemeProp)array[2]).Shape = ShapeType.Rectangle;
+			array[3].Name = "Round";
+			((ThemeProp)array[3]).BgColor = this.Colors[0][0];
+			((ThemeProp)array[3]).BgGradient = ThemeGradient.None;
+			((ThemeProp)array[3]).BgGradientColor = this.Colors[0][0];
+			((ThemeProp)array[3]).BorderColor = new ThemeColorRef(null, 0, 0);
+			((ThemeProp)array[3]).BorderWidth = 3;
+			((ThemeProp)array[3]).Shape = ShapeType.RoundRectangle2;
+			return array;
+		}
+
+		public ThemeProp FancyTabProps;
+
+		public int TabRadius;
+
+		public int FancyBorderWidth;
+
+		public ThemeProp CheckFrameProps;
+
+		public ThemeProp CheckCheckProps;
+
+		public ThemeProp RadioFrameProps;
+
+		public ThemeProp RadioCheckProps;
+
+		public int CheckFrameRadius;
+	}
+}

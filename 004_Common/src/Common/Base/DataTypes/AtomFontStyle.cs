@@ -1,0 +1,14 @@
+namespace Common.Base.DataTypes;
+  /// <summary>
+  /// Values are bit flags, so styles combine with bitwise OR; Regular is zero and means no flag is
+  /// set.
+  /// </summary>
+  [System.Flags]
+  public enum AtomFontStyle
+  {
+    Regular = 0,
+    Bold = 1,
+    Italic = 2,
+    Underline = 4,
+    Strikeout = 8,
+  }

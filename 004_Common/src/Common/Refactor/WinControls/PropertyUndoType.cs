@@ -1,0 +1,10 @@
+namespace Common.Refactor.WinControls {
+  /// <summary>
+  /// Undo modes a property edit can use; None means the edit takes no undo step.
+  /// </summary>
+  public enum PropertyUndoType {
+    None,
+    Normal,
+    Incremental
+  }
+}

@@ -1,0 +1,13 @@
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Rubicon.Drawing.Shapes;
+
+namespace PelteMex.Rubicon.Drawing.AtomRenderers
+{
+	/// <summary>
+	/// Holds the single line shape. It has no Dispose override.
+	/// </summary>
+	public class LineRenderData : AtomRenderData
+	{
+		public LineDrawShape Line { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace PelteMex.Rubicon.Themes;
+
+/// <summary>
+/// Theme class for combo boxes, registered under the name "ComboBox".
+/// </summary>
+public abstract class ThemeComboBoxClass : ThemeClass
+{
+    public ThemeComboBoxClass(Theme theme, Type objectType)
+        : base(theme, objectType, "ComboBox")
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace PelteMex.Rubicon.Themes;
+
+/// <summary>
+/// Theme class for scroll bars, registered under the name "ScrollBar".
+/// </summary>
+public abstract class ThemeScrollBarClass : ThemeClass
+{
+    protected ThemeScrollBarClass(Theme theme, Type objectType)
+        : base(theme, objectType, "ScrollBar")
+    {
+    }
+}

@@ -1,0 +1,19 @@
+namespace Boardmaker.Resources;
+
+public static class MachineSharedFolder
+{
+    private const string FolderName = "Boardmaker Shared";
+
+    /// <summary>
+    /// Windows uses ProgramData and macOS uses /Users/Shared so all users see one folder. Android
+    /// and iOS fall back to the per-app local data folder. Any other platform throws.
+    /// </summary>
+    public static string Resolve() =>
+        OperatingSystem.IsWindows()
+            ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), FolderName)
+            : OperatingSystem.IsMacOS() || OperatingSystem.IsMacCatalyst()
+                ? Path.Combine("/", "Users", "Shared", FolderName)
+                : OperatingSystem.IsAndroid() || OperatingSystem.IsIOS()
+                    ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FolderName)
+                    : throw new PlatformNotSupportedException();
+}

@@ -1,0 +1,6 @@
+namespace Briredex.NodeIpcSharp
+{
+    public class ClientAutoRequestUpdateAvailable : RequestUpdateAvailable
+    {
+    }
+}

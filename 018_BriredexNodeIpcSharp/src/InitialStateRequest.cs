@@ -1,0 +1,7 @@
+namespace Briredex.NodeIpcSharp
+{
+    public class InitialStateRequest : IMessage
+    {
+        public string InstallationLocation;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Briredex.NodeIpcSharp
+{
+    public class RequestUpdateAvailable : IMessage
+    {
+        public string InstallationLocation;
+    }
+}

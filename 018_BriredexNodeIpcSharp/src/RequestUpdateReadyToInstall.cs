@@ -1,0 +1,7 @@
+namespace Briredex.NodeIpcSharp
+{
+    public class RequestUpdateReadyToInstall : IMessage
+    {
+        public string InstallationLocation;
+    }
+}

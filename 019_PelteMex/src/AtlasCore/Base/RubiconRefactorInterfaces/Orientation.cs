@@ -1,0 +1,11 @@
+namespace AtlasCore.Base.RubiconRefactorInterfaces
+{
+    /// <summary>
+    /// Layout direction.
+    /// </summary>
+    public enum Orientation
+    {
+        Horizontal,
+        Vertical
+    }
+}

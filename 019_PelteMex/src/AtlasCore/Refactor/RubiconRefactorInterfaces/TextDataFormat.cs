@@ -1,0 +1,14 @@
+namespace AtlasCore.Refactor.RubiconRefactorInterfaces
+{
+    /// <summary>
+    /// Clipboard text formats.
+    /// </summary>
+    public enum TextDataFormat
+    {
+        Text,
+        UnicodeText,
+        Rtf,
+        Html,
+        CommaSeparatedValue
+    }
+}

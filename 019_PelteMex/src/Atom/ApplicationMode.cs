@@ -1,0 +1,14 @@
+namespace PelteMex.Atom;
+
+/// <summary>
+/// MAX_APP_MODE shares None's value and marks the end of the real modes.
+/// </summary>
+public enum ApplicationMode
+{
+	Use = 0,
+	Design,
+	Modify,
+	Swap,
+	None,
+	MAX_APP_MODE = None
+}

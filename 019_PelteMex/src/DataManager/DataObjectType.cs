@@ -1,0 +1,16 @@
+namespace DataManager
+{
+    public enum DataObjectType
+    {
+        DataRecord = 0,
+        DataFolder = 1,
+        DataRootFolder = 2,
+        DataAltStream = 3,
+        SortedDataFolder = 4,
+
+        /// <summary>
+        /// Reserves values up to 100 so new kinds can be added without renumbering.
+        /// </summary>
+        MaxDataObjectType = 100         //To support expansion
+    }
+}

@@ -1,0 +1,14 @@
+namespace DataManager
+{
+    public enum DataRecordType
+    {
+        /// <summary>
+        /// Values are explicit; keep them stable if records are persisted.
+        /// </summary>
+        Unknown = 0,
+        RootFolder = 1,
+        Folder = 2,
+        File = 3,
+        AltStream = 4
+    }
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using PelteMex.Atom;
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+
+namespace PelteMex.Rubicon.Drawing.Shapes
+{
+	/// <summary>
+	/// Refers to an atom by id and carries its already prepared render data; the list is stored by
+	/// reference.
+	/// </summary>
+	public class AtomDrawShape : IDrawShape
+	{
+		public ShapeDrawType Type => ShapeDrawType.Atom;
+
+		public List<AtomRenderData> RenderData { get; set; }
+		public string AtomId { get; set; }
+
+		public AtomDrawShape(string atonId, List<AtomRenderData> renderData)
+		{
+			AtomId = atonId;
+			RenderData = renderData;
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+}

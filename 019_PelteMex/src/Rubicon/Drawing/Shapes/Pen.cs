@@ -1,0 +1,39 @@
+using System.Drawing;
+using PelteMex.Themes;
+
+namespace PelteMex.Rubicon.Drawing.Shapes
+{
+	/// <summary>
+	/// A pen structure to use for drawing lines.
+	/// </summary>
+	public class Pen
+	{
+		/// <summary>
+		/// Create a pen.
+		/// </summary>
+		/// <param name="color">The color</param>
+		/// <param name="width">The width.</param>
+		public Pen(Color? color, float width = 1f, ThemeLineStyle lineStyle = ThemeLineStyle.Solid)
+		{
+			// Color can be null. The defaults give a solid pen one unit wide.
+			Color = color;
+			Width = width;
+			LineStyle = lineStyle;
+		}
+
+		/// <summary>
+		/// Color of the pen
+		/// </summary>
+		public Color? Color { get; set; }
+
+		/// <summary>
+		/// the width of the pen.
+		/// </summary>
+		public float Width { get; set; }
+
+		/// <summary>
+		/// The line style for the pen
+		/// </summary>
+		public ThemeLineStyle LineStyle { get; set; }
+	}
+}
