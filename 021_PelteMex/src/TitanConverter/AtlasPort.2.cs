@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using DataManager;
 using PelteMex.Atom;
-using PelteMex.Rendering;
 using PelteMex.Rubicon;
 using PelteMex.Themes;
 using Microsoft.Extensions.Logging;
@@ -448,7 +447,7 @@ namespace PelteMex.TitanConverter {
         /// </summary>
         public TitanBlockEnum PopBlock() {
             TitanBlockEnum block=BlockTail;
-            if(block!=TitanBlockEnum.None)
+            if(block!=TitanBlockEnum.Null)
                 TitanBlockList.RemoveAt(TitanBlockList.Count-1);
             return block;
         }
@@ -501,9 +500,9 @@ namespace PelteMex.TitanConverter {
             TitanBlockEnum currentBlockType;
             do {
                 currentBlockType=PopBlock();
-                if(currentBlockType==TitanBlockEnum.None)
+                if(currentBlockType==TitanBlockEnum.Null)
                     return;
-            } while(IsBlockMatch(targetBlockType,currentBlockType)==false&&currentBlockType!=TitanBlockEnum.None);
+            } while(IsBlockMatch(targetBlockType,currentBlockType)==false&&currentBlockType!=TitanBlockEnum.Null);
         }
         /// <summary>
         /// Only the innermost matching block is replaced. For example, an Else replaces the nearest
@@ -719,24 +718,24 @@ namespace PelteMex.TitanConverter {
                     ExportLocalVariable("quickOption","Default");
                     if(titanBoard.HasQuickPicture)
                         ExportLocalVariable("quickSource","Default");
-                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageOpening,"quickMode = \"None\"");
-                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageOpening,"quickOption = \"Default\"");
+                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageOpen,"quickMode = \"None\"");
+                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageOpen,"quickOption = \"Default\"");
                     if(titanBoard.HasQuickPicture)
-                        ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageOpening,"quickSource = \"Default\"");
-                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClosing,"quickMode = \"None\"");
-                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClosing,"quickOption = \"Default\"");
+                        ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageOpen,"quickSource = \"Default\"");
+                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClose,"quickMode = \"None\"");
+                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClose,"quickOption = \"Default\"");
                     if(titanBoard.HasQuickPicture)
-                        ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClosing,"quickSource = \"Default\"");
+                        ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClose,"quickSource = \"Default\"");
                     if(HasSpecificAction(titanBoard,TitanActionEnum.QuickText)) {
                         if(AllQuickPicturesSaveChanges(titanBoard))
-                            ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClosing,"SaveChanges()");
+                            ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageClose,"SaveChanges()");
                         else
                             AddWarning(WarningTypeEnum.QuickTextSave,titanBoard);
                     }
                 }
                 if(titanBoard.HasPreviewDisplay) {
                     // the preview button's text is cleared when the page is highlighted.
-                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.PageHighLighted,"if isHighLight\nSetText(\"preview_button\", \"\")\nend");
+                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.Highlighted,"if isHighLight\nSetText(\"preview_button\", \"\")\nend");
                 }
 
                 // Add actions at the background level
@@ -753,7 +752,7 @@ namespace PelteMex.TitanConverter {
                 ExportGroup(null,titanBoard);
 
                 if(CurrentAtlasPage.IsTarget&&SnapbackMethod==TitanSnapbackEnum.SnapbackOn)
-                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.TargetDropAccepted,"CancelDragDrop()\r\nRETURN");
+                    ImportSimpleScript(CurrentAtlasPage,ScriptEventType.TargetAdd,"CancelDragDrop()\r\nRETURN");
                 _progress.ReportBoard("savingPage",0.92F);
                 CurrentAtlasPage.Parent=LocalMainWindow;
                 // The page is saved, reset and saved again, each time with the main window as

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using Common.Base.DataTypes;
-using PelteMex.IO;
 using PelteMex.LWData;
 using PelteMex.Rubicon;
 using PelteMex.Rubicon.Rubicon;
@@ -17,27 +16,7 @@ namespace PelteMex.TitanConverter {
 	/// <summary>
 	/// Core class for converting Titan syntax into Atlas syntax!
 	/// </summary>
-	public class AtlasPort : IAtlasPort {
-		public static bool UseScriptedCentering = false;
-
-		private BackgroundWorker _worker;
-		private ITextMeasurementService _textMeasurementService;
-		private Progress _progress;
-		private Point _divideOrigin;
-
-		public double Scale { get; set; }
-		public int FidelityLevel { get; set; }
-		public int SymbolateFidelityLevel { get; set; }
-		public int WarningThreshold { get; set; }
-
-		public List<AtlasWarning> WarningList { get; set; }
-		public List<string> BoardPathList { get; set; }
-
-		public MainWindow LocalMainWindow { get; set; }
-		public Atom.Atom CurrentAtlasAtom { get; set; }
-		public AtomOpen CurrentAtlasParent { get; set; }
-		public Button CurrentAtlasButton { get; set; }
-
+	public partial class AtlasPort : IAtlasPort {
 		/// <summary>
 		/// Takes a given TitanButton and generates atlas syntax, including all child buttons.
 		/// </summary>
@@ -51,7 +30,7 @@ namespace PelteMex.TitanConverter {
 				if (parentButton != null && parentButton.ChildButton != null && childList.Count == 0) { return; }
 
 				// Set the group's scan type, if it's sequence
-				if (childList.Count > 0) { if (childList[0].InCustomSequence) { CurrentAtlasParent.GroupScanType = GroupScanType.Sequence; } }
+				if (childList.Count > 0) { if (childList[0].InCustomSequence) { CurrentAtlasParent.GroupScanType = GroupScanType.Custom; } }
 
 				// Cancellation is checked once per child. OperationCanceledException is rethrown,
 				// while any other exception ends this group silently and leaves the export
@@ -98,10 +77,10 @@ namespace PelteMex.TitanConverter {
 		}
 
 		public AtomFontStyle GetFontStyle(TitanFont titanFont) {
-			AtomFontStyle atlasFontStyle = AtomFontStyle.Normal;
+			AtomFontStyle atlasFontStyle = AtomFontStyle.Regular;
 			if (titanFont.UseBold) { atlasFontStyle |= AtomFontStyle.Bold; }
 			if (titanFont.UseItalics) { atlasFontStyle |= AtomFontStyle.Italic; }
-			if (titanFont.UseStrikeOut) { atlasFontStyle |= AtomFontStyle.StrikeThrough; }
+			if (titanFont.UseStrikeOut) { atlasFontStyle |= AtomFontStyle.Strikeout; }
 			if (titanFont.UseUnderline) { atlasFontStyle |= AtomFontStyle.Underline; }
 			return atlasFontStyle;
 		}
@@ -148,18 +127,18 @@ namespace PelteMex.TitanConverter {
 
 			// Define what kind of button we are.
 			if (titanButton.ButtonType == TitanButtonType.Symbolate && SymbolateFidelityLevel < 50) {
-				CurrentAtlasButton.ButtonType = ButtonType.PropertyText;
+				CurrentAtlasButton.ButtonType = ButtonType.Symbolate;
 			}
 			else {
-				CurrentAtlasButton.ButtonType = ButtonType.AtomOpen;
-				((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.LayoutNormal;
+				CurrentAtlasButton.ButtonType = ButtonType.Group;
+				((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.FreeForm;
 			}
 
 			// May replace the AtomOpen type with Text. Steps below that cast to AtomOpen or branch
 			// on ButtonType depend on this outcome.
 			ExportButtonType(titanButton, titanBoard);
 
-			((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Rect;
+			((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Rectangle;
 
 			ExportButtonName(titanButton, titanBoard);
 
@@ -190,7 +169,7 @@ namespace PelteMex.TitanConverter {
 
 			ExportButtonStyle(titanButton, titanBoard);
 
-			if (titanButton.IsMovable) { if (titanButton.HasFlag(TitanButtonFlag.SpriteCloner)) { ((Atom.Atom)CurrentAtlasButton).DragType = MovableObjectType.Clone; } else { ((Atom.Atom)CurrentAtlasButton).DragType = MovableObjectType.Normal; } }
+			if (titanButton.IsMovable) { if (titanButton.HasFlag(TitanButtonFlag.SpriteCloner)) { ((Atom.Atom)CurrentAtlasButton).DragType = MovableObjectType.Copy; } else { ((Atom.Atom)CurrentAtlasButton).DragType = MovableObjectType.Move; } }
 
 			if (titanButton.IsTarget) {
 				((Atom.Atom)CurrentAtlasButton).IsTarget = true;
@@ -200,16 +179,16 @@ namespace PelteMex.TitanConverter {
 				if (AtlasPort.UseScriptedCentering)
 				{
 					if (titanButton.HasFlag(TitanButtonFlag.TargetCenter) && titanButton.ItemCount == 0)
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.LayoutWithSitCenter;
+						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.AutoCenter;
 					else
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.LayoutNormal;
+						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.FreeForm;
 				}
 				else
 				{
 					if (titanButton.HasFlag(TitanButtonFlag.TargetCenter))
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.LayoutWithSitCenter;
+						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.AutoCenter;
 					else
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.LayoutNormal;
+						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.FreeForm;
 				}
 			}
 
@@ -228,16 +207,16 @@ namespace PelteMex.TitanConverter {
 			if((quickLabelAction != null) && (titanButton.Status != null)) {
 				ExportQuickLabel(quickLabelAction, titanButton, titanBoard);
 			}
-			else if(CurrentAtlasButton.ButtonType == ButtonType.PropertyText) {
+			else if(CurrentAtlasButton.ButtonType == ButtonType.Symbolate) {
 				ExportSymbolateButtonDetails(titanButton, titanBoard);
 			}
 
-			if (CurrentAtlasButton.ButtonType == ButtonType.AtomOpen || CurrentAtlasButton.ButtonType == ButtonType.PropertyText) { ((AtomOpen)CurrentAtlasButton).ClipContent = ThemeClipContent.ClipContent; }
+			if (CurrentAtlasButton.ButtonType == ButtonType.Group || CurrentAtlasButton.ButtonType == ButtonType.Symbolate) { ((AtomOpen)CurrentAtlasButton).ClipContent = ThemeClipContent.Fit; }
 
-			if (CurrentAtlasButton.ButtonType == ButtonType.Text) {
+			if (CurrentAtlasButton.ButtonType == ButtonType.Standard) {
 				ExportNormalButton(titanButton, titanBoard);
 			}
-			else if (CurrentAtlasButton.ButtonType == ButtonType.AtomOpen) {
+			else if (CurrentAtlasButton.ButtonType == ButtonType.Group) {
 				// Export slots.
 				ExportButtonItems(titanButton, titanBoard);
 			}
@@ -258,8 +237,8 @@ namespace PelteMex.TitanConverter {
 			// with separate items. Only the patterns matched below collapse it into a single Text
 			// button with a SymbolLayout.
 			if (titanButton.ItemCount == 0) {
-				CurrentAtlasButton.ButtonType = ButtonType.Text;
-				CurrentAtlasButton.SymbolLayout = SmartSymLayout.TextOnTop;
+				CurrentAtlasButton.ButtonType = ButtonType.Standard;
+				CurrentAtlasButton.SymbolLayout = SmartSymLayout.TopCenter;
 				return;
 			}
 			if (titanButton.IsFreeform) {
@@ -289,8 +268,8 @@ namespace PelteMex.TitanConverter {
 					}
 					if (IsTitanItemCenteredHorizontally(textItem1, titanButton) == true) {
 						// All text, centered
-						CurrentAtlasButton.ButtonType = ButtonType.Text;
-						CurrentAtlasButton.SymbolLayout = SmartSymLayout.TextOnly;
+						CurrentAtlasButton.ButtonType = ButtonType.Standard;
+						CurrentAtlasButton.SymbolLayout = SmartSymLayout.LabelOnlyCenter;
 						return;
 					}
 					else {
@@ -312,7 +291,7 @@ namespace PelteMex.TitanConverter {
 						return;
 					}
 					// One graphic centered in both directions
-					CurrentAtlasButton.ButtonType = ButtonType.Text;
+					CurrentAtlasButton.ButtonType = ButtonType.Standard;
 					CurrentAtlasButton.SymbolLayout = SmartSymLayout.SymbolOnly;
 					return;
 				}
@@ -339,12 +318,12 @@ namespace PelteMex.TitanConverter {
 						return;
 					}
 
-					CurrentAtlasButton.ButtonType = ButtonType.Text;
+					CurrentAtlasButton.ButtonType = ButtonType.Standard;
 					if (textItem1.BoundingBox.Top < graphicItem.BoundingBox.Top) {
-						CurrentAtlasButton.SymbolLayout = SmartSymLayout.TextOnTop;
+						CurrentAtlasButton.SymbolLayout = SmartSymLayout.TopCenter;
 					}
 					else {
-						CurrentAtlasButton.SymbolLayout = SmartSymLayout.TextOnBottom;
+						CurrentAtlasButton.SymbolLayout = SmartSymLayout.BottomCenter;
 					}
 					return;
 				}
@@ -358,8 +337,8 @@ namespace PelteMex.TitanConverter {
 					if (IsTitanItemCenteredHorizontally(textItem2, titanButton) == false) {
 						return;
 					}
-					CurrentAtlasButton.ButtonType = ButtonType.Text;
-					CurrentAtlasButton.SymbolLayout = SmartSymLayout.TextOnTop;
+					CurrentAtlasButton.ButtonType = ButtonType.Standard;
+					CurrentAtlasButton.SymbolLayout = SmartSymLayout.TopCenter;
 				}
 			}
 		}
@@ -421,7 +400,7 @@ namespace PelteMex.TitanConverter {
 			// Get symbol...
 			TitanItem atlasTitanItem = titanButton.GetFirstGraphicItem();
 			if (atlasTitanItem != null) {
-				SymbolRef symbolRef = CreateSymbolRef(atlasTitanItem);
+				SymbolReference symbolRef = CreateSymbolRef(atlasTitanItem);
 				CurrentAtlasButton.SymbolRef = symbolRef;
 			}
 
@@ -437,8 +416,8 @@ namespace PelteMex.TitanConverter {
 			TitanSymbolateInfo symbolateInfo = titanButton.Status.SymbolateInfo;
 			SymbolateProperties atlasSymbolateInfo = new SymbolateProperties();
 			atlasSymbolateInfo.Height = ConvertDimension(symbolateInfo.GraphicHeight);
-			atlasSymbolateInfo.Location = symbolateInfo.TextOnBottom ? SymbolateLocation.Below : SymbolateLocation.Above;
-			atlasSymbolateInfo.SymbolateWhat = SymbolateWordType.EveryWord;
+			atlasSymbolateInfo.Location = symbolateInfo.TextOnBottom ? SymbolateLocation.OnBottom : SymbolateLocation.OnTop;
+			atlasSymbolateInfo.SymbolateWhat = SymbolateWordType.All;
 			if(symbolateInfo.UseFixedWidth) { atlasSymbolateInfo.SymsAllSameWidth = true; }
 			CurrentAtlasButton.SymbolateProps = atlasSymbolateInfo;
 			FontDescr fontDesc = ExportFont(titanButton.Status.Font);
@@ -482,7 +461,7 @@ namespace PelteMex.TitanConverter {
 				if (graphicItem != null) {
 					imageType = GetSymbolIdentifier(graphicItem);
 					if (string.IsNullOrEmpty(imageType) || imageType.StartsWith("IMAGE:")) {
-						SymbolRef symbolRef = CreateSymbolRef(graphicItem);
+						SymbolReference symbolRef = CreateSymbolRef(graphicItem);
 						imageType = symbolRef.Identifier;
 					}
 				}
@@ -731,7 +710,7 @@ namespace PelteMex.TitanConverter {
 				return;
 
 			if (IsShadowedInAtlas(titanButton, titanBoard, true)) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Shadowed;
+				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RectangleChiseledEdge;
 				return;
 			}
 			if (titanButton.Corner < 0) {
@@ -739,24 +718,24 @@ namespace PelteMex.TitanConverter {
 				return;
 			}
 			if (titanButton.Corner == 0) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Rect;
+				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Rectangle;
 				return;
 			}
 			// Corner radius bands are inclusive upper bounds checked in ascending order.
 			// Reordering them changes which shape wins. Negative corners mean a circle.
 			if (titanButton.Corner <= 15300) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RectXS;
+				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect1;
 				return;
 			}
 			if (titanButton.Corner <= 20800) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RectS;
+				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect2;
 				return;
 			}
 			if (titanButton.Corner <= 52000) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RectM;
+				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect3;
 				return;
 			}
-			((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RectL;
+			((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect4;
 		}
 
 		public void AddWarning(WarningTypeEnum warningType, TitanBoard titanBoard) {

@@ -45,7 +45,7 @@ namespace PelteMex.TitanConverter
 					(previewAction.ActionType != TitanActionEnum.PreviewText))
 				{
 					string script = $"if isHighLight\nSetText(\"preview_button\", \"\")\nend";
-					ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.OnHighlight, script);
+					ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.Highlighted, script);
 				}
 			}
 
@@ -69,7 +69,7 @@ namespace PelteMex.TitanConverter
 					{
 						titanPath = ConvertEmbeddedToExpression(titanPath, titanButton, titanBoard);
 						script2 = $"if isHighLight\nSpeakText({ConvertReturnsToMarkup(titanPath, true)})\nend";
-						ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.OnHighlight, script2);
+						ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.Highlighted, script2);
 					}
 					else
 					{
@@ -80,7 +80,7 @@ namespace PelteMex.TitanConverter
 				case TitanActionEnum.PreviewSound:
 					string soundId = CreateSoundIdentifier(previewAction, titanBoard);
 					script2 = $"if isHighLight\nPlaySound(\"{soundId}\")\nend";
-					ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.OnHighlight, script2);
+					ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.Highlighted, script2);
 					break;
 				case TitanActionEnum.PreviewText:
 					// Preview text is dropped when the board has no display to show it in.
@@ -89,7 +89,7 @@ namespace PelteMex.TitanConverter
 						titanPath = GetIndicatedText(previewAction, titanButton);
 						titanPath = ConvertEmbeddedToAction(titanPath, titanButton, titanBoard);
 						script2 = $"if isHighLight\nSetText(\"preview_button\", {titanPath})\nend";
-						ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.OnHighlight, script2);
+						ImportSimpleScript(CurrentAtlasAtom, ScriptEventType.Highlighted, script2);
 					}
 					break;
 			}
@@ -1036,7 +1036,7 @@ namespace PelteMex.TitanConverter
 				symObject.Locked = true;
 			}
 
-			string fileReference = CreateSymbolRef((TitanItem)metafileItem);
+			SymbolReference fileReference = CreateSymbolRef((TitanItem)metafileItem);
 			symObject.SymbolRef = fileReference;
 		}
 
@@ -1126,7 +1126,7 @@ namespace PelteMex.TitanConverter
 			}
 
 			// Create the file reference ("symbol" in the atlas speak).
-			string fileReference = CreateSymbolRef(bitmapItem);
+			SymbolReference fileReference = CreateSymbolRef(bitmapItem);
 
 			// Tell the atlas symbol the symbol to display.
 			symObject.SymbolRef = fileReference;
@@ -1191,11 +1191,11 @@ namespace PelteMex.TitanConverter
 			// An odd thickness maps to a dashed style and an even thickness to a heavy dash.
 			if ((lineItem.Thickness % 2) == 1)
 			{
-				lineObject.BorderStyle = ThemeLineStyle.Dash;
+				lineObject.BorderStyle = ThemeLineStyle.SquareDash;
 			}
 			else
 			{
-				lineObject.BorderStyle = ThemeLineStyle.HeavyDash;
+				lineObject.BorderStyle = ThemeLineStyle.RoundDash;
 			}
 
 			// The bounding box is saved before the width change and written back literally, so
@@ -1275,7 +1275,7 @@ namespace PelteMex.TitanConverter
 				actionList = ExtractMovableActions(titanButton, TitanMovableTypeEnum.Target);
 				if (actionList.Count > 0)
 				{
-					ImportScript(actionList, ScriptEventType.OnDrop, titanButton, titanBoard);
+					ImportScript(actionList, ScriptEventType.DragDrop, titanButton, titanBoard);
 					int level = 0;
 					// Only an Otherwise at nesting level 0 of the drop actions marks the page as a
 					// target. Nested ones are skipped.
@@ -1311,7 +1311,7 @@ namespace PelteMex.TitanConverter
 				actionList = ExtractMovableActions(titanButton, TitanMovableTypeEnum.None);
 				if (actionList.Count > 0)
 				{
-					ImportScript(actionList, ScriptEventType.OnClick, titanButton, titanBoard);
+					ImportScript(actionList, ScriptEventType.Selected, titanButton, titanBoard);
 				}
 			}
 			else if (titanButton.IsTarget)
@@ -1377,7 +1377,7 @@ namespace PelteMex.TitanConverter
 
 				if (actionList.Count > 0)
 				{
-					ImportScript(actionList, ScriptEventType.OnReceive, titanButton, titanBoard);
+					ImportScript(actionList, ScriptEventType.TargetAdd, titanButton, titanBoard);
 				}
 
 				actionList = ExtractMovableActions(titanButton, TitanMovableTypeEnum.Source);
@@ -1389,13 +1389,13 @@ namespace PelteMex.TitanConverter
 				actionList = ExtractMovableActions(titanButton, TitanMovableTypeEnum.LostMovable);
 				if (actionList.Count > 0)
 				{
-					ImportScript(actionList, ScriptEventType.OnMissed, titanButton, titanBoard);
+					ImportScript(actionList, ScriptEventType.TargetRemove, titanButton, titanBoard);
 				}
 
 				actionList = ExtractMovableActions(titanButton, TitanMovableTypeEnum.None);
 				if (actionList.Count > 0)
 				{
-					ImportScript(actionList, ScriptEventType.OnEnter, titanButton, titanBoard);
+					ImportScript(actionList, ScriptEventType.Selected, titanButton, titanBoard);
 				}
 			}
 			else
@@ -1404,7 +1404,7 @@ namespace PelteMex.TitanConverter
 				actionList = titanButton.ActionList;
 				TitanButtonType buttonType = titanButton.ButtonType;
 
-				ImportScript(actionList, ScriptEventType.OnEnter, titanButton, titanBoard);
+				ImportScript(actionList, ScriptEventType.Selected, titanButton, titanBoard);
 			}
 		}
 		#endregion

@@ -17,17 +17,12 @@ using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.AseCore;
 using PelteMex.AseCore.Ast;
-using PelteMex.AseCore.Command;
-using PelteMex.Core.TreeTraversal;
-using PelteMex.Core.Xml;
-using PelteMex.DataManager;
+using PelteMex.Core;
 using PelteMex.LWData;
 using PelteMex.Rubicon;
 using PelteMex.Rubicon.InteropServices.Images;
 using ProjectSys;
 using SkiaSharp;
-
-using AgsxmlInterop;
 
 
 namespace PelteMex.TitanConverter
@@ -178,18 +173,18 @@ namespace PelteMex.TitanConverter
 			// An empty value, or one containing '{', becomes a string with no initial value set.
 			if (string.IsNullOrEmpty(titanValue) || titanValue.Contains('{'))
 			{
-				mpsVariable.Type = AseValueType.String;
+				mpsVariable.Type = AseValueType.Text;
 			}
 			else if (IsNumber(titanValue))
 			{
-				mpsVariable.Type = AseValueType.Int32;
+				mpsVariable.Type = AseValueType.Number;
 				// A numeric value becomes an Int32 with that number as its initial value, for
 				// example "42" gives 42.
 				mpsVariable.InitialValue = new AseSingleVar(Convert.ToInt32(titanValue));
 			}
 			else
 			{
-				mpsVariable.Type = AseValueType.String;
+				mpsVariable.Type = AseValueType.Text;
 				mpsVariable.InitialValue = new AseSingleVar(titanValue);
 			}
 			variableStore.AddVariable(mpsVariable);
@@ -537,7 +532,7 @@ namespace PelteMex.TitanConverter
 				metafile,
 				targetSize.Width,
 				targetSize.Height,
-				ImgSizeFlags.PreserveAspectRatio | ImgSizeFlags.CenterInTarget | ImgSizeFlags.FillNearestColor,
+				ImgSizeFlags.KeepAspect,
 				null);
 			return targetImage != null ? new SystemDrawingAtomImage(targetImage) : null;
 		}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
-using PelteMex.Serialization.Boardmaker;
 using PelteMex.Rubicon;
 using ProjectSys;
 

@@ -6,14 +6,10 @@ using System.Text;
 using System.Threading;
 using AtlasCore;
 using PelteMex.LWData;
-using PelteMex.Utility;
 using PelteMex.Rubicon;
 using ProjectSys;
 using SkiaSharp;
 using Svg.Skia;
-using Boardmaker.Rendering;
-
-using Barcode = PelteMex.Atom.Barcode;
 
 namespace PelteMex.TitanConverter
 {
@@ -324,7 +320,7 @@ namespace PelteMex.TitanConverter
 			List<string> resultList = [];
 
 			if (titanAction.ActionType is TitanActionEnum.LearnIr
-											or TitanActionEnum.SendIr
+											or TitanActionEnum.SendInfrared
 											or TitanActionEnum.LearnIrChannel
 											or TitanActionEnum.SendIrChannel
 											or TitanActionEnum.LearnIrNec

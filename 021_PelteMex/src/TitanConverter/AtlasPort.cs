@@ -9,7 +9,6 @@ using ProjectSys;
 using DataManager;
 using PelteMex.LWData;
 using Microsoft.Extensions.Logging;
-using SvgGlyphMetrics = PelteMex.Rubicon.Drawing.AtomRenderers.RenderData.SvgGlyphMetrics;
 
 namespace PelteMex.TitanConverter
 {
@@ -627,7 +626,7 @@ namespace PelteMex.TitanConverter
 
             System.Drawing.Size size = _resolvedSheetSize.Value;
             // Stored as "WIDTHxHEIGHT", for example "800x600".
-            ParentProject.Properties[ContentPropertyList.Type.UserPaper] = $"{size.Width}x{size.Height}";
+            ParentProject.Properties[ContentPropertyList.Type.DefaultPageSize] = $"{size.Width}x{size.Height}";
             ParentProject.Save();
         }
 

@@ -640,7 +640,7 @@ namespace PelteMex.TitanConverter
                 return Size.Empty;
             }
 
-            SizeF inches = page_size.GetSize(UnitType.Inch);
+            SizeF inches = page_size.GetSize(UnitType.Inches);
             // Rounds to whole inches. For example, A4 (about 8.27 × 11.69) becomes 8 × 12, and
             // very small sizes can round to 0 and are then skipped as unusable.
             Int32 width = (Int32)Math.Round(inches.Width);

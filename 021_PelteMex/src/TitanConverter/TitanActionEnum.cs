@@ -186,4 +186,14 @@ public enum TitanActionEnum
     AnySupplementalPictureAction,
     AnyName,
     AnyQuickMode,
+    /// <summary>
+    /// Infrared actions that ExportActionInfrared warns about beside SendInfrared. They have no
+    /// number of their own in the files read here, so they follow AnyQuickMode.
+    /// </summary>
+    LearnIr = AnyQuickMode + 1,
+    LearnIrChannel,
+    SendIrChannel,
+    LearnIrNec,
+    SendIrNec,
+    UploadIrNec,
 }

@@ -356,7 +356,7 @@ namespace PelteMex.TitanConverter
                 if (btn.IsSterile || btn.IsMovable)
                     continue;
 
-                if (btn.ButtonType != TitanButtonType.Default &&
+                if (btn.ButtonType != TitanButtonType.Action &&
                     (!allowSymbolateParents || btn.ButtonType != TitanButtonType.Symbolate))
                     continue;
 

@@ -632,9 +632,9 @@ namespace PelteMex.TitanConverter
             }
             else
             {
-                // Index 0 means no link, so the write depends on the linked button being in
-                // ButtonList. IndexOf gives -1 if it is not, and Read treats -1 as no link.
-                bw.Write((Int16)currentBoard.ButtonList.IndexOf(EncloserButton));
+                // Indexes are 1-based, as Read resolves them; 0 means no link (also when the
+                // linked button is not in ButtonList, where IndexOf gives -1).
+                bw.Write((Int16)(currentBoard.ButtonList.IndexOf(EncloserButton) + 1));
             }
 
             //if encloses - save index of button in board
@@ -644,7 +644,7 @@ namespace PelteMex.TitanConverter
             }
             else
             {
-                bw.Write((Int16)currentBoard.ButtonList.IndexOf(EncloseeButton));
+                bw.Write((Int16)(currentBoard.ButtonList.IndexOf(EncloseeButton) + 1));
             }
 
             //if whereNext - save index of button in board
@@ -654,7 +654,7 @@ namespace PelteMex.TitanConverter
             }
             else
             {
-                bw.Write((Int16)currentBoard.ButtonList.IndexOf(WhereNextButton));
+                bw.Write((Int16)(currentBoard.ButtonList.IndexOf(WhereNextButton) + 1));
             }
 
             bw.Write((Int16)Sequence);

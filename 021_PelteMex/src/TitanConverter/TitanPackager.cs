@@ -44,8 +44,8 @@ namespace PelteMex.TitanConverter
             using (FileStream fs = File.OpenRead(sourcePath))
             {
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-                int oldDefaultCodepage = ZipConstants.DefaultCodePage;
-                ZipConstants.DefaultCodePage = 437;
+                int oldDefaultCodepage = ZipStrings.CodePage;
+                ZipStrings.CodePage = 437;
                 try
                 {
                     ZipInputStream zs = new ZipInputStream(fs);
@@ -107,7 +107,7 @@ namespace PelteMex.TitanConverter
                 }
                 finally
                 {
-                    ZipConstants.DefaultCodePage = oldDefaultCodepage;
+                    ZipStrings.CodePage = oldDefaultCodepage;
                 }
             }
         }
@@ -167,8 +167,8 @@ namespace PelteMex.TitanConverter
             using (FileStream fs = File.OpenRead(sourcePath))
             {
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-                int oldDefaultCodepage = ZipConstants.DefaultCodePage;
-                ZipConstants.DefaultCodePage = 437;
+                int oldDefaultCodepage = ZipStrings.CodePage;
+                ZipStrings.CodePage = 437;
                 try
                 {
                     ZipInputStream zs = new ZipInputStream(fs);
@@ -201,7 +201,7 @@ namespace PelteMex.TitanConverter
                 }
                 finally
                 {
-                    ZipConstants.DefaultCodePage = oldDefaultCodepage;
+                    ZipStrings.CodePage = oldDefaultCodepage;
                 }
             }
         }
@@ -336,7 +336,7 @@ namespace PelteMex.TitanConverter
         private static PackageData ReadPackageData(BinaryReader reader)
         {
             PackageTypeEnum packageType = (PackageTypeEnum)ReadPackageByte(reader, "package type");
-            if (packageType != PackageTypeEnum.File && packageType != PackageTypeEnum.Folder)
+            if (packageType != PackageTypeEnum.Boards && packageType != PackageTypeEnum.Folder)
                 throw new InvalidDataException("The package has an unsupported package type.");
 
             PackageData package = new PackageData { PackageType = packageType, FolderName = string.Empty };
@@ -569,8 +569,8 @@ namespace PelteMex.TitanConverter
             {
                 if (fs.Length == 0) { return new List<string>();  }
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-                int oldDefaultCodepage = ZipConstants.DefaultCodePage;
-                ZipConstants.DefaultCodePage = 437;
+                int oldDefaultCodepage = ZipStrings.CodePage;
+                ZipStrings.CodePage = 437;
                 try
                 {
                     ZipInputStream zs = new ZipInputStream(fs);
@@ -663,12 +663,12 @@ namespace PelteMex.TitanConverter
                         }
                     }
                     fs.Close();
-                    ZipConstants.DefaultCodePage = oldDefaultCodepage;
+                    ZipStrings.CodePage = oldDefaultCodepage;
                     return packageList;
                 }
                 catch
                 {
-                    ZipConstants.DefaultCodePage = oldDefaultCodepage;
+                    ZipStrings.CodePage = oldDefaultCodepage;
                     return new List<string>();
                 }
             }

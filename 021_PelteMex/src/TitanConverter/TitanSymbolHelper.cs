@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Atlas.Core;
 
 namespace PelteMex.TitanConverter
 {

@@ -7,15 +7,11 @@ using System.IO;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 using PelteMex.Atom;
-using PelteMex.AtomPrimitives;
 using PelteMex.Themes;
-using PelteMex.AudioVideo;
 using PelteMex.Core;
-using PelteMex.Core.Collections;
 using PelteMex.LWData;
 using PelteMex.Rubicon;
 using PelteMex.Rubicon.InteropServices.Images;
-using PelteMex.RubiconHelpers;
 using ProjectSys;
 
 namespace PelteMex.TitanConverter
@@ -44,9 +40,9 @@ namespace PelteMex.TitanConverter
 			if (titanButton == titanBoard.BackgroundButton)
 			{
 				targetAtom = CurrentAtlasPage;
-				if (atomEventType == ScriptEventType.PosSelect)
+				if (atomEventType == ScriptEventType.Selected)
 				{
-					atomEventType = ScriptEventType.PageEnter;
+					atomEventType = ScriptEventType.PageOpen;
 				}
 			}
 
@@ -353,7 +349,7 @@ namespace PelteMex.TitanConverter
 			// value as well.
 			if (titanButton.Thickness % 2 == 1)
 			{
-				atlasMsgWindow.BorderStyle = ThemeLineStyle.Dotted;
+				atlasMsgWindow.BorderStyle = ThemeLineStyle.RoundDot;
 			}
 
 			int borderThickness = ConvertThickness(titanButton.Thickness);
@@ -373,11 +369,11 @@ namespace PelteMex.TitanConverter
 			// Export whether or not the button opens for each selection
 			if (titanBoard.MessageDisplay.IsSelectable)
 			{
-				atlasMsgWindow.ResponseType = MsgWndResponse.Selection;
+				atlasMsgWindow.ResponseType = MsgWndResponse.Speak;
 			}
 			else
 			{
-				atlasMsgWindow.ResponseType = MsgWndResponse.Ctrl_Selection;
+				atlasMsgWindow.ResponseType = MsgWndResponse.MoveCursor;
 			}
 
 			// Warn about the shadow and corners
@@ -413,10 +409,10 @@ namespace PelteMex.TitanConverter
 			CurrentAtlasParent.AddChild(CurrentAtlasButton);
 
 			// It has to be a button to put text in it
-			CurrentAtlasButton.ButtonType = ButtonType.LabelNoAction;
+			CurrentAtlasButton.ButtonType = ButtonType.Standard;
 
 			// Centered object
-			CurrentAtlasButton.SymbolLayout = SmartSymLayout.Center_HorzVert;
+			CurrentAtlasButton.SymbolLayout = SmartSymLayout.LabelOnlyCenter;
 
 
 			// Can't interact with Atlas Preview
@@ -459,11 +455,11 @@ namespace PelteMex.TitanConverter
 			CurrentAtlasParent.AddChild(CurrentAtlasButton);
 
 			// If it doesn't have an action touse as a button, at least make it give feedback
-			CurrentAtlasButton.ButtonType = ButtonType.NewButton;
-			CurrentAtlasButton.LayoutType = AtomLayoutType.Auto;
+			CurrentAtlasButton.ButtonType = ButtonType.Standard;
+			CurrentAtlasButton.LayoutType = AtomLayoutType.Fill;
 			CurrentAtlasButton.LayoutEnabled = true;
 			CurrentAtlasButton.Shape = ShapeType.Rectangle;
-			CurrentAtlasButton.SymbolLayout = SmartSymLayout.Center_HorzVert;
+			CurrentAtlasButton.SymbolLayout = SmartSymLayout.LabelOnlyCenter;
 
 			// Get the alignment right
 			CurrentAtlasButton.VertJust = VerticalJust.Center;
@@ -508,7 +504,7 @@ namespace PelteMex.TitanConverter
 		{
 			// Quick labels are shown as text with no actions; any other action type leaves the
 			// definition null before conversion.
-			CurrentAtlasButton.ButtonType = ButtonType.LabelNoAction;
+			CurrentAtlasButton.ButtonType = ButtonType.Standard;
 
 			string definition = null;
 			if (specialAction.ActionType == TitanActionEnum.QuickDay)
@@ -549,17 +545,17 @@ namespace PelteMex.TitanConverter
 			// at once.
 			if (titanButton.Status.HorizontalAlign == StringAlignment.Near)
 			{
-				CurrentAtlasButton.SymbolLayout = SmartSymLayout.Left_HorzVert;
+				CurrentAtlasButton.SymbolLayout = SmartSymLayout.LabelRightSymbolLeft;
 				return;
 			}
 			else if (titanButton.Status.HorizontalAlign == StringAlignment.Far)
 			{
-				CurrentAtlasButton.SymbolLayout = SmartSymLayout.Right_HorzVert;
+				CurrentAtlasButton.SymbolLayout = SmartSymLayout.LabelLeftSymbolRight;
 				return;
 			}
 			else
 			{
-				CurrentAtlasButton.SymbolLayout = SmartSymLayout.Center_HorzVert;
+				CurrentAtlasButton.SymbolLayout = SmartSymLayout.LabelOnlyCenter;
 				return;
 			}
 		}

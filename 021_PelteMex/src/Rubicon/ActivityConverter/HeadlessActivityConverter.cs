@@ -113,7 +113,7 @@ public sealed class HeadlessActivityConverter
 
 		// A Bpf project manager whose destination is the output file; its root project receives
 		// the imported pages.
-		MpsManager mpsManager = MpsManager.CreateProjectManager(new NewProjectData { DestFilename = outputPath, Type = ProjectFileType.Bpf }, _loggerFactory);
+		MpsManager mpsManager = MpsManager.CreateProjectManager(new NewProjectData { DestFilename = outputPath, Type = ProjectFileType.Project }, _loggerFactory);
 		// Set by the completion callback, which may run on another thread; the captured locals are
 		// read only after the wait.
 		ManualResetEventSlim completed = new(false);

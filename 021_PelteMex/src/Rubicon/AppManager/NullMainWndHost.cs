@@ -8,7 +8,7 @@ using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Core;
 using PelteMex.Interfaces;
-using PelteMex.Rubicon.ProjectSys;
+using ProjectSys;
 
 namespace PelteMex.Rubicon.AppManager;
 

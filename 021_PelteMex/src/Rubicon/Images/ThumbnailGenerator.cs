@@ -48,7 +48,7 @@ public class ThumbnailGenerator(IThumbnailGeneratorService thumbnailGeneratorSer
     {
         // Picks the smaller ratio so both sides fit while keeping the aspect; e.g. a 2048×512 atom
         // gives scale 0.5 and a 1024×256 thumbnail. A zero width or height divides by zero.
-        var scale = System.Math.Min(ThumbnailSize / atom.Size.Width, ThumbnailSize / atom.Size.Height);
+        var scale = System.Math.Min((float)ThumbnailSize / atom.Size.Width, (float)ThumbnailSize / atom.Size.Height);
         var fitSize = new AtomSizeF(atom.Size.Width * scale, atom.Size.Height * scale);
         var renderData = _renderDataGenerator.GetRenderData(atom, scale);
         return _thumbnailGeneratorService.GenerateThumbnail(renderData, fitSize, useJpegCompression);

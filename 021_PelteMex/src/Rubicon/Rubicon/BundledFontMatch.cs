@@ -8,4 +8,5 @@ internal enum BundledFontMatch
     FileName = 0,
     FamilyName = 1,
     Fallback = 2,
+    None = 3,
 }

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using PelteMex.AppManager;
-using PelteMex.Rubicon.ProjectSys;
+using ProjectSys;
+using PelteMex.TitanConverter;
 
 namespace PelteMex.Rubicon.Rubicon;
 

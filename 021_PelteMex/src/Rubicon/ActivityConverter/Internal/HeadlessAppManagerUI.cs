@@ -63,12 +63,12 @@ internal sealed class HeadlessAppManagerUI : IAppManagerUI
 	/// </summary>
 	public QueryResult QuerySavePage(Page page, bool allowCancel)
 	{
-		return QueryResult.Ok;
+		return QueryResult.Yes;
 	}
 
 	public QueryResult QueryPageName(Page page, bool saveAs, SavePageData data)
 	{
-		return QueryResult.Ok;
+		return QueryResult.Yes;
 	}
 
 	public void PageAdded(Page page, int projectID)
@@ -116,7 +116,7 @@ internal sealed class HeadlessAppManagerUI : IAppManagerUI
 
 	public QueryResult QueryNewPage(NewPageData data, NewPageQueryType type)
 	{
-		return QueryResult.Ok;
+		return QueryResult.Yes;
 	}
 
 	/// <summary>

@@ -40,9 +40,9 @@ internal sealed class HeadlessAppMngr : IAppMngr
     public IThemesDictionary Themes => _themes;
     public AseAtomEngine ScriptEngine => _scriptEngine;
     public ISettingsCache? SettingsCache => null;
-    public ProductType HostProduct => ProductType.Undefined;
+    public ProductType HostProduct => ProductType.Unknown;
     public IPerfEventMngr? PerfEventMngr => null;
-    public ProductType Product => ProductType.Undefined;
+    public ProductType Product => ProductType.Unknown;
     /// <summary>
     /// Fixed at the standard 96 DPI so layout math sees a scale factor of 1.
     /// </summary>

@@ -56,8 +56,8 @@ internal sealed class SkiaAtomImage : IImage, IDisposable
 
     public bool SaveToDataManager(DataRecord dataRecord, int streamIndex, out SymbolImageType? symbolType)
     {
-        // Max is reported as the symbol type regardless of the encoding written.
-        symbolType = SymbolImageType.Max;
+        // Unknown is reported as the symbol type regardless of the encoding written.
+        symbolType = SymbolImageType.Unknown;
         return dataRecord.SaveSpecificAltStream(
             streamIndex,
             (writer, _) => SaveImage(writer, false),

@@ -61,7 +61,7 @@ public static class ImageHelper {
       fromImage,
       width,
       height,
-      ImgSizeFlags.IMGSIZF_KEEPASPECT | ImgSizeFlags.IMGSIZF_HIGHQUALITY,
+      ImgSizeFlags.KeepAspect | ImgSizeFlags.Smooth,
       null);
   }
 
@@ -98,13 +98,13 @@ public static class ImageHelper {
     int nOldWidth = width;
     int nOldHeight = height;
 
-    bool keepAspect = (flags & ImgSizeFlags.IMGSIZF_KEEPASPECT) != 0;
-    bool cropText = ((flags & ImgSizeFlags.IMGSIZF_CROPTEXT) != 0) && keepAspect;
-    bool useSmallerRender = (flags & ImgSizeFlags.IMGSIZF_HIGHQUALITY) != 0 || (flags & ImgSizeFlags.IMGSIZF_HIGHQUALITY2X) != 0;
+    bool keepAspect = (flags & ImgSizeFlags.KeepAspect) != 0;
+    bool cropText = ((flags & ImgSizeFlags.SizeToAspectRect) != 0) && keepAspect;
+    bool useSmallerRender = (flags & ImgSizeFlags.Smooth) != 0 || (flags & ImgSizeFlags.ExtraSmooth) != 0;
     bool isBitmap = fromImage is Bitmap;
     int fidelityMultiplier = 2;
 
-    if ((flags & ImgSizeFlags.IMGSIZF_HIGHQUALITY2X) != 0) {
+    if ((flags & ImgSizeFlags.ExtraSmooth) != 0) {
       fidelityMultiplier = 3;
     }
 
@@ -115,8 +115,8 @@ public static class ImageHelper {
     }
 
     // See if the clipping alignment is left-top or center-middle.
-    HorizontalJust horizJust = cropText ? HorizontalJust.LeftJustified : HorizontalJust.Center;
-    VerticalJust vertJust = cropText ? VerticalJust.TopJustified : VerticalJust.Middle;
+    HorizontalJust horizJust = cropText ? HorizontalJust.Left : HorizontalJust.Center;
+    VerticalJust vertJust = cropText ? VerticalJust.Top : VerticalJust.Center;
 
     int borderSize = 0;
 
@@ -129,7 +129,7 @@ public static class ImageHelper {
     Rectangle fromRect = new(0, 0, fromImage.Width, fromImage.Height);
 
     // Destination aspects can go in only if the flags allow us.
-    Rectangle toRect = keepAspect ? Common.AspectRect(fromImage.Width, fromImage.Height, width, height, horizJust, vertJust, true) :
+    Rectangle toRect = keepAspect ? PelteMex.Core.Common.AspectRect(fromImage.Width, fromImage.Height, width, height, horizJust, vertJust, true) :
         new Rectangle(0, 0, width, height);
 
     if (cropText) {
@@ -198,7 +198,7 @@ public static class ImageHelper {
     catch {
       if (useSmallerRender) {
         return ResizeImage(fromImage, nOldWidth, nOldHeight,
-          flags & ~ImgSizeFlags.IMGSIZF_HIGHQUALITY & ~ImgSizeFlags.IMGSIZF_HIGHQUALITY2X, backgroundBrush);
+          flags & ~ImgSizeFlags.Smooth & ~ImgSizeFlags.ExtraSmooth, backgroundBrush);
       }
 
       return null;

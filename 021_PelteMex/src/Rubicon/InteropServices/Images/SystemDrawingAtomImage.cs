@@ -5,10 +5,8 @@ using System.IO;
 using System.Runtime.Versioning;
 using DataManager;
 using PelteMex.Atom.Render;
-using PelteMex.AtlasCore.Base.Image;
 using PelteMex.Core;
 using PelteMex.LWData;
-using AtlasCore.Rendering.Utils;
 using Microsoft.Extensions.Logging;
 
 namespace PelteMex.Rubicon.InteropServices.Images;
@@ -140,7 +138,7 @@ public class SystemDrawingAtomImage : IImage, IDisposable
                     }
                 },
                 null,
-                RecordCompressionEnum.Compress);
+                RecordCompressionEnum.ZipLib);
     }
 
     private static bool SaveBitmap(DataRecord dataRecord, Bitmap bitmap, int streamIndex,
@@ -171,7 +169,7 @@ public class SystemDrawingAtomImage : IImage, IDisposable
 
                     if (streamIndex == 0) //- this is the main stream type in act3 files
                     {
-                        localType = saveFormat == ImageFormat.Jpeg ? SymbolImageType.JPEG : SymbolImageType.PNG;
+                        localType = saveFormat == ImageFormat.Jpeg ? SymbolImageType.JPG : SymbolImageType.PNG;
                     }
 
                     bitmap.Save(writer.BaseStream, saveFormat);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Common.Base.DataTypes;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.AtlasCore.NetStandard.Atom.Render;
@@ -97,26 +98,26 @@ internal sealed class SkiaShapePainter
         using var skiaFont = new SKFont(_fonts.Resolve(font.Family), font.Size)
         {
             Edging = SKFontEdging.Antialias,
-            Embolden = font.Style.HasFlag(System.Drawing.FontStyle.Bold),                // bold via synthetic weight
-            SkewX = font.Style.HasFlag(System.Drawing.FontStyle.Italic) ? -0.25f : 0f    // italic via slant
+            Embolden = font.Style.HasFlag(AtomFontStyle.Bold),                // bold via synthetic weight
+            SkewX = font.Style.HasFlag(AtomFontStyle.Italic) ? -0.25f : 0f    // italic via slant
         };
         var metrics = skiaFont.Metrics;
         // Ascent is negative in Skia, so subtracting it moves the baseline down from the box top
         // by the ascent height.
         float baseline = text.Rect.Y - metrics.Ascent;          // TextRect.Y is the top of the text box
         canvas.DrawText(text.Text, text.Rect.X, baseline, SKTextAlign.Left, skiaFont, paint);
-        if ((font.Style & (System.Drawing.FontStyle.Underline | System.Drawing.FontStyle.Strikeout)) != 0)
+        if ((font.Style & (AtomFontStyle.Underline | AtomFontStyle.Strikeout)) != 0)
         {
             float width = skiaFont.MeasureText(text.Text);
             // Decoration thickness tracks the font size with a floor of one unit; a 20-point font
             // gets 1.2.
             using var stroke = new SKPaint { IsAntialias = true, Color = Sk(text.TextColor), StrokeWidth = Math.Max(1f, font.Size * 0.06f) };
-            if (font.Style.HasFlag(System.Drawing.FontStyle.Underline))
+            if (font.Style.HasFlag(AtomFontStyle.Underline))
             {
                 float y = baseline + font.Size * 0.1f;
                 canvas.DrawLine(text.Rect.X, y, text.Rect.X + width, y, stroke);
             }
-            if (font.Style.HasFlag(System.Drawing.FontStyle.Strikeout))
+            if (font.Style.HasFlag(AtomFontStyle.Strikeout))
             {
                 float y = baseline - font.Size * 0.3f;              // x-height center approximation
                 canvas.DrawLine(text.Rect.X, y, text.Rect.X + width, y, stroke);
@@ -254,25 +255,25 @@ internal sealed class SkiaShapePainter
         SKColor endColor;
         switch (brush.Gradient)
         {
-            case ThemeGradient.Horizontal:
+            case ThemeGradient.Right:
                 start = new SKPoint(rect.X, rect.Y);
                 end = new SKPoint(rect.X + rect.Width, rect.Y);
                 startColor = from;
                 endColor = to;
                 break;
-            case ThemeGradient.HorizontalFlipped:
+            case ThemeGradient.Left:
                 start = new SKPoint(rect.X, rect.Y);
                 end = new SKPoint(rect.X + rect.Width, rect.Y);
                 startColor = to;
                 endColor = from;
                 break;
-            case ThemeGradient.Vertical:
+            case ThemeGradient.Down:
                 start = new SKPoint(rect.X, rect.Y);
                 end = new SKPoint(rect.X, rect.Y + rect.Height);
                 startColor = from;
                 endColor = to;
                 break;
-            case ThemeGradient.VerticalFlipped:
+            case ThemeGradient.Up:
                 start = new SKPoint(rect.X, rect.Y);
                 end = new SKPoint(rect.X, rect.Y + rect.Height);
                 startColor = to;
@@ -315,9 +316,9 @@ internal sealed class SkiaShapePainter
         float dash = width * 2f;
         return lineStyle switch
         {
-            ThemeLineStyle.SolidDash or ThemeLineStyle.Dotted3D => new[] { 0.001f, dash },          // Dotted: round dots
-            ThemeLineStyle.SolidDash1 or ThemeLineStyle.Dotted3D1 => new[] { dash, dash },          // Dashed
-            ThemeLineStyle.SolidDash2 or ThemeLineStyle.Dotted3D2 => new[] { dash, dash, 0.001f, dash },
+            ThemeLineStyle.RoundDot or ThemeLineStyle.SquareDot => new[] { 0.001f, dash },          // Dotted: round dots
+            ThemeLineStyle.RoundDash or ThemeLineStyle.SquareDash => new[] { dash, dash },          // Dashed
+            ThemeLineStyle.RoundDashDot or ThemeLineStyle.SquareDashDot => new[] { dash, dash, 0.001f, dash },
             _ => null
         };
     }
