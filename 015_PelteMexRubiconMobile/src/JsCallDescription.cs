@@ -41,7 +41,7 @@ internal sealed record JsCallDescription(
    /// from the proxy instance when a proxy exists, otherwise short of the message's type name for
    /// constructors, and omitted for calls that need a proxy but did not give us one.
    /// </summary>
-   public static JsCallDescription Create(JsMessage message, Rubicon.Interface.Javascript.ObjectProxies.IObjectProxy? proxy)
+   public static JsCallDescription Create(JsMessage message, Interface.Javascript.ObjectProxies.IObjectProxy? proxy)
    {
       var member = message.InvokeType switch
       {

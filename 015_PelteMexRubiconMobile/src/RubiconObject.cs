@@ -77,8 +77,8 @@ namespace PelteMex.Rubicon.Mobile
             // Wire up the message window printer factory to use the app scope
             // so that printing works in the mobile app where no Spool service is registered.
             // We use a closure over _lifetimeScope since it's created before this lambda executes.
-            AtlasCore.Refactor.AppManager.MessageWindowPrinterFactory.Register(
-                () => _lifetimeScope.Resolve<AtlasCore.Refactor.AppManager.IMessageWindowPrinter>());
+            global::AtlasCore.Refactor.AppManager.MessageWindowPrinterFactory.Register(
+                () => _lifetimeScope.Resolve<global::AtlasCore.Refactor.AppManager.IMessageWindowPrinter>());
 
             RubiconExecutionContexts.Initialize(appScope.Resolve<ILoggerFactory>());
         }

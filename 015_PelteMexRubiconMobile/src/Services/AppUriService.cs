@@ -26,7 +26,7 @@ public class AppUriService(ILogger<AppUriService> logger) : IAppUriService
 
     private void OpenUrl(string url)
     {
-        _ = JsCallbackContext
+        JsCallbackContext
             .RunCallback<object>("appUriService", url)
             .FireAndForget(_logger);
     }

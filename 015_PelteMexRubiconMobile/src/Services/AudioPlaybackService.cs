@@ -15,7 +15,7 @@ public class AudioPlaybackService : IAudioPlaybackService
     }
     public void ProcessAudioPlaybackRequest(IAudioPlaybackRequest request)
     {
-        _ = JsCallbackContext
+        JsCallbackContext
             .RunCallback<object>("audioRequestHandler", request)
             .FireAndForget(_logger);
     }

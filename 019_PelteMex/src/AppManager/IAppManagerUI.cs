@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PelteMex.Core;
 using PelteMex.Atom;
-using PelteMex.Atom.DCs;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 

@@ -10,7 +10,27 @@ namespace PelteMex.AppManager
         /// NewOp signals that another operation should take over from this one.
         /// </summary>
         NewOp,
-        DoneEdit
+        DoneEdit,
+
+        // The names the design-mode ops use for the same results: keep running, hand over to
+        // newOp, give up, finish, and finish with an undo point.
+        None = Continue,
+        NotConsumed = Continue,
+        Accepted = Continue,
+        InProgress = Continue,
+        Commit = NewOp,
+        Cancelled = Cancel,
+        Invalid = Cancel,
+        Failure = Cancel,
+        Error = Cancel,
+        FinishedNoUndo = Done,
+        DoneNoRedraw = Done,
+        Save = DoneEdit,
+        Undoable = DoneEdit,
+        Do = DoneEdit,
+        Success = DoneEdit,
+        Complete = DoneEdit,
+        DoneWithRedraw = DoneEdit,
     }
 
     /// <summary>

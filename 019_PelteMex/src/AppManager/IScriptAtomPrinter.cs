@@ -15,7 +15,9 @@ namespace PelteMex.AppManager
         /// <summary>Prints atoms stretched to the print area size (atomSize * (printAreaSize/pageSize)).</summary>
         Scale,
         /// <summary>Prints atoms centered on the print area.</summary>
-        Center
+        Center,
+        Normal = Actual,
+        Fit = Scale
     }
 
     /// <summary>

@@ -7,6 +7,9 @@ namespace PelteMex.AppManager
     {
         No,
         Yes,
-        Cancel
+        Cancel,
+        OK = Yes,
+        Canceled = Cancel,
+        Failed = 3
     }
 }

@@ -7,6 +7,13 @@ namespace PelteMex.AppManager
     {
         StatusHelp = 0,
         StatusSelections = 1,
-        StatusCoords = 2
+        StatusCoords = 2,
+
+        // Names the design-mode code uses for these fields
+        Help = StatusHelp,
+        Normal = StatusHelp,
+        Permanent = StatusHelp,
+        UserNotification = StatusHelp,
+        Selection = StatusCoords
     }
 }

@@ -60,6 +60,23 @@ namespace PelteMex.AseActionCommon
 			_categories = categories;
 		}
 
+		public ActionAttr(string strDescriptionKey, ActionCategory enCategory = ActionCategory.None)
+		{
+			_descriptionKey = strDescriptionKey;
+			_categories = enCategory;
+		}
+
+		public ActionAttr(string descriptionKey, ActionFlags flags)
+		{
+			_descriptionKey = descriptionKey; _tag = flags;
+		}
+
+		public ActionAttr(string descriptionKey, ActionFlags flags, ActionCategory categories)
+		{
+			_descriptionKey = descriptionKey; _tag = flags;
+			_categories = categories;
+		}
+
 		public ActionAttr(string nameOverride, string descriptionKey)
 		{
 			_nameOverride = nameOverride; _descriptionKey = descriptionKey;

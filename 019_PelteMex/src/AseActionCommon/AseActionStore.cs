@@ -21,7 +21,18 @@ namespace PelteMex.AseActionCommon
 		Hidden = 64,	//found in list, but don't show (reference a Ose)
         PowerUser = 128,
         Rubicon = 256,
-		RubiconParam = 512
+		RubiconParam = 512,
+        Internal = 1024,
+
+        // Names the action lists use: every stored function is a builtin, run actions stand on
+        // the left hand and values on the right hand, and the listed actions are this product's.
+        Action = Builtin,
+        RunAction = LH,
+        Value = RH,
+        Visible = Rubicon,
+        IsRubiconAction = Rubicon,
+        IsRubiconSetting = RubiconParam,
+        NonVisible = Hidden
     }
 
     [Flags]
@@ -94,6 +105,7 @@ namespace PelteMex.AseActionCommon
         SearchBox = (1L << 31),
         [CategoryAttr("AtomGroupBoxRef_CategoryKey", CategoryGroup.ScreenObject)]
         GroupBox = (1L << 32),	// requires its own declaration, can't just write this as (1 << 32)
+        IsConst = (1L << 33),	// marks constants; not a category of its own, so no CategoryAttr
     }
 
     /// <summary>

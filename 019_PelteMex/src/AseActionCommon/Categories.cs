@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Resources;
 using System.Reflection;
-using Brevity.Serialization;
 
 namespace PelteMex.AseActionCommon
 {

@@ -1,5 +1,4 @@
 using PelteMex.AseActionCommon;
-using Brevity.Serialization;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 

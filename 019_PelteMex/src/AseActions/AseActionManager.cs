@@ -15,7 +15,6 @@ using PelteMex.LWData;
 using System.Text;
 using PelteMex.AseCore.Base;
 using PelteMex.AseCore;
-using PelteMex.Core.IO;
 
 namespace PelteMex.AseActions
 {

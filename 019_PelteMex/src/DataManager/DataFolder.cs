@@ -1,6 +1,5 @@
 using Common.NetStandard;
 using Common.NetStandard.RubiconInterface;
-using Common.NetStandard.Serialize;
 using PelteMex.Core;
 using System;
 using System.Collections;
@@ -102,7 +101,7 @@ namespace DataManager
 
         public override int ObjectTypeID
         {
-            get { return (int)ObjectType.Folder; }
+            get { return (int)DataObjectType.Folder; }
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ public abstract class DataManager : IDisposable
 
         public override DataManager         DataManager   { get { return _dataManager; } }
         public override DataRecordType      RecordType    { get { return DataRecordType.RootFolder; } }
-        public override int                 ObjectTypeID  { get { return (int)VFatObjectType.RootFolder; } }
+        public override int                 ObjectTypeID  { get { return (int)DataObjectType.RootFolder; } }
         }
 
 
@@ -82,7 +82,7 @@ public abstract class DataManager : IDisposable
 
     public void  OpenReadOnly(string fileName)                          => Open(fileName, FileAccess.Read, true, null);
 
-    public void  Open(string fileName, FileAccess fileAccess = FileAccess.ReadWrite, bool validateLoad = true, int[] ?typesToLoad = null)
+    public void  Open(string fileName, FileAccess fileAccess = FileAccess.ReadWrite, bool validateLoad = true, int[] ?typesToLoad = null, bool share = false)
         {
         if (_isOpen)                        // make sure not already open
             throw new InvalidOperationException("DataManager is already open.");
@@ -94,7 +94,7 @@ public abstract class DataManager : IDisposable
         FileStream  stm = (fileAccess switch
             {
             System.IO.FileAccess.Read      => new FileStream(_fullPath, FileMode.Open,         fileAccess, FileShare.ReadWrite, 4096, FileOptions.None),
-            System.IO.FileAccess.ReadWrite => new FileStream(_fullPath, FileMode.OpenOrCreate, fileAccess, FileShare.Read,      4096, FileOptions.WriteThrough),
+            System.IO.FileAccess.ReadWrite => new FileStream(_fullPath, FileMode.OpenOrCreate, fileAccess, share ? FileShare.ReadWrite : FileShare.Read, 4096, FileOptions.WriteThrough),
             _                       => throw new ArgumentException($"Unsupported file access mode ${fileAccess}", nameof(fileAccess))
             });
         try
@@ -839,20 +839,20 @@ public abstract class DataManager : IDisposable
     private DataRecord? DefaultCreateRecord(int objectType)
         {
         // check our standard known records
-        if (objectType == (int)VFatObjectType.Record)
+        if (objectType == (int)DataObjectType.Record)
             return new DataRecord();
-        else if (objectType == (int)VFatObjectType.Folder)
+        else if (objectType == (int)DataObjectType.Folder)
             return new DataFolder();
-        else if (objectType == (int)VFatObjectType.RootFolder)
+        else if (objectType == (int)DataObjectType.RootFolder)
             {
             // if root folder is already set, then skip this one
             if (_rootFolder != null)
                 return null;
             return CreateRootFolder(this);
             }
-        else if (objectType == (int)VFatObjectType.AltStreamRec)
+        else if (objectType == (int)DataObjectType.AltStreamRec)
             return new DataRecord.InternalAltStreamRec();
-        else if (objectType == (int)VFatObjectType.SortedFolder)
+        else if (objectType == (int)DataObjectType.SortedFolder)
             return new SortedDataFolder();
         else
             return null;

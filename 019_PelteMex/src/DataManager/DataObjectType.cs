@@ -11,6 +11,13 @@ namespace DataManager
         /// <summary>
         /// Reserves values up to 100 so new kinds can be added without renumbering.
         /// </summary>
-        MaxDataObjectType = 100         //To support expansion
+        MaxDataObjectType = 100,        //To support expansion
+
+        // The names the container code uses for the same kinds.
+        Record = DataRecord,
+        Folder = DataFolder,
+        RootFolder = DataRootFolder,
+        AltStreamRec = DataAltStream,
+        SortedFolder = SortedDataFolder
     }
 }

@@ -8,9 +8,6 @@ using Common.NetStandard;
 
 namespace DataManager
 {
-	public delegate bool DataReaderDelegate(BinaryReader reader, object tag);
-	public delegate bool DataWriterDelegate(BinaryWriter writer, object tag);
-
 	/// <summary>
 	/// Basic data record object.
 	/// </summary>
@@ -540,6 +537,13 @@ namespace DataManager
 				return (SaveAltStream(streamIndex, writer, tag, compression) >= 0);
 		}
         /// <summary>
+        /// Save to a specific ALT stream index with no tag and the default compression.
+        /// </summary>
+        public bool SaveSpecificAltStream(int streamIndex, DataWriterDelegate writer)
+		{
+			return SaveSpecificAltStream(streamIndex, writer, null, RecordCompressionEnum.Default);
+		}
+        /// <summary>
         /// Save to a specific ALT stream index.
         /// If this index does not exist then it (and all previous) are created with an empty stream.
         /// </summary>
@@ -925,6 +929,13 @@ namespace DataManager
 					return true;
 
 				return false;
+			}
+            /// <summary>
+            /// Load the ALT stream with no tag.
+            /// </summary>
+            public bool Load(DataReaderDelegate reader)
+			{
+				return Load(reader, null);
 			}
             /// <summary>
             /// Load an image from the stream.

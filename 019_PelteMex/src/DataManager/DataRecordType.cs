@@ -9,6 +9,10 @@ namespace DataManager
         RootFolder = 1,
         Folder = 2,
         File = 3,
-        AltStream = 4
+        AltStream = 4,
+
+        // Projects and pages are folders of records.
+        Project = Folder,
+        Page = Folder
     }
 }

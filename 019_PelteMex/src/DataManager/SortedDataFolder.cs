@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common.NetStandard.RubiconInterface;
-using Common.NetStandard.Serialize;
 using Common.NetStandard;
 
 
@@ -25,7 +24,7 @@ namespace DataManager
 
         public override int ObjectTypeID
         {
-            get { return (int)ObjectType.SortedFolder; }
+            get { return (int)DataObjectType.SortedFolder; }
         }
 
         #endregion // Properties

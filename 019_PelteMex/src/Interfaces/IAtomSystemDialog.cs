@@ -31,6 +31,9 @@ namespace PelteMex.Interfaces
 		YesToAll,
 		/// <summary>No to everything.</summary>
 		NoToAll,
+		/// <summary>The dialog failed to do its job (e.g. a recording that could not be made).</summary>
+		Error,
+		OK = Ok,
 	}
 
 	/// <summary>

@@ -5,9 +5,7 @@ using System.Xml.XPath;
 //====================================================================================
 using Common.Base;
 //====================================================================================
-using PelteMex.AtlasCore.NetStandard.ProjectSys;
 using PelteMex.AseActionCommon;
-using PelteMex.Rubicon.Data;
 //====================================================================================
 
 namespace PelteMex.Interfaces

@@ -20,5 +20,10 @@ namespace PelteMex.Interfaces
 		AtlasPlayer         = 0x0010,
 		Rubicon             = 0x0020,
 		RubiconPlayer       = 0x0040,
+		Briteza             = 0x0080,
+		Hmti                = 0x0100,
+		LFSEditor           = 0x0200,
+		TabbedDialog        = 0x0400,
+		ACE_Rehab_Studio_Windows = 0x0800,
 	}
 }

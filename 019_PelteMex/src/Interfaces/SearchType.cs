@@ -32,5 +32,9 @@ namespace PelteMex.Interfaces
 		ProjectTemplate = 0x008000,
 		Gadget          = 0x020000,
 		All             = 0xffffff,
+		// other names: the symbol searches, and all
+		Symphony        = Symbol,
+		ClassicSearch   = Symbol,
+		all             = All,
 	}
 }

@@ -1,8 +1,6 @@
 using System;
 //====================================================================================
 //====================================================================================
-using Common.Base.Base;
-using Common.Base.Core;
 
 namespace PelteMex.LWData
 {
@@ -32,7 +30,8 @@ namespace PelteMex.LWData
         /// </summary>
         Color,
         MonoOnly,
-        MonoThenColor
+        MonoThenColor,
+        None = Color        // no preference: the colour image
     }
 	/*************************************************************************
 	* Image cache defines
@@ -53,7 +52,8 @@ namespace PelteMex.LWData
 	{
 		All = 0,
 		HideExplicit = 1,
-		HideWords = 2
+		HideWords = 2,
+		NotSet = -1
 	}
 	public enum SearchEntryType
 	{
@@ -66,6 +66,10 @@ namespace PelteMex.LWData
 		Search,         // general
 		Browser,
 		Custom,
+		// other names: the default (top) results, and a text search
+		Cursor = TopLevel,
+		SymbolRoot = TopLevel,
+		TextSearch = Search,
 	}
 	public enum SearchResultType
 	{
@@ -186,6 +190,11 @@ namespace PelteMex.LWData
 		ActionTag,
 		MacroTag,
 		ProjectTag,
+		// kinds of the second copy of this enum (FileObject.2.cs)
+		AuthorTag,
+		TemplateTag,
+		SystemTemplateTag,
+		SystemTag,
 	}
     /*************************************************************************
 	* TokenType enum
@@ -204,6 +213,7 @@ namespace PelteMex.LWData
         Semicolon,
         Colon,
         Comma,
-        Period
+        Period,
+        EOF = NoMoreTokens
     }
 }

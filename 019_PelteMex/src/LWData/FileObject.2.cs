@@ -1,14 +1,5 @@
 namespace PelteMex.LWData
 {
-	public enum TagRefType
-	{
-		AuthorTag,
-		TemplateTag,
-		SystemTemplateTag,
-		SystemTag,
-		FileTag
-	};
-
 	/// <summary>
 	/// Pairs a tag with the item it labels; the object's type depends on TagType, such as a file
 	/// name for FileTag.

@@ -1,4 +1,3 @@
-using PelteMex.AtlasCore.NetStandard.ProjectSys;
 using ProjectSys;
 
 namespace PelteMex.LWData

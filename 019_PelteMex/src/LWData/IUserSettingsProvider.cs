@@ -1,4 +1,3 @@
-using PelteMex.AtlasCore.NetStandard.Model;
 
 namespace PelteMex.LWData
 {

@@ -9,10 +9,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Resources;
 using Brevity;
-using PelteMex.AtlasCore.NetStandard.SharedData.Interfaces;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.NetStandard.MixedRealityData.Interfaces;
-using PelteMex.AtlasCore.NetStandard.HvLib;
 using ProjectSys;
 using PelteMex.Prediction;
 
@@ -471,15 +468,15 @@ namespace PelteMex.LWData
 				case SymbolateWordType.All:
 					return true;
 				case SymbolateWordType.Nouns:
-					return WordMatchesPOS(word, PartOfSpeech.POS_Noun);
+					return WordMatchesPOS(word, PartOfSpeech.Noun);
 				case SymbolateWordType.Verbs:
-					return WordMatchesPOS(word, PartOfSpeech.POS_Verb);
+					return WordMatchesPOS(word, PartOfSpeech.Verb);
 				case SymbolateWordType.Adjectives:
-					return WordMatchesPOS(word, PartOfSpeech.POS_Adjective);
+					return WordMatchesPOS(word, PartOfSpeech.Adjective);
 				case SymbolateWordType.ContentWords:
-					return WordMatchesPOS(word, PartOfSpeech.POS_Noun) ||
-						WordMatchesPOS(word, PartOfSpeech.POS_Verb) ||
-						WordMatchesPOS(word, PartOfSpeech.POS_Adjective);
+					return WordMatchesPOS(word, PartOfSpeech.Noun) ||
+						WordMatchesPOS(word, PartOfSpeech.Verb) ||
+						WordMatchesPOS(word, PartOfSpeech.Adjective);
 				case SymbolateWordType.NonCommonWords:
 					return !WordsOnList(word, CommonWordList());
 				case SymbolateWordType.WordsOnList:
@@ -922,10 +919,10 @@ namespace PelteMex.LWData
 		{
 			switch (objectType)
 			{
-				case (int)DataManager.DataManager.EDataItemTypes.eHeritageRecording:
+				case (int)HeritageObjectType.Recording:
 					return new RecordingDataRecord();
 
-				case (int)DataManager.DataManager.EDataItemTypes.eHeritageRecordingCluster:
+				case (int)HeritageObjectType.RecordingCluster:
 					return new RecordingClusterDataRecord();
 
 				default:
@@ -941,7 +938,7 @@ namespace PelteMex.LWData
 
 		private const int WAV_RECORDING_INDEX = 0;
 
-		public override int ObjectTypeID { get { return (int)DataManager.DataManager.EDataItemTypes.eHeritageRecordingCluster; } }
+		public override int ObjectTypeID { get { return (int)HeritageObjectType.RecordingCluster; } }
 
 		public RecordingClusterDataRecord()
 		{
@@ -963,7 +960,7 @@ namespace PelteMex.LWData
 					(BinaryWriter writer, object tag) =>
 					{ return recordingCluster.Save(writer); },
 					null,
-					DataManager.RecordCompressionEnum.ZipLib);
+					global::DataManager.RecordCompressionEnum.ZipLib);
 		}
 	}
 
@@ -973,7 +970,7 @@ namespace PelteMex.LWData
 
 		private const int WAV_RECORDING_INDEX = 0;
 
-		public override int ObjectTypeID { get { return (int)DataManager.DataManager.EDataItemTypes.eHeritageRecording; } }
+		public override int ObjectTypeID { get { return (int)HeritageObjectType.Recording; } }
 
 		public RecordingDataRecord()
 		{
@@ -991,7 +988,7 @@ namespace PelteMex.LWData
 					(BinaryWriter writer, object tag) =>
 					{ return recording.Save(writer); },
 					null,
-					DataManager.RecordCompressionEnum.ZipLib);
+					global::DataManager.RecordCompressionEnum.ZipLib);
 		}
 	}
 

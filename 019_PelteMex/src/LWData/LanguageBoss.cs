@@ -134,7 +134,7 @@ public class LanguageBoss : ISearchable
         _logger.LogDebug("SymbolData loaded: {Count} libraries in {ElapsedMs:F2} ms.", _symbolManagerList.Length, Stopwatch.GetElapsedTime(startTimestamp).TotalMilliseconds);
     }
 
-    public List<string> GetFamilyList(bool includeReadOnly)
+    public List<string> GetFamilyList(bool includeReadOnly = true)
     {
         var rawStyleList = _symbolManagerList
             .Where(library => includeReadOnly || !library.IsReadOnly)
@@ -174,7 +174,7 @@ public class LanguageBoss : ISearchable
         return cookedStyleList;
     }
 
-    public List<SymbolDataManager> GetLibraryList(bool includeReadOnly)
+    public List<SymbolDataManager> GetLibraryList(bool includeReadOnly = true)
     {
         var newList = new List<SymbolDataManager>();
 
@@ -427,14 +427,14 @@ public class LanguageBoss : ISearchable
         // slips through.
         if (MaturityFilter is MaturityFilter.HideExplicit or MaturityFilter.HideWords)
         {
-            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Explicit", FilterTypeEnum.ExactMatch, FilterGrabEnum.NoGrab, TokenTypeEnum.Symbol, true, false);
-            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Explicit", FilterTypeEnum.ExactMatch, FilterGrabEnum.NoGrab, TokenTypeEnum.Sense, true, false);
+            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Explicit", FilterTypeEnum.ExactTag, FilterGrabEnum.NoGrab, TokenTypeEnum.Symbol, true, false);
+            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Explicit", FilterTypeEnum.ExactTag, FilterGrabEnum.NoGrab, TokenTypeEnum.Sense, true, false);
         }
 
         if (MaturityFilter == MaturityFilter.HideWords)
         {
-            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Mature", FilterTypeEnum.ExactMatch, FilterGrabEnum.NoGrab, TokenTypeEnum.Symbol, true, false);
-            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Mature", FilterTypeEnum.ExactMatch, FilterGrabEnum.NoGrab, TokenTypeEnum.Sense, true, false);
+            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Mature", FilterTypeEnum.ExactTag, FilterGrabEnum.NoGrab, TokenTypeEnum.Symbol, true, false);
+            LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Mature", FilterTypeEnum.ExactTag, FilterGrabEnum.NoGrab, TokenTypeEnum.Sense, true, false);
         }
 
         // Filtering must run after all tags are added and before the order and sort are refreshed.
@@ -486,11 +486,11 @@ public class LanguageBoss : ISearchable
             // switched to that language only if not already set to it.
             if (language.HasSenses)
             {
-                GlobalSymbolBoss.SetSoloSearchLabels(null, false, DictionaryStyleEnum.Off);
+                GlobalSymbolBoss.SetSoloSearchLabels(null, false, DictionaryStyleEnum.None);
             }
             else if (GlobalSymbolBoss.SoloSearchLanguage.ISOName != language.ISOName)
             {
-                GlobalSymbolBoss.SetSoloSearchLabels(language, false, DictionaryStyleEnum.SoloOnly);
+                GlobalSymbolBoss.SetSoloSearchLabels(language, false, DictionaryStyleEnum.None);
             }
 
             CultureBoss.ReIndexInUseLanguages();
@@ -740,7 +740,7 @@ public class LanguageBoss : ISearchable
     {
         // LocalSearchBoss is shared state; every search sets its term, type and language itself
         // rather than relying on values left by the previous call.
-        LocalSearchBoss.LiteralSearchType = searchEntry.SearchTypeOverride ?? SearchTypeEnum.Default;
+        LocalSearchBoss.LiteralSearchType = searchEntry.SearchTypeOverride ?? SearchTypeEnum.LabelAnywhere;
         LocalSearchBoss.LiteralSearchTerm = searchEntry.LiteralSearchTerm;
         LocalSearchBoss.SetSearchLanguage(CultureBoss.EffectiveSearchLanguage);
         LocalSearchBoss.UseLowercaseSearch = searchEntry.UseLowercaseSearch;
@@ -749,7 +749,7 @@ public class LanguageBoss : ISearchable
         // Recomputed before every symbol search so the static filter reflects the current maturity
         // and library settings.
         UpdateSymbolPreferences();
-        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.AutomaticSearch, true, SearchSequenceEnum.PrimarySearchOnly);
+        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmasAndSymbols, true, SearchSequenceEnum.TermOnly);
         // Symbolate preferences are only meant to apply to this search, so the flag is cleared
         // straight after.
         LocalSearchBoss.UseSymbolatePreferences = false;
@@ -761,12 +761,12 @@ public class LanguageBoss : ISearchable
 
     public void GetPartemeMatches(List<SearchResult> resultList, SearchEntry searchEntry)
     {
-        LocalSearchBoss.LiteralSearchType = SearchTypeEnum.Default;
+        LocalSearchBoss.LiteralSearchType = SearchTypeEnum.LabelAnywhere;
         LocalSearchBoss.LiteralSearchTerm = searchEntry.LiteralSearchTerm;
         LocalSearchBoss.SetSearchLanguage(CultureBoss.EffectiveSearchLanguage);
         LocalSearchBoss.SetStandardPartemeSort();
 
-        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.LemmaLevel, true, SearchSequenceEnum.Default);
+        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.PartemesViaLemmas, true, SearchSequenceEnum.TermOnly);
         // Parteme searches swap in their own sort; the standard sort is restored before results
         // are read so later searches are not affected.
         ResetStandardSort();
@@ -845,7 +845,7 @@ public class LanguageBoss : ISearchable
         if (brevityResult.Tag != null)
         {
             var tc = brevityResult.Tag.TagCore;
-            if (brevityResult.ResultOrigin == Brevity.ResultOriginEnum.Library)
+            if (brevityResult.ResultOrigin == Brevity.ResultOriginEnum.CurrentCategoryMatch)
             {
                 atlasResult = new SearchResult(tc, SearchResultType.Folder);
             }
@@ -862,7 +862,7 @@ public class LanguageBoss : ISearchable
         {
             // ANY is resolved from whichever item the result carries, symbol before lexeme; if
             // neither is set, the result is dropped as null.
-            if (tokenType == TokenTypeEnum.ANY)
+            if (tokenType == TokenTypeEnum.Unknown)
             {
                 if (brevityResult.Symbol != null)
                 {
@@ -945,11 +945,11 @@ public class LanguageBoss : ISearchable
         }
 
         LocalSearchBoss.LiteralSearchTerm = label;
-        LocalSearchBoss.LiteralSearchType = SearchTypeEnum.ExactMatch;
+        LocalSearchBoss.LiteralSearchType = SearchTypeEnum.LabelExact;
         LocalSearchBoss.UseLowercaseSearch = true;
         LocalSearchBoss.SetSearchLanguage(CultureBoss.ActiveLanguage);
 
-        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.AutomaticSearch, false, SearchSequenceEnum.Default);
+        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmasAndSymbols, false, SearchSequenceEnum.TermOnly);
         // The dynamic filter is cleared after each one-off search so a library restriction does
         // not carry into later searches.
         LocalSearchBoss.DynamicMediaFilter.ClearAll();
@@ -966,14 +966,14 @@ public class LanguageBoss : ISearchable
         LocalSearchBoss.SetSearchLanguage(CultureBoss.ActiveLanguage);
         if (exactMatch)
         {
-            LocalSearchBoss.LiteralSearchType = SearchTypeEnum.ExactMatch;
+            LocalSearchBoss.LiteralSearchType = SearchTypeEnum.LabelExact;
         }
         else
         {
-            LocalSearchBoss.LiteralSearchType = SearchTypeEnum.IndexSearch;
+            LocalSearchBoss.LiteralSearchType = SearchTypeEnum.WordExact;
         }
 
-        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.AutomaticSearch, false, SearchSequenceEnum.Default);
+        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmasAndSymbols, false, SearchSequenceEnum.TermOnly);
         LocalSearchBoss.DynamicMediaFilter.ClearAll();
 
         if (LocalSearchBoss.ResultList.Count == 0)

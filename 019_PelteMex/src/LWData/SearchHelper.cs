@@ -242,11 +242,11 @@ namespace PelteMex.LWData
 			{
 				// Only the first tag is used, and the matchAll and pos arguments do not affect the
 				// result.
-				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.ConceptType, list, tagCores[0], true, false);
+				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.Symbol, list, tagCores[0], true, false);
 			}
 			else if (searchProvider.SearchType == SearchType.Vocabulary)
 			{
-				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.DirectoryType, list, tagCores[0], true, false);
+				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.Lexeme, list, tagCores[0], true, false);
 			}
 			else
 			{
@@ -301,11 +301,11 @@ namespace PelteMex.LWData
 			}
 			if (searchProvider.SearchType == SearchType.Symbol)
 			{
-				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.ConceptType, list, directoryRecord as TagCore, getReferences, recurseReferences);
+				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.Symbol, list, directoryRecord as TagCore, getReferences, recurseReferences);
 			}
 			else if (searchProvider.SearchType == SearchType.Vocabulary)
 			{
-				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.DirectoryType, list, directoryRecord as TagCore, getReferences, recurseReferences);
+				LWDataManager.LanguageManager.GetFolderResults(TokenTypeEnum.Lexeme, list, directoryRecord as TagCore, getReferences, recurseReferences);
 			}
 			else
 			{
@@ -369,7 +369,7 @@ namespace PelteMex.LWData
 				{
 					return;
 				}
-				TagReferenceType tagReferenceType = TagReferenceType.SpeciallyDefined;
+				TagReferenceType tagReferenceType = TagReferenceType.Symbol;
 				foreach (TagCore tagCore in matchingTagCoreList)
 				{
 					if (tagCore.HasTaggedObjectOfType(tagReferenceType))

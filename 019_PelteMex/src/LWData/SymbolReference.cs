@@ -524,6 +524,8 @@ namespace PelteMex.LWData
             }
         }
 
+        public Size GetNativeSize() => NativeSize;
+
         public Size GetNativeSize(int imageIdx)
         {
             // May succeed from info read from XML without loading any images.

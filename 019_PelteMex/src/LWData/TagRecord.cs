@@ -368,10 +368,10 @@ namespace PelteMex.LWData
 								return false;
 							}
 
-							// Language names must match LanguageID member names exactly; an
-							// Unknown result rejects the whole record.
+							// Language names must match LanguageID member names exactly; a
+							// BadLanguage result rejects the whole record.
 							LanguageID lang = LanguageFromString(tokenizer.Token);
-							if (lang == LanguageID.Unknown)
+							if (lang == LanguageID.BadLanguage)
 							{
 								return false;
 							}
@@ -514,7 +514,7 @@ namespace PelteMex.LWData
 			// value.
 			if (!Enum.IsDefined(typeof(LanguageID), str))
 			{
-				return LanguageID.Unknown;
+				return LanguageID.BadLanguage;
 			}
 
 			return (LanguageID)Enum.Parse(typeof(LanguageID), str);

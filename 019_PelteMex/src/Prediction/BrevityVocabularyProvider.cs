@@ -171,9 +171,9 @@ public class BrevityVocabularyProvider : IVocabularyProvider
                 continue;
             }
             // Skip non-word POS types: Character, Abbreviation, Expression
-            if (parteme.POS == PartOfSpeech.Character
+            if (parteme.POS == PartOfSpeech.Letter
                 || parteme.POS == PartOfSpeech.Abbreviation
-                || parteme.POS == PartOfSpeech.Expression)
+                || parteme.POS == PartOfSpeech.Phrase)
             {
                 continue;
             }
@@ -202,7 +202,7 @@ public class BrevityVocabularyProvider : IVocabularyProvider
         {
             if (!seen.Contains(prefix))
             {
-                List<Parteme> rootList = boss.GetRootPartemeList(prefix, includePhonology: false);
+                List<Parteme> rootList = boss.GetRootPartemeList(prefix, false);
                 if (rootList != null && rootList.Count > 0)
                 {
                     seen.Add(prefix);
@@ -222,7 +222,7 @@ public class BrevityVocabularyProvider : IVocabularyProvider
                 {
                     continue;
                 }
-                List<Parteme> inflectedList = boss.GetRootPartemeList(inflected, includePhonology: false);
+                List<Parteme> inflectedList = boss.GetRootPartemeList(inflected, false);
                 if (inflectedList != null && inflectedList.Count > 0)
                 {
                     seen.Add(inflected);
@@ -252,9 +252,9 @@ public class BrevityVocabularyProvider : IVocabularyProvider
                 {
                     continue;
                 }
-                if (parteme.POS == PartOfSpeech.Character
+                if (parteme.POS == PartOfSpeech.Letter
                     || parteme.POS == PartOfSpeech.Abbreviation
-                    || parteme.POS == PartOfSpeech.Expression)
+                    || parteme.POS == PartOfSpeech.Phrase)
                 {
                     continue;
                 }
@@ -748,9 +748,9 @@ public class BrevityVocabularyProvider : IVocabularyProvider
 
     private static bool IsExcludedPOS(PartOfSpeech pos)
     {
-        return pos == PartOfSpeech.Character
+        return pos == PartOfSpeech.Letter
             || pos == PartOfSpeech.Abbreviation
-            || pos == PartOfSpeech.Expression
+            || pos == PartOfSpeech.Phrase
             || pos == PartOfSpeech.Contraction;
     }
 

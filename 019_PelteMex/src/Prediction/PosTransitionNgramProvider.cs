@@ -140,9 +140,9 @@ namespace PelteMex.Prediction
                     new[] { PartOfSpeech.Adjective }, count);
 
             // Fallback: inferred POS from last word
-            var rootPartemes = lemmaBoss.GetRootPartemeList(lastWord);
+            var rootPartemes = lemmaBoss.GetRootPartemeList(lastWord, false);
             if (rootPartemes == null || rootPartemes.Count == 0)
-                rootPartemes = lemmaBoss.GetRootPartemeList(lastWord.ToLower());
+                rootPartemes = lemmaBoss.GetRootPartemeList(lastWord.ToLower(), false);
             if (rootPartemes != null && rootPartemes.Count > 0)
             {
                 // Only the first root parteme's POS is used, so ambiguous words follow whichever
@@ -210,7 +210,7 @@ namespace PelteMex.Prediction
             if (lemmaBoss != null)
             {
                 // Prepositions get a coarse tag for pattern lookup
-                var partemes = lemmaBoss.GetRootPartemeList(word);
+                var partemes = lemmaBoss.GetRootPartemeList(word, false);
                 if (partemes?.Count > 0 && partemes[0].POS == PartOfSpeech.Preposition)
                     return "PREPOSITION";
             }
@@ -232,7 +232,7 @@ namespace PelteMex.Prediction
             LemmaBoss lemmaBoss = PelteMex.LWData.LWDataManager.ActiveLemmaBoss;
             if (lemmaBoss == null) return null;
 
-            var partemes = lemmaBoss.GetRootPartemeList(word);
+            var partemes = lemmaBoss.GetRootPartemeList(word, false);
             if (partemes == null || partemes.Count == 0)
             {
                 // Misses are cached as null too, so unknown words do not repeat the lexicon
@@ -253,8 +253,8 @@ namespace PelteMex.Prediction
                 PartOfSpeech.Pronoun => "PRONOUN",
                 PartOfSpeech.Preposition => "PREPOSITION",
                 PartOfSpeech.Conjunction => "CONJUNCTION",
-                PartOfSpeech.Determiner => "DETERMINER",
-                PartOfSpeech.ModalVerb => "MODAL_VERB",
+                PartOfSpeech.Article => "DETERMINER",
+                PartOfSpeech.Auxiliary => "MODAL_VERB",
                 _ => null
             };
 
@@ -388,7 +388,7 @@ namespace PelteMex.Prediction
                         !posSet.Contains(parteme.POS) ||
                         parteme.POS == PartOfSpeech.Punctuation ||
                         parteme.POS == PartOfSpeech.Emoticon ||
-                        parteme.POS == PartOfSpeech.Expression ||
+                        parteme.POS == PartOfSpeech.Phrase ||
                         parteme.POS == PartOfSpeech.Symbol)
                         continue;
 

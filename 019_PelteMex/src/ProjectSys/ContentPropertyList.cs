@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Xml;
 using System.Xml.XPath;
 using PelteMex.Core;
+using DataManager;
 
 namespace ProjectSys
 {
@@ -63,6 +64,8 @@ namespace ProjectSys
 			//
 			SmallPageThumbnails,		// If true (i.e. Slim), use a small thumbnail to view pages in the Project Explorer (true||false)
 			DefaultPageSize,			// Default page canvas size for new pages (width,height)
+			SourceType,					// What the content was made for (e.g. Print)
+			TemplateSize,				// Page size the content was created with (widthxheight)
 			/// <summary>
 			/// Marks the end of the list; new property types must go before it.
 			/// </summary>

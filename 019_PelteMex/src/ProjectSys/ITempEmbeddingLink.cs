@@ -19,6 +19,9 @@ namespace ProjectSys
 		// Tell the temp link to not remove the temp file it creates in the media cache
 		// manager until that racord is moved or deleted
 		TempFile        = 0x1,
+
+		// Reuse the record that already has the requested name instead of embedding again
+		KeepExisting    = 0x2,
 	}
 	/*********************************************************
 	* ITempEmbeddingLink

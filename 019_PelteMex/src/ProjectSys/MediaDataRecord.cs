@@ -283,13 +283,13 @@ namespace ProjectSys {
           MediaRefType type = refId.Type;
           if (type == MediaRefType.New)
           {
-            result = MpsMediaCacheManager.CommitResult.Added;
+            result |= MpsMediaCacheManager.CommitResult.Added;
             refId.Type = MediaRefType.Reused;
             bResave = true;  // need to resave
           }
           else if (type == MediaRefType.Removed)
           {
-            result = MpsMediaCacheManager.CommitResult.Removed;
+            result |= MpsMediaCacheManager.CommitResult.Removed;
             deadIndeces.Add(refIdIdx);
             bResave = true;  // need to resave
           }
@@ -344,7 +344,6 @@ namespace ProjectSys {
         _embeddingRetryState = EmbeddingRetryState.Ready;
       }
 
-      // The result reports the last outcome, not per-reference changes.
       return _embeddingRetryState != EmbeddingRetryState.Exhausted;
     }
 
@@ -354,7 +353,7 @@ namespace ProjectSys {
         return true;
 
       // Text and in-memory data need no external file, so they are always ready to embed.
-      if (_fileType == FileType.FILE_TEXT || _mediaData != null)
+      if (_fileType == FileType.Text || _mediaData != null)
       {
         _embeddingRetryState = EmbeddingRetryState.Ready;
         return true;
@@ -489,7 +488,7 @@ namespace ProjectSys {
     {
       bool done = false;
 
-      if (FileExtensionManager.IsFileType(FileType.FILE_IMAGE, fileName))
+      if (FileExtensionManager.IsFileType(FileType.Image, fileName))
       {
         IImage surface = null;
         try
@@ -660,7 +659,7 @@ namespace ProjectSys {
     {
       bool success = false;
 
-      if (_fileType == FileType.FILE_TEXT)
+      if (_fileType == FileType.Text)
       {
         // Text symbols have no file size, so they use -1 as their checksum.
         _checkSum = -1;

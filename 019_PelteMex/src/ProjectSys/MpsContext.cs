@@ -175,7 +175,7 @@ namespace ProjectSys
             _pageHistoryStack = new HistoryStack(PAGE_HISTORY_SIZE);
         }
 
-        public MpsContext(MpsManager projectMngr, AseEngine engine, MainWindow mainWin)
+        public MpsContext(MpsManager projectMngr, AseEngine engine, MainWindow mainWin = null)
             : this(engine, mainWin)
         {
             _projectMngr = projectMngr;
@@ -205,7 +205,7 @@ namespace ProjectSys
             if (!CanAdd(intrType))
                 return AseUpdateResult.Error;
 
-            AseContextWithST ctx = new MpsContext.MpsExecContext(this, _engine, _mainWin);
+            AseContext ctx = new MpsContext.MpsExecContext(this, _engine, _mainWin);
             // Clears any folder left by Evaluate so that lookups during this run resolve against
             // the exec context's page.
             _currentFolder = null;

@@ -1,6 +1,5 @@
 using System;
 //====================================================================================
-using Common.Base.Base;
 //====================================================================================
 using PelteMex.AtlasCore.NetStandard;
 
@@ -72,7 +71,11 @@ namespace ProjectSys
 		/// <summary>
 		/// This bit lies outside every mask, so tests against ConfigMask or RuntimeMask ignore it.
 		/// </summary>
-		AllowAddRemove  = 0x1000
+		AllowAddRemove  = 0x1000,
+
+		// Names the variable editor uses for the same flags
+		ShowInSetup     = Setup,
+		UserGroupVar    = AllowAddRemove
 	};
 	/*********************************************************
 	* ProjectFileType enum
@@ -88,6 +91,7 @@ namespace ProjectSys
 		Project,      // "LWP"
 		ProjectTemplate,
 		Gadget,
+		Library = ProjectTemplate,
 	}
 	/*****************************************************************************
 	 * Actions for when the project is opened

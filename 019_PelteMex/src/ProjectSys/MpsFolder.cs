@@ -23,7 +23,7 @@ namespace ProjectSys
 		/// </summary>
 		/// <param name="folder"></param>
 		/// <returns></returns>
-		public static IEnumerable<MpsPage> GetPages(DataFolder folder, bool recurseTree)
+		public static IEnumerable<MpsPage> GetPages(DataFolder folder, bool recurseTree = true)
 		{
 			// Walks only direct children unless recurseTree is set; types 1010 and 1011 are
 			// treated as folders and descended into, type 1030 as pages.
@@ -124,7 +124,7 @@ namespace ProjectSys
 			get { return ((_variableStore != null) && (_variableStore.Count > 0)); }
 		}
 
-		public bool HasSetupVariables(bool recurse)
+		public bool HasSetupVariables(bool recurse = true)
 		{
 			if ((_variableStore != null) && (_variableStore.Count > 0))
 			{

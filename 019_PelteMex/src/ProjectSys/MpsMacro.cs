@@ -10,6 +10,7 @@ using PelteMex.AseCore.Base;
 using PelteMex.AseCore.Compiler;
 using PelteMex.AseActionCommon;
 using PelteMex.Core;
+using DataManager;
 
 namespace ProjectSys
 {

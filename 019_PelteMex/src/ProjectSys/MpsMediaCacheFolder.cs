@@ -1,4 +1,3 @@
-using AtlasUtilities;
 using DataManager;
 using PelteMex.Core;
 using System;
@@ -15,9 +14,9 @@ namespace ProjectSys {
 
     public override int ObjectTypeID => 1023;
 
-    public FileType FileType { get; private set; }  // FILE_IMAGE, FILE_AUDIO
+    public FileType FileType { get; private set; }  // Image, Audio
 
-    public MpsMediaCacheFolder() : this(FileType.FILE_UNKNOWN, "Media")
+    public MpsMediaCacheFolder() : this(FileType.Unknown, "Media")
     {}
 
     public MpsMediaCacheFolder(FileType fileType, string name) : base(name)
@@ -98,9 +97,10 @@ namespace ProjectSys {
         if (record.ObjectTypeID != 1034)
           continue;
         MediaDataRecord mediaRecord = (MediaDataRecord)record;
-        // result keeps only the last record's outcome, while success fails if any record fails.
-        if (!mediaRecord.CommitReferences(out result))
+        // result gathers every record's outcome, while success fails if any record fails.
+        if (!mediaRecord.CommitReferences(out var recordResult))
           success = false;
+        result |= recordResult;
       }
       return success;
     }

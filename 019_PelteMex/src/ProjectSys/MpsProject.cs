@@ -530,7 +530,7 @@ namespace ProjectSys
         /// </summary>
         protected bool IncrementRefs(ImportInfo info, DataRecord rec, bool regenPageThumbnail = true)
         {
-            if (rec.ObjectTypeID == (int)MpsObjectType.VarStore)
+            if (rec.ObjectTypeID == (int)MpsObjectType.VariableStore)
             {
                 ((MpsVariableStore)rec).ResetReferences();
             }

@@ -284,12 +284,12 @@ namespace ProjectSys
 			AseVariable var = null;
 			// The first child element must be named table, list or var, and table and list are
 			// accepted only when the type allows them. Any other name returns null.
-			if (type == AseValueType.Table || type == AseValueType.Any)
+			if (type == AseValueType.Table || type == AseValueType.Object)
 			{
 				if (string.Equals(name, "table", StringComparison.OrdinalIgnoreCase))
 					var = new AseTableVar();
 			}
-			if(type == AseValueType.List || type == AseValueType.Any)
+			if(type == AseValueType.List || type == AseValueType.Object)
 			{
 				if (string.Equals(name, "list", StringComparison.OrdinalIgnoreCase))
 					var = new AseListVar();

@@ -370,7 +370,7 @@ namespace PelteMex.Rubicon.Activities
 
         private ActivityContentType GetContentTypeFromProperties()
         {
-            return DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.Content_Type]);
+            return DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.ContentType]);
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace PelteMex.Rubicon.Activities
             if (GetContentTypeFromProperties() != contentType)
             {
                 var rootProject = _projectContext.RootProject;
-                rootProject.Properties[ContentPropertyList.Type.Content_Type] = contentType.ToString();
+                rootProject.Properties[ContentPropertyList.Type.ContentType] = contentType.ToString();
                 rootProject.Save();
             }
 
@@ -679,7 +679,7 @@ namespace PelteMex.Rubicon.Activities
             {
                 // Outside Play mode, drawing should be balanced when leaving, so a remaining
                 // suspension is only logged, not undone.
-                if (_mainWindowHost.Mode != ApplicationMode.Play)
+                if (_mainWindowHost.Mode != ApplicationMode.Use)
                 {
                     if (_mainWindowHost.MainWindow.IsDrawingSuspended())
                     {
@@ -701,7 +701,7 @@ namespace PelteMex.Rubicon.Activities
 
                 if (_mainWindowHost.CurrentModeHandler is PelteMex.AppManager.DesignMode designMode)
                 {
-                    designMode.SelectionAdd(page);
+                    designMode.SelectionAdd(page, false, true);
                 }
             }
 
@@ -757,7 +757,7 @@ namespace PelteMex.Rubicon.Activities
             _logger.LogDebug("Saving persistent state");
 
             // Persistent variables are saved only in Play mode. Otherwise the call only logs.
-            if (_mainWindowHost.Mode == ApplicationMode.Play)
+            if (_mainWindowHost.Mode == ApplicationMode.Use)
             {
                 _projectContext.SaveAllPersistentVariables();
             }
@@ -794,7 +794,7 @@ namespace PelteMex.Rubicon.Activities
                 if (page != null)
                 {
                     var thumbnailer = ThumbnailGeneratorFactory.Create();
-                    Image thumbnail = thumbnailer.GenerateThumbnail(page, true);
+                    byte[] thumbnail = thumbnailer.GenerateThumbnail(page, true);
                     return thumbnail.ToImageDataUrl();
                 }
                 else
@@ -827,28 +827,28 @@ namespace PelteMex.Rubicon.Activities
                 ModifiedAt = _manager.RootProject.Properties[ContentPropertyList.Type.ModifiedAt].Length > 0 ? TryConvertDateTime(_manager.RootProject.Properties[ContentPropertyList.Type.ModifiedAt]) : null,
                 ModifiedWith = _manager.RootProject.Properties[ContentPropertyList.Type.ModifiedWith],
                 Description = _manager.RootProject.Properties[ContentPropertyList.Type.Description],
-                DeveloperKey = _manager.RootProject.Properties[ContentPropertyList.Type.Developer_Key],
+                DeveloperKey = _manager.RootProject.Properties[ContentPropertyList.Type.DeveloperKey],
                 Tags = _manager.RootProject.Properties[ContentPropertyList.Type.Tags],
-                ProjectFileType = _manager.RootProject.Properties[ContentPropertyList.Type.Project_File_Type],
-                ProjectOpenAction = _manager.RootProject.Properties[ContentPropertyList.Type.Project_Open_Action],
-                ProjectOpenActionWhen = _manager.RootProject.Properties[ContentPropertyList.Type.Project_Open_Action_When],
-                ProjectOpenPage = _manager.RootProject.Properties[ContentPropertyList.Type.Project_Open_Page],
-                HelpText = _manager.RootProject.Properties[ContentPropertyList.Type.Help_Text],
-                ProjectOwner = _manager.RootProject.Properties[ContentPropertyList.Type.Project_Owner],
-                ProjectSku = _manager.RootProject.Properties[ContentPropertyList.Type.Project_Sku],
+                ProjectFileType = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectFileType],
+                ProjectOpenAction = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenAction],
+                ProjectOpenActionWhen = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenActionWhen],
+                ProjectOpenPage = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenPage],
+                HelpText = _manager.RootProject.Properties[ContentPropertyList.Type.HelpText],
+                ProjectOwner = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOwner],
+                ProjectSku = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectSku],
                 Version = _manager.RootProject.Properties[ContentPropertyList.Type.Version],
                 FromVersion = _manager.RootProject.Properties[ContentPropertyList.Type.FromVersion],
                 FromFile = _manager.RootProject.Properties[ContentPropertyList.Type.FromFile],
                 NonAccessible = _manager.RootProject.Properties[ContentPropertyList.Type.NonAccessible].ToUpper() == "TRUE",
                 ContentVersion = _manager.RootProject.Properties[ContentPropertyList.Type.ContentVersion],
-                ProductId = _manager.RootProject.Properties[ContentPropertyList.Type.Product_Id],
-                HasCompletion = _manager.RootProject.Properties[ContentPropertyList.Type.Has_Completion].ToUpper() == "TRUE",
-                HasScore = _manager.RootProject.Properties[ContentPropertyList.Type.Has_Score].ToUpper() == "TRUE",
-                HasPerfEvents = _manager.RootProject.Properties[ContentPropertyList.Type.Has_Performance_Events].ToUpper() == "TRUE",
-                EmbedSymbols = _manager.RootProject.Properties[ContentPropertyList.Type.Embed_Symbols].ToUpper() == "TRUE",
+                ProductId = _manager.RootProject.Properties[ContentPropertyList.Type.ProductId],
+                HasCompletion = _manager.RootProject.Properties[ContentPropertyList.Type.HasCompletion].ToUpper() == "TRUE",
+                HasScore = _manager.RootProject.Properties[ContentPropertyList.Type.HasScore].ToUpper() == "TRUE",
+                HasPerfEvents = _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfEvents].ToUpper() == "TRUE",
+                EmbedSymbols = _manager.RootProject.Properties[ContentPropertyList.Type.EmbedSymbols].ToUpper() == "TRUE",
                 SmallPageThumbnails = _manager.RootProject.Properties[ContentPropertyList.Type.SmallPageThumbnails].ToUpper() == "TRUE",
                 ThumbnailUrl = _manager.RootProject.LoadThumbnailRaw().ToImageDataUrl(),
-                ContentType = DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.Content_Type]),
+                ContentType = DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.ContentType]),
                 Categories = GetCategories(_manager.RootProject.Properties[ContentPropertyList.Type.Categories]),
                 HasThumbnail = _manager.RootProject.HasThumbnail()
             };
@@ -904,7 +904,7 @@ namespace PelteMex.Rubicon.Activities
 
             if (activityProperties.DeveloperKey != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Developer_Key] = activityProperties.DeveloperKey;
+                _manager.RootProject.Properties[ContentPropertyList.Type.DeveloperKey] = activityProperties.DeveloperKey;
             }
 
             if (activityProperties.Tags != null)
@@ -914,37 +914,37 @@ namespace PelteMex.Rubicon.Activities
 
             if (activityProperties.ProjectFileType != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Project_File_Type] = activityProperties.ProjectFileType;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectFileType] = activityProperties.ProjectFileType;
             }
 
             if (activityProperties.ProjectOpenAction != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Project_Open_Action] = activityProperties.ProjectOpenAction;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenAction] = activityProperties.ProjectOpenAction;
             }
 
             if (activityProperties.ProjectOpenActionWhen != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Project_Open_Action_When] = activityProperties.ProjectOpenActionWhen;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenActionWhen] = activityProperties.ProjectOpenActionWhen;
             }
 
             if (activityProperties.ProjectOpenPage != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Project_Open_Page] = activityProperties.ProjectOpenPage;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenPage] = activityProperties.ProjectOpenPage;
             }
 
             if (activityProperties.HelpText != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Help_Text] = activityProperties.HelpText;
+                _manager.RootProject.Properties[ContentPropertyList.Type.HelpText] = activityProperties.HelpText;
             }
 
             if (activityProperties.ProjectOwner != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Project_Owner] = activityProperties.ProjectOwner;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOwner] = activityProperties.ProjectOwner;
             }
 
             if (activityProperties.ProjectSku != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Project_Sku] = activityProperties.ProjectSku;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectSku] = activityProperties.ProjectSku;
             }
 
             if (activityProperties.Version != null)
@@ -978,48 +978,48 @@ namespace PelteMex.Rubicon.Activities
 
             if (activityProperties.ProductId != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Product_Id] = activityProperties.ProductId;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProductId] = activityProperties.ProductId;
             }
 
             if (activityProperties.ProductUrl != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Product_URL] = activityProperties.ProductUrl;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProductUrl] = activityProperties.ProductUrl;
             }
 
             if (activityProperties.HasCompletion)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Has_Completion] = "True";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasCompletion] = "True";
             }
             else
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Has_Completion] = "False";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasCompletion] = "False";
             }
 
             if (activityProperties.HasScore)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Has_Score] = "True";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasScore] = "True";
             }
             else
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Has_Score] = "False";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasScore] = "False";
             }
 
             if (activityProperties.HasPerfEvents)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Has_Performance_Events] = "True";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfEvents] = "True";
             }
             else
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Has_Performance_Events] = "False";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfEvents] = "False";
             }
 
             if (activityProperties.EmbedSymbols)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Embed_Symbols] = "True";
+                _manager.RootProject.Properties[ContentPropertyList.Type.EmbedSymbols] = "True";
             }
             else
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Embed_Symbols] = "False";
+                _manager.RootProject.Properties[ContentPropertyList.Type.EmbedSymbols] = "False";
             }
 
             if (activityProperties.SmallPageThumbnails)
@@ -1140,7 +1140,7 @@ namespace PelteMex.Rubicon.Activities
 
         private void AppUI_OnExitApp(bool alwaysExit)
         {
-            ExitRequest?.Invoke(alwaysExit ? ExitRequestType.ExitApplicationAlways : ExitRequestType.ExitApplication);
+            ExitRequest?.Invoke(alwaysExit ? ExitRequestType.ExitAppAlwaysExit : ExitRequestType.ExitApp);
         }
 
         private void AppUI_OnTryExitRun()
@@ -1162,8 +1162,8 @@ namespace PelteMex.Rubicon.Activities
             _appMngr.Predictor?.FlushUserData();
             var page = _mainWindowHost.MainWindow?.CurrentPage?.PageRecord;
             _mainWindowHost.MainWindow?.Shutdown();
-            if (_mainWindowHost.Mode == ApplicationMode.Play)
-                _mainWindowHost.MainWindow?.ExecuteProjectEvent(ScriptEventType.OnPageClosePlay, page);
+            if (_mainWindowHost.Mode == ApplicationMode.Use)
+                _mainWindowHost.MainWindow?.ExecuteProjectEvent(ScriptEventType.PageClose, page);
         }
 
         #endregion

@@ -164,7 +164,7 @@ namespace PelteMex.Rubicon.Activities
 			// The tree is built before the using scope ends, so the builder must not keep
 			// references that need the open activity.
 			using var activity = _loader.LoadProjectPropertiesReadOnly(filename);
-			return _activityTreeNodeBuilder.BuildTree(activity.Value.RootProject, includeThumbnails: includeThumbnails);
+			return _activityTreeNodeBuilder.BuildTree(activity.Value.RootProject, setupOnly: false, includeThumbnails: includeThumbnails);
 		}
 
 		/// <summary>
@@ -186,7 +186,7 @@ namespace PelteMex.Rubicon.Activities
 		{
 			// Only the exact text of bool.TrueString ("True") counts as enabled; "true" or an
 			// empty value reads as disabled.
-			return properties[ContentPropertyList.Type.PerfEnabled] == bool.TrueString;
+			return properties[ContentPropertyList.Type.HasPerfEvents] == bool.TrueString;
 		}
 	}
 }

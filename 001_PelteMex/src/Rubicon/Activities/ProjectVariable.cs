@@ -134,7 +134,7 @@ namespace PelteMex.Rubicon.Activities
 				{
 					if (project.RecordType == DataRecordType.Project)
 					{
-						var projectVars = GetProjectVariables(nameof(Project), project.RecordID).Select(x => x.Name);
+						var projectVars = GetProjectVariables("Project", project.RecordID).Select(x => x.Name);
 						list.UnionWith(projectVars);
 					}
 				}
@@ -238,7 +238,7 @@ namespace PelteMex.Rubicon.Activities
 			{
 				return _projectContext.GetPage(id).VariableStore;
 			}
-			else if (type == nameof(Project))
+			else if (type == "Project")
 			{
 				return _projectContext.GetProject(id).VariableStore;
 			}

@@ -173,7 +173,7 @@ namespace PelteMex.Rubicon.AppManager
         /// </summary>
         public T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog
         {
-            if (mainWindow.Mode == ApplicationMode.Run)
+            if (mainWindow.Mode == ApplicationMode.Use)
             {
                 T dlg = _playModeDialogFactory.Value.GetSystemDialog<T>(mainWindow, true);
                 if (dlg != null)
@@ -185,13 +185,13 @@ namespace PelteMex.Rubicon.AppManager
             string msg = "GetSystemDialog not implemented, cannot show " + typeof(T).Name;
             // Run mode uses the in-page AtomMessageBox with a single Close button; other modes use
             // the platform message box.
-            if (mainWindow.Mode == ApplicationMode.Run)
+            if (mainWindow.Mode == ApplicationMode.Use)
             {
                 AtomMessageBox.Show(mainWindow, msg, "Close");
             }
             else
             {
-                MessageBox.Show(msg, "Not Implemented", MessageBoxButtons.Ok, MessageBoxIcon.Information);
+                MessageBox.Show(msg, "Not Implemented", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
             }
             throw new NotImplementedException();
@@ -314,9 +314,9 @@ namespace PelteMex.Rubicon.AppManager
                 OnDialogOpened?.Invoke(true);
                 var options = new QueryFileServiceOptions
                 {
-                    DialogType = dialogType == FilePickerOperation.SelectFolder 
+                    DialogType = dialogType == FilePickerOperation.OpenDir 
                         ? QueryFileServiceType.SelectFolder 
-                        : QueryFileServiceType.OpenFile,
+                        : QueryFileServiceType.Open,
                     Title = prompt,
                     DefaultPath = defaultPath,
                     Filters = filters.Select(filter => new QueryFileServiceFilter

@@ -7,7 +7,6 @@ using PelteMex.AppManager;
 using PelteMex.AseAtom;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.NetStandard.LWData;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.AtlasCore.NetStandard.Platform;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
@@ -17,6 +16,7 @@ using PelteMex.Prediction;
 using PelteMex.Rubicon.ContentUpdate;
 using PelteMex.Rubicon.FileSync.Service;
 using PelteMex.Rubicon.Settings;
+using PelteMex.Rubicon.Templates;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -75,7 +75,7 @@ namespace PelteMex.Rubicon.AppManager
                 return false;
 
             var context = MainWindow.ProjectContext;
-            if (Mode == ApplicationMode.Run && context.IsRunning)
+            if (Mode == ApplicationMode.Use && context.IsRunning)
             {
                 // In Run mode, this keeps updating as long as the engine asks to finish the
                 // iteration now, then returns true to signal the project is running.

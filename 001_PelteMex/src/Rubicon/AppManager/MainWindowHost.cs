@@ -31,9 +31,9 @@ public class MainWindowHost : MainWindowHostBase
         AppModeHandlers = new Dictionary<ApplicationMode, AppModeHandler>();
         if (designManager != null)
         {
-            AppModeHandlers.Add(ApplicationMode.Designer, new DesignMode(this, _appMngr.AppUI, designManager, _appMngr.SettingsCache, _openPageManager, translationService, popupMenuService));
+            AppModeHandlers.Add(ApplicationMode.Design, new DesignMode(this, _appMngr.AppUI, designManager, _appMngr.SettingsCache, _openPageManager, translationService, popupMenuService));
         }
-        AppModeHandlers.Add(ApplicationMode.User, new UseMode(this));
+        AppModeHandlers.Add(ApplicationMode.Use, new UseMode(this));
 
         // Every undo stack created for a tracked page gets navigation and change handlers, and
         // they are detached again when the page is removed.
@@ -76,7 +76,7 @@ public class MainWindowHost : MainWindowHostBase
     {
         get
         {
-            return (_inputMethod == null) ? InputMethodType.Standard : _inputMethod.Type;
+            return (_inputMethod == null) ? InputMethodType.Null : _inputMethod.Type;
         }
         // The old method is reset before the new one is built, and disposed only after the input
         // handler has been retargeted, so input always has a live target.
@@ -105,7 +105,7 @@ public class MainWindowHost : MainWindowHostBase
                 _inputHandler.SetTarget(CurrentModeHandler, MainWindow);
             }
 
-            var prevType = InputMethodType.Standard;
+            var prevType = InputMethodType.Null;
             if (prevMethod != null)
             {
                 prevType = prevMethod.Type;
@@ -179,7 +179,7 @@ public class MainWindowHost : MainWindowHostBase
     /// </summary>
     public override void CancelLastDragDrop()
     {
-        ((UseMode)AppModeHandlers[ApplicationMode.User]).CancelLastDragDrop();
+        ((UseMode)AppModeHandlers[ApplicationMode.Use]).CancelLastDragDrop();
     }
 
     public override void ResetInputMethod()
@@ -223,7 +223,7 @@ public class MainWindowHost : MainWindowHostBase
     {
         get
         {
-            if (Mode == ApplicationMode.User)
+            if (Mode == ApplicationMode.Use)
             {
                 var context = MainWindow?.ProjectContext;
                 if (context != null && context.IsRunning)
@@ -244,7 +244,7 @@ public class MainWindowHost : MainWindowHostBase
         var ctxList = MainWindow.ProjectContext;
         // In running User mode the project is updated repeatedly until a pass makes no progress,
         // and true is returned in place of a timed window update.
-        if (Mode == ApplicationMode.User && ctxList.IsRunning)
+        if (Mode == ApplicationMode.Use && ctxList.IsRunning)
         {
             do
             {
@@ -369,9 +369,9 @@ public class MainWindowHost : MainWindowHostBase
             MainWindow.Invalidate();
         }
 
-        if (newMode == ApplicationMode.Designer)
+        if (newMode == ApplicationMode.Design)
         {
-            InputType = InputMethodType.Standard;
+            InputType = InputMethodType.Null;
         }
         else
         {

@@ -244,7 +244,7 @@ public abstract class MainWindowHostBase : IMainWindowHost, IDisposable
     public virtual void ReloadInputMethod()
     {
         var inputType = InputType;
-        InputType = InputMethodType.Standard;
+        InputType = InputMethodType.Null;
         InputType = inputType;
     }
 

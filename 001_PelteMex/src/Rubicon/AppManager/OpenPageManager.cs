@@ -36,7 +36,7 @@ public sealed class OpenPageManager : IDisposable
     public Page OpenPage(MainWindow mainWindow, int pageId)
     {
         Page page;
-        if (mainWindow.Mode == ApplicationMode.Designer)
+        if (mainWindow.Mode == ApplicationMode.Design)
         {
             page = FindOpenPage(pageId);
             if (page == null)
@@ -77,7 +77,7 @@ public sealed class OpenPageManager : IDisposable
     /// </summary>
     public void TrackPage(ApplicationMode mode, Page newPage)
     {
-        if (mode == ApplicationMode.Designer
+        if (mode == ApplicationMode.Design
             && newPage != null 
             && !_openPages.ContainsKey(newPage.PageId))
         {

@@ -40,7 +40,7 @@ public class AtomScriptInterface
         _converters = converters;
         _renderDataGenerator = renderDataGenerator;
 
-        _searchHelper = new SearchHelper(SearchType.all);
+        _searchHelper = new SearchHelper(SearchType.All);
     }
     
     public ScriptEventType GetSupportedEventTypes(string[] atomIds)
@@ -68,7 +68,7 @@ public class AtomScriptInterface
             {
                 SingleLineMode = true,
             };
-            Tree tree = evaluator.EvaluateScript(scriptEvent.Script);
+            AstScriptBlock tree = evaluator.EvaluateScript(scriptEvent.Script);
 
             foreach (AstNode astNode in tree.Children)
             {

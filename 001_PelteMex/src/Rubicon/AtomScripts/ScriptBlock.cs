@@ -38,7 +38,7 @@ public class AssignmentBlock : ScriptBlock
 
 public class ActionBlock : ScriptBlock
 {
-    public override AstType Type => AstType.Action;
+    public override AstType Type => AstType.Function;
     public string? FunctionName { get; set; }
     public bool HasReturnValue { get; set; }
     public List<ActionBlockParam>? Params { get; set; }

@@ -1,5 +1,5 @@
 using PelteMex.Atom;
-using PelteMex.ProjectSys;
+using ProjectSys;
 
 namespace PelteMex.Rubicon.Atoms;
 

@@ -8,17 +8,12 @@ using DataManager;
 using PelteMex.Atom;
 using PelteMex.AppManager;
 using PelteMex.Core;
-using PelteMex.Framework;
-using PelteMex.Framework.Managers;
-using PelteMex.Framework.Managers.Media;
 using PelteMex.Rubicon.Activities.Helpers;
 using PelteMex.Rubicon.Design.AtomProperties;
 using PelteMex.Rubicon.Design.DesignToolProviders;
 using PelteMex.Rubicon.Printing;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Security;
 using PelteMex.Rubicon.Settings;
-using FAP.UserData.InterfaceData.AppData;
 using ProjectSys;
 
 namespace PelteMex.Rubicon.Design
@@ -80,12 +75,12 @@ namespace PelteMex.Rubicon.Design
 	[RubiconObjectProxyable]
 	public sealed class DesignerInterface : IDisposable
 	{
-		public event Action<AppManager.DesignToolType> DesignToolChanged;
+		public event Action<DesignToolType> DesignToolChanged;
 		public event Action SelectedAtomsChangedStarted;
 		public event Action<AtomValues[]> SelectedAtomsChanged; 
 		public event Action PageUpdated;
 		public event Action EditActionsSelected;
-		public event Action<AppManager.DesignToolType> AtomAdded;
+		public event Action<DesignToolType> AtomAdded;
 		public event Action<string, string> EditSymbolSelected;
 		public event CurrentZoomChangedEventHandler CurrentZoomChanged;
 
@@ -177,7 +172,7 @@ namespace PelteMex.Rubicon.Design
 			EditActionsSelected?.Invoke();
 		}
 
-		private void OnAtomAdded(AppManager.DesignToolType atomType)
+		private void OnAtomAdded(DesignToolType atomType)
 		{
 			AtomAdded?.Invoke(atomType);
 		}
@@ -194,7 +189,7 @@ namespace PelteMex.Rubicon.Design
 
 		public string GetAtomTextPlain(string atomId)
 		{
-			return _atomLookup.FindAtomById(atomId)?.GetText(GetTextType.PlainText, false, false, false);
+			return _atomLookup.FindAtomById(atomId)?.GetText(GetTextType.Plain, false, false, false);
 		}
 
 		/// <summary>
@@ -278,7 +273,7 @@ namespace PelteMex.Rubicon.Design
 		/// </summary>
 		public Size? GetActivityDefaultPageSize()
 		{
-			string size = _projectContext.RootProject?.Properties[ContentPropertyList.Type.ActivityDefaultPageSize];
+			string size = _projectContext.RootProject?.Properties[ContentPropertyList.Type.DefaultPageSize];
 			if (string.IsNullOrEmpty(size))
 			{
 				return null;
@@ -306,7 +301,7 @@ namespace PelteMex.Rubicon.Design
 				return;
 			}
 
-			project.Properties[ContentPropertyList.Type.ActivityDefaultPageSize] = $"{size.Width}x{size.Height}";
+			project.Properties[ContentPropertyList.Type.DefaultPageSize] = $"{size.Width}x{size.Height}";
 			project.Save();
 		}
 
@@ -423,7 +418,7 @@ namespace PelteMex.Rubicon.Design
 				if (mediaCacheManagers != null)
 				{
 					//check if the data is a file that's already in the project
-					MpsMediaCacheRecord mpsMediaCacheRecord = mediaCacheManagers.GetRecordByRefName(oldFilePathData, out _);
+					MediaDataRecord mpsMediaCacheRecord = mediaCacheManagers.GetRecordByRefName(oldFilePathData, out _);
 					var alreadyFilePath = mpsMediaCacheRecord != null;
 					if (alreadyFilePath)
 					{

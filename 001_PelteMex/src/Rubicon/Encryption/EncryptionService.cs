@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using PelteMex.Logging.Native;
 using PelteMex.Rubicon.Rubicon;
 
 namespace PelteMex.Rubicon.Encryption

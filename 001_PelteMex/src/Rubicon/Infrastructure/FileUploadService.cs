@@ -30,7 +30,7 @@ namespace PelteMex.Rubicon.Infrastructure
         /// Returns null when the response has no data. The snapshot stream stays open until the
         /// request finishes and is deleted when it is disposed.
         /// </summary>
-        public async Task<TResponse?> UploadFileAsync<TResponse>(PelteMex.Rubicon.Http.HttpMethod method, string url, string uploadFile, string uploadFileName, Dictionary<string, string> options, CancellationToken ct, IProgress<FileUploaderProgress>? progress = null)
+        public async Task<TResponse?> UploadFileAsync<TResponse>(PelteMex.Rubicon.Http.HttpMethod method, string url, string uploadFile, string uploadFileName, Dictionary<string, string> options, CancellationToken ct = default, IProgress<FileUploaderProgress>? progress = null)
         {
             // Upload a snapshot taken under the write lock instead of the file itself.
             using var snapshotStream = CreateSnapshotWithWriteLock(uploadFile);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using PelteMex.LWData;
-using PelteMex.ProjectSys;
+using ProjectSys;
 
 namespace PelteMex.Rubicon.Input;
 
@@ -29,6 +29,10 @@ public class DataObjectHelper : IDataObjectHelper
     public bool HasSound() { return false; }
     public bool HasVideo() { return false; }
     public bool HasText() { return false; }
+
+    public string GetSound() { return null; }
+    public string GetVideo() { return null; }
+    public string GetTextContent() { return null; }
 
     public bool HasType(Type objType)
     {

@@ -43,7 +43,7 @@ public class EyeTrackingSettings {
 	/// Double-checked creation. Later calls ignore their settings argument and return the existing
 	/// instance.
 	/// </summary>
-	public static EyeTrackingSettings Factory(UserSettings settings)
+	public static EyeTrackingSettings Factory(UserSettings settings = null)
 	{
 		if (_Instance == null)
 		{

@@ -239,17 +239,17 @@ public sealed class InputInterface : IInputInterface, IDisposable
     {
         if (CurrentInputMethod is InputMethodScanning)
         {
-            var scanType = LWDataManager.Settings.GetEnum<InputMethodScanning.ScanType>("ScanType", InputMethodScanning.ScanType.DiscretePressRelease);
+            var scanType = LWDataManager.Settings.GetEnum<InputMethodScanning.ScanType>("ScanType", InputMethodScanning.ScanType.Autoscan);
             var deviceSwitkeyKeyAsInt = LWDataManager.Settings.GetInteger("Switch1Key", (int)Keys.Left);
             var deviceSwitch1Key = (Keys)deviceSwitkeyKeyAsInt;
 
             // Filter out keys sent by keyboard if it matches the device switch key
-            if (scanType == InputMethodScanning.ScanType.DiscretePressRelease && eventArgs.KeyCode == deviceSwitch1Key) // Only have one possible key
+            if (scanType == InputMethodScanning.ScanType.Autoscan && eventArgs.KeyCode == deviceSwitch1Key) // Only have one possible key
                 return true;
 
             var deviceSwitch2Key = (Keys)LWDataManager.Settings.GetInteger("Switch2Key", (int)Keys.Right);
 
-            if ((scanType == InputMethodScanning.ScanType.TripleSwitch) &&
+            if ((scanType == InputMethodScanning.ScanType.TwoSwitch) &&
                 ((eventArgs.KeyCode == deviceSwitch1Key) || (eventArgs.KeyCode == deviceSwitch2Key))) // Filter out keys sent by keyboard if it matches the device switch keys
                 return true;
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Atlas.Windows.Forms;
-using Atlas.NetStandard.Windows.Forms;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Atom;
 using PelteMex.Rubicon.AppManager;
@@ -212,7 +210,7 @@ public sealed class InputManager : IInputCommander, IDisposable
     {
         // Environment.TickCount is passed at creation, so an item keeps its first value even when
         // its bounds change later.
-        return new VirtualScreenModelItem(new Rectangle(x, y, width, height), Environment.TickCount, externalId, audioCue, ScreenModelItemFlags.Visible);
+        return new VirtualScreenModelItem(new Rectangle(x, y, width, height), Environment.TickCount, externalId, audioCue, ScreenModelItemFlags.IsSelectable);
     }
 
     public void RemoveInjectedScreenModelItem(string externalId)
@@ -286,7 +284,7 @@ public sealed class InputManager : IInputCommander, IDisposable
 
     public void DoScanMenuBack()
     {
-        OnScanMenuAction?.Invoke(InputMethodScanning.ScanAction.Back);
+        OnScanMenuAction?.Invoke(InputMethodScanning.ScanAction.Up);
     }
 
     public void DoScanMenuReset()

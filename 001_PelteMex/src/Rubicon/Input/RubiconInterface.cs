@@ -10,7 +10,6 @@ using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.Commands;
 using PelteMex.Rubicon.Input.DragHandlers;
 using PelteMex.Rubicon.Input.Menus;
-using PelteMex.Rubicon.Navigation;
 using PelteMex.Rubicon.Rubicon;
 using Keys = PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys;
 using Color = System.Drawing.Color;

@@ -1,5 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.AtlasCore.DrawingSupport;
 using PelteMex.Core;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Rubicon;

@@ -3,7 +3,6 @@ using PelteMex.Rubicon.Rubicon;
 using PelteMex.Core;
 using PelteMex.Rubicon.TTS;
 using Microsoft.Extensions.Logging;
-using Common.NetStandard.Rubicon.Audio;
 
 namespace PelteMex.Rubicon.Media;
 

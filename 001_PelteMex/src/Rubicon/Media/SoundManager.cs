@@ -8,7 +8,6 @@ using PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.RubiconData;
 using PelteMex.Rubicon.TTS;
 
 namespace PelteMex.Rubicon.Media
@@ -625,7 +624,7 @@ namespace PelteMex.Rubicon.Media
                 // Bookmark numbering restarts at 0 for each chunk, so highlight indexes repeat
                 // across chunks.
                 int mark = 0;
-                string processedText = TextMarkupTag.ConsumeUpToTag(TextMarkupTagType.TAG_NOT_FOUND, true, ref text);
+                string processedText = TextMarkupTag.ConsumeUpToTag(TextMarkupTagType.AnyTag, true, ref text);
                 if (processedText?.Length > 0)
                 {
                     AddPlainTextToSpeech(pb, processedText, addBookmarks, ref mark);
@@ -679,15 +678,15 @@ namespace PelteMex.Rubicon.Media
                             pb.AppendSpeechStyle(MyPromptItemType.Emphasis, tag.StringValue);
                             break;
 
-                        case TextMarkupTagType.SpeechRate:
+                        case TextMarkupTagType.Speed:
                             pb.AppendSpeechStyle(MyPromptItemType.SpeechRate, tag.IntValue);
                             break;
 
-                        case TextMarkupTagType.SpeechVolume:
+                        case TextMarkupTagType.Volume:
                             pb.AppendSpeechStyle(MyPromptItemType.SpeechVolume, tag.IntValue);
                             break;
 
-                        case TextMarkupTagType.SpeechPitch:
+                        case TextMarkupTagType.Pitch:
                             pb.AppendSpeechStyle(MyPromptItemType.SpeechPitch, tag.IntValue);
                             break;
 
@@ -699,7 +698,7 @@ namespace PelteMex.Rubicon.Media
                             pb.AppendSpeechStyle(tag.BoolValue ? MyPromptItemType.SpeechRateDeltaUp : MyPromptItemType.SpeechRateDeltaDown, 0);
                             break;
 
-                        case TextMarkupTagType.SpeechContext:
+                        case TextMarkupTagType.Context:
                             pb.AppendSpeechContext(tag.MPIContextValue);
                             break;
 
@@ -719,11 +718,11 @@ namespace PelteMex.Rubicon.Media
                             pb.AppendSpeechStyle(MyPromptItemType.SpeechMarkType, 0);
                             break;
 
-                        case TextMarkupTagType.SpeechRateReset:
+                        case TextMarkupTagType.EndSpeed:
                             pb.AppendSpeechStyle(MyPromptItemType.SpeechRateReset, 0);
                             break;
 
-                        case TextMarkupTagType.EffectTag:
+                        case TextMarkupTagType.SpeechEffect:
                             pb.AppendSpeechEffect(tag.StringValue);
                             break;
                     }

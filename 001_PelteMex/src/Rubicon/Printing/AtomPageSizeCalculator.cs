@@ -1,5 +1,4 @@
 using System;
-using Atom = PelteMex.Atom.Atom;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using System.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
@@ -16,7 +15,7 @@ namespace PelteMex.Rubicon.Printing
         /// </summary>
         /// <param name="atom"></param>
         /// <returns></returns>
-        public static Size GetAtomPrintSize(Atom atom)
+        public static Size GetAtomPrintSize(PelteMex.Atom.Atom atom)
         {
             var page = atom as MWin;
             if (page != null)

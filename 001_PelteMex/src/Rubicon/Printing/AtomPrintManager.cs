@@ -75,7 +75,7 @@ namespace PelteMex.Rubicon.Printing
             return GetPageAtomSizes(pageIds);
         }
 
-        public IPagePrintDataGenerator GetPrintDataGenerator(PagePrintOptions options, ApplicationMode mode = ApplicationMode.RTE)
+        public IPagePrintDataGenerator GetPrintDataGenerator(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Design)
         {
             return new AtomPagePrintDataGenerator(options, _atomPrintDataGenerator, _atomLookup);
         }
@@ -86,7 +86,7 @@ namespace PelteMex.Rubicon.Printing
         /// <param name="options"></param>
         /// <param name="mode"></param>
         /// <returns></returns>
-        public Task<IEnumerable<PrintPageRenderData>> PrintAllPages(PagePrintOptions options, ApplicationMode mode = ApplicationMode.RTE)
+        public Task<IEnumerable<PrintPageRenderData>> PrintAllPages(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Design)
         {
             return Task.FromResult(new[]
             {

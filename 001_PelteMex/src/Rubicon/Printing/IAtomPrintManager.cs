@@ -16,7 +16,7 @@ public interface IAtomPrintManager
 	/// <summary>
 	/// Mode defaults to Normal.
 	/// </summary>
-	IPagePrintDataGenerator GetPrintDataGenerator(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Normal);
+	IPagePrintDataGenerator GetPrintDataGenerator(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Use);
 
 	/// <summary>
 	/// Loads all pages in the PagePrintOptions object
@@ -26,7 +26,7 @@ public interface IAtomPrintManager
 	/// <param name="options"> options</param>
 	/// <param name="mode"> requested application mode </param>
 	/// <returns> Returns a list of PrintPageRenderData</returns>
-	Task<IEnumerable<PrintPageRenderData>> PrintAllPages(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Normal);
+	Task<IEnumerable<PrintPageRenderData>> PrintAllPages(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Use);
 
 	/// <summary>Probes each page for boardmaker/editor content; called once before printing.</summary>
 	Task<IEnumerable<PrintPageSizeInfo>> GetPageOutputSizes(IEnumerable<AtomSizeInfo> pages, PagePrintOptions options);

@@ -62,7 +62,7 @@ public class MessageWindowPrintManager : IAtomPrintManager
         return GetPageAtomSizes(pageIds);
     }
 
-    public IPagePrintDataGenerator GetPrintDataGenerator(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Edit)
+    public IPagePrintDataGenerator GetPrintDataGenerator(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Design)
     {
         return new MessageWindowPrintPagePrintDataGenerator(
             GetPrintData(options.PaperSize),
@@ -70,7 +70,7 @@ public class MessageWindowPrintManager : IAtomPrintManager
             _textMeasurementService);
     }
 
-    public Task<IEnumerable<PrintPageRenderData>> PrintAllPages(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Edit)
+    public Task<IEnumerable<PrintPageRenderData>> PrintAllPages(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Design)
     {
         var printData = GetPrintData(options.PaperSize);
         var printer = new MessageWindowPrintPagePrintDataGenerator(printData, options, _textMeasurementService);
@@ -119,7 +119,7 @@ public class MessageWindowPrintManager : IAtomPrintManager
 
     private TextContent CreateTextContent(PrintSize pageSize, PageMargins margin)
     {
-        var text = _messageWindow.GetText(null, null, GetTextType.TextContent);
+        var text = _messageWindow.GetText(null, null, GetTextType.DocumentMarkup, true, true, true);
         // The text area is the page minus the margins, for example 800 wide with 50 on each side
         // gives 700.
         return new TextContent(_messageWindow, text, (int)(pageSize.Width - margin.HorizontalTotal), (int)(pageSize.Height - margin.VerticalTotal),

@@ -52,7 +52,7 @@ public class MessageWindowPrintPagePrintDataGenerator : IPagePrintDataGenerator
             contentSizeF.Height - pageSizeInfo.Margins.VerticalTotal);
 
         var drawShapes = textRenderer.Draw(atomDrawDC, new RectangleF(PointF.Empty, contentSize),
-            pageData.Start, pageData.End);
+            pageData.Start, pageData.End, null);
 
         return new PrintPageRenderData
         {

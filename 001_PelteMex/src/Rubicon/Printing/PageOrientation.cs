@@ -10,6 +10,9 @@ namespace PelteMex.Rubicon.Printing
         /// </summary>
         Portrait, // These values are serialized, do not re-order
         Landscape,
-        PerPage
+        PerPage,
+        // Spellings that some callers use for the first two.
+        PORTRAIT = Portrait,
+        LANDSCAPE = Landscape
     }
 }

@@ -102,7 +102,7 @@ public class PagePrintDataGenerator : IPagePrintDataGenerator
         {
             // The finally block closes the page even if PageOpen throws, so the print window keeps
             // no page open between calls.
-            _printWindow.PageCloseAll(false);
+            _printWindow.PageCloseAll(false, false);
             page?.Dispose();
         }
     }

@@ -275,13 +275,13 @@ namespace PelteMex.Rubicon.Printing
         /// is used for measuring only.
         /// </summary>
         public PagePrintDataGenerator GetPrintDataGenerator(PagePrintOptions options,
-            ApplicationMode mode = ApplicationMode.Develop)
+            ApplicationMode mode = ApplicationMode.Design)
         { 
             return new PagePrintDataGenerator(options, mode, _appMngr, _manager, _textMeasurementService, _openPageManager, _printDataGenerator);
         }
 
         public async Task<IEnumerable<PrintPageRenderData>> PrintAllPages(PagePrintOptions options,
-            ApplicationMode mode = ApplicationMode.Develop)
+            ApplicationMode mode = ApplicationMode.Design)
         {
             var mainContext = TaskScheduler.FromCurrentSynchronizationContext();
             TaskFactory factory = new TaskFactory(mainContext);

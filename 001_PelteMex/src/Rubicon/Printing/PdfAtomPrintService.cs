@@ -38,7 +38,7 @@ namespace PelteMex.Rubicon.Printing
                 PageOrientation = landscape ? PageOrientation.Landscape : PageOrientation.Portrait,
                 PrintPageScaling = printPageScaling,
                 PrintScale = 1
-            }, PelteMex.Atom.ApplicationMode.Runtime);
+            }, PelteMex.Atom.ApplicationMode.Use);
 
             var pdfBytes = await _pdfGeneratorService.GeneratePdfAsync(data);
 

@@ -62,7 +62,7 @@ namespace PelteMex.Rubicon.Printing
 
             try
             {
-                var pdfBytes = await _pdfGeneratorService.GeneratePdfAsync(data, flatten: true);
+                var pdfBytes = await _pdfGeneratorService.GeneratePdfAsync(data, useJpegCompression: true);
 
                 File.WriteAllBytes(fileName, pdfBytes);
             }
@@ -84,7 +84,7 @@ namespace PelteMex.Rubicon.Printing
             var renderData = _printDataGenerator.GeneratePrintData("",atomToPrint, GeneratePrintOptions());
             try
             {
-                var pdfBytes = await _pdfGeneratorService.GeneratePdfAsync(new List<PrintPageRenderData>() { renderData }, flatten:true);
+                var pdfBytes = await _pdfGeneratorService.GeneratePdfAsync(new List<PrintPageRenderData>() { renderData }, useJpegCompression: true);
 
                 File.WriteAllBytes(fileName, pdfBytes);
             }
@@ -120,7 +120,7 @@ namespace PelteMex.Rubicon.Printing
                 PrintScale = AtomPrintScale,
                 PaperSize = null,
                 PrintPageScaling = PrintPageScaling.Actual,
-                PageOrientation = Rubicon.PageOrientation.PerPage
+                PageOrientation = PageOrientation.PerPage
             };
         }
     }

@@ -55,25 +55,25 @@ namespace PelteMex.Rubicon.RichText
                 _messageWindow = new MessageWindow(_atomWindowHost.MainWindow)
                 {
                     ForceFocus = true,
-                    SymbolMode = SymbolMode.eSymbolModeTextOnly,
+                    SymbolMode = SymbolMode.Off,
                     BoundingBox = new System.Drawing.Rectangle(0, 0, 0, 0)
                 };
                 _messageWindow.Clear();
                 _messageWindow.AudioCue = " ";
                 _atomWindowHost.SetHostedAtom(_messageWindow);
-                _messageWindow.SpellMode = MessageWindowSpellMode.eSpellAsYouTypeValidOnly;
+                _messageWindow.SpellMode = MessageWindowSpellMode.Show;
                 // Markup is inserted before the cursor move and spelling refresh, so both act on
                 // the loaded text.
                 _messageWindow.InsertText(markup);
                 _messageWindow.Focus = true;
-                _messageWindow.MoveCursor(CursorMove.eCursorDocEnd); //reset the cursor to the end, just as a precaution
+                _messageWindow.MoveCursor(CursorMove.DocumentEnd); //reset the cursor to the end, just as a precaution
                 _messageWindow.RefreshSpelling();
                 _messageWindow.SpeakOnEntry = false;
                 _messageWindow.Autocapitalize = false;
                 _messageWindow.Autospace = false;
                 _messageWindow.ClearAfterSpeech = false;
                 _messageWindow.BorderWidth = 0;
-                _messageWindow.ScrollMode = MessageWindowScrollMode.ScrollPageUp;
+                _messageWindow.ScrollMode = MessageWindowScrollMode.Page;
                 var ownerAtom = _atomLookup.FindAtomById(ownerAtomId);
 
                 if (ownerAtom != null)
@@ -86,7 +86,7 @@ namespace PelteMex.Rubicon.RichText
                 // Symbol mode is first forced to text-only, then set from the loaded text's own
                 // symbolate property, so the display follows the markup.
                 var props = GetTextProps();
-                _messageWindow.SymbolMode = props.Symbolate ? SymbolMode.eSymbolModeOn : SymbolMode.eSymbolModeTextOnly;
+                _messageWindow.SymbolMode = props.Symbolate ? SymbolMode.On : SymbolMode.Off;
 
                 // Handlers are attached after loading, so the initial insert raises no
                 // TextPropsChanged.
@@ -122,12 +122,12 @@ namespace PelteMex.Rubicon.RichText
         /// Returns null when no editor has been loaded, unlike the other getters, which throw.
         /// </summary>
         public string? GetMarkedUpText() =>
-            _messageWindow?.GetText(GetTextType.SymbateOn, true, true); 
+            _messageWindow?.GetText(GetTextType.DocumentMarkup, true, true, true); 
 
         public string GetContentText() =>
-            _messageWindow!.GetText(GetTextType.Content, false, true); 
+            _messageWindow!.GetText(GetTextType.TextMarkup, false, true, false); 
 
-        public string GetReadableText() => _messageWindow!.TextContent.GetText();
+        public string GetReadableText() => _messageWindow!.TextContent.GetText(GetTextType.Plain, false, false, false);
 
         public TextProps GetTextProps()
         {
@@ -156,13 +156,13 @@ namespace PelteMex.Rubicon.RichText
             _messageWindow!.PasteFromClipboard();
 
         public void ToggleBold() =>
-            _messageWindow!.ToggleFontStyle(TextFontStyle.eFontStyleBold);
+            _messageWindow!.ToggleFontStyle(TextFontStyle.Bold);
 
         public void ToggleUnderline() =>
-            _messageWindow!.ToggleFontStyle(TextFontStyle.eFontStyleUnderline);
+            _messageWindow!.ToggleFontStyle(TextFontStyle.Underline);
         
         public void ToggleItalic() =>
-            _messageWindow!.ToggleFontStyle(TextFontStyle.eFontStyleItalic);
+            _messageWindow!.ToggleFontStyle(TextFontStyle.Italic);
 
         /// <summary>
         /// Selecting the justification already in effect turns it off, returning to the default;
@@ -218,11 +218,11 @@ namespace PelteMex.Rubicon.RichText
         public void ToggleSymbolate()
         {
             using var undoFrame = DoWithUndoFrame();
-            _messageWindow!.SymbolMode = _messageWindow.Symbolate ? SymbolMode.eSymbolModeTextOnly : SymbolMode.eSymbolModeOn;
+            _messageWindow!.SymbolMode = _messageWindow.Symbolate ? SymbolMode.Off : SymbolMode.On;
         }
 
 
-        public void ResetCursor() => _messageWindow!.MoveCursor(CursorMove.eCursorDocEnd);
+        public void ResetCursor() => _messageWindow!.MoveCursor(CursorMove.DocumentEnd);
 
         /// <summary>
         /// While a selection exists, the selection-changed handler reports properties, so cursor

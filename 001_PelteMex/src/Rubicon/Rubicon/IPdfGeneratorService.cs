@@ -10,5 +10,5 @@ public interface IPdfGeneratorService
     /// </summary>
     byte[] GeneratePdf(IEnumerable<PrintPageRenderData> pages, bool useJpegCompression);
 
-    Task<byte[]> GeneratePdfAsync(IEnumerable<PrintPageRenderData> pages, bool useJpegCompression);
+    Task<byte[]> GeneratePdfAsync(IEnumerable<PrintPageRenderData> pages, bool useJpegCompression = false);
 }

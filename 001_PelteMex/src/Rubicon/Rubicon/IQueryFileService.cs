@@ -6,7 +6,8 @@ namespace PelteMex.Rubicon.Rubicon;
 public enum QueryFileServiceType
 {
     Open,
-    Save
+    Save,
+    SelectFolder
 }
 
 public interface IQueryFileService

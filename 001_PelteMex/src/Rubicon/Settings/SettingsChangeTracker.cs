@@ -10,7 +10,6 @@ using Brevity;
 using System.Collections.Generic;
 using System.Linq;
 using PelteMex.AtlasCore.NetStandard.Platform;
-using PelteMex.AtlasCore.NetStandard.DeviceInformation;
 
 namespace PelteMex.Rubicon.Settings
 {
@@ -135,7 +134,7 @@ namespace PelteMex.Rubicon.Settings
 				MaturityFilter symbolMaturityFilter = MaturityFilter.NotSet;
 				// Setting the filter alone does not refresh the preferences, so
 				// UpdateSymbolPreferences is called straight afterwards.
-				if (changes.TryGetEnum("SymbolMaturityFilter", MaturityFilter.NotSet, ref symbolMaturityFilter))
+				if (changes.TryGetEnum("SymbolMaturityFilter", MaturityFilter.NotSet, out symbolMaturityFilter))
 				{
 					LWDataManager.LanguageManager.MaturityFilter = symbolMaturityFilter;
 					LWDataManager.LanguageManager.UpdateSymbolPreferences();
@@ -195,7 +194,7 @@ namespace PelteMex.Rubicon.Settings
 			{
 				// An unrecognised input method is treated as Mouse.
 				if (!Enum.TryParse<InputMethodType>(inputMethod, out InputMethodType newInputMethod))
-					newInputMethod = InputMethodType.Mouse;
+					newInputMethod = InputMethodType.Null;
 
 				_appMngr.SettingsCache.InputMethodType = newInputMethod;
 				TryUpdateInputMethod(newInputMethod);
@@ -310,7 +309,7 @@ namespace PelteMex.Rubicon.Settings
 			IMainWindowHost? currentWindow = _appMngr.AppUI.CurrentWindow;
 			// Only a window running in Application mode is updated; designer and other modes are
 			// left as they are.
-			if (currentWindow == null || currentWindow.Mode != ApplicationMode.Application)
+			if (currentWindow == null || currentWindow.Mode != ApplicationMode.Use)
 				return;
 
 			// Setting the same type again might have no effect, so an unchanged type is explicitly

@@ -6,5 +6,6 @@ namespace PelteMex.Rubicon.Symbols;
 public enum SymbolColorScheme
 {
 	Color,
-	BlackAndWhite
+	BlackAndWhite,
+	BColor
 }

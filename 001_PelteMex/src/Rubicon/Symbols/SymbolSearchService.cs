@@ -4,12 +4,12 @@ using System.Linq;
 
 using Brevity;
 
-using Common.NetStandard.Text;
 
 using PelteMex.Interfaces;
 using PelteMex.LWData;
-using PelteMex.LWData.Persistence;
 using PelteMex.Rubicon.Rubicon;
+using SearchEntry = PelteMex.LWData.SearchEntry;
+using SearchResultType = PelteMex.LWData.SearchResultType;
 
 namespace PelteMex.Rubicon.Symbols;
 
@@ -164,7 +164,7 @@ public class SymbolSearchService
                 // Type and term are set on the shared SearchBoss before every run.
                 searchBoss.LiteralSearchType = filterOptions.SearchType;
                 searchBoss.LiteralSearchTerm = root.GetRhymePattern();
-                searchBoss.DoTokenSearch(SearchMethodEnum.ExactMatch, false, SearchSequenceEnum.LiteralOnly);
+                searchBoss.DoTokenSearch(SearchMethodEnum.ExactMatch, false, SearchSequenceEnum.TermOnly);
                 // Results are collected right after each run, before the next run changes the
                 // shared SearchBoss.
                 searchResults.AddRange(searchBoss.ResultList);
@@ -194,7 +194,7 @@ public class SymbolSearchService
         searchBoss.UseLowercaseSearch = true;
         searchBoss.LiteralSearchType = filterOptions.SearchType;
         searchBoss.LiteralSearchTerm = searchTerm;
-        searchBoss.DoTokenSearch(SearchMethodEnum.ExactMatch, false, SearchSequenceEnum.LiteralOnly);
+        searchBoss.DoTokenSearch(SearchMethodEnum.ExactMatch, false, SearchSequenceEnum.TermOnly);
         searchBoss.UsePhonologySearch = false;
         return ProcessBrevitySearchSearchResults(searchBoss.ResultList,filterOptions);
     }
@@ -250,7 +250,7 @@ public class SymbolSearchService
         // The result Id is resolved as a tag. The flag tells the entry whether the result came
         // from Boardmaker. filterOptions may be null.
         SearchEntry entry = new SearchEntry(LWDataManager.LanguageManager.TagBoss.GetTagCore(searchResult.Id),
-            searchResult.Type == SearchResultType.Boardmaker);
+            searchResult.Type == SearchResultType.Tag, false);
         return Search(entry, filterOptions, SearchHelper.CheckMatch,
             SearchHelper.ScoreText);
     }
@@ -278,7 +278,7 @@ public class SymbolSearchService
                 if (r.Symbol != null)
                 {
                     // Filter out unsearchable results
-                    IGlobalSymbol globalSymbol = LWDataManager.LanguageManager.GlobalSymbolBoss.GetSymbol(r.Symbol.ID);
+                    var globalSymbol = LWDataManager.LanguageManager.GlobalSymbolBoss.GetSymbol(r.Symbol.ID);
                     if (!(globalSymbol?.IsSearchable ?? false))
                         continue;
                 }
@@ -302,7 +302,7 @@ public class SymbolSearchService
                     {
                         Id = id,
                         Name = r.BestString,
-                        Type = r.Symbol != null ? SearchResultType.LanguageWeaver : SearchResultType.Boardmaker
+                        Type = r.Symbol != null ? SearchResultType.Symbol : SearchResultType.Tag
                     });
                 }
 
@@ -352,7 +352,7 @@ public class SymbolSearchService
               
                 // Only LanguageWeaver results need a record in the chosen scheme. Other result
                 // types pass with any non-null id.
-                if (id != null && (r.ResultType != SearchResultType.LanguageWeaver || isSymbolResult))
+                if (id != null && (r.ResultType != SearchResultType.Symbol || isSymbolResult))
                 {
                     resultList.Add(new SymbolSearchResult
                     {

@@ -16,7 +16,11 @@ namespace PelteMex.Rubicon.TTS
         Start,
         Bookmark,
         Word,
-        End
+        End,
+        Unknown,
+        Progress,
+        // The engines call a word boundary Boundary.
+        Boundary = Word
     }
 
     /// <summary>

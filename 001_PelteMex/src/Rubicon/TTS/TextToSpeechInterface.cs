@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Brevity;
 
-using Common.NetStandard.Text;
 
 using PelteMex.Rubicon.Rubicon;
 

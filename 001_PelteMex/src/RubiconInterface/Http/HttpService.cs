@@ -87,7 +87,7 @@ namespace RubiconInterface.Http
         /// This writes Url, Method and possibly Params into the config it is given, so a caller
         /// reusing one config object sees those changes.
         /// </summary>
-        private HttpRequestConfig SetConfig(string url, Rubicon.Http.HttpMethod method, HttpRequestConfig config = null)
+        private HttpRequestConfig SetConfig(string url, PelteMex.Rubicon.Http.HttpMethod method, HttpRequestConfig config = null)
         {
             if (config == null)
             {
@@ -120,17 +120,17 @@ namespace RubiconInterface.Http
 
         public Task<HttpResponse<object>> Get(string url, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Get, config), null, GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Get, config), null, GetDataForJsReturn);
         }
 
         internal Task<HttpResponse<T>> Get<T>(string url, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Get, config), null, GetData<T>);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Get, config), null, GetData<T>);
         }
 
         public Task<HttpResponse<object>> Post(string url, string data = null, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Post, config), CreatePostBodyFactory(data, config), GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Post, config), CreatePostBodyFactory(data, config), GetDataForJsReturn);
         }
 
         private static Func<HttpContent> CreatePostBodyFactory(string data, HttpRequestConfig config)
@@ -152,48 +152,48 @@ namespace RubiconInterface.Http
 
         public Task<HttpResponse<object>> PostForm(string url, Dictionary<string, string> data, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Post, config), () => CreateMultipartFormDataContent(data), GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Post, config), () => CreateMultipartFormDataContent(data), GetDataForJsReturn);
         }
 
         internal Task<HttpResponse<T>> PostForm<T>(string url, Dictionary<string, string> data, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Post, config), () => CreateMultipartFormDataContent(data), GetData<T>);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Post, config), () => CreateMultipartFormDataContent(data), GetData<T>);
         }
 
         public Task<HttpResponse<object>> Patch(string url, string data = null, HttpRequestConfig config = null)
         {
             // Unlike Post, a null body still sends an empty JSON body.
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Patch, config), () => new StringContent(data ?? "", Encoding.UTF8, "application/json"), GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Patch, config), () => new StringContent(data ?? "", Encoding.UTF8, "application/json"), GetDataForJsReturn);
         }
 
         public Task<HttpResponse<object>> PatchForm(string url, Dictionary<string, string> data, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Patch, config), () => CreateMultipartFormDataContent(data), GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Patch, config), () => CreateMultipartFormDataContent(data), GetDataForJsReturn);
         }
 
         internal Task<HttpResponse<T>> PatchForm<T>(string url, Dictionary<string, string> data, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Patch, config), () => CreateMultipartFormDataContent(data), GetData<T>);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Patch, config), () => CreateMultipartFormDataContent(data), GetData<T>);
         }
 
         public Task<HttpResponse<object>> Put(string url, string data, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Put, config), () => new StringContent(data, Encoding.UTF8, "application/json"), GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Put, config), () => new StringContent(data, Encoding.UTF8, "application/json"), GetDataForJsReturn);
         }
 
         public Task<HttpResponse<object>> PutForm(string url, Dictionary<string, string> data, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Put, config), () => CreateMultipartFormDataContent(data), GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Put, config), () => CreateMultipartFormDataContent(data), GetDataForJsReturn);
         }
 
         internal Task<HttpResponse<T>> PutForm<T>(string url, Dictionary<string, string> data, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Put, config), () => CreateMultipartFormDataContent(data), GetData<T>);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Put, config), () => CreateMultipartFormDataContent(data), GetData<T>);
         }
 
         public Task<HttpResponse<object>> Delete(string url, HttpRequestConfig config = null)
         {
-            return Request(SetConfig(url, Rubicon.Http.HttpMethod.Delete, config), null, GetDataForJsReturn);
+            return Request(SetConfig(url, PelteMex.Rubicon.Http.HttpMethod.Delete, config), null, GetDataForJsReturn);
         }
 
         public Task<HttpResponse<object>> Request(HttpRequestConfig config)
@@ -282,7 +282,7 @@ namespace RubiconInterface.Http
             {
                 // Method must be set. SetConfig always sets it, but a config passed straight to
                 // Request(config) is used as given.
-                var method = new HttpMethod(config.Method.Value.ToString().ToUpperInvariant());
+                var method = new System.Net.Http.HttpMethod(config.Method.Value.ToString().ToUpperInvariant());
 
                 var request = new HttpRequestMessage(method, BuildUri(config))
                 {
@@ -655,7 +655,7 @@ namespace RubiconInterface.Http
         /// <param name="ct">Cancellation token</param>
         /// <returns>Deserialized response</returns>
         internal async Task<HttpResponse<TResponse>> RequestWithProgress<TResponse>(
-            Rubicon.Http.HttpMethod method,
+            PelteMex.Rubicon.Http.HttpMethod method,
             string url,
             System.IO.Stream contentStream,
             string uploadFileName,
@@ -716,7 +716,7 @@ namespace RubiconInterface.Http
             var config = new HttpRequestConfig
             {
                 Url = url,
-                Method = Rubicon.Http.HttpMethod.Get
+                Method = PelteMex.Rubicon.Http.HttpMethod.Get
             };
 
             var requestBuilder = CreateRequestBuilder(config, null);

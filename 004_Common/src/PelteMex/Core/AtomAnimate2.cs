@@ -26,6 +26,7 @@ namespace PelteMex.Core;
     Loop     = 0x04, // start over from beginning
     Bounce   = 0x08, // go back and forth
     Spring   = 0x10, // expand slightly beyond extents
+    StartNow = Normal, // no delay before the animation starts
   }
   public enum AnimResult {
     Done,
@@ -38,4 +39,5 @@ namespace PelteMex.Core;
     VectorChanged = 0x0002, // automatically updates on next call to AnimUpdate
     DragStarted   = 0x0004,
     DragMoved     = 0x0008,
+    JustChanged   = VectorChanged,
   }

@@ -7,6 +7,7 @@ namespace PelteMex.Core;
     Center,
     Right,
     Stretch,
+    Free,
   }
   /// <summary>
   /// VerticalJust depends on these values, so reordering changes both enums.
@@ -16,6 +17,7 @@ namespace PelteMex.Core;
     Center,
     Bottom,
     Stretch,
+    Free,
   }
   public enum UnitType {
     Inches,
@@ -23,4 +25,5 @@ namespace PelteMex.Core;
     Millimeters,
     Pixels,
     Printer,
+    Pixel = Pixels,
   }

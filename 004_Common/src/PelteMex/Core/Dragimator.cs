@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Timers;
 using CommonRefactor.Base.Threading;
+using Timer = System.Timers.Timer;
 
 namespace PelteMex.Core
 {

@@ -23,6 +23,23 @@ namespace PelteMex.Core;
     Context,
     EndContext,
     SpeechEffect,
+    // Items the sound manager adds
+    Speak,
+    Font,
+    SpeechPitchDeltaUp,
+    SpeechPitchDeltaDown,
+    SpeechRateDeltaUp,
+    SpeechRateDeltaDown,
+    SpeechRateReset,
+    SpeechFilestr,
+    SpeechText,
+    SpeechSource,
+    SpeechMarkType,
+    // Other names for the same items
+    Sound = SoundFile,
+    SpeechRate = Speed,
+    SpeechVolume = Volume,
+    SpeechPitch = Pitch,
   }
   /// <summary>
   /// Lowercase and mixed names are used as they stand; renaming changes their string form.
@@ -47,4 +64,7 @@ namespace PelteMex.Core;
     web_url,
     E_mail_address,
     address,
+    // Other names for no special context
+    Regular = none,
+    MPIContextTypeDEFAULT = none,
   }

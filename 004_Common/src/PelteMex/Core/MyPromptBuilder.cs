@@ -176,7 +176,7 @@ namespace PelteMex.Core
             {
                 case MPIContextType.E_mail_address:
                     return "E-mail_address";
-                case MPIContextType.None:
+                case MPIContextType.none:
                     return "";
                 default:
                     return cType.ToString();

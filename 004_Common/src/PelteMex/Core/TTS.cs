@@ -10,7 +10,13 @@ namespace PelteMex.Core;
   //----------------------------------------------------------------------------
   public delegate void TTSBookmarkCallback(TTSBookmarkCallbackType type, string bookmark, TTSBookmarkInfo info);
   //============================================================================
-  public enum TTSBookmarkCallbackType { Start, Mark, End }
+  public enum TTSBookmarkCallbackType {
+    Start, Mark, End,
+    // Other names the code uses for the same events.
+    OnStart = Start, Started = Start,
+    Preread = Mark, ReachedBookmark = Mark, Word = Mark,
+    OnEnd = End, Ended = End, Finish = End,
+  }
   //============================================================================
   public enum SpeechEffect {
     Cough,
@@ -33,6 +39,16 @@ namespace PelteMex.Core;
     HighlightWordAndSymbol,
     HighlightSentence,
     HighlightSentenceAndWord,
+    // Other names the code and the settings use for the same kinds.
+    Off = None,
+    Word = HighlightWord,
+    Cursor = HighlightWord,
+    Sentence = HighlightSentence,
+    SentenceAndWord = HighlightSentenceAndWord,
+    WordAndSentence = HighlightSentenceAndWord,
+    Symbol = HighlightWordAndSymbol,
+    Symbols = HighlightWordAndSymbol,
+    KryptonAndHighlightText = HighlightWordAndSymbol,
   }
   //----------------------------------------------------------------------------
   public enum TTSRangeHighlightType {
@@ -40,6 +56,21 @@ namespace PelteMex.Core;
     OutlineColor,
     Invert,
     TextColor,
+    // Styles the settings and renderers name
+    Primary,
+    Bolden,
+    UnderlineGradient,
+    Normal = FillColor,
+    Border = OutlineColor,
+    HighContrast = Invert,
+    Emphasis = Invert,
+    // What a range highlights
+    Word,
+    Phrase,
+    Sentence,
+    Reading,
+    SelectedText,
+    MsgWndSelection,
   }
   //----------------------------------------------------------------------------
   public delegate void SpeechCompletedHandler(object sender, EventArgs e);

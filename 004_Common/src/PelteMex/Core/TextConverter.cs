@@ -5,8 +5,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 
 using Common.Base.DataTypes;
-using Common.Base.Logging;
-using Common.EditorAPI;
 
 using CommonRefactor.Base.DataTypes;
 

@@ -3,8 +3,6 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Common.Base.DataTypes;
-using Common.Base.Logging;
-using Common.EditorAPI;
 
 namespace PelteMex.Core
 {

@@ -7,7 +7,7 @@ namespace PelteMex.Rubicon.Mobile.JsConversion.JsonConverters
     /// Integer handling for values coming from JavaScript, registered for int, long and object
     /// targets; it is only used for reading.
     /// </summary>
-    class Int32Converter : JsonConverter
+    class Int32Converter : Newtonsoft.Json.JsonConverter
     {
         public override bool CanWrite => false;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using PelteMex.Rubicon.Interface.Javascript.JsConversion;
+using ColorConverter = Common.NetStandard.ColorConverter;
 using Newtonsoft.Json;
 
 namespace PelteMex.Rubicon.Mobile.JsConversion.JsonConverters

@@ -154,7 +154,7 @@ namespace PelteMex.AseCore.Ast
 
 			// Type.GetType returns null for an unknown class name, so only the names handled below
 			// give a value.
-			Type type = Type.GetType(className);
+			Type type = System.Type.GetType(className);
 			if (type == typeof(string)) { _value = value; }
 			else if (type == typeof(bool)) { _value = TextConverter.Bool(value, false); }
 			else if (type == typeof(int)) { _value = TextConverter.Int(value, 0); }
@@ -162,7 +162,7 @@ namespace PelteMex.AseCore.Ast
 			else if (type == typeof(double)) { _value = TextConverter.Double(value, 0); }
 			else if (type.IsSubclassOf(typeof(AseType)))
 			{
-				ConstructorInfo ctr = type.GetConstructor(Type.EmptyTypes);
+				ConstructorInfo ctr = type.GetConstructor(System.Type.EmptyTypes);
 				if (ctr == null)
 				{
 					return;

@@ -23,6 +23,7 @@ namespace PelteMex.AseCore.Ast
         Operator,
         ArrayIndex,
         Token,
-        None
+        None,
+        Action = Function
     }
 }

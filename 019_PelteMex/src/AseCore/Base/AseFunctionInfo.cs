@@ -114,7 +114,7 @@ public class AseFunctionInfo
 		return text;
 	}
 
-	public virtual string GetPrototypeString(bool includeTypes)
+	public virtual string GetPrototypeString(bool includeTypes = false)
 	{
 		// Example output with types: "int Foo(int a, string b)"; without types: "Foo(a, b)".
 		string text = ((!includeTypes || _returnParam == null) ? (Name + "(") : (GetTypeName(_returnParam.Type) + " " + Name + "("));

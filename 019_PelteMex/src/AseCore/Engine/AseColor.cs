@@ -40,13 +40,13 @@ public class AseColor : AseType, IComparable
     public AseColor(double red, double green, double blue)
         : this()
     {
-        _color = Color.FromArgb(ToByte(red), ToByte(green), ToByte(blue));
+        _color = System.Drawing.Color.FromArgb(ToByte(red), ToByte(green), ToByte(blue));
     }
 
     public AseColor(double red, double green, double blue, double opacity)
         : this()
     {
-        _color = Color.FromArgb(ToByte(opacity), ToByte(red), ToByte(green), ToByte(blue));
+        _color = System.Drawing.Color.FromArgb(ToByte(opacity), ToByte(red), ToByte(green), ToByte(blue));
     }
 
     /// <summary>
@@ -55,9 +55,9 @@ public class AseColor : AseType, IComparable
     /// </summary>
     public AseColor(string colorName)
     {
-        _color = Color.FromName(colorName);
+        _color = System.Drawing.Color.FromName(colorName);
         if (_color.ToArgb() == 0)
-            _color = Color.Black;
+            _color = System.Drawing.Color.Black;
     }
 
     [ActionAttr(true)]
@@ -110,7 +110,7 @@ public class AseColor : AseType, IComparable
     [ActionAttr("NewColor0_DescriptionKey")]
     public static AseColor NewColor()
     {
-        AseColor color = new AseColor(Color.Black);
+        AseColor color = new AseColor(System.Drawing.Color.Black);
         return color;
     }
 
@@ -143,25 +143,25 @@ public class AseColor : AseType, IComparable
     public double RedValue
     {
         [ActionAttr("GetRedValue_DescriptionKey")][ActionParam("GetRedValue_object_desc")]get { return ToDouble(_color.R); }
-        [ActionAttr("SetRedValue_DescriptionKey")][ActionParam("SetRedValue_object_desc")][param: ActionParam("SetRedValue_value_desc")]set { _color = Color.FromArgb(_color.A, ToByte(value), _color.G, _color.B); }
+        [ActionAttr("SetRedValue_DescriptionKey")][ActionParam("SetRedValue_object_desc")][param: ActionParam("SetRedValue_value_desc")]set { _color = System.Drawing.Color.FromArgb(_color.A, ToByte(value), _color.G, _color.B); }
     }
 
     public double GreenValue
     {
         [ActionAttr("GetGreenValue_DescriptionKey")][ActionParam("GetGreenValue_object_desc")]get { return ToDouble(_color.G); }
-        [ActionAttr("SetGreenValue_DescriptionKey")][ActionParam("SetGreenValue_object_desc")][param: ActionParam("SetGreenValue_value_desc")]set { _color = Color.FromArgb(_color.A, _color.R, ToByte(value), _color.B); }
+        [ActionAttr("SetGreenValue_DescriptionKey")][ActionParam("SetGreenValue_object_desc")][param: ActionParam("SetGreenValue_value_desc")]set { _color = System.Drawing.Color.FromArgb(_color.A, _color.R, ToByte(value), _color.B); }
     }
 
     public double BlueValue
     {
         [ActionAttr("GetBlueValue_DescriptionKey")][ActionParam("GetBlueValue_object_desc")]get { return ToDouble(_color.B); }
-        [ActionAttr("SetBlueValue_DescriptionKey")][ActionParam("SetBlueValue_object_desc")][param: ActionParam("SetBlueValue_value_desc")]set { _color = Color.FromArgb(_color.A, _color.R, _color.G, ToByte(value)); }
+        [ActionAttr("SetBlueValue_DescriptionKey")][ActionParam("SetBlueValue_object_desc")][param: ActionParam("SetBlueValue_value_desc")]set { _color = System.Drawing.Color.FromArgb(_color.A, _color.R, _color.G, ToByte(value)); }
     }
 
     public double Opacity
     {
         [ActionAttr("GetOpacity_DescriptionKey")][ActionParam("GetOpacity_object_desc")]get { return ToDouble(_color.A); }
-        [ActionAttr("SetOpacity_DescriptionKey")][ActionParam("SetOpacity_object_desc")][param: ActionParam("SetOpacity_value_desc")]set { _color = Color.FromArgb(ToByte(value), _color.R, _color.G, _color.B); }
+        [ActionAttr("SetOpacity_DescriptionKey")][ActionParam("SetOpacity_object_desc")][param: ActionParam("SetOpacity_value_desc")]set { _color = System.Drawing.Color.FromArgb(ToByte(value), _color.R, _color.G, _color.B); }
     }
 
     public double Hue
@@ -295,7 +295,7 @@ public class AseColor : AseType, IComparable
             if (S <= 0f)
             {
                 // Need to convert B value to RGB color value.
-                return Color.FromArgb(A, (int)(255.0f * B), (int)(255.0f * B), (int)(255.0f * B));
+                return System.Drawing.Color.FromArgb(A, (int)(255.0f * B), (int)(255.0f * B), (int)(255.0f * B));
             }
             // The hue is split into six 60-degree sectors; the modulo sends H 360 into sector 0,
             // and fFraction is the position inside the sector.
@@ -309,27 +309,27 @@ public class AseColor : AseType, IComparable
 
             if (primaryColorFashion == 0)
             {
-                return Color.FromArgb(A, (int)(255.0f * B), (int)(255.0f * t), (int)(255.0f * p));
+                return System.Drawing.Color.FromArgb(A, (int)(255.0f * B), (int)(255.0f * t), (int)(255.0f * p));
             }
             else if (primaryColorFashion == 1)
             {
-                return Color.FromArgb(A, (int)(255.0f * q), (int)(255.0f * B), (int)(255.0f * p));
+                return System.Drawing.Color.FromArgb(A, (int)(255.0f * q), (int)(255.0f * B), (int)(255.0f * p));
             }
             else if (primaryColorFashion == 2)
             {
-                return Color.FromArgb(A, (int)(255.0f * p), (int)(255.0f * B), (int)(255.0f * t));
+                return System.Drawing.Color.FromArgb(A, (int)(255.0f * p), (int)(255.0f * B), (int)(255.0f * t));
             }
             else if (primaryColorFashion == 3)
             {
-                return Color.FromArgb(A, (int)(255.0f * p), (int)(255.0f * q), (int)(255.0f * B));
+                return System.Drawing.Color.FromArgb(A, (int)(255.0f * p), (int)(255.0f * q), (int)(255.0f * B));
             }
             else if (primaryColorFashion == 4)
             {
-                return Color.FromArgb(A, (int)(255.0f * t), (int)(255.0f * p), (int)(255.0f * B));
+                return System.Drawing.Color.FromArgb(A, (int)(255.0f * t), (int)(255.0f * p), (int)(255.0f * B));
             }
             else
             {
-                return Color.FromArgb(A, (int)(255.0f * B), (int)(255.0f * p), (int)(255.0f * q));
+                return System.Drawing.Color.FromArgb(A, (int)(255.0f * B), (int)(255.0f * p), (int)(255.0f * q));
             }
         }
     }

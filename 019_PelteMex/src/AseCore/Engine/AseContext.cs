@@ -6,7 +6,6 @@ using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Base;
 using PelteMex.AseCore.Compiler;
 using PelteMex.Core;
-using PelteMex.AseCore.Support;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Threading;

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using PelteMex.AseCore.Execution;
-using PelteMex.AseCore.Instructions;
 using PelteMex.Core;
 
 namespace PelteMex.AseCore.Engine

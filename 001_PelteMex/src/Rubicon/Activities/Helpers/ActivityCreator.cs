@@ -3,7 +3,6 @@ using System.Drawing;
 using PelteMex.AppManager;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Activities.Models;
-using PelteMex.Rubicon.FileSystem;
 using ProjectSys;
 using Microsoft.Extensions.Logging;
 using Common.NetStandard.RubiconInterface;
@@ -67,7 +66,7 @@ public class ActivityCreator : IActivityCreator
 
 
             activityManager = _activityManagerFactory();
-            activityManager.LoadActivityFromManager(projectManager, PelteMex.Atom.ApplicationMode.Author);
+            activityManager.LoadActivityFromManager(projectManager, PelteMex.Atom.ApplicationMode.Design);
 
             int? pageId;
             // A page is added only on request. The background is applied only when the page was

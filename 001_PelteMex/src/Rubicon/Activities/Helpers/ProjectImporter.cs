@@ -4,7 +4,6 @@ using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Fonts;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utilities;
 using ProjectSys;
 using PelteMex.Rubicon.Images;
 

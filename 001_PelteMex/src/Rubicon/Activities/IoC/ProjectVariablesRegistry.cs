@@ -15,23 +15,23 @@ public class ProjectVariablesRegistry : Module
         // accessor.
         builder.RegisterType<ProjectVariableInterface>().AsSelf();
         //Register the different variable accessors
-        builder.RegisterType<TextVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.TEXT);
-        builder.RegisterType<NumberVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.NUMBER);
-        builder.RegisterType<BooleanVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.BOOLEAN);
-        builder.RegisterType<ListVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.LIST);
-        builder.RegisterType<TableVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.TABLE);
-        builder.RegisterType<SymbolVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.SYMBOL);
+        builder.RegisterType<TextVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Text);
+        builder.RegisterType<NumberVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Number);
+        builder.RegisterType<BooleanVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Boolean);
+        builder.RegisterType<ListVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.List);
+        builder.RegisterType<TableVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Table);
+        builder.RegisterType<SymbolVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Symbol);
         // One accessor type serves both image and sound values.
-        builder.RegisterType<MediaVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.IMAGE);
-        builder.RegisterType<MediaVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.SOUND);
-        builder.RegisterType<FontVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.FONT);
-        builder.RegisterType<ColorVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.COLOR);
-        builder.RegisterType<SizeVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.SIZE);
-        builder.RegisterType<PositionVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.POSITION);
-        builder.RegisterType<RectangleVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.RECTANGLE);
-        builder.RegisterType<DateTimeVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.DATETIME);
-        builder.RegisterType<DropListVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.DROP_LIST);
+        builder.RegisterType<MediaVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Video);
+        builder.RegisterType<MediaVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Audio);
+        builder.RegisterType<FontVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Font);
+        builder.RegisterType<ColorVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Color);
+        builder.RegisterType<SizeVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Size);
+        builder.RegisterType<PositionVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Position);
+        builder.RegisterType<RectangleVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Rectangle);
+        builder.RegisterType<DateTimeVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.DateTime);
+        builder.RegisterType<DropListVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.DropList);
         // Function values use the default accessor.
-        builder.RegisterType<DefaultVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.FUNCTION);
+        builder.RegisterType<DefaultVariableAccessor>().Keyed<IVariableAccessor>(AseValueType.Object);
     }
 }

@@ -3,7 +3,6 @@ using PelteMex.AppManager;
 using PelteMex.AseCore.Base;
 using PelteMex.AseCore.Engine;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.NetStandard.LWData;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.ContentUpdate;
 using PelteMex.Rubicon.Rubicon;
@@ -25,6 +24,7 @@ namespace PelteMex.Rubicon.AppManager.IoC
             // InvalidCastException when the function table is first resolved.
             builder.Register(ctx => ((AseEngine)ctx.Resolve<AppMngr>().ScriptEngine).FunctionTable).AsSelf().As<IAseFunctionInfoStore>().SingleInstance();
             builder.RegisterType<ContentUpdateUIProxyNotifier>().AsSelf().SingleInstance();
+            builder.RegisterType<Infrastructure.SymbolDownloadService>().AsSelf().SingleInstance();
 
             // These services are injected after the container is built rather than through
             // constructors, so AppMngr and AppManagerUI can be created before their dependencies

@@ -9,6 +9,7 @@ using PelteMex.Rubicon.Http;
 using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Utils;
 using Microsoft.Extensions.Logging;
+using HttpMethod = PelteMex.Rubicon.Http.HttpMethod;
 
 namespace PelteMex.Rubicon.Bmo.Api;
 

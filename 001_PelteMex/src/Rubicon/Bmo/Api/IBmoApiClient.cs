@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using PelteMex.AtlasCore.PortableClasses;
 using PelteMex.Rubicon.Bmo.Api.Model;
 using Newtonsoft.Json;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PelteMex.Rubicon.Bmo.Models;
 using Microsoft.Extensions.Caching.Memory;
 
 namespace PelteMex.Rubicon.Bmo.Session;

@@ -1,3 +1,5 @@
+using Microsoft.Extensions.Logging;
+
 namespace PelteMex.Rubicon.Bmo.SignalR;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System.Threading;
 
 using PelteMex.Rubicon.OnlineStatus;
+using Microsoft.Extensions.Logging;
 
 namespace PelteMex.Rubicon.Bmo.SignalR;
 

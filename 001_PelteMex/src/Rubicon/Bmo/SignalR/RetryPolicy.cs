@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.SignalR.Client;
+
 namespace PelteMex.Rubicon.Bmo.SignalR;
 
 internal sealed class RetryPolicy : IRetryPolicy

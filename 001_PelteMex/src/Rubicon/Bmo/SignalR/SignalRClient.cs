@@ -2,6 +2,7 @@ using Boardmaker.Contracts;
 
 using PelteMex.Rubicon.Bmo.Session;
 using PelteMex.Rubicon.OnlineStatus;
+using Microsoft.Extensions.Logging;
 
 namespace PelteMex.Rubicon.Bmo.SignalR;
 

@@ -161,23 +161,23 @@ namespace PelteMex.Rubicon.Design.AtomProperties
             object enumValues = null;
             // Infers the type only when the caller passes Unknown; types other than string, int,
             // float, bool and enums stay Unknown.
-            if (type == AtomPropertyType.Unknown)
+            if (type == AtomPropertyType.Generic)
             {
                 if (info.PropertyType != null)
                 {
                     if (info.PropertyType == typeof(string))
-                        type = AtomPropertyType.String;
+                        type = AtomPropertyType.GenericText;
                     else if (info.PropertyType == typeof(int))
-                        type = AtomPropertyType.Int;
+                        type = AtomPropertyType.GenericInteger;
                     else if (info.PropertyType == typeof(float))
-                        type = AtomPropertyType.Float;
+                        type = AtomPropertyType.GenericFloat;
                     else if (info.PropertyType == typeof(bool))
-                        type = AtomPropertyType.Bool;
+                        type = AtomPropertyType.GenericBool;
                     else if (info.PropertyType.IsEnum)
                     {
                         // Enum member values are included only in this inferred case; a caller
                         // that passes Enum explicitly receives none.
-                        type = AtomPropertyType.Enum;
+                        type = AtomPropertyType.GenericEnum;
                         enumValues = new GenericEnumValues
                         {
                             Name = info.PropertyType.Name,

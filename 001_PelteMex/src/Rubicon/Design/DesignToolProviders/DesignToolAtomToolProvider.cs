@@ -7,7 +7,6 @@ using Common.NetStandard.RubiconInterface;
 using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.Framework;
 using PelteMex.Rubicon.Atoms;
 
 namespace PelteMex.Rubicon.Design.DesignToolProviders

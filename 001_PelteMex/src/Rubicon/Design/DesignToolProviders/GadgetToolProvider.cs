@@ -1,7 +1,6 @@
 using System;
 using PelteMex.Atom;
 using PelteMex.AppManager;
-using PelteMex.Gadget.Actions;
 using PelteMex.LWData;
 
 namespace PelteMex.Rubicon.Design.DesignToolProviders

@@ -131,7 +131,7 @@ namespace PelteMex.Rubicon.Design.DesignToolProviders
 				// Delivers any report held back by the debounce before Complete is sent, so a late
 				// progress value cannot follow it.
 				progress.FlushLastReport();
-				await atomCommandService.SendCommandAsync(new ContentProgressCommand(smartSym.UniqueId, AtomContentProgressState.Complete));
+				atomCommandService.SendCommandAsync(new ContentProgressCommand(smartSym.UniqueId, AtomContentProgressState.Complete));
 				designMode.SelectionChangeNotify();
 			}
 			catch
@@ -152,7 +152,7 @@ namespace PelteMex.Rubicon.Design.DesignToolProviders
 					}
 				}
 				// Complete is sent on failure too, so the progress indicator always ends.
-				await atomCommandService.SendCommandAsync(new ContentProgressCommand(smartSym.UniqueId, AtomContentProgressState.Complete));
+				atomCommandService.SendCommandAsync(new ContentProgressCommand(smartSym.UniqueId, AtomContentProgressState.Complete));
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace PelteMex.Rubicon.Design.DesignToolProviders
 			// data until the download replaces it.
 			SymbolReference symbolRef = new SymbolReference(_curImageState!.EmbeddingLink!.TempIdentifier, 0, _mediaCacheManager);
 			SmartSym smartSym = new SmartSym(mainWindow, new System.Drawing.Rectangle(0, 0, 100, 100), symbolRef, _curImageState.Name??"",
-				SmartSymLayout.PictureWithText, _appMngr.Themes.Default.DefaultTextFormatting);
+				SmartSymLayout.BottomCenter, _appMngr.Themes.Default.DefaultTextFormatting);
 			smartSym.GenerateUniqueId();
 			smartSym.Name = _translationService.Translate(new Common.NetStandard.RubiconInterface.TranslatableString("editor.friendlyObjectName." + smartSym.FriendlyObjectName, smartSym.FriendlyObjectName));
 			_lastSym = smartSym;

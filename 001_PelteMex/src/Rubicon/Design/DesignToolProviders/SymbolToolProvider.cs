@@ -63,7 +63,7 @@ namespace PelteMex.Rubicon.Design.DesignToolProviders
 			// An empty name gives a picture-only layout; otherwise the text is shown under the
 			// picture.
 			SmartSym smartSym = new SmartSym(mainWindow, new System.Drawing.Rectangle(0, 0, 100, 100), _curSymbolRef.Clone(), _curSymbolName??"",
-				string.IsNullOrEmpty(_curSymbolName) ? SmartSymLayout.Picture : SmartSymLayout.PictureWithText,
+				string.IsNullOrEmpty(_curSymbolName) ? SmartSymLayout.SymbolOnly : SmartSymLayout.BottomCenter,
 				_appMngr.Themes.Default.DefaultTextFormatting);
 			smartSym.GenerateUniqueId();
 			smartSym.Name = _translationService.Translate(new Common.NetStandard.RubiconInterface.TranslatableString("editor.friendlyObjectName." + smartSym.FriendlyObjectName, smartSym.FriendlyObjectName));

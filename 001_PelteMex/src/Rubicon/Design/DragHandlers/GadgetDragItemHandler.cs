@@ -26,7 +26,7 @@ namespace PelteMex.Rubicon.Design.DragHandlers
 		/// </summary>
 		public Task<bool> ProcessDragItem(DragItem item, DragEventType eventType, DataObjectHelper dataObjectHelper)
 		{
-			if (_mainWindow.Mode != ApplicationMode.DESIGN)
+			if (_mainWindow.Mode != ApplicationMode.Design)
 			{
 				return Task.FromResult(false);
 			}
@@ -40,7 +40,7 @@ namespace PelteMex.Rubicon.Design.DragHandlers
 			dataObjectHelper.AddData<IDesignToolProvider>(_toolProvider);
 			// The tool is switched only on DragEnter, not on later drag events, so it is set once
 			// per drag.
-			if (eventType == DragEventType.DragEnter)
+			if (eventType == DragEventType.Enter)
 			{
 				_designMode.CurrentTool = DesignToolType.Gadget;
 			}

@@ -1,5 +1,5 @@
 using PelteMex.Atom;
-using PelteMex.Rubicon.Commands;
+using Autofac;
 using PelteMex.Rubicon.Design.AtomProperties;
 using PelteMex.AppManager;
 using PelteMex.Rubicon.Design.AtomProperties.Accessors;
@@ -22,41 +22,41 @@ namespace PelteMex.Rubicon.Design.IoC
 		
 		private void LoadAtomPropertyAccessors(Autofac.ContainerBuilder builder)
 		{
-			RegisterAtomPropertyAccessor<AtomArrangeTypePropertyAccessor>(builder, AtomPropertyType.ATOM_ARRANGETYPE);
-			RegisterAtomPropertyAccessor<AtomOptionVisibilityPropertyAccessor>(builder, AtomPropertyType.ATOM_OPTION_VISIBILITY);
-			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.COLOR_FILL);
-			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<Themes.ThemeGradient>>(builder, AtomPropertyType.COLOR_GRADIENTTYPE);
-			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.COLOR_LINE);		
-			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.SYMBOL_ERROR_PROPERTY);
-			RegisterAtomPropertyAccessor<AtomImageWrapPropertyAccessor>(builder, AtomPropertyType.ATOM_IMAGEWRAPTYPE);
-			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.COLOR_TEXT);
-			RegisterAtomPropertyAccessor<ThemeIntRefAccessor>(builder, AtomPropertyType.THICKNESS_LINE);
-			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<Themes.ThemeLineStyle>>(builder, AtomPropertyType.LINE_STYLE);
-			RegisterAtomPropertyAccessor<ButtonTypePropertyAccessor>(builder, AtomPropertyType.ATOM_BUTTON_TYPE);
-			RegisterAtomPropertyAccessor<CheckboxTypePropertyAccessor>(builder, AtomPropertyType.ATOM_CHECKBOX_TYPE);
-			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.AUTO_SYMBOL_SOURCE);
-			RegisterAtomPropertyAccessor<DragTypePropertyAccessor>(builder, AtomPropertyType.ATOM_DRAG_TYPE);
-			RegisterAtomPropertyAccessor<FontTypePropertyAccessor>(builder, AtomPropertyType.FONT_SIZE);
-			RegisterAtomPropertyAccessor<AtomGridInsertTypePropertyAccessor>(builder, AtomPropertyType.GRID_INSERT_TYPE);
-			RegisterAtomPropertyAccessor<AtomGridSnapTypePropertyAccessor>(builder, AtomPropertyType.GRID_SNAP_TYPE);
-			RegisterAtomPropertyAccessor<AtomOptionVisibilityPropertyAccessor>(builder, AtomPropertyType.GRID_OPTION_VISIBILITY);
-			RegisterAtomPropertyAccessor<HorizontalAlignPropertyAccessor>(builder, AtomPropertyType.SHAPE_BITMAP_HALIGN);
-			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<Themes.ShapeType>>(builder, AtomPropertyType.SHAPE_TYPE);
-			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.CAPTION_SYMBOL_SOURCE);
-			RegisterAtomPropertyAccessor<SymbolateModePropertyAccessor>(builder, AtomPropertyType.ADVANCED_SYMBOLATE_MODE);
-			RegisterAtomPropertyAccessor<AtomTargetScanTypePropertyAccessor>(builder, AtomPropertyType.ATOM_OPTION_TARGET_SCAN);
-			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.RADIO_SYMBOL_SOURCE);
-			RegisterAtomPropertyAccessor<VerticalAlignPropertyAccessor>(builder, AtomPropertyType.SHAPE_BITMAP_VALIGN);
-			RegisterAtomPropertyAccessor<MediaFilePropertyAccessor>(builder, AtomPropertyType.FILE);	
-			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.SYMBOL_PROPERTY);
+			RegisterAtomPropertyAccessor<AtomArrangeTypePropertyAccessor>(builder, AtomPropertyType.AutoArrange);
+			RegisterAtomPropertyAccessor<AtomOptionVisibilityPropertyAccessor>(builder, AtomPropertyType.GridVisible);
+			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.BgColor);
+			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<PelteMex.Themes.ThemeGradient>>(builder, AtomPropertyType.BgGradient);
+			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.BorderColor);		
+			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.SymEdit);
+			RegisterAtomPropertyAccessor<AtomImageWrapPropertyAccessor>(builder, AtomPropertyType.BkgImageWrap);
+			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.FontColor);
+			RegisterAtomPropertyAccessor<ThemeIntRefAccessor>(builder, AtomPropertyType.BorderWidth);
+			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<PelteMex.Themes.ThemeLineStyle>>(builder, AtomPropertyType.BorderStyle);
+			RegisterAtomPropertyAccessor<ButtonTypePropertyAccessor>(builder, AtomPropertyType.ButtonType);
+			RegisterAtomPropertyAccessor<CheckboxTypePropertyAccessor>(builder, AtomPropertyType.CheckboxType);
+			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.CheckStateSymbol);
+			RegisterAtomPropertyAccessor<DragTypePropertyAccessor>(builder, AtomPropertyType.DragType);
+			RegisterAtomPropertyAccessor<FontTypePropertyAccessor>(builder, AtomPropertyType.Font);
+			RegisterAtomPropertyAccessor<AtomGridInsertTypePropertyAccessor>(builder, AtomPropertyType.GridInsert);
+			RegisterAtomPropertyAccessor<AtomGridSnapTypePropertyAccessor>(builder, AtomPropertyType.GridSnap);
+			RegisterAtomPropertyAccessor<AtomOptionVisibilityPropertyAccessor>(builder, AtomPropertyType.GridVisible);
+			RegisterAtomPropertyAccessor<HorizontalAlignPropertyAccessor>(builder, AtomPropertyType.HorizontalAlignment);
+			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<PelteMex.Themes.ShapeType>>(builder, AtomPropertyType.Shape);
+			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.UncheckStateSymbol);
+			RegisterAtomPropertyAccessor<SymbolateModePropertyAccessor>(builder, AtomPropertyType.SymbolateMode);
+			RegisterAtomPropertyAccessor<AtomTargetScanTypePropertyAccessor>(builder, AtomPropertyType.TargetScanType);
+			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.Symbol);
+			RegisterAtomPropertyAccessor<VerticalAlignPropertyAccessor>(builder, AtomPropertyType.VerticalAlignment);
+			RegisterAtomPropertyAccessor<MediaFilePropertyAccessor>(builder, AtomPropertyType.Video);	
+			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.Symbol);
 			// These property types are mapped on purpose to UnsupportedObjectAccessor rather than
 			// left to the default accessor.
-			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.EMBEDDED_ATOM);
-			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.COLOR_TEXT_STYLE);
-			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.GENERIC_CONTROL_LIST);
-			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.GENERIC_OBJECT_LIST_LINE);
-			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.GENERIC_OBJECT_LIST);
-			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.GENERIC_INT_LIST);
+			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.Events);
+			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.Symbolate);
+			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.TabControls);
+			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.MultipleChoiceAnswers);
+			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.VocabularyList);
+			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.TagList);
 		}
 
 		/// <summary>

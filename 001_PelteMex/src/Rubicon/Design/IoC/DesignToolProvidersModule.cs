@@ -1,3 +1,4 @@
+using Autofac;
 using PelteMex.Rubicon.Design.DesignToolProviders;
 
 namespace PelteMex.Rubicon.Design.IoC

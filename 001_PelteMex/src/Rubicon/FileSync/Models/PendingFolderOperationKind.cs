@@ -18,6 +18,11 @@ namespace PelteMex.Rubicon.FileSync.Models
         /// <summary>
         /// Folder has been merged with another folder, will need to find and update all of its files with the new folder.
         /// </summary>
-        Merge
+        Merge,
+
+        /// <summary>
+        /// Folder has been moved under another parent, possibly with a new name.
+        /// </summary>
+        Move
     }
 }

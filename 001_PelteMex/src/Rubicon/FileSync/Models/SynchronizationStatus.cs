@@ -22,5 +22,11 @@ public enum SynchronizationStatus
 	MovedOnline,
 	PendingDelete,
 	PendingMove,
-	Rejected
+	Rejected,
+	AwaitingCreate,
+	AwaitingModify,
+	New,
+	Deleted,
+	Pending,
+	ProviderDeleted
 }

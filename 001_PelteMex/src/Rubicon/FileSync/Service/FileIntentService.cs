@@ -467,7 +467,7 @@ namespace PelteMex.Rubicon.FileSync.Service
                 // intent as non-retryable, without touching disk.
                 switch (item.SyncStatus)
                 {
-                    case SynchronizationStatus.Synchronized:
+                    case SynchronizationStatus.Synced:
                     case SynchronizationStatus.Pending:
                     case SynchronizationStatus.PendingDelete:
                     case SynchronizationStatus.ProviderDeleted:

@@ -1,9 +1,8 @@
 using System.Diagnostics;
 using Autofac;
-using AtlasCore.NetStandard;
 using Boardmaker.InteropServices.Telemetry;
 using Common.NetStandard;
-using Common.NetStandard.Utils.Extensions;
+using Common.NetStandard.Diagnostics;
 using PelteMex.Rubicon.Activities.Service;
 using PelteMex.Rubicon.Bmo.Session;
 using PelteMex.Rubicon.Bmo.SignalR;
@@ -602,18 +601,18 @@ public sealed partial class SyncEngine : ISyncEngine, IAsyncDisposable
         {
             _logger.LogDebug("Synchronization started. Reason=[{Reason}].", reason);
             var resultJson = await Synchronize(ct).ConfigureAwait(false);
-            _logger.LogDebug("Synchronization completed in {Duration:N0} ms: {Summary}.", Diagnostics.Elapsed.Milliseconds(start), resultJson);
+            _logger.LogDebug("Synchronization completed in {Duration:N0} ms: {Summary}.", Elapsed.Milliseconds(start), resultJson);
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
             _logger.LogDebug("Synchronization cancelled because file sync stopped or paused. Duration=[{Duration:N0}].",
-                Diagnostics.Elapsed.Milliseconds(start));
+                Elapsed.Milliseconds(start));
         }
         catch (InvalidFileSyncStateException e)
         {
             cycleActivity?.SetStatus(ActivityStatusCode.Error, e.Message);
             _logger.LogError(e, "Synchronization stopped due to storage error. Duration=[{Duration:N0}].",
-                Diagnostics.Elapsed.Milliseconds(start));
+                Elapsed.Milliseconds(start));
             // A storage-state error stops the engine on another task. The loop calls this method,
             // and Stop awaits the loop, so awaiting Stop here would deadlock.
             _ = Task.Run(Stop);
@@ -621,7 +620,7 @@ public sealed partial class SyncEngine : ISyncEngine, IAsyncDisposable
         catch (Exception e)
         {
             cycleActivity?.SetStatus(ActivityStatusCode.Error, e.Message);
-            _logger.LogWarning(e, "Synchronization failed. Duration=[{Duration:N0}].", Diagnostics.Elapsed.Milliseconds(start));
+            _logger.LogWarning(e, "Synchronization failed. Duration=[{Duration:N0}].", Elapsed.Milliseconds(start));
         }
     }
 

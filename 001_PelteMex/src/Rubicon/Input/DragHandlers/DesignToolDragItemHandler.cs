@@ -23,7 +23,7 @@ public class DesignToolDragItemHandler : IDragItemHandler
         // Only Edit mode gets through; the Preview test is already covered by the inequality
         // check.
         if (_mainWindow.Mode == Atom.ApplicationMode.Preview ||
-            _mainWindow.Mode != Atom.ApplicationMode.Edit)
+            _mainWindow.Mode != Atom.ApplicationMode.Design)
         {
             return Task.FromResult(false);
         }

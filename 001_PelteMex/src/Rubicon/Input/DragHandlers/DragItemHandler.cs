@@ -23,7 +23,7 @@ namespace PelteMex.Rubicon.Input.DragHandlers
         public Task<bool> ProcessDragItem(DragItem item, DragEventType eventType, DataObjectHelper dataObjectHelper)
         {
             if (_mainWindow.Mode == Atom.ApplicationMode.Preview ||
-                _mainWindow.Mode != Atom.ApplicationMode.Edit)
+                _mainWindow.Mode != Atom.ApplicationMode.Design)
             {
                 return Task.FromResult(false);
             }

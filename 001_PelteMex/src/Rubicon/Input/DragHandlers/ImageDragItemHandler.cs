@@ -89,7 +89,7 @@ public sealed class ImageDragItemHandler : IDragItemHandler, IDisposable
     public async Task<bool> ProcessDragItem(DragItem item, DragEventType eventType, DataObjectHelper dataObjectHelper)
     {
         if (_mainWindow.Mode == Atom.ApplicationMode.Preview ||
-            _mainWindow.Mode != Atom.ApplicationMode.Edit)
+            _mainWindow.Mode != Atom.ApplicationMode.Design)
         {
             return await Task.FromResult(false).ConfigureAwait(false);
         }

@@ -4,8 +4,6 @@ using System.Timers;
 
 namespace RubiconInterface.Http.BritezaHttpClient
 {
-    public delegate void HttpClientInvalidated();
-
     internal class HttpApiNetworkStatusListener : IDisposable
     {
         private HttpApiClientSettings _httpClientSettings;

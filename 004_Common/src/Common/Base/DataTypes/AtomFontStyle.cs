@@ -11,4 +11,15 @@ namespace Common.Base.DataTypes;
     Italic = 2,
     Underline = 4,
     Strikeout = 8,
+
+    // Other spellings the code uses for the same styles.
+    Default = Regular,
+    Normal = Regular,
+    None = Regular,
+    normal = Regular,
+    bold = Bold,
+    italic = Italic,
+    underline = Underline,
+    Strikethrough = Strikeout,
+    strike = Strikeout,
   }

@@ -5,6 +5,10 @@ namespace Common.Refactor.WinControls {
   public enum PropertyUndoType {
     None,
     Normal,
-    Incremental
+    Incremental,
+    // Start opens a new undo step, Complete adds to the open one.
+    Start = Normal,
+    Auto = Normal,
+    Complete = Incremental
   }
 }

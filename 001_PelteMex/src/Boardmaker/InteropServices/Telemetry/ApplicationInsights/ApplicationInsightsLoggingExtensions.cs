@@ -178,6 +178,20 @@ internal sealed class NetworkSettingsMessageHandler : HttpMessageHandler
             : Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable) { RequestMessage = request });
     }
 
+    /// <summary>
+    /// Takes the given settings (dropping any earlier ones), builds a pipeline from them and rebuilds
+    /// it whenever they are invalidated.
+    /// </summary>
+    public static void Attach(HttpApiClientSettings settings)
+    {
+        using var _ = Gate.EnterScope();
+        if (Settings != null)
+            Settings.HttpClientSettingsInvalidatedEvent -= OnSettingsInvalidated;
+        Settings = settings;
+        Settings.HttpClientSettingsInvalidatedEvent += OnSettingsInvalidated;
+        ReplaceInvoker();
+    }
+
     private static void OnSettingsInvalidated(bool invalidateNow)
     {
         using var _ = Gate.EnterScope();
