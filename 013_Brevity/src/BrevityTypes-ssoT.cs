@@ -59,7 +59,11 @@ public enum FilterGrabEnum
 	/// <summary>Seed from search text against tags' type members and labels.</summary>
 	RecentTagType,
 	/// <summary>Seed from search text against Tag labels.</summary>
-	Recent
+	Recent,
+	/// <summary>Same as New: the rule starts a new filter.</summary>
+	Unknown = New,
+	/// <summary>Same as New: the rule starts a new filter.</summary>
+	NoGrab = New
 }
 /// <summary>Identifies which kind of filter should be created or replaced.</summary>
 public enum FilterTypeEnum
@@ -219,7 +223,9 @@ public enum LanguageID
 	/// <summary>Urdu</summary>
 	Urdu,
 	/// <summary>Position marker used to calculate number of languages.</summary>
-	Max
+	Max,
+	/// <summary>No language ID; after Max, so Max still counts the IDs.</summary>
+	Null
 }
 /// <summary>Controls how lexemes are exported relative to the browse method result set.</summary>
 public enum LexemeExportEnum
@@ -243,7 +249,9 @@ public enum NounGenderEnum
 	/// <summary>Masculine, feminine, or neuter gender.</summary>
 	MasculineFeminineNeuter,
 	/// <summary>Common or neuter gender.</summary>
-	CommonNeuter
+	CommonNeuter,
+	/// <summary>Same as Unknown.</summary>
+	Undefined = Unknown
 }
 /// <summary>Identifies a libray verb's grammatical part of speech.</summary>
 [Flags]
@@ -304,7 +312,11 @@ public enum PartOfSpeech : uint
 	/// <summary>All actual words (all parts of speech except for Unknown, Phrase, Sentence, and Song).</summary>
 	ActualWord = 16842750u,
 	/// <summary>All parts of speech (including VerbTense).</summary>
-	All = 4294967295u
+	All = 4294967295u,
+	/// <summary>Punctuation, emoticons and symbols: entries the word predictions leave out.</summary>
+	Punctuation = 33554432u,
+	Emoticon = 67108864u,
+	Symbol = 134217728u
 }
 /// <summary>Controls how a symbol's verb tense qualifier annotations are formatted for display or export.</summary>
 /// <remarks>This is a bit-flag enumeration. Values can be combined and compared with bitwise operations.</remarks>
@@ -525,7 +537,11 @@ public enum SearchTypeEnum
 	/// <summary>Search for <em>anything</em> (behavior unspecified).</summary>
 	Anything,
 	/// <summary>Text contains space-separated list of symbol identifiers.</summary>
-	IDList
+	IDList,
+	/// <summary>The symbol search the symbol service uses by default.</summary>
+	Symphony,
+	/// <summary>Text is a consonant/vowel pattern such as "cvcv".</summary>
+	ConsonantVowelPattern
 }
 /// <summary>Controls the preferred ordering of secondary sense labels.</summary>
 public enum SenseLabelSortEnum
@@ -688,7 +704,11 @@ public enum SortTypeEnum
 	/// <summary>Sort by qualifier.</summary>
 	Qualifier,
 	/// <summary>Sort order given by explicit custom operator (i.e. RemoveStoplistDuplicates).</summary>
-	Custom
+	Custom,
+	/// <summary>Ancestor tag core.</summary>
+	AncestorTagCore,
+	/// <summary>Ancestor tag core plus.</summary>
+	AncestorTagCorePlus
 }
 /// <summary>Identifies how a dictionary should be stored on disk.</summary>
 public enum StorageMethodEnum
@@ -782,7 +802,9 @@ public enum TagRelationClassEnum
 	/// <summary>Unknown TagRelationClassEnum.</summary>
 	Unknown,
 	/// <summary>Categorical TagRelationClassEnum.</summary>
-	Categorical
+	Categorical,
+	/// <summary>No relation class: unfiltered, every relation is accepted.</summary>
+	None
 }
 /// <summary>Identifies a semantic relationship represented by a Tag's flavor of branding.</summary>
 public enum TagRelationEnum
@@ -911,7 +933,15 @@ public enum TagRelationEnum
 	/// <summary>Video for lexeme.</summary>
 	HasPartemeVideo,
 	/// <summary>Audio of something.</summary>
-	VideoOfParteme
+	VideoOfParteme,
+	/// <summary>Symbol refers to.</summary>
+	RefersTo,
+	/// <summary>Audio of the referent.</summary>
+	AudioReferent,
+	/// <summary>Video visualizes the referent.</summary>
+	VisualizesReferent,
+	/// <summary>Recording of (audio or video); declared after both media ranges.</summary>
+	RecordingOf
 }
 /// <summary>Identifies the type of Tag to be managed.</summary>
 public enum TagTypeEnum
@@ -1005,10 +1035,12 @@ public enum TokenTypeEnum
 	Media,
 	Audio,
 	/// <summary>
-	/// Video is the last member, at 7. Appending new types after it keeps every existing value
+	/// Video is at 7. Appending new types after the last member keeps every existing value
 	/// unchanged, but inserting one earlier renumbers Audio and Video.
 	/// </summary>
-	Video
+	Video,
+	/// <summary>No token type: filters nothing, so every relation is accepted.</summary>
+	None
 }
 /// <summary>Controls whether and how tooltip text is built for localized items.</summary>
 public enum ToolTipEnum

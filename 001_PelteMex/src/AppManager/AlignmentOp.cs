@@ -60,7 +60,7 @@ namespace PelteMex.AppManager
 			if ( didSomething == true )
 			{
 				_owner.SelectionsUpdate();
-				_owner.SetCoordinateText();
+				_owner.SetCoordinateText(null);
 				_owner.MakeSelectionsDirty();
 			}
 

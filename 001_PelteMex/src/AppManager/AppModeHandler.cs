@@ -1,5 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.AtlasCore.Base.AppInt;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;

@@ -382,7 +382,7 @@ public class DesignMode: AppModeHandler
         var atom = _selectionList[0].Atom;
         if (atom is MessageWindow mw)
         {
-            if ((mw.EditMode == MessageWindowEditMode.NonAccessOff || mw.EditMode == MessageWindowEditMode.NonAccessOn) &&
+            if ((mw.EditMode == MessageWindowEditMode.DesignMode || mw.EditMode == MessageWindowEditMode.PlayAndDesignMode) &&
                 mw.AcceptsFocusNow())
             {
                 return atom;
@@ -540,10 +540,10 @@ public class DesignMode: AppModeHandler
             case SysButton.Save:
                 SaveOpenPages();
                 break;
-            case SysButton.Next:
+            case SysButton.SelectNext:
                 SelectNext();
                 break;
-            case SysButton.Prev:
+            case SysButton.SelectPrevious:
                 SelectPrevious();
                 break;
             case SysButton.SelectAll:
@@ -552,28 +552,28 @@ public class DesignMode: AppModeHandler
             case SysButton.DeselectAll:
                 DeselectAll();
                 break;
-            case SysButton.HCenterAlign:
+            case SysButton.HorizontalCenter:
                 OnHCenterAlign();
                 break;
-            case SysButton.VCenterAlign:
+            case SysButton.VerticalCenter:
                 OnVCenterAlign();
                 break;
-            case SysButton.LeftAlign:
+            case SysButton.AlignLeft:
                 OnLeftAlign();
                 break;
-            case SysButton.RightAlign:
+            case SysButton.AlignRight:
                 OnRightAlign();
                 break;
-            case SysButton.TopAlign:
+            case SysButton.AlignTop:
                 OnTopAlign();
                 break;
-            case SysButton.BottomAlign:
+            case SysButton.AlignBottom:
                 OnBottomAlign();
                 break;
-            case SysButton.CenterAlign:
+            case SysButton.AlignCenter:
                 OnCenterAlign();
                 break;
-            case SysButton.GridAlign:
+            case SysButton.AlignToGrid:
                 OnGridAlign();
                 break;
             default:
@@ -783,7 +783,7 @@ public class DesignMode: AppModeHandler
             }
 
             // displays edit-in-place
-            if (button.GetType() == typeof(Button) && (button.ButtonType == ButtonType.Regular || button.ButtonType == ButtonType.Temporary))
+            if (button.GetType() == typeof(Button) && (button.ButtonType == ButtonType.Standard || button.ButtonType == ButtonType.Symbolate))
             {
                 return true;
             }
@@ -1156,7 +1156,7 @@ public class DesignMode: AppModeHandler
     protected internal Atom.Atom? GetParentAtom(Point p, out Point clientOfs)
     {
         // The hit test finds only atoms that can take children and be selected.
-        var atom = HitTest(p, Capability.CAN_ADD_CHILDREN | Capability.SELECTABLE);
+        var atom = HitTest(p, Capability.AcceptChildren | Capability.Selectable);
         if (atom != null)
         {
             // Convert to atom client coordinates
@@ -1189,11 +1189,11 @@ public class DesignMode: AppModeHandler
         Atom.Atom? newParent;
         if (bOnlyParentToPage)
         {
-            newParent = HitTestForPage(p, Capability.NONE, atom);
+            newParent = HitTestForPage(p, Capability.None, atom);
         }
         else
         {
-            newParent = HitTestForParent(p, Capability.NONE, atom, null);
+            newParent = HitTestForParent(p, Capability.None, atom, null);
         }
 
         if (newParent == null)
@@ -1230,14 +1230,14 @@ public class DesignMode: AppModeHandler
     // determines what atom the point currently targets; this can return a type of null
     protected internal Atom.Atom? HitTest(Point point, Capability eCapabilities)
     {
-        return _targetAtom.HitTest(point, eCapabilities, HitTestContext.None);
+        return _targetAtom.HitTest(point, eCapabilities, HitTestContext.Unspecified);
     }
 
     // returns the first atom whose founding parent with the specified capabilities eCapablities contains the point p
     // in -- point is in the coordinate system of the top page (screen coords)
     protected internal Atom.Atom? HitTestForParent(Point point, Capability eCapabilities, Atom.Atom child, Atom.Atom.AtomCallbackDelegate? eligibleParent)
     {
-        return UiOp.HitTestForParent(_targetAtom, point, eCapabilities | Capability.IS_DESTINATION, child, eligibleParent);
+        return UiOp.HitTestForParent(_targetAtom, point, eCapabilities | Capability.AcceptChildren, child, eligibleParent);
     }
 
     // returns the first atom whose founding parent with the specified capabilities eCapablities contains the point p
@@ -1245,7 +1245,7 @@ public class DesignMode: AppModeHandler
     protected internal Atom.Atom? HitTestForPage(Point point, Capability eCapabilities, Atom.Atom child)
     {
         var clientOfs = default(Point);
-        return _targetAtom.HitTest(point, ref clientOfs, eCapabilities | Capability.CAN_ADD_CHILDREN | Capability.SELECTABLE, HitTestContext.None, atom => atom is Page && atom.CanAddChild(child));
+        return _targetAtom.HitTest(point, ref clientOfs, eCapabilities | Capability.AcceptChildren | Capability.Selectable, HitTestContext.Unspecified, atom => atom is Page && atom.CanAddChild(child));
     }
 
     // toggles selection of the atom's text (currently does nothing)
@@ -1301,7 +1301,7 @@ public class DesignMode: AppModeHandler
     }
 
     // adds the specified atom to the selection list
-    public DesignSelection? SelectionAdd(Atom.Atom atom, bool bAppend, bool bDraw)
+    public DesignSelection? SelectionAdd(Atom.Atom atom, bool bAppend = false, bool bDraw = true)
     {
         return SelectionAdd(atom, bAppend, true, bDraw);
     }
@@ -1358,7 +1358,7 @@ public class DesignMode: AppModeHandler
 
         // Atoms that can resize or rotate get frames with handles. The first selected atom gets
         // its own frame style.
-        if (atom.HasCapability(Capability.RESIZE_AND_ROTATE))
+        if (atom.HasCapability(Capability.Sizable))
         {
             // icon is displayed in upper left corner
             return index == 0 ? SelectionFrameStyle.FirstSelectionResize : SelectionFrameStyle.SelectionResize;
@@ -1369,7 +1369,7 @@ public class DesignMode: AppModeHandler
     }
 
     // adds atoms within the specified rectangle meeting capabilities eCapabilities and matching the type of the first atom in the rectangle
-    protected internal bool SelectionAdd(Rectangle rect, Capability eCapabilities, bool bAppend, bool bDraw)
+    protected internal bool SelectionAdd(Rectangle rect, Capability eCapabilities, bool bAppend, bool bDraw = true)
     {
         return SelectionAdd(rect, typeof(Atom.Atom), eCapabilities, bAppend, bDraw);
     }
@@ -1398,7 +1398,7 @@ public class DesignMode: AppModeHandler
     }
 
     // removes the specified atom from the selection list
-    protected internal bool SelectionRemove(Atom.Atom atom, bool bDraw)
+    protected internal bool SelectionRemove(Atom.Atom atom, bool bDraw = true)
     {
         return SelectionRemove(atom, true, bDraw);
     }
@@ -1853,7 +1853,7 @@ public class DesignMode: AppModeHandler
             var center = new PointF(x + sourceRect.Width / 2f, y + sourceRect.Height / 2f);
             // The parent is picked by hit-testing the centre of the clamped rect. If no page
             // accepts the atom, the top page is used.
-            var target = HitTestForPage(Point.Round(center), Capability.NONE, atom);
+            var target = HitTestForPage(Point.Round(center), Capability.None, atom);
             if (target == null)
                 target = page;
 
@@ -2066,7 +2066,7 @@ public class DesignMode: AppModeHandler
     // reads the default page size from the activity's design mode file (prefer activity over page)
     private Size? GetActivityDefaultPageSize()
     {
-        var tdr = _owner.MainWindow.ProjectContext.RootProject?.Properties[ContentPropertyList.Type.DefPageSize];
+        var tdr = _owner.MainWindow.ProjectContext.RootProject?.Properties[ContentPropertyList.Type.DefaultPageSize];
         if (string.IsNullOrEmpty(tdr))
             return null;
 
@@ -2103,7 +2103,7 @@ public class DesignMode: AppModeHandler
         var newPageName = projectContext.RootProject.GenerateUniqueName(T("activities.contextMenu.newPage"), "{0} ({1})", false);
         var lastPage = projectContext.RootProject.LastPage();
         var props = new NewPageProps(projectContext.RootProject, lastPage, newPageName, pageSize);
-        var localDestPage = Page.NewPage(_owner.MainWindow, props, null);
+        var localDestPage = Page.NewPage(_owner.MainWindow, props, (string)null);
         if (localDestPage == null)
             return;
 
@@ -2162,7 +2162,7 @@ public class DesignMode: AppModeHandler
         var newPageName = projectContext.RootProject.GenerateUniqueName(T("activities.contextMenu.newPage"), "{0} ({1})", false);
         var lastPage = projectContext.RootProject.LastPage();
         var props = new NewPageProps(projectContext.RootProject, lastPage, newPageName, pageSize);
-        var localDestPage = Page.NewPage(_owner.MainWindow, props, null);
+        var localDestPage = Page.NewPage(_owner.MainWindow, props, (string)null);
         if (localDestPage == null)
             return;
 
@@ -2706,7 +2706,7 @@ public class DesignMode: AppModeHandler
             case DesignOpType.FreeformCreation:
                 if (tool.AtomDefinition != null)
                 {
-                    var adapter = new DesignToolProviders.DesignToolAtomToolProvider(tool, TranslationService);
+                    var adapter = new Rubicon.Design.DesignToolProviders.DesignToolAtomToolProvider(tool, TranslationService);
                     // Only the first atom provided by the tool is used as the freeform template.
                     var fb = (FreeformButton) adapter.GetToolAtoms(_owner.MainWindow)[0].TargetAtom;
                     fb.ValidateName();
@@ -3023,7 +3023,7 @@ public class DesignMode: AppModeHandler
         }
 
         // These counters decide which menu sections appear. n_unselectable counts atoms that are
-        // not undeletable. p1 is set when any atom sits in a relative layout, which hides the
+        // not undeletable. p1 is set when any atom sits in a grid layout, which hides the
         // z-order and alignment commands.
         var n_resizable = 0;
         var n_unselectable = 0;
@@ -3034,11 +3034,11 @@ public class DesignMode: AppModeHandler
         for (var i = 0; i < n; i++)
         {
             var atom = _selectionList[i].Atom;
-            if (atom.HasCapability(Capability.RESIZE))
+            if (atom.HasCapability(Capability.Sizable))
                 n_resizable++;
             if (!atom.HasCapability(Capability.UNDELETABLE))
                 n_unselectable++;
-            if (atom.Parent != null && atom.Parent.LayoutType == AtomLayoutType.Relative)
+            if (atom.Parent != null && atom.Parent.LayoutType == AtomLayoutType.Grid)
                 p1 = true;
             if (atom.Locked)
                 n_locked++;
@@ -3151,7 +3151,7 @@ public class DesignMode: AppModeHandler
             var parent = _selectionList[0].Atom.Parent;
             if (parent != null)
             {
-                if (parent.IsAutoArrange() || parent.LayoutType == AtomLayoutType.Relative)
+                if (parent.IsAutoArrange() || parent.LayoutType == AtomLayoutType.Grid)
                 {
                     if (!p2)
                     {
@@ -3340,7 +3340,7 @@ public class DesignMode: AppModeHandler
     {
         for (var i = 0; i < _selectionList.Count; i++)
         {
-            if (_selectionList[i].Atom.HasCapability(Capability.CAN_ADD_CHILDREN))
+            if (_selectionList[i].Atom.HasCapability(Capability.AcceptChildren))
             {
                 return true;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using PelteMex.Atom;
-using PelteMex.Atom.AtomRenderers;
 using PelteMex.Rubicon.Drawing.Commands;
 using MouseEventArgs = PelteMex.AtlasCore.Base.Input.MouseEventArgs;
 using KeyEventArgs = PelteMex.AtlasCore.Base.Input.KeyEventArgs;
@@ -212,9 +211,9 @@ namespace PelteMex.AppManager
                 return false;
             }
 
-            // In a keyboard layout a negative X means no valid key slot was found under the drop
-            // point, so the drop is treated as a cancel.
-            if (_curParent != null && _curParent.LayoutType == AtomLayoutType.Keyboard && pos.X < 0)
+            // In a grid layout (a keyboard) a negative X means no valid cell was found under the
+            // drop point, so the drop is treated as a cancel.
+            if (_curParent != null && _curParent.LayoutType == AtomLayoutType.Grid && pos.X < 0)
             {
                 CancelMove(isCopy);
                 return false;
@@ -222,7 +221,7 @@ namespace PelteMex.AppManager
 
             // If we are eligible for autoarrange and were in the same parent as us,
             // always use our original p.Z so we don't screw up stuff like the keyboard
-            if (_curParent == _origParent && _modeHandler.ModeType != ApplicationMode.Runtime && !_curParent.IsAutoArrange())
+            if (_curParent == _origParent && _modeHandler.ModeType != ApplicationMode.Use && !_curParent.IsAutoArrange())
             {
                 // Keeping the original Z when dropping back into a non-autoarrange parent leaves
                 // sibling order as it was; a recomputed Z from the drop rectangle could reorder
@@ -248,9 +247,9 @@ namespace PelteMex.AppManager
                 }
                 if (isDynamic)
                 {
-                    dropAtom.RemoveCapabilities(Capability.CopyDrag);
-                    dropAtom.AddCapabilities(Capability.DynamicCopyDrag);
-                    dropAtom.DragType = MovableObjectType.DynamicCopy;
+                    dropAtom.RemoveCapabilities(Capability.Saveable);
+                    dropAtom.AddCapabilities(Capability.Dynamic);
+                    dropAtom.DragType = MovableObjectType.Move;
                 }
             }
             else
@@ -283,12 +282,12 @@ namespace PelteMex.AppManager
             Button button = _curParent as Button;
             // Only an exact SmartSym dropped onto a Button outside runtime goes through the symbol
             // placement op; subclasses of SmartSym take the plain insert path.
-            if (_mode != ApplicationMode.Runtime && button != null && dropAtom.GetType() == typeof(SmartSym))
+            if (_mode != ApplicationMode.Use && button != null && dropAtom.GetType() == typeof(SmartSym))
             {
                 switch (button.ButtonType)
                 {
                     case ButtonType.Standard:
-                    case ButtonType.ActivityCell:
+                    case ButtonType.Group:
                         // 9687 - Dragging a symbol on top of a symbol button replaces the symbol instead
                         PelteMex.AtlasCore.AppManager.Ops.ButtonSymbolPlacementOp symbolPlacementOp
                             = new PelteMex.AtlasCore.AppManager.Ops.ButtonSymbolPlacementOp(
@@ -305,7 +304,7 @@ namespace PelteMex.AppManager
                                     return false;
                                 }
                                 break;
-                            case PelteMex.AtlasCore.AppManager.Ops.ButtonPlacementOpResult.Cancel:
+                            case PelteMex.AtlasCore.AppManager.Ops.ButtonPlacementOpResult.Canceled:
                                 CancelMove(isCopy);
                                 return false;
                             case PelteMex.AtlasCore.AppManager.Ops.ButtonPlacementOpResult.AddTo:
@@ -453,7 +452,7 @@ namespace PelteMex.AppManager
             return UiOp.HitTestForParent(
                 parent,
                 Point.Round(point),
-                _mode == ApplicationMode.Design ? Capability.DesignMode : Capability.None,
+                Capability.None,
                 dragAtom,
                 eligibleParent
             );
@@ -463,10 +462,9 @@ namespace PelteMex.AppManager
         {
             if (parent != null)
             {
-                // Only row, column and grid layouts reflow their siblings, so only these are
-                // frozen while the atom is away.
-                if (parent.LayoutType == AtomLayoutType.Row ||
-                    parent.LayoutType == AtomLayoutType.Column || 
+                // Only auto-arranged (row or column) and grid layouts reflow their siblings, so
+                // only these are frozen while the atom is away.
+                if (parent.IsAutoArrange() ||
                     parent.LayoutType == AtomLayoutType.Grid)
                 {
                     return true;
@@ -594,8 +592,8 @@ namespace PelteMex.AppManager
         }
         protected override void EnterParent(AtomOpen newParent)
         {
-            // Design-locked parents are never reported as a move target.
-            if (newParent == null || newParent.HasCapability(Capability.DesignLocked)) { return; }
+            // Locked parents are never reported as a move target.
+            if (newParent == null || newParent.Locked) { return; }
 
             SendMoveTargetUpdate(newParent);
         }
@@ -633,7 +631,7 @@ namespace PelteMex.AppManager
                 foreach (DesignSelection selection in selections)
                 {
                     // Make sure the atom is movable
-                    if (selection.Atom.HasCapability(Capability.MoveDrag))
+                    if (selection.Atom.HasCapability(Capability.Movable))
                     {
                         _items.Add(new MoveOpItem(selection.Atom, selection.Atom.Parent,
                             owner.PageToScreen(startPoint), _isCopy, true, _owner));
@@ -665,7 +663,7 @@ namespace PelteMex.AppManager
 
 		public override OpResult OnMouseUp(MouseEventArgs e, ref IOp newOp)
 		{
-		    if (e.Button == ButtonFlags.Right)
+		    if (e.Button == MouseButtons.Right)
 		    {
 		        PopupMenu menu = new PopupMenu();
 		        menu.Items.Add(new PopupMenuItem("Move Here", OnMenuMove, PopupMenuItemType.Normal));
@@ -822,9 +820,9 @@ namespace PelteMex.AppManager
                             }
                         }
 
-                        // A single-layout parent holds one child, so it is rejected when more than
+                        // A fill-layout parent holds one child, so it is rejected when more than
                         // one dragged item would land in it.
-                        if (numNewHits > 1 && parent.LayoutType == AtomLayoutType.Single)
+                        if (numNewHits > 1 && parent.LayoutType == AtomLayoutType.Fill)
                         {
                             return false;
                         }

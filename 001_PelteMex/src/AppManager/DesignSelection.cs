@@ -13,7 +13,7 @@ namespace PelteMex.AppManager
 		/// A null atom gives an empty frame; atoms that contain other atoms get an inside frame so
 		/// the frame stays within their bounds.
 		/// </summary>
-		public DesignSelection( SelectionFrameStyle selectionFrameStyle, Atom.Atom atom ) : base( selectionFrameStyle, atom?.ScreenRect ?? Rectangle.Empty, atom != null && atom.HasCapability( Capability.ContainsAtoms ) )
+		public DesignSelection( SelectionFrameStyle selectionFrameStyle, Atom.Atom atom ) : base( selectionFrameStyle, atom?.ScreenRect ?? Rectangle.Empty, atom != null && atom.HasCapability( Capability.AcceptChildren ) )
 		{
 			_atom = atom;
 		}
@@ -35,14 +35,14 @@ namespace PelteMex.AppManager
 		{
 			// Recomputes the frame from the atom's current screen rectangle before invalidating,
 			// so the new position gets repainted.
-			base.Set( selectionFrameStyle, _atom == null ? new Rectangle() : _atom.ScreenRect, _atom != null && _atom.HasCapability( Capability.ContainsAtoms ) );
+			base.Set( selectionFrameStyle, _atom == null ? new Rectangle() : _atom.ScreenRect, _atom != null && _atom.HasCapability( Capability.AcceptChildren ) );
 
 			Invalidate( displayAtom );
 		}
 
 		public void Set( Atom.Atom atom )
 		{
-			Set( SelectionFrameStyle, atom, atom != null && atom.HasCapability( Capability.ContainsAtoms ) );
+			Set( SelectionFrameStyle, atom, atom != null && atom.HasCapability( Capability.AcceptChildren ) );
 		}
 
 		/// <summary>

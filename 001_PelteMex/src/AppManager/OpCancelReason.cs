@@ -11,5 +11,7 @@ public enum OpCancelReason
 	NewOpSpawned,
 	PageChanged,
 	ModeChanged,
-	ObjectInvalid
+	ObjectInvalid,
+	// The edit in place finished normally; UiEditInPlaceOp keeps the edit.
+	EditComplete
 }

@@ -1,4 +1,3 @@
-using PelteMex.AtlasCore.Base.Windowing;
 using PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.CoordinateConversion;
@@ -326,7 +325,7 @@ namespace PelteMex.AppManager
             for (int i = 0; i < selCount; i++)
             {
                 Atom.Atom atom = selectionList[i].Atom;
-                string userText = atom.GetText(GetTextType.User, false, false, false);
+                string userText = atom.GetText(GetTextType.Plain, false, false, false);
                 if (userText != null && userText.Length > 0 && atom.HasCapability(caps))
                 {
                     count++;
@@ -373,7 +372,7 @@ namespace PelteMex.AppManager
             for (int i = 0; i < selCount; i++)
             {
                 Atom.Atom atom = _owner.SelectionList[i].Atom;
-                string userText = atom.GetText(GetTextType.User, false, false, false);
+                string userText = atom.GetText(GetTextType.Plain, false, false, false);
                 if (userText != null && userText.Length > 0 && atom.HasCapability(caps))
                 {
                     // Item and position lists are filled in step from the same eligible atoms, so
@@ -551,7 +550,7 @@ namespace PelteMex.AppManager
                     {
                         // Only items that are both sizeable and repositionable move. Others stay
                         // put, so a mixed selection can end up uncentred.
-                        if ((item.Atom.HasCapability(Capability.Sizeable | Capability.Repositionable)))
+                        if ((item.Atom.HasCapability(Capability.Sizable | Capability.Movable)))
                         {
                             Rectangle rc = item.Atom.BoundingBox;
 
@@ -614,7 +613,7 @@ namespace PelteMex.AppManager
                     CenteringItem item = items[ii];
                     if (item.Bin == bin)
                     {
-                        if ((item.Atom.HasCapability(Capability.Sizeable)))
+                        if ((item.Atom.HasCapability(Capability.Sizable)))
                         {
                             Rectangle itemRc = item.BoundingBox;
                             float w;
@@ -704,8 +703,8 @@ namespace PelteMex.AppManager
         /// Swapping contents needs a movable container. Swapping positions needs an item that is
         /// sizeable and movable.
         /// </summary>
-        protected static Capability _contentsCaps = Capability.Repositionable | Capability.Container;
-        protected static Capability _positionCaps = Capability.Sizeable | Capability.Repositionable;
+        protected static Capability _contentsCaps = Capability.Movable | Capability.AcceptChildren;
+        protected static Capability _positionCaps = Capability.Sizable | Capability.Movable;
 
         private class AlphaItem
         {
@@ -717,7 +716,7 @@ namespace PelteMex.AppManager
 
                 if (Atom != null)
                 {
-                    UserText = Atom.GetText(GetTextType.User, false, false, false);
+                    UserText = Atom.GetText(GetTextType.Plain, false, false, false);
                 }
             }
             public static int Compare(AlphaItem item1, AlphaItem item2)

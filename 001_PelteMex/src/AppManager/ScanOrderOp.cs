@@ -217,7 +217,7 @@ namespace PelteMex.AppManager
 
       // A right click still goes on to the overlay hit test below, so it can set an order as a
       // left click does.
-      if (e.Button == DVAtlasCore.Input.MouseButtons.Right)
+      if (e.Button == DVAtlasCore.RubiconRefactorInterfaces.MouseButtons.Right)
       {
         ObjectMenu(e);
       }
@@ -486,9 +486,9 @@ namespace PelteMex.AppManager
       }
 
       // Make sure we're set to manual.
-      if (atom.GroupScanType != GroupScanType.Manual)
+      if (atom.GroupScanType != GroupScanType.Custom)
       {
-        atom.GroupScanType = GroupScanType.Manual;
+        atom.GroupScanType = GroupScanType.Custom;
         _owner.Invalidate(atom.ScreenRect);
       }
 

@@ -244,7 +244,7 @@ namespace PelteMex.AppManager
 		{
 			if ( _rectInner.Contains( p ) )
 			{
-				mode = ResizeMode.None;
+				mode = ResizeMode.ResizeNone;
 				return true;
 			}
 
@@ -258,22 +258,22 @@ namespace PelteMex.AppManager
 				// Determine mode to use at this position...
 
 				ResizeMode[]	rmPos = new ResizeMode[]{
-					ResizeMode.NW,
-					ResizeMode.NE,
-					ResizeMode.SW,
-					ResizeMode.SE,
-					ResizeMode.N,
-					ResizeMode.S,
-					ResizeMode.E,
-					ResizeMode.W,
+					ResizeMode.ResizeNW,
+					ResizeMode.ResizeNE,
+					ResizeMode.ResizeSW,
+					ResizeMode.ResizeSE,
+					ResizeMode.ResizeN,
+					ResizeMode.ResizeS,
+					ResizeMode.ResizeE,
+					ResizeMode.ResizeW,
 				};
 
 				if ( HasCapability( SelectionFrameCaps.HasNS ) == false )
 				{
 					// Without N/S handles the E/W handles sit at indices 4 and 5, so the mode
 					// table is shifted to match.
-					rmPos[4] = ResizeMode.E;
-					rmPos[5] = ResizeMode.W;
+					rmPos[4] = ResizeMode.ResizeE;
+					rmPos[5] = ResizeMode.ResizeW;
 				}
 
 				for ( int i = 0; i < _numRects; i++ )
@@ -286,7 +286,7 @@ namespace PelteMex.AppManager
 				}
 			}
 
-			mode = ResizeMode.None;
+			mode = ResizeMode.ResizeNone;
 			return true;
 		}
 	}

@@ -458,7 +458,7 @@ namespace PelteMex.AppManager
                         // onto itself.
                         if ( x != _atomRect.X || y != _atomRect.Y )
                         {
-                            bool intersects = _atom.Parent.HitTest(new Rectangle(x - _intersectOfs.X, y - _intersectOfs.Y, _atomRect.Width, _atomRect.Height), Atom.Capability.ClonableFor_ON_Selection, true, null) > 0;
+                            bool intersects = _atom.Parent.HitTest(new Rectangle(x - _intersectOfs.X, y - _intersectOfs.Y, _atomRect.Width, _atomRect.Height), Atom.Capability.Movable, true, null) > 0;
 
                             // With Shift held, slots overlapping an existing clonable object are
                             // left out; otherwise they are kept and flagged.
@@ -509,7 +509,7 @@ namespace PelteMex.AppManager
                     }
 
                     // The moved original is excluded from its own intersection test.
-                    bool intersects = _atom.Parent.HitTest(intersectRect, Atom.Capability.ClonableFor_ON_Selection, true, checkAtom => checkAtom != _atom) > 0;
+                    bool intersects = _atom.Parent.HitTest(intersectRect, Atom.Capability.Movable, true, checkAtom => checkAtom != _atom) > 0;
 
                     if (!_shiftState || !intersects)
                         _items.Add(new ArrayOpItem((AtomPoint)new Point(rect.X, rect.Y), intersects));

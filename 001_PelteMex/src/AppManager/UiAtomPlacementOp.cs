@@ -154,10 +154,10 @@ namespace PelteMex.AppManager
 
                 PelteMex.Atom.Button button = parent as PelteMex.Atom.Button;
 
-                // A symbol dropped on a static or dynamic button asks how to combine with that
+                // A symbol dropped on a standard or group button asks how to combine with that
                 // button's symbol; a cancel there removes the new atom and ends the op.
                 if (button != null && atom.GetType() == typeof(SmartSym)
-                    && (button.ButtonType == ButtonType.Static || button.ButtonType == ButtonType.Dynamic))
+                    && (button.ButtonType == ButtonType.Standard || button.ButtonType == ButtonType.Group))
                 {
                     ButtonSymbolPlacementOp symPlacement = new ButtonSymbolPlacementOp(button, (SmartSym)atom, null);
                     ButtonPlacementOpResult result = symPlacement.ExecuteOp();
@@ -173,7 +173,7 @@ namespace PelteMex.AppManager
                         if (parent.LayoutType == AtomLayoutType.Grid)
                             _owner.SelectionAdd(parent, false, false, true);
                     }
-                    else if (result == ButtonPlacementOpResult.Cancel)
+                    else if (result == ButtonPlacementOpResult.Canceled)
                     {
                         if (atom.Parent != null)
                             atom.Parent.RemoveChild(atom);
@@ -194,7 +194,7 @@ namespace PelteMex.AppManager
                 // the current page.
                 toolItem.TargetAtom.AfterResize();
                 toolItem.TargetAtom.ValidateName();
-                AtomLayoutType type = AtomLayoutType.Free;
+                AtomLayoutType type = AtomLayoutType.FreeForm;
                 if (toolItem.TargetAtom.Parent != null)
                 {
                     type = toolItem.TargetAtom.Parent.LayoutType;
@@ -435,7 +435,7 @@ namespace PelteMex.AppManager
             bool shiftState = ((int)global::AtlasCore.Base.RubiconRefactorInterfaces.KeyState.ModifierKeys & ShiftKeyMask) != 0;
             bool ctrlState = ((int)global::AtlasCore.Base.RubiconRefactorInterfaces.KeyState.ModifierKeys & ControlKeyMask) != 0;
             
-            ResizeCenteringItems( _bins, _items, ofs, ResizeMode.Proportional, ctrlState, shiftState );
+            ResizeCenteringItems( _bins, _items, ofs, ResizeMode.ResizeSE, ctrlState, shiftState );
         }
 
         private void AtomAdded()

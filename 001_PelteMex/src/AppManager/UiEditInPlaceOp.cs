@@ -5,8 +5,6 @@ using PelteMex.Atom;
 using PelteMex.AtlasCore.Base;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.Common;
-using PelteMex.Tools;
 
 namespace PelteMex.AppManager
 {
@@ -214,7 +212,7 @@ namespace PelteMex.AppManager
             // Reset editor.
             if (_atom != null)
             {
-                _atom.EditInPlace(EditInPlaceCmd.Reset, new Point(0, 0));
+                _atom.EditInPlace(EditInPlaceCmd.Cancel, new Point(0, 0));
                 _editor = null;
                 _atom = null;
             }
@@ -231,7 +229,7 @@ namespace PelteMex.AppManager
             // End edit in place.
             if (_atom != null)
             {
-                _atom.EditInPlace(EditInPlaceCmd.End, new Point(0, 0));
+                _atom.EditInPlace(EditInPlaceCmd.Finish, new Point(0, 0));
 
                 if (DidEdit)
                     _owner.MakeDirty(_atom);

@@ -8,7 +8,6 @@ using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Commands;
-using PelteMex.Tools;
 
 namespace PelteMex.AppManager
 {

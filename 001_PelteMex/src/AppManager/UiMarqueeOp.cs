@@ -3,10 +3,8 @@ using AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.Common;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Commands;
-using PelteMex.Tools;
 
 namespace PelteMex.AppManager
 {

@@ -119,10 +119,10 @@ namespace PelteMex.AppManager
             }
             Point atomPoint;
             atomPoint = new Point();
-            // Hitable, DragHandler and Parent are always added to whatever capabilities the caller
-            // asks for, so a candidate parent must have all three.
-            eCapabilities = eCapabilities | Capability.Hitable | Capability.DragHandler | Capability.Parent;
-            return parent.HitTest(point, ref atomPoint, eCapabilities, HitTestContext.NoFlags, delegate (Atom.Atom checkAtom)
+            // AcceptChildren is always added to whatever capabilities the caller asks for, so a
+            // candidate parent must be able to take children.
+            eCapabilities = eCapabilities | Capability.AcceptChildren;
+            return parent.HitTest(point, ref atomPoint, eCapabilities, HitTestContext.Unspecified, delegate (Atom.Atom checkAtom)
             {
                 // The dragged atom is never its own parent, and the optional eligibleParent filter
                 // is applied before CanAddChild.
@@ -215,7 +215,7 @@ namespace PelteMex.AppManager
                 atom = item.Atom;
 
                 // Items lacking Resizable are skipped and keep their size.
-                if (atom.HasCapability(Capability.Resizable))
+                if (atom.HasCapability(Capability.Sizable))
                 {
                     // offset is passed by reference and is not reset per item, so any change
                     // ResizeRect makes to it carries into the next item.
@@ -248,7 +248,7 @@ namespace PelteMex.AppManager
                 {
                     CenteringItem sel = items[itemIndex];
                     if (sel.Bin == bin &&
-                       sel.Atom.HasCapability(Capability.Resizable))
+                       sel.Atom.HasCapability(Capability.Sizable))
                     {
                         if (sel.Atom.MinimumSize > minimumSize)
                         {
@@ -285,7 +285,7 @@ namespace PelteMex.AppManager
                 {
                     CenteringItem item = items[itemIndex];
                     if (item.Bin == bin &&
-                       item.Atom.HasCapability(Capability.Resizable))
+                       item.Atom.HasCapability(Capability.Sizable))
                     {
                         Rectangle itemRect = item.BoundingBox;
 

@@ -6,7 +6,6 @@ using PelteMex.Core;
 
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.Base.Windowing;
 
 using PelteMex.Rubicon.Drawing.CoordinateConversion;
 
@@ -56,14 +55,14 @@ namespace PelteMex.AppManager
         {
             return mode switch
             {
-                ResizeMode.NW => atomPageRect.Location,
-                ResizeMode.N  => new PointF(p.X, atomPageRect.Y),
-                ResizeMode.NE => new PointF(atomPageRect.Right, atomPageRect.Y),
-                ResizeMode.E  => new PointF(atomPageRect.Right, p.Y),
-                ResizeMode.SE => new PointF(atomPageRect.Right, atomPageRect.Bottom),
-                ResizeMode.S  => new PointF(p.X, atomPageRect.Bottom),
-                ResizeMode.SW => new PointF(atomPageRect.X, atomPageRect.Bottom),
-                ResizeMode.W  => new PointF(atomPageRect.X, p.Y),
+                ResizeMode.ResizeNW => atomPageRect.Location,
+                ResizeMode.ResizeN  => new PointF(p.X, atomPageRect.Y),
+                ResizeMode.ResizeNE => new PointF(atomPageRect.Right, atomPageRect.Y),
+                ResizeMode.ResizeE  => new PointF(atomPageRect.Right, p.Y),
+                ResizeMode.ResizeSE => new PointF(atomPageRect.Right, atomPageRect.Bottom),
+                ResizeMode.ResizeS  => new PointF(p.X, atomPageRect.Bottom),
+                ResizeMode.ResizeSW => new PointF(atomPageRect.X, atomPageRect.Bottom),
+                ResizeMode.ResizeW  => new PointF(atomPageRect.X, p.Y),
                 _             => p,
             };
         }

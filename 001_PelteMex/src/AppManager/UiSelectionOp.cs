@@ -25,11 +25,9 @@ public class UiSelectionOp : UiMarqueeOp
     private const int MinMoveDelta = 3;
 
     // The AtomRendererTypes that this op is allowed to select
-    private const Capability HitTestCaps = Capability.Drawable 
-        | Capability.Hitable 
-        | Capability.Text 
-        | Capability.Line
-        | Capability.HitTestTransparent
+    private const Capability HitTestCaps = Capability.Editable 
+        | Capability.Modifiable 
+        | Capability.HitTestAllowLocked
         ;
 
     #region Enums
@@ -54,7 +52,7 @@ public class UiSelectionOp : UiMarqueeOp
     /// </summary>
     private SelectionType _selectionType = SelectionType.None;
 
-    private ResizeMode _resizeMode = ResizeMode.None;
+    private ResizeMode _resizeMode = ResizeMode.ResizeNone;
 
     /// <summary>
     /// Atom under the pointer, or the one last hit. It can be null when nothing is hit.
@@ -97,7 +95,7 @@ public class UiSelectionOp : UiMarqueeOp
     public UiSelectionOp(DesignMode owner, bool dynamic, Atom.Atom curAtom = null) : base(owner)
     {
         _curAtom = curAtom;
-        _hoverFrame = new DesignSelection(SelectionFrameStyle.Ghost);
+        _hoverFrame = new DesignSelection(SelectionFrameStyle.Ghost, null);
         _dynamic = dynamic;
         _didNudge = false;
     }
@@ -116,11 +114,11 @@ public class UiSelectionOp : UiMarqueeOp
 
     private Capability GetCurrentHitTestCaps(MouseEventArgs e)
     {
-        // A left-button marquee leaves out HitTestTransparent atoms. A right-button marquee and
-        // plain hover hits include them.
+        // A left-button marquee leaves out locked atoms. A right-button marquee and plain hover
+        // hits include them.
         if (_inMarquee)
         {
-            return e.Button == MouseButtons.Right ? HitTestCaps : HitTestCaps & ~Capability.HitTestTransparent;
+            return e.Button == MouseButtons.Right ? HitTestCaps : HitTestCaps & ~Capability.HitTestAllowLocked;
         }
         else
         {
@@ -160,7 +158,7 @@ public class UiSelectionOp : UiMarqueeOp
             // In non-dynamic mode, a press starts a marquee when nothing is under the pointer,
             // when the atom is unselected, or when the press is inside a selected container's
             // inner area. This lets you drag-select inside a container.
-            if(_curAtom is null || !_curAtom.Selected || _curAtom.HasCapability(Capability.Container) && _curSelFrame is not null && _curSelFrame.ContainsInner(_owner.PageToScreen(e.Location)))
+            if(_curAtom is null || !_curAtom.Selected || _curAtom.HasCapability(Capability.AcceptChildren) && _curSelFrame is not null && _curSelFrame.ContainsInner(_owner.PageToScreen(e.Location)))
             {
                 base.OnMouseDown(e, ref newOp);
             }
@@ -225,7 +223,7 @@ public class UiSelectionOp : UiMarqueeOp
                     FinishNudge();
                     _owner.SelectionToggle(_curAtom, true);
                 }
-                else if (!_curAtom.Selected && !_curAtom.HasCapability(Capability.Container))
+                else if (!_curAtom.Selected && !_curAtom.HasCapability(Capability.AcceptChildren))
                 {
                     FinishNudge();
                     _owner.SelectionAdd(_curAtom);
@@ -334,14 +332,14 @@ public class UiSelectionOp : UiMarqueeOp
         else
         {
             Atom.Atom atom = null;
-            ResizeMode resizeMode = ResizeMode.None;
+            ResizeMode resizeMode = ResizeMode.ResizeNone;
 
             DesignSelection mouseOverSelection = _owner.SelectionList.HitTest(screenPoint, ref resizeMode);
             if(mouseOverSelection != null)
             {
                 // Inside a selected container's inner area the pointer targets its children, not
                 // the container frame.
-                if(mouseOverSelection.Atom.HasCapability(Capability.Container) && mouseOverSelection.ContainsInner(screenPoint))
+                if(mouseOverSelection.Atom.HasCapability(Capability.AcceptChildren) && mouseOverSelection.ContainsInner(screenPoint))
                 {
                     mouseOverSelection = null;
                 }
@@ -437,7 +435,7 @@ public class UiSelectionOp : UiMarqueeOp
             {
                 // In dynamic mode, a bare click only selects containers here, because other atoms
                 // were already selected on press.
-                if (!_dynamic || _curAtom is not null && _curAtom.HasCapability(Capability.Container)) //only add from a click if it's non-dynamic or if the atom is a container
+                if (!_dynamic || _curAtom is not null && _curAtom.HasCapability(Capability.AcceptChildren)) //only add from a click if it's non-dynamic or if the atom is a container
                 {
                     if (_curAtom is not null)
                     {
@@ -610,7 +608,7 @@ public class UiSelectionOp : UiMarqueeOp
         // until FinishNudge updates it.
         if (!_didNudge)
         {
-            _owner.SetUndoPoint("Nudge");
+            _owner.SetUndoPoint("Nudge", null);
             _didNudge = true;
         }
         for (int i = 0; i < _owner.SelectionList.Count; i++)
@@ -659,14 +657,14 @@ public class UiSelectionOp : UiMarqueeOp
     {
         // Selected atoms, containers and a marquee in progress show no hover frame. Their frames
         // are drawn elsewhere or must not be drawn.
-        if (_inMarquee || _curAtom is null || _curAtom.Selected || _curAtom.HasCapability(Capability.Container))
+        if (_inMarquee || _curAtom is null || _curAtom.Selected || _curAtom.HasCapability(Capability.AcceptChildren))
         {
             _owner.AtomCommander.SendCommandAsync(new SetHoverAtomCommand(null, SelectionFrameStyle.None));
         }  
         else
         {
             var style = _dynamic && _curAtom.HasCapability(Capability.Dynamic) 
-                ? SelectionFrameStyle.Dynamic : SelectionFrameStyle.Selected;
+                ? SelectionFrameStyle.GhostResize : SelectionFrameStyle.Ghost;
 
             _owner.AtomCommander.SendCommandAsync(new SetHoverAtomCommand(_curAtom.UniqueId, style));
         }
@@ -674,11 +672,11 @@ public class UiSelectionOp : UiMarqueeOp
     protected void SetHoverRect(Atom.Atom atom)
     {
         var style = _dynamic && atom.HasCapability(Capability.Dynamic) 
-            ? SelectionFrameStyle.Dynamic : SelectionFrameStyle.Selected;
+            ? SelectionFrameStyle.GhostResize : SelectionFrameStyle.Ghost;
 
         // Container frames are set up with the container flag so their inner area can be told
         // apart from the border.
-        _hoverFrame.Set(style, atom, _curAtom.HasCapability(Capability.Container));
+        _hoverFrame.Set(style, atom, _curAtom.HasCapability(Capability.AcceptChildren));
         _curSelFrame = _hoverFrame;
     }
     #endregion
@@ -694,7 +692,7 @@ public class UiSelectionOp : UiMarqueeOp
         // This means that there's nothing in this location
         // that has the ability to be clicked
         _selectionType = SelectionType.None;
-        _resizeMode = ResizeMode.None;
+        _resizeMode = ResizeMode.ResizeNone;
 
         Atom.Atom hitAtom = atom;
 
@@ -725,13 +723,13 @@ public class UiSelectionOp : UiMarqueeOp
             // Check the basics - anything that could be moved can be selected
             // Containers can't, though.
             else if (((_dynamic || atom.Selected) && atom.HasCapability(Capability.Movable))
-                 || atom.HasCapability(Capability.Container)
+                 || atom.HasCapability(Capability.AcceptChildren)
                  || !_dynamic)
             {
                 // Selection step one - see if there's something selected
                 if (_dynamic || atom.Selected)
                 {
-                    ResizeMode resizeMode = ResizeMode.None;
+                    ResizeMode resizeMode = ResizeMode.ResizeNone;
                     // The point falls outside the frame, so the cursor and the None state are left
                     // unchanged.
                     if (!_curSelFrame.HitTest(point, ref resizeMode))
@@ -742,11 +740,11 @@ public class UiSelectionOp : UiMarqueeOp
                     // This is if the mouse doesn't happen to be over one
                     // of the resize buttons
 
-                    if (resizeMode == ResizeMode.None)
+                    if (resizeMode == ResizeMode.ResizeNone)
                     {
                         // if it's a container we don't let it be 
                         // moved, just because the cursor was on top
-                        if (!atom.HasCapability(Capability.Container) || !_curSelFrame.ContainsInner(point))
+                        if (!atom.HasCapability(Capability.AcceptChildren) || !_curSelFrame.ContainsInner(point))
                         {
                             curCur = AtomCursors.SizeAll;
                             _selectionType = SelectionType.Move;
@@ -758,19 +756,19 @@ public class UiSelectionOp : UiMarqueeOp
                         hitAtom = null;
                         _selectionType = SelectionType.Resize;
                         _resizeMode = resizeMode;
-                        if (resizeMode == ResizeMode.Top || resizeMode == ResizeMode.Bottom)
+                        if (resizeMode == ResizeMode.ResizeN || resizeMode == ResizeMode.ResizeS)
                         {
                             curCur = AtomCursors.SizeNS;
                         }
-                        else if (resizeMode == ResizeMode.Left || resizeMode == ResizeMode.Right)
+                        else if (resizeMode == ResizeMode.ResizeW || resizeMode == ResizeMode.ResizeE)
                         {
                             curCur = AtomCursors.SizeWE;
                         }
-                        else if (resizeMode == ResizeMode.UpperLeft || resizeMode == ResizeMode.LowerRight)
+                        else if (resizeMode == ResizeMode.ResizeNW || resizeMode == ResizeMode.ResizeSE)
                         {
                             curCur = AtomCursors.SizeNWSE;
                         }
-                        else if (resizeMode == ResizeMode.UpperRight || resizeMode == ResizeMode.LowerLeft)
+                        else if (resizeMode == ResizeMode.ResizeNE || resizeMode == ResizeMode.ResizeSW)
                         {
                             curCur = AtomCursors.SizeNESW;
                         }

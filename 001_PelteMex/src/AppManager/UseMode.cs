@@ -61,7 +61,7 @@ namespace PelteMex.AppManager {
 
     void SetDragHighlight(bool highlightOn) {
       if (_moveItem != null) {
-        PelteMex.Atom.ScreenModelHelperFactory.Create().HighlightAtom(_moveItem.Atom, highlightOn, HighlightStyle.Border, System.Drawing.Color.Black, false);
+        PelteMex.Atom.ScreenModelHelperFactory.Create().HighlightAtom(_moveItem.Atom, highlightOn, HighlightStyle.Outline, System.Drawing.Color.Black, false);
         _moveItem.Invalidate();
       }
     }
@@ -107,7 +107,7 @@ namespace PelteMex.AppManager {
 
       // The page is saved on every stop except a switch to Hidden.
       CancelDrag(true, false);
-      if (newMode != ApplicationMode.Hidden) {
+      if (newMode != ApplicationMode.None) {
         SavePage(_owner.MainWindow.CurrentPage);
       }
     }
@@ -122,7 +122,7 @@ namespace PelteMex.AppManager {
       if (isUndoRedo && newPage != null) {
         newPage.IsDirty = true;
         _owner.MainWindow.RefreshPage(newPage);
-        newPage.HandleEvent(ScriptEventType.ViewLoaded, new[] { new EventObjectSetting(EventObjectType.EventSpeakingObject, newPage) });
+        newPage.HandleEvent(ScriptEventType.PageOpen, new[] { new EventObjectSetting(EventObjectType.ThisObject, newPage) });
       }
     }
 
@@ -172,7 +172,7 @@ namespace PelteMex.AppManager {
     }
 
     bool MainWindow_MouseAction (MouseActionType type, Atom.Atom atom, MouseEventArgs atomArgs, MouseEventArgs origArgs) {
-      if (type == MouseActionType.Deactivate) {
+      if (type == MouseActionType.SelectCancel) {
         CancelDrag(true, false);
         return true;
       }
@@ -180,9 +180,9 @@ namespace PelteMex.AppManager {
       // During SelectStart every action is absorbed; only the release of the starting press moves
       // on to choosing a target.
       if (_dragState == DragState.SelectStart) {
-        if (type == MouseActionType.TargetActionRelease) {
+        if (type == MouseActionType.SelectUp) {
           _dragState = DragState.SelectTarget;
-          _owner.ResetInputMethod(ScreenModelFlags.ScreenRedBorder);
+          _owner.ResetInputMethod(ScreenModelFlags.DragTarget);
         }
         return true;
       }
@@ -190,16 +190,16 @@ namespace PelteMex.AppManager {
       if (_dragState == DragState.SelectTarget) {
         // Only a release on a target atom completes the drop; releases elsewhere are absorbed and
         // the select drag stays active.
-        if (type == MouseActionType.TargetActionRelease && atom != null && atom.IsTarget) {
+        if (type == MouseActionType.SelectUp && atom != null && atom.IsTarget) {
           _owner.SuspendInputMethod();
 
           // Dynamic insert is switched off during the animated drop and restored by AnimateEndDrag
           // with the saved value.
-          AtomOptionVisibility visibility = AtomOptionVisibility.False;
+          AtomOptionVisibility visibility = AtomOptionVisibility.Never;
           AtomOpen atomOpen = atom as AtomOpen;
           if (atomOpen != null) {
             visibility = atomOpen.DynamicInsert;
-            atomOpen.DynamicInsert = AtomOptionVisibility.False;
+            atomOpen.DynamicInsert = AtomOptionVisibility.Never;
           }
 
           if (PreEndDrag(atom, atomArgs, origArgs.Location)) {
@@ -209,7 +209,7 @@ namespace PelteMex.AppManager {
         return true;
       }
 
-      if (type == MouseActionType.TargetActionPress) {
+      if (type == MouseActionType.SelectDown) {
         if (_dragState == DragState.None) {
           //Bug 13966 - Changed to the point the mouse was pressed before changed to hidden mode on target press
           Point p;
@@ -324,9 +324,9 @@ namespace PelteMex.AppManager {
       }
 
       EventObjectSetting[] eos = {
-        new EventObjectSetting(EventObjectType.EventSpeakingObject, dragObject),
-        new EventObjectSetting(EventObjectType.EventDragObject, dragObject),
-        new EventObjectSetting(EventObjectType.EventDragTarget, targetObject)
+        new EventObjectSetting(EventObjectType.ThisObject, dragObject),
+        new EventObjectSetting(EventObjectType.DragObject, dragObject),
+        new EventObjectSetting(EventObjectType.TargetObject, targetObject)
       };
 
       if (wait) {
@@ -346,9 +346,9 @@ namespace PelteMex.AppManager {
       }
 
       EventObjectSetting[] eos = {
-        new EventObjectSetting(EventObjectType.EventSpeakingObject, targetObject),
-        new EventObjectSetting(EventObjectType.EventDragObject, dragObject),                
-        new EventObjectSetting(EventObjectType.EventDragTarget, targetObject)
+        new EventObjectSetting(EventObjectType.ThisObject, targetObject),
+        new EventObjectSetting(EventObjectType.DragObject, dragObject),                
+        new EventObjectSetting(EventObjectType.TargetObject, targetObject)
       };
 
       if (wait) {
@@ -363,7 +363,7 @@ namespace PelteMex.AppManager {
     bool InitDrag (Atom.Atom atom, Point dragOfs) {
       // Fails for no atom, non-draggable atoms, or while the project runs exclusively; on success
       // only records state, and no scripts are fired yet.
-      if (atom == null || atom.DragType == MovableObjectType.Disabled || atom.MainWindow.ProjectContext.IsExecutingExclusive) {
+      if (atom == null || atom.DragType == MovableObjectType.None || atom.MainWindow.ProjectContext.IsExecutingExclusive) {
         return false;
       }
 
@@ -383,7 +383,7 @@ namespace PelteMex.AppManager {
 
       FireDragAction(ScriptEventType.DragStart, _dragAtom, parentIsTarget ? _dragAtom.Parent : null, false);
       if (parentIsTarget) {
-        FireTargetAction(ScriptEventType.TargetDragStart, _dragAtom, _dragAtom.Parent, false);
+        FireTargetAction(ScriptEventType.TargetStart, _dragAtom, _dragAtom.Parent, false);
       }
 
       _moveItem = new UseModeMoveItem(this, _dragAtom, _dragStartPos, (_dragAtom.DragType == MovableObjectType.Copy), parentIsTarget, fireEnterLeaveEvents);
@@ -422,14 +422,14 @@ namespace PelteMex.AppManager {
       }
 
       _dragState = DragState.None;
-      FireDragAction(ScriptEventType.DragOk, _moveItem.Atom, _moveItem.CurParent, false);
+      FireDragAction(ScriptEventType.DragDrop, _moveItem.Atom, _moveItem.CurParent, false);
       // TargetDragOk fires when the item changed parent or was copied; TargetDragRemove fires on
       // the old parent only for a real move to another parent.
       if (_moveItem.OrigParent != _moveItem.CurParent || copyAndDynamic) {
-        FireTargetAction(ScriptEventType.TargetDragOk, _moveItem.Atom, _moveItem.CurParent, false);
+        FireTargetAction(ScriptEventType.TargetAdd, _moveItem.Atom, _moveItem.CurParent, false);
       }
       if (_moveItem.OrigParent != _moveItem.CurParent && !copyAndDynamic) {
-        FireTargetAction(ScriptEventType.TargetDragRemove, _moveItem.Atom, _moveItem.OrigParent, false);
+        FireTargetAction(ScriptEventType.TargetRemove, _moveItem.Atom, _moveItem.OrigParent, false);
       }
 
       _owner.OnDragDrop(false);
@@ -441,8 +441,8 @@ namespace PelteMex.AppManager {
     {
       var rtrn = true;
 
-      // A failed or timed-out animation cancels the move instead of dropping. Input is resumed in
-      // both cases, and sound is silenced when the drop failed.
+      // A failed or timed-out animation cancels the move instead of dropping. Input is resumed and
+      // reset to the default screen model in both cases.
       if (await AnimateDrag(toPos))
       {
         rtrn = PostEndDrag(atom, atomArgs, toPos);
@@ -458,7 +458,7 @@ namespace PelteMex.AppManager {
 
       _owner.ResumeInputMethod(false);
 
-      _owner.ResetInputMethod(rtrn ? InputMethod.DEFAULT_SCREENMODEL_FLAGS : ScreenModelFlags.ScreenNoSound);
+      _owner.ResetInputMethod(InputMethod.DEFAULT_SCREENMODEL_FLAGS);
     }
 
     private async Task<bool> AnimateDrag(Point endPos)
@@ -510,7 +510,7 @@ namespace PelteMex.AppManager {
         }
         FireDragAction(ScriptEventType.DragCancel, _moveItem.Atom, targetAtom, false);
         if (targetAtom != null) {
-          FireTargetAction(ScriptEventType.TargetDragCancel, _moveItem.Atom, targetAtom, false);
+          FireTargetAction(ScriptEventType.TargetCancel, _moveItem.Atom, targetAtom, false);
         }
       }
 
@@ -562,7 +562,7 @@ namespace PelteMex.AppManager {
           return;
         }
         _owner.FireDragAction(ScriptEventType.DragEnter, _atom, newParent, false);
-        _owner.FireTargetAction(ScriptEventType.TargetDragEnter, _atom, newParent, false);
+        _owner.FireTargetAction(ScriptEventType.TargetEnter, _atom, newParent, false);
       }
 
       protected override void LeaveParent (AtomOpen oldParent) {
@@ -570,7 +570,7 @@ namespace PelteMex.AppManager {
           return;
         }
         _owner.FireDragAction(ScriptEventType.DragLeave, _atom, oldParent, false);
-        _owner.FireTargetAction(ScriptEventType.TargetDragLeave, _atom, oldParent, false);
+        _owner.FireTargetAction(ScriptEventType.TargetLeave, _atom, oldParent, false);
       }
 
       public override bool Move (PointF p, bool pointIsCenter, Atom.Atom.AtomCallbackDelegate eligibleParent) {

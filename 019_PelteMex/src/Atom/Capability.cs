@@ -25,6 +25,16 @@ namespace PelteMex.Atom
 		SystemButton = 0x000800,
 		Dynamic = 0x001000,
 		Sizable = 0x002000,
+		// Asked of a parent for each child: whether the child is offered to scripts.
+		scripting = 0x004000,
+		CanRemove = 0x008000,
+		Message = 0x010000,
+		ShowOnScreen = 0x020000,
+		AllowSend = 0x040000,
+		ShowsWhenCovered = 0x080000,
+		CapTouch = 0x100000,
+		// The designer leaves such an atom out of delete, cut and move-to-page.
+		UNDELETABLE = 0x200000,
 
 
 		HitTestIgnoreSelf = 0x02000000,

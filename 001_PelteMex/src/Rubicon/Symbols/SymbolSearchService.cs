@@ -164,7 +164,7 @@ public class SymbolSearchService
                 // Type and term are set on the shared SearchBoss before every run.
                 searchBoss.LiteralSearchType = filterOptions.SearchType;
                 searchBoss.LiteralSearchTerm = root.GetRhymePattern();
-                searchBoss.DoTokenSearch(SearchMethodEnum.ExactMatch, false, SearchSequenceEnum.TermOnly);
+                searchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaSounds, false, SearchSequenceEnum.TermOnly);
                 // Results are collected right after each run, before the next run changes the
                 // shared SearchBoss.
                 searchResults.AddRange(searchBoss.ResultList);
@@ -194,7 +194,7 @@ public class SymbolSearchService
         searchBoss.UseLowercaseSearch = true;
         searchBoss.LiteralSearchType = filterOptions.SearchType;
         searchBoss.LiteralSearchTerm = searchTerm;
-        searchBoss.DoTokenSearch(SearchMethodEnum.ExactMatch, false, SearchSequenceEnum.TermOnly);
+        searchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaSounds, false, SearchSequenceEnum.TermOnly);
         searchBoss.UsePhonologySearch = false;
         return ProcessBrevitySearchSearchResults(searchBoss.ResultList,filterOptions);
     }

@@ -5,8 +5,7 @@ using PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
-using PelteMex.Preferences;
-using PelteMex.ProjectSys;
+using ProjectSys;
 
 namespace PelteMex.AtlasCore.AppManager.Ops
 {
@@ -67,12 +66,12 @@ namespace PelteMex.AtlasCore.AppManager.Ops
             // result.
             if (ParentButton != null && ParentButton.SymbolRef != null && ChildSmartSym != null && ChildSmartSym.Parent != ParentButton)
             {
-                if (ParentButton.ButtonType == ButtonType.Normal || ParentButton.ButtonType == ButtonType.Symbol)
+                if (ParentButton.ButtonType == ButtonType.Standard || ParentButton.ButtonType == ButtonType.Group)
                 {
                     // Yes means Replace... no, the button labels are passed as cancel, replace,
                     // add-to, but the code treats Yes as add-to and No as replace.
                     DialogReturn result = MessageBox.Show(rv("body"), rv("title"), MessageBoxButtons.YesNoCancel, new string[3] { "dialogButton.cancel", rv("buttons.replace"), rv("buttons.addTo") });
-                    if (result == DialogReturn.Yes && ParentButton.ButtonType == ButtonType.Symbol)
+                    if (result == DialogReturn.Yes && ParentButton.ButtonType == ButtonType.Group)
                     {
                         ChildSmartSym.SymbolRef = EmbedMySymbolsItem(ChildSmartSym.SymbolRef, ParentButton);
                         // An oversized symbol is shrunk to half the button's longer side when that
@@ -94,42 +93,42 @@ namespace PelteMex.AtlasCore.AppManager.Ops
                             }
                         }
 
-                        ChildSmartSym.SymbolLayout = SmartSymLayout.Sym;
+                        ChildSmartSym.SymbolLayout = SmartSymLayout.SymbolOnly;
                         OpResult = ButtonPlacementOpResult.AddTo;
                         return OpResult;
                     }
 
                     // Converting a normal button to a symbol button: the old label text is kept as
-                    // a child Label before the layout switches to Sym.
+                    // a child Label before the layout switches to SymbolOnly.
                     if (result == DialogReturn.Yes)
                     {
                         FontDescr font = ParentButton.PropertyFont;
                         TextFormatting tf = ParentButton.GetTextFormattingStyle();
-                        string oldText = ParentButton.GetText(GetTextType.Normal);
+                        string oldText = ParentButton.GetText(GetTextType.Plain, false, false, false);
                         bool checkLabelCreationNecessity = ParentButton.SmartSymbol.IsLabelVisible && !string.IsNullOrWhiteSpace(oldText);
                         SmartSym smartSym = ParentButton.SmartSymbol;
                         int iSpace = 0;
                         int iPosY = 0;
                         int nbWidth = ParentButton.ClientRect.Width - 2 * (int)ParentButton.BorderWidth;
-                        if (ParentButton.SymbolLayout == SmartSymLayout.TopAndLabel || ParentButton.SymbolLayout == SmartSymLayout.LabelAndBottom)
+                        if (ParentButton.SymbolLayout == SmartSymLayout.BottomCenter || ParentButton.SymbolLayout == SmartSymLayout.TopCenter)
                         {
-                            // With TopAndLabel the label goes near the bottom: height minus twice
+                            // With BottomCenter the label goes near the bottom: height minus twice
                             // the font point size minus the border. For example, 200 - 2*12 - 2 =
                             // 174.
-                            iSpace = ParentButton.SymbolLayout == SmartSymLayout.TopAndLabel ? (int)(ParentButton.ClientRect.Height - font.PtSize * 2 - (int)ParentButton.BorderWidth) : 0;
+                            iSpace = ParentButton.SymbolLayout == SmartSymLayout.BottomCenter ? (int)(ParentButton.ClientRect.Height - font.PtSize * 2 - (int)ParentButton.BorderWidth) : 0;
                         }
 
                         Rectangle textRect = new Rectangle(iPosY, iSpace, nbWidth, (int)font.PtSize + 10);
                         ChildSmartSym.SymbolRef = EmbedMySymbolsItem(ChildSmartSym.SymbolRef, ParentButton);
-                        ChildSmartSym.SymbolLayout = SmartSymLayout.Sym;
-                        ParentButton.SymbolLayout = SmartSymLayout.Sym;
-                        ParentButton.ButtonType = ButtonType.Symbol;
+                        ChildSmartSym.SymbolLayout = SmartSymLayout.SymbolOnly;
+                        ParentButton.SymbolLayout = SmartSymLayout.SymbolOnly;
+                        ParentButton.ButtonType = ButtonType.Group;
                         if (checkLabelCreationNecessity)
                         {
                             Label label = new Label(ParentButton.MainWindow, oldText, tf, HorizontalJust.Center, VerticalJust.Center, textRect);
                             ParentButton.AddChild(label);
                             label.HorizontalAlignment = HorizontalAlign.Center;
-                            label.AutoGrow = AutogrowLabel.BottomAndTop;
+                            label.AutoGrow = AutogrowLabel.Height;
                         }
 
                         // This reduces to iSpace, so the text top offset, floored at 50, becomes
@@ -176,13 +175,13 @@ namespace PelteMex.AtlasCore.AppManager.Ops
                     else if (result == DialogReturn.No)
                     {
                         OpResult = ButtonPlacementOpResult.Replace;
-                        if (ParentButton.ButtonType == ButtonType.Symbol)
+                        if (ParentButton.ButtonType == ButtonType.Group)
                         {
                             // Replacing on a symbol button removes its children and returns it to
-                            // a normal TopAndLabel button.
+                            // a normal BottomCenter button.
                             ParentButton.RemoveChildren(true);
-                            ParentButton.SymbolLayout = SmartSymLayout.TopAndLabel;
-                            ParentButton.ButtonType = ButtonType.Normal;
+                            ParentButton.SymbolLayout = SmartSymLayout.BottomCenter;
+                            ParentButton.ButtonType = ButtonType.Standard;
                         }
                     }
                     else if (result == DialogReturn.Cancel)
@@ -196,7 +195,7 @@ namespace PelteMex.AtlasCore.AppManager.Ops
         }
 
         /// <summary>
-        /// In authoring mode, a library symbol with an id of 1000000 or more is copied into the
+        /// In design mode, a library symbol with an id of 1000000 or more is copied into the
         /// project's media as a linked image, so the button no longer depends on the library entry.
         /// </summary>
         private static SymbolReference EmbedMySymbolsItem(SymbolReference symbolRef, Atom.Atom parentButton)
@@ -206,7 +205,7 @@ namespace PelteMex.AtlasCore.AppManager.Ops
                 return symbolRef;
             }
 
-            if (parentButton.AppMngr.AppUI.CurrentWindow.Mode != ApplicationMode.Authoring)
+            if (parentButton.AppMngr.AppUI.CurrentWindow.Mode != ApplicationMode.Design)
             {
                 return symbolRef;
             }
