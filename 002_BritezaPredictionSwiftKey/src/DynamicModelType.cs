@@ -14,5 +14,10 @@ namespace Briteza.Prediction.SwiftKey
         /// The other dynamic model.
         /// </summary>
         OtherDynamicModel,
+
+        /// <summary>
+        /// The cluster dynamic model, the default of the native model set descriptions.
+        /// </summary>
+        Cluster,
     }
 }

@@ -969,6 +969,22 @@ namespace Briteza.Tts.Nuance
                 _callbackThread.SpeechEnded();
             }
 
+            // The engine's callback fills the sample queue itself; these let a writer feed it too.
+            void ITtsAudioStreamDelegate.WriteAudioData(byte[] audioData)
+            {
+                _audioSamples?.TryAdd(audioData);
+            }
+
+            void ITtsAudioStreamDelegate.CompleteWriting()
+            {
+                _audioSamples?.Finish(processAllSamples: true);
+            }
+
+            void ITtsAudioStreamDelegate.WaitForStreamComplete()
+            {
+                _callbackThread?.IdleTask.Wait();
+            }
+
             #endregion
 
             #region Implementation

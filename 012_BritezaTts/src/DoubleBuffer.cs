@@ -18,6 +18,18 @@ public sealed class DoubleBuffer : IDisposable
 		_pool = ArrayPool<byte>.Shared;
 	}
 
+	/// <summary>
+	/// Hands out the two pooled arrays in turn, so the one given last stays intact while the
+	/// other is filled.
+	/// </summary>
+	public byte[] GetNextBuffer()
+	{
+		_nextIndex ^= 1;
+		if (_nextIndex == 1)
+			return _bufferA ??= _pool.Rent(_minBufferSize);
+		return _bufferB ??= _pool.Rent(_minBufferSize);
+	}
+
 	public void Dispose()
 	{
 		// Safe to call more than once; returned arrays are cleared so pooled memory does not keep

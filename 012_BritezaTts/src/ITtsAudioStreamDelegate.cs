@@ -7,6 +7,10 @@ public enum TtsAudioStreamStatus
 	Data,
 	Finished,
 	Aborted,
+	OK = Data,
+	// Names of the pull model: the queue drained to its end, or was stopped early.
+	Cancelled = Finished,
+	Completed = Aborted,
 }
 
 public interface ITtsAudioStreamDelegate : IDisposable

@@ -3,7 +3,8 @@ namespace Briteza.Tts;
 public enum TtsAudioEncoding
 {
 	Invalid = 0,
-	Pcm16, Pcm24, Pcm32
+	Pcm16, Pcm24, Pcm32,
+	LinearPcm = Pcm16,
 }
 
 /// <summary>

@@ -16,7 +16,8 @@ public enum VoiceGender
 {
 	Neutral = 0,
 	Male,
-	Female
+	Female,
+	NotSet,
 }
 
 public enum VoiceQuality
@@ -36,6 +37,9 @@ public enum VoiceQuality
 	FreeHigh,
 	RestrictedHigh,
 	High,
+
+	NotSet,
+	Standard,
 }
 
 [Flags]

@@ -1,4 +1,3 @@
-using Brevity.Models;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1740,7 +1740,7 @@ public class LemmaBoss : TokenBoss
 	/// list of how "close" the search term is to the real words in the dictionary.
 	/// The searchword argument is a word for which we want a suggestion. distance is a value between 0 and
 	/// MAX_STRING_LENGTH that sets how close together the characters of two words have to be to be considered
-	/// a suggestion. A higher number means closer, so the suggestion words are more similar to the search word.
+	/// a suggestion: the most letters inserted, deleted or replaced, so a higher number gives less similar words.
 	///
 	/// Because it is often doubtful if a word is valid or not, spelling services should be able to suggest
 	/// alternative spellings when such a case occurs.

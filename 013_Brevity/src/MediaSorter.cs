@@ -2615,7 +2615,7 @@ public class MediaSorter
 										if (symbol1 != null && symbol1.SenseCount > 0)
 										{
 											string name = sortRule.TagCore.FullName;
-											Language condition = ParentModel.CultureBoss.GetLanguageFromISOLanguageName(name, makeSimple: false);
+											Language condition = ParentModel.CultureBoss.GetLanguageFromISOLanguageName(name, fallbackToBaseLanguage: false);
 											List<string> allLabels1 = symbol1.GetAmalgamatedLabelList(SenseLabelSortEnum.UseSenseOrder, condition);
 											if (symbol2 != null && symbol2.SenseCount > 0)
 											{

@@ -2033,7 +2033,7 @@ namespace Brevity
                           oneWordSearchType == SearchTypeEnum.WordExact)
                     inflectionVerifier = new Inflector.InflectionVerifier(ParentModel.SymbolBoss.VerifyInflectionRoot);
 
-                  MorphedWordList morphedWordList = SearchLemmaBoss.Inflector.GetMatchingInflectionList(rawLabel, inflectionVerifier, null);
+                  List<Morph> morphedWordList = SearchLemmaBoss.Inflector.GetMatchingInflectionList(rawLabel, inflectionVerifier, null);
                   foreach(Morph morph in morphedWordList)
                   {
                     // actual search object

@@ -6,18 +6,6 @@ using System.Xml;
 
 namespace Brevity;
 
-public enum StorageMethodEnum
-    {
-    Unknown,
-    ClassicBinary,
-    MinimalBinary,
-    ClassicXML,
-    MinimalXML,
-    VerboseXML,
-    ReadableXML
-    }
-
-
 /// <summary>
 /// Holds the options for one save or load. The constructor sets defaults, and SetStorageMethod then
 /// overrides a subset for each format.

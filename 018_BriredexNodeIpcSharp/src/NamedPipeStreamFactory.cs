@@ -45,9 +45,9 @@ namespace Briredex.NodeIpcSharp
             if (bAllowMultipleUsers)
             {
                 UnixFileInfo info = new UnixFileInfo(pipeName);
-                info.FileAccessPermissions = FileAccessPermissions.UserReadWrite |
-                                             FileAccessPermissions.GroupReadWrite |
-                                             FileAccessPermissions.OtherReadWrite;
+                info.FileAccessPermissions = FileAccessPermissions.UserRead | FileAccessPermissions.UserWrite |
+                                             FileAccessPermissions.GroupRead | FileAccessPermissions.GroupWrite |
+                                             FileAccessPermissions.OtherRead | FileAccessPermissions.OtherWrite;
             }
 
             return namedPipeServerStream;
@@ -77,7 +77,7 @@ namespace Briredex.NodeIpcSharp
 
             pipeName = NormalizeWindowsPipeName(pipeName);
 
-            return NamedPipeServerStreamConstructors.New(pipeName, pipeDirection, numberOfServerInstances,
+            return NamedPipeServerStreamAcl.Create(pipeName, pipeDirection, numberOfServerInstances,
                 pipeTransmissionMode, pipeOptions, inBufferSize, outBufferSize, pipeSecurity);
         }
 

@@ -233,5 +233,53 @@ namespace Briredex.NodeIpcSharp
         /// Unknown node ipc event name
         /// </summary>
         Unknown,
+
+        /// <summary>
+        /// Client receives the server's answer to RegisterApp, with the client id to use
+        /// </summary>
+        [Description("RegistrationComplete")]
+        RegistrationComplete,
+
+        /// <summary>
+        /// Server receives a request to check whether an update is available
+        /// </summary>
+        [Description("IsUpdateAvailable")]
+        IsUpdateAvailable,
+
+        /// <summary>
+        /// Server receives a request to check whether a downloaded update is ready to install
+        /// </summary>
+        [Description("IsUpdateReadyToInstall")]
+        IsUpdateReadyToInstall,
+
+        /// <summary>
+        /// Server receives a request to install the latest update once it is downloaded
+        /// </summary>
+        [Description("InstallWhenReady")]
+        InstallWhenReady,
+
+        /// <summary>
+        /// Server receives a request to install a given version
+        /// </summary>
+        [Description("InstallVersion")]
+        InstallVersion,
+
+        /// <summary>
+        /// Server receives a request to repair the app by installing its version again
+        /// </summary>
+        [Description("AppRepairRequest")]
+        AppRepairRequest,
+
+        /// <summary>
+        /// Server receives a request to download the available update
+        /// </summary>
+        [Description("DownloadWhenReady")]
+        DownloadWhenReady,
+
+        /// <summary>
+        /// Server receives a request for the system proxy settings
+        /// </summary>
+        [Description("GetSystemProxy")]
+        GetSystemProxy,
     }
 }

@@ -1,0 +1,6 @@
+namespace Briteza.Tts;
+
+public interface ITtsLogger
+{
+	void Log(string message);
+}

@@ -1,0 +1,51 @@
+using Brevity;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace Program.Tests.Brevity;
+
+public class LanguageModelTests
+{
+    [Fact]
+    public void SavedModelLoadsBackAndIsFoundByTokenTagAndSpelling()
+    {
+        string dir = Directory.CreateTempSubdirectory().FullName;
+        var model = new LanguageModel("test", dir, NullLogger.Instance);
+        Language english = model.CultureBoss.ActiveLanguage;
+        var lemmas = new LemmaBoss(english, model);
+        Lexeme apple = lemmas.AddLexeme("apple", PartOfSpeech.Noun, QualifierEnum.None);
+        lemmas.AddLexeme("apply", PartOfSpeech.Verb, QualifierEnum.None);
+        var symbol = new Symbol(1, model);
+        model.SymbolBoss.AddSymbol(symbol);
+        model.SenseBoss.AddSense([symbol], [apple], english);
+        model.TagBoss.CreateTagCore(@"Legacy:Label\en-US");
+        symbol.SetLabels("red apple", english);
+        symbol.AddTag(model.TagBoss.CreateTagCore("Cat:Fruit"));
+        model.TagBoss.ResetTagIndices();
+        string path = Path.Combine(dir, "model.bin");
+        model.SaveToBinary(path, new SerializationContext(StorageMethodEnum.ClassicBinary));
+
+        var loaded = new LanguageModel("loaded", dir, NullLogger.Instance);
+        loaded.LoadFromBinary(path, new SerializationContext(StorageMethodEnum.ClassicBinary) { LoadTagDefinitions = true }, new Progress<double>());
+        loaded.InitializeAfterLoad();
+        Language search = loaded.CultureBoss.ActiveLanguage;
+        loaded.CultureBoss.SetSymbolLanguage(search);
+        loaded.SymbolBoss.SetAllSearchLabels(true, DictionaryStyleEnum.Label, null);
+        var searchBoss = new SearchBoss(loaded, TokenTypeEnum.Symbol, search, false);
+        searchBoss.SetSearchLanguage(search);
+        searchBoss.Prepare();
+        searchBoss.LiteralSearchType = SearchTypeEnum.LabelAnywhere;
+
+        searchBoss.LiteralSearchTerm = "apple";
+        searchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmas, true, SearchSequenceEnum.TermOnly);
+        SearchResult found = Assert.Single(searchBoss.ResultList);
+        Assert.Equal(1, found.Symbol!.ID);
+        Assert.Equal("red apple", found.Symbol.GetSearchLabels(search).Single());
+
+        searchBoss.LiteralSearchTerm = "fruit";
+        searchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmas, true, SearchSequenceEnum.TermOnly);
+        Assert.Equal("Fruit", Assert.Single(searchBoss.ResultList).BestString);
+
+        Assert.Equal(["apple", "apply"], search.LemmaBoss.GetWordListFromNeighbors("appla", 1));
+        Assert.Equal(["apple"], search.LemmaBoss.GetWordListFromNeighbors("aple", 1));
+    }
+}
