@@ -2,15 +2,7 @@ using System;
 using System.Drawing;
 using Common.Base;
 using Common.Base.DataTypes;
-using Common.Base.Atom;
-using ATLAS.Atom;
-using ATLAS.Atom.AtomDisplay;
-using ATLAS.Atom.Collections;
-using ATLAS.Atom.Datatypes;
-using ATLAS.Atom.Framework;
-using PelteMex.Rubicon.Framework;
 using PelteMex.Rubicon.Themes;
-using PelteMex.Rubicon.Views;
 using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.RubiconThemes
@@ -51,7 +43,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         protected override void SetGroupboxProps()
         {
             GroupboxProps.BgColor = new ThemeColorRef(null, 4, 4);
-            GroupboxProps.BgGradient = ThemeGradient.Solid;
+            GroupboxProps.BgGradient = ThemeGradient.None;
             GroupboxProps.BgGradientColor = new ThemeColorRef(null, 4, 4);
             GroupboxProps.BorderColor = new ThemeColorRef(null, 1, 0);
             GroupboxProps.BorderWidth = 2;
@@ -61,10 +53,10 @@ namespace PelteMex.Rubicon.RubiconThemes
             // entry (4, 4) behind it.
             GroupboxProps.FontColor = new ThemeColorRef(Color.White);
             GroupboxProps.FontBgColor = new ThemeColorRef(Color.Transparent);
-            GroupboxProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+            GroupboxProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             GroupboxBodyProps.BgColor = new ThemeColorRef(Colors[0][0]);
-            GroupboxBodyProps.BgGradient = ThemeGradient.Solid;
+            GroupboxBodyProps.BgGradient = ThemeGradient.None;
             GroupboxBodyProps.BgGradientColor = new ThemeColorRef(Colors[4][1]);
             GroupboxBodyProps.BorderColor = new ThemeColorRef(Colors[1][6]);
             GroupboxBodyProps.BorderWidth = 2;
@@ -81,30 +73,30 @@ namespace PelteMex.Rubicon.RubiconThemes
         protected override void SetTabProps()
         {
             TabProps.BgColor = new ThemeColorRef(Colors[4][1]);
-            TabProps.BgGradient = ThemeGradient.Solid;
+            TabProps.BgGradient = ThemeGradient.None;
             TabProps.BgGradientColor = new ThemeColorRef(Colors[4][0]);
             TabProps.BorderColor = new ThemeColorRef(Colors[0][7]);
             TabProps.BorderWidth = 2;
             TabProps.FontSize = 12;
             TabProps.FontColor = new ThemeColorRef(Colors[1][0]);
             TabProps.FontBgColor = new ThemeColorRef(Color.Transparent);
-            TabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+            TabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             // The selected tab takes its fill from Colors[4][4], while a normal tab uses
             // Colors[4][1]. Since the fills are solid, this fill change and the border colour are
             // what mark the selection.
             TabSelectProps.BgColor = new ThemeColorRef(Colors[4][4]);
-            TabSelectProps.BgGradient = ThemeGradient.Solid;
+            TabSelectProps.BgGradient = ThemeGradient.None;
             TabSelectProps.BgGradientColor = new ThemeColorRef(Colors[5][0]);
             TabSelectProps.BorderColor = new ThemeColorRef(Colors[1][0]);
             TabSelectProps.BorderWidth = 2;
             TabSelectProps.FontSize = 12;
             TabSelectProps.FontColor = new ThemeColorRef(Colors[1][0]);
             TabSelectProps.FontBgColor = new ThemeColorRef(Color.Transparent);
-            TabSelectProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+            TabSelectProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             TabBackgroundProps.BgColor = new ThemeColorRef(Colors[0][0]);
-            TabBackgroundProps.BgGradient = ThemeGradient.Solid;
+            TabBackgroundProps.BgGradient = ThemeGradient.None;
             TabBackgroundProps.BgGradientColor = new ThemeColorRef(Colors[4][1]);
             TabBackgroundProps.BorderColor = new ThemeColorRef(Colors[1][6]);
             TabBackgroundProps.BorderWidth = 2;
@@ -121,7 +113,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         protected override void SetStateCtrlProps()
         {
             CheckFrameProps.BgColor = new ThemeColorRef(null, 0, 0);
-            CheckFrameProps.BgGradient = ThemeGradient.Solid;
+            CheckFrameProps.BgGradient = ThemeGradient.None;
             CheckFrameProps.BgGradientColor = new ThemeColorRef(null, 0, 0);
             CheckFrameProps.BorderColor = new ThemeColorRef(null, 1, 6);
             CheckFrameProps.BorderWidth = 2;
@@ -133,7 +125,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             CheckFrameRadius = 3;
 
             RadioFrameProps.BgColor = new ThemeColorRef(null, 0, 0);
-            RadioFrameProps.BgGradient = ThemeGradient.Solid;
+            RadioFrameProps.BgGradient = ThemeGradient.None;
             RadioFrameProps.BgGradientColor = new ThemeColorRef(null, 0, 0);
             RadioFrameProps.BorderColor = new ThemeColorRef(null, 1, 6);
             RadioFrameProps.BorderWidth = 2;
@@ -187,45 +179,45 @@ namespace PelteMex.Rubicon.RubiconThemes
                 propSetup[i].FontSize = 14;
                 propSetup[i].FontColor = new ThemeColorRef(Colors[1][0]);
                 propSetup[i].FontBgColor = new ThemeColorRef(Color.Transparent);
-                propSetup[i].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+                propSetup[i].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
             }
             propSetup[0].Name = "Default";
             propSetup[0].BgColor = new ThemeColorRef(Colors[0][0]);
-            propSetup[0].BgGradient = ThemeGradient.Solid;
+            propSetup[0].BgGradient = ThemeGradient.None;
             propSetup[0].BgGradientColor = new ThemeColorRef(Colors[0][0]);
             propSetup[0].BorderColor = new ThemeColorRef(null, 0, 0);
             propSetup[0].BorderWidth = 2;
             // Presets 0 and 1 use Rounded, preset 2 uses RoundRectangle and preset 3 uses
             // RoundCorners. The shape is mostly what tells the presets apart here.
-            propSetup[0].Shape = ShapeType.Rounded;
+            propSetup[0].Shape = ShapeType.RoundedRect1;
 
             // color fill flat
             propSetup[1].Name = "Colored Fill";
             propSetup[1].BgColor = new ThemeColorRef(null, 0, 1);
-            propSetup[1].BgGradient = ThemeGradient.Solid;
+            propSetup[1].BgGradient = ThemeGradient.None;
             // The gradient colour differs from BgColor, but the fill is Solid, so only BgColor is
             // expected to be drawn.
             propSetup[1].BgGradientColor = new ThemeColorRef(Colors[0][0]);
             propSetup[1].BorderColor = new ThemeColorRef(null, 0, 7);
             propSetup[1].BorderWidth = 2;
-            propSetup[1].Shape = ShapeType.Rounded;
+            propSetup[1].Shape = ShapeType.RoundedRect1;
 
             propSetup[2].Name = "White Face";
             propSetup[2].BgColor = new ThemeColorRef(Colors[0][0]);
-            propSetup[2].BgGradient = ThemeGradient.Solid;
+            propSetup[2].BgGradient = ThemeGradient.None;
             propSetup[2].BgGradientColor = new ThemeColorRef(Colors[0][0]);
             propSetup[2].BorderColor = new ThemeColorRef(null, 0, 0);
             propSetup[2].BorderWidth = 2;
-            propSetup[2].Shape = ShapeType.RoundRectangle;
+            propSetup[2].Shape = ShapeType.RoundedRect1;
 
             // rounded corners
             propSetup[3].Name = "Round";
             propSetup[3].BgColor = new ThemeColorRef(Colors[0][0]);
-            propSetup[3].BgGradient = ThemeGradient.Solid;
+            propSetup[3].BgGradient = ThemeGradient.None;
             propSetup[3].BgGradientColor = new ThemeColorRef(Colors[0][0]);
             propSetup[3].BorderColor = new ThemeColorRef(null, 0, 0);
             propSetup[3].BorderWidth = 2;
-            propSetup[3].Shape = ShapeType.RoundCorners;
+            propSetup[3].Shape = ShapeType.RoundedRect1;
 
             return propSetup;
         }

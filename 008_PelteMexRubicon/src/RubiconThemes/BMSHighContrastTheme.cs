@@ -52,7 +52,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             for (int i = 0; i < themePropSetup.Length; i++)
             {
                 themePropSetup[i] = new ThemePropSetup(this);
-                themePropSetup[i]!.Shape = ShapeType.Rect;
+                themePropSetup[i]!.Shape = ShapeType.Rectangle;
                 themePropSetup[i]!.BorderStyle = ThemeLineStyle.Solid;
                 themePropSetup[i]!.FontSize = 14;
                 // Reads the palette through Colors, so it must run after the theme colours have
@@ -66,20 +66,20 @@ namespace PelteMex.Rubicon.RubiconThemes
             // The third argument picks a shade of the referenced palette colour; the same form is
             // used for the gradient and border colours below.
             themePropSetup[0]!.BgColor = new ThemeColorRef(null, 0, 1);
-            themePropSetup[0]!.BgGradient = ThemeGradient.Vertical;
+            themePropSetup[0]!.BgGradient = ThemeGradient.Down;
             themePropSetup[0]!.BgGradientColor = Colors[BackgroundColorSel1][0];
             themePropSetup[0]!.BorderColor = Colors[BackgroundColorSel1][6];
             themePropSetup[0]!.BorderWidth = 1;
             // Overrides the rectangle shape set in the shared loop.
-            themePropSetup[0]!.Shape = ShapeType.Roundrect;
+            themePropSetup[0]!.Shape = ShapeType.RoundedRect1;
 
             themePropSetup[1]!.Name = "Colored Fill";
             themePropSetup[1]!.BgColor = new ThemeColorRef(null, 0);
-            themePropSetup[1]!.BgGradient = ThemeGradient.BackwardDiagonal;
+            themePropSetup[1]!.BgGradient = ThemeGradient.DownLeft;
             themePropSetup[1]!.BgGradientColor = new ThemeColorRef(null, 0, 4);
             themePropSetup[1]!.BorderColor = new ThemeColorRef(null, 0, 7);
             themePropSetup[1]!.BorderWidth = 1;
-            themePropSetup[1]!.Shape = ShapeType.RoundEnds;
+            themePropSetup[1]!.Shape = ShapeType.Capsule;
             // Draws this style's text in the first background shade instead of the shared text
             // colour, so it stands out against the coloured fill.
             themePropSetup[1]!.FontColor = Colors[BackgroundColorSel1][0];
@@ -92,7 +92,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             // The white-face styles use a 2-pixel border, compared with 1 on the filled styles, to
             // mark their edge on a white face.
             themePropSetup[2]!.BorderWidth = 2;
-            themePropSetup[2]!.Shape = ShapeType.Roundrect;
+            themePropSetup[2]!.Shape = ShapeType.RoundedRect1;
 
             themePropSetup[3]!.Name = "Round";
             themePropSetup[3]!.BgColor = Colors[BackgroundColorSel1][0];
@@ -101,7 +101,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             themePropSetup[3]!.BorderColor = new ThemeColorRef(null, 0);
             themePropSetup[3]!.BorderWidth = 2;
             // Same as "White Face" apart from the elliptical shape.
-            themePropSetup[3]!.Shape = ShapeType.Ellipse;
+            themePropSetup[3]!.Shape = ShapeType.Circle;
 
             return themePropSetup;
         }

@@ -2,15 +2,7 @@ using System;
 using System.Drawing;
 using Common.Base;
 using Common.Base.DataTypes;
-using Common.Base.Atom;
-using ATLAS.Atom;
-using ATLAS.Atom.AtomDisplay;
-using ATLAS.Atom.Collections;
-using ATLAS.Atom.Datatypes;
-using ATLAS.Atom.Framework;
-using PelteMex.Rubicon.Framework;
 using PelteMex.Rubicon.Themes;
-using PelteMex.Rubicon.Views;
 using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.RubiconThemes
@@ -59,7 +51,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         protected override void SetGroupboxProps()
         {
             GroupboxProps.BgColor = new ThemeColorRef(null, 4, 0);
-            GroupboxProps.BgGradient = ThemeGradient.North;
+            GroupboxProps.BgGradient = ThemeGradient.Up;
             GroupboxProps.BgGradientColor = new ThemeColorRef(null, 4, 6);
             GroupboxProps.BorderColor = new ThemeColorRef(null, 1, 0);
             GroupboxProps.BorderWidth = 2;
@@ -69,12 +61,12 @@ namespace PelteMex.Rubicon.RubiconThemes
             GroupboxProps.FontSize = 14;
             GroupboxProps.FontColor = new ThemeColorRef(Color.White);
             GroupboxProps.FontBgColor = new ThemeColorRef(Color.Transparent);
-            GroupboxProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+            GroupboxProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             // The body reads Colors by index, while the title strip uses the ThemeColorRef(null,
             // x, y) form. Both forms appear side by side throughout this file.
             GroupboxBodyProps.BgColor = new ThemeColorRef(Colors[0][0]);
-            GroupboxBodyProps.BgGradient = ThemeGradient.North;
+            GroupboxBodyProps.BgGradient = ThemeGradient.Up;
             GroupboxBodyProps.BgGradientColor = new ThemeColorRef(Colors[4][1]);
             GroupboxBodyProps.BorderColor = new ThemeColorRef(Colors[1][6]);
             GroupboxBodyProps.BorderWidth = 2;
@@ -93,7 +85,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         protected override void SetTabProps()
         {
             TabProps.BgColor = new ThemeColorRef(Colors[4][4]);
-            TabProps.BgGradient = ThemeGradient.North;
+            TabProps.BgGradient = ThemeGradient.Up;
             TabProps.BgGradientColor = new ThemeColorRef(Colors[4][0]);
             TabProps.BorderColor = new ThemeColorRef(Colors[0][7]);
             TabProps.BorderWidth = 2;
@@ -102,20 +94,20 @@ namespace PelteMex.Rubicon.RubiconThemes
             TabProps.FontSize = 12;
             TabProps.FontColor = new ThemeColorRef(Colors[0][0]);
             TabProps.FontBgColor = new ThemeColorRef(Color.Transparent);
-            TabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+            TabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             TabSelectProps.BgColor = new ThemeColorRef(Colors[5][4]);
-            TabSelectProps.BgGradient = ThemeGradient.North;
+            TabSelectProps.BgGradient = ThemeGradient.Up;
             TabSelectProps.BgGradientColor = new ThemeColorRef(Colors[5][0]);
             TabSelectProps.BorderColor = new ThemeColorRef(Colors[1][0]);
             TabSelectProps.BorderWidth = 2;
             TabSelectProps.FontSize = 12;
             TabSelectProps.FontColor = new ThemeColorRef(Colors[0][0]);
             TabSelectProps.FontBgColor = new ThemeColorRef(Color.Transparent);
-            TabSelectProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+            TabSelectProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             TabBackgroundProps.BgColor = new ThemeColorRef(Colors[0][0]);
-            TabBackgroundProps.BgGradient = ThemeGradient.North;
+            TabBackgroundProps.BgGradient = ThemeGradient.Up;
             TabBackgroundProps.BgGradientColor = new ThemeColorRef(Colors[4][1]);
             TabBackgroundProps.BorderColor = new ThemeColorRef(Colors[1][6]);
             TabBackgroundProps.BorderWidth = 2;
@@ -133,7 +125,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         protected override void SetStateCtrlProps()
         {
             CheckFrameProps.BgColor = new ThemeColorRef(null, 4, 3);
-            CheckFrameProps.BgGradient = ThemeGradient.North;
+            CheckFrameProps.BgGradient = ThemeGradient.Up;
             CheckFrameProps.BgGradientColor = new ThemeColorRef(null, 4, 0);
             CheckFrameProps.BorderColor = new ThemeColorRef(null, 1, 6);
             CheckFrameProps.BorderWidth = 2;
@@ -169,7 +161,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         {
             switch (type)
             {
-                case ThemeClassType.TextBox:
+                case ThemeClassType.Edit:
                     return new BmsPrimaryEditClass(this);
                 default:
                     return base.AddThemeClass(type);
@@ -222,26 +214,26 @@ namespace PelteMex.Rubicon.RubiconThemes
                 propSetup[i].FontSize = 14;
                 propSetup[i].FontColor = new ThemeColorRef(Colors[1][0]);
                 propSetup[i].FontBgColor = new ThemeColorRef(Color.Transparent);
-                propSetup[i].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+                propSetup[i].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
             }
             propSetup[0].Name = "Default";
             propSetup[0].BgColor = new ThemeColorRef(null, 0, 1);
-            propSetup[0].BgGradient = ThemeGradient.Solid;
+            propSetup[0].BgGradient = ThemeGradient.None;
             propSetup[0].BgGradientColor = new ThemeColorRef(null, 0, 1);
             propSetup[0].BorderColor = new ThemeColorRef(null, 0, 6);
             propSetup[0].BorderWidth = 2;
-            propSetup[0].Shape = ShapeType.RoundRectangle;
+            propSetup[0].Shape = ShapeType.RoundedRect1;
             // This repeats the FontColor the loop already set, so preset 0 keeps Colors[1][0].
             propSetup[0].FontColor =  new ThemeColorRef(Colors[1][0]);
 
             // color fill flat
             propSetup[1].Name = "Colored Fill";
             propSetup[1].BgColor = new ThemeColorRef(null, 0, 0);
-            propSetup[1].BgGradient = ThemeGradient.Solid;
+            propSetup[1].BgGradient = ThemeGradient.None;
             propSetup[1].BgGradientColor = new ThemeColorRef(null, 0, 4);
             propSetup[1].BorderColor = new ThemeColorRef(null, 0, 7);
             propSetup[1].BorderWidth = 2;
-            propSetup[1].Shape = ShapeType.RoundRectangle;
+            propSetup[1].Shape = ShapeType.RoundedRect1;
             // Preset 1 is the only one that changes the text colour from the loop default,
             // switching to Colors[0][0].
             propSetup[1].FontColor = new ThemeColorRef(Colors[0][0]);
@@ -249,22 +241,22 @@ namespace PelteMex.Rubicon.RubiconThemes
             // Preset 2 sets no FontColor, so it keeps the loop default of Colors[1][0].
             propSetup[2].Name = "White Face";
             propSetup[2].BgColor = new ThemeColorRef(Colors[0][0]);
-            propSetup[2].BgGradient = ThemeGradient.Solid;
+            propSetup[2].BgGradient = ThemeGradient.None;
             propSetup[2].BgGradientColor = new ThemeColorRef(Colors[0][0]);
             propSetup[2].BorderColor = new ThemeColorRef(null, 0, 0);
             propSetup[2].BorderWidth = 2;
-            propSetup[2].Shape = ShapeType.RoundRectangle;
+            propSetup[2].Shape = ShapeType.RoundedRect1;
 
             // rounded corners
             propSetup[3].Name = "Round";
             propSetup[3].BgColor = new ThemeColorRef(Colors[0][0]);
-            propSetup[3].BgGradient = ThemeGradient.Solid;
+            propSetup[3].BgGradient = ThemeGradient.None;
             propSetup[3].BgGradientColor = new ThemeColorRef(Colors[0][0]);
             propSetup[3].BorderColor = new ThemeColorRef(null, 0, 0);
             propSetup[3].BorderWidth = 2;
             // RoundCorners, unlike the RoundRectangle used by presets 0 to 2, is what sets this
             // preset apart. Its colours match White Face.
-            propSetup[3].Shape = ShapeType.RoundCorners;
+            propSetup[3].Shape = ShapeType.RoundedRect1;
 
             return propSetup;
         }
@@ -284,7 +276,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             public BmsPrimaryEditClass(Theme theme)
                 : base(theme)
             {
-                AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 0, 0)));
+                AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
             }
 
             class DfltEdit : ThemeSubClass
@@ -295,7 +287,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                     _prop.BgColor = new ThemeColorRef(null, 0, 0);
                     _prop.BorderColor = new ThemeColorRef(null, 1, 0);
                     _prop.BorderWidth = 2;
-                    _prop.Shape = ShapeType.Rounded;
+                    _prop.Shape = ShapeType.RoundedRect1;
                     // Text box text is 16 pt, larger than the 14 pt theme font.
                     _prop.FontSize = 16;
                 }

@@ -20,12 +20,12 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			// This flag lets the class take style sets, and callers check it.
 			_supportsStyleSet = true;
 
-			AddSubClass(new DfltButton1(this, new ThemeSubClassId(ThemeSubClassGroup.Buttons, 100, 0)));
-			AddSubClass(new DfltButton2(this, new ThemeSubClassId(ThemeSubClassGroup.Buttons, 100, 1)));
-			AddSubClass(new DfltButton3(this, new ThemeSubClassId(ThemeSubClassGroup.Buttons, 100, 2)));
-			AddSubClass(new DfltButton4(this, new ThemeSubClassId(ThemeSubClassGroup.Buttons, 100, 3)));
-			AddSubClass(new DfltButton5(this, new ThemeSubClassId(ThemeSubClassGroup.Buttons, 100, 4)));
-			AddSubClass(new DfltButton6(this, new ThemeSubClassId(ThemeSubClassGroup.Buttons, 100, 5)));
+			AddSubClass(new DfltButton1(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 0)));
+			AddSubClass(new DfltButton2(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 1)));
+			AddSubClass(new DfltButton3(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 2)));
+			AddSubClass(new DfltButton4(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 3)));
+			AddSubClass(new DfltButton5(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 4)));
+			AddSubClass(new DfltButton6(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 5)));
 		}
 
 		private class DfltButton : ThemedButton
@@ -52,10 +52,10 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			{
 				// Every variant keeps a white fill, a black border 2 wide and one shape each. A
 				// change meant for all of them must be made in all six.
-				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0u);
-				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0u);
+				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
+				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.Rect;
+				_prop.Shape = ShapeType.Rectangle;
 			}
 		}
 
@@ -64,10 +64,10 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			public DfltButton2(ThemeClass themeClass, ThemeSubClassId id)
 				: base(themeClass, "Rounded Button 1", id)
 			{
-				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0u);
-				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0u);
+				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
+				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.Rect4Corners;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -76,10 +76,10 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			public DfltButton3(ThemeClass themeClass, ThemeSubClassId id)
 				: base(themeClass, "Rounded Button 2", id)
 			{
-				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0u);
-				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0u);
+				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
+				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.Rect2LeftCorners;
+				_prop.Shape = ShapeType.RoundedRect2;
 			}
 		}
 
@@ -88,10 +88,10 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			public DfltButton4(ThemeClass themeClass, ThemeSubClassId id)
 				: base(themeClass, "Rounded Button 3", id)
 			{
-				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0u);
-				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0u);
+				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
+				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.Rect2RightCorners;
+				_prop.Shape = ShapeType.RoundedRect3;
 			}
 		}
 
@@ -100,8 +100,8 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			public DfltButton5(ThemeClass themeClass, ThemeSubClassId id)
 				: base(themeClass, "Circle Button", id)
 			{
-				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0u);
-				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0u);
+				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
+				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
 				_prop.Shape = ShapeType.Circle;
 			}
@@ -112,8 +112,8 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			public DfltButton6(ThemeClass themeClass, ThemeSubClassId id)
 				: base(themeClass, "Capsule Button", id)
 			{
-				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0u);
-				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0u);
+				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
+				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
 				_prop.Shape = ShapeType.Capsule;
 			}

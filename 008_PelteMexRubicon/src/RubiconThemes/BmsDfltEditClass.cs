@@ -25,10 +25,10 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			public DfltEdit(ThemeClass themeClass, ThemeSubClassId id)
 				: base(themeClass, "Default Text Box", id)
 			{
-				_prop.BgColor = new ThemeColorRef((Color?)null, 0, 0u);
+				_prop.BgColor = new ThemeColorRef((Color?)null, 0, 0);
 				// Reference slot 1 for the border against slot 0 for the fill, so the two can
 				// resolve to different theme colours.
-				_prop.BorderColor = new ThemeColorRef((Color?)null, 1, 0u);
+				_prop.BorderColor = new ThemeColorRef((Color?)null, 1, 0);
 				_prop.BorderWidth = 1;
 				_prop.FontSize = 16;
 			}

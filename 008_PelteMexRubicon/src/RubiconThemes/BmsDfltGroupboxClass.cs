@@ -16,8 +16,8 @@ namespace PelteMex.Rubicon.RubiconThemes
         public BmsDfltGroupboxClass(Theme theme) :
             base(theme, null)
         {
-            AddSubClass(new DfltGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.None, 0, 0)));           
-            AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.None, 1, 0)));
+            AddSubClass(new DfltGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));           
+            AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 1, 0)));
         }
 
         class DfltGroupbox : ThemedGroupbox
@@ -89,7 +89,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 
             public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
             {
-                if (rectType == ThemeRect.InnerBorder)
+                if (rectType == ThemeRect.Client)
                 {
                     // Matches the title band height used when drawing, plus 2 pixels, so content
                     // starts below the title.

@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         public BmsDfltLineClass(Theme theme) :
             base(theme, null)
         {
-            AddSubClass(new DfltLine(this, new ThemeSubClassId(ThemeSubClassGroup.None, 0, 0)));            
+            AddSubClass(new DfltLine(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));            
         }
 
         class DfltLine : ThemedLine

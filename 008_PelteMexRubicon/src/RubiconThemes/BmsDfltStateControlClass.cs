@@ -1,7 +1,6 @@
 using System.Drawing;
 using PelteMex.Core;
 using PelteMex.Atom;
-using PelteMex.Atom.Rendering;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.Shapes;
@@ -41,7 +40,7 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			case ThemeStateControlClassPart.RadioFrame:
 				 return new DfltRadioFramePart(this);
 
-			case ThemeStateControlClassPart.RadioCheck:
+			case ThemeStateControlClassPart.RadioRadio:
 				 return new DfltRadioCheckPart(this);
 
 			default:
@@ -100,7 +99,7 @@ namespace PelteMex.Rubicon.RubiconThemes;
 			/// </summary>
 			protected void GetCheckBrushAndPen(ControlState state, bool isFrame, Rectangle rect, out Brush bgBrush, out Pen borderPen)
 			{
-				if (!isFrame && state != ControlState.CheckedNormal && state != ControlState.CheckedHot && state != ControlState.Checked && state != ControlState.CheckedFocus)
+				if (!isFrame && state != ControlState.CheckedNormal && state != ControlState.CheckedHot && state != ControlState.CheckedNormal && state != ControlState.CheckedFocus)
 				{
 					bgBrush = null;
 					borderPen = null;
@@ -165,7 +164,7 @@ namespace PelteMex.Rubicon.RubiconThemes;
 
 			public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
 			{
-				ThemeShape shape = _theme.Shapes[ShapeType.MarkCheck];
+				ThemeShape shape = _theme.Shapes[ShapeType.Checkmark];
 				Brush bgBrush;
 				Pen borderPen;
 

@@ -1,5 +1,7 @@
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 using System;
@@ -16,7 +18,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         public BmsDfltTabControlClass(Theme theme) :
             base(theme, null)
         {
-            AddSubClass(new DfltTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.None, 0, 0)));
+            AddSubClass(new DfltTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
         }
 
         class DfltTabControl : ThemedTabControl
@@ -49,9 +51,9 @@ namespace PelteMex.Rubicon.RubiconThemes
                 OverrideBorderWidth = 1;
                 OverrideBorderRadius = 2;
                 _parts[0].Draw(drawer, new Rectangle(rect.X, rect.Y + partHeight, rect.Width, rect.Height - partHeight));
-                _parts[(int)ThemedTabControlPart.Middle].Draw(drawer, new Rectangle(rect.X, rect.Y, tabWidth, partHeight), ControlState.HighLight);
-                _parts[(int)ThemedTabControlPart.Middle].Draw(drawer, new Rectangle(rect.X + tabWidth, rect.Y, tabWidth, partHeight));
-                _parts[(int)ThemedTabControlPart.Middle].Draw(drawer, new Rectangle(rect.X + tabWidth * 2, rect.Y, tabWidth, partHeight));
+                _parts[(int)ThemedTabControlPart.TabMiddle].Draw(drawer, new Rectangle(rect.X, rect.Y, tabWidth, partHeight), ControlState.Focus);
+                _parts[(int)ThemedTabControlPart.TabMiddle].Draw(drawer, new Rectangle(rect.X + tabWidth, rect.Y, tabWidth, partHeight));
+                _parts[(int)ThemedTabControlPart.TabMiddle].Draw(drawer, new Rectangle(rect.X + tabWidth * 2, rect.Y, tabWidth, partHeight));
                 OverrideBorderWidth = -1;
                 OverrideBorderRadius = -1;
             }
@@ -65,7 +67,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             /// </summary>
             public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
             {
-                if (rectType == ThemeRect.InnerBorder)
+                if (rectType == ThemeRect.Client)
                 {                    
                     int radius = ((BmsDfltTheme)_theme).TabRadius;
                     int borderWidth = (int)((BmsDfltTheme)_theme).TabProps.BorderWidth;
@@ -85,11 +87,11 @@ namespace PelteMex.Rubicon.RubiconThemes
                 {
                     case ThemedTabControlPart.Background:
                         return new BackgroundPart(this);
-                    case ThemedTabControlPart.Disabled:
+                    case ThemedTabControlPart.TabLeft:
                         return new MiddlePart(this);
-                    case ThemedTabControlPart.Highlight:
+                    case ThemedTabControlPart.TabRight:
                         return new MiddlePart(this);
-                    case ThemedTabControlPart.Middle:
+                    case ThemedTabControlPart.TabMiddle:
                         return new MiddlePart(this);
                     case ThemedTabControlPart.Body:
                         return new BodyPart(this);
@@ -147,7 +149,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                 {
                     ThemeProp prop;
                     // Highlighted and selected tabs both use the selected tab props.
-                    if (state == ControlState.HighLight || state == ControlState.Selected)
+                    if (state == ControlState.Focus || state == ControlState.Focus)
                     {
                         // the selected prop
                         prop = ((BmsDfltTheme)_theme).TabSelectProps;

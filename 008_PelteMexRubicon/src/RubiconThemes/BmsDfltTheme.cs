@@ -29,6 +29,10 @@ namespace PelteMex.Rubicon.RubiconThemes
         public ThemeProp RadioCheckProps;
         public int CheckFrameRadius;
 
+        /// <summary>Palette entries of GetThemeColors that subclasses read: Background1 and Text1.</summary>
+        protected const int BackgroundColorSel1 = 0;
+        protected const int TextColorSel = 1;
+
         protected virtual Guid GetThemeGuid() { return new Guid("1C8AD31B-CC6A-43b8-9F02-285B2CDDBFB5"); }
 
         public override string FriendlyName
@@ -60,12 +64,12 @@ namespace PelteMex.Rubicon.RubiconThemes
             // Only the control types listed here get the generated property set from the button
             // presets; other types depend on their theme class alone.
             styleSet0.GeneratePropertySet(new[] {
-				(int)ThemeClassType.CtrlListBox,
-				(int)ThemeClassType.CtrlTabCtrl,
-				(int)ThemeClassType.CtrlEdit,
-				(int)ThemeClassType.CtrlGroupbox,
-				(int)ThemeClassType.CtrlLine,
-				(int)ThemeClassType.CtrlComboBox 	},
+				(int)ThemeClassType.ListVew,
+				(int)ThemeClassType.TabControl,
+				(int)ThemeClassType.Edit,
+				(int)ThemeClassType.Groupbox,
+				(int)ThemeClassType.Line,
+				(int)ThemeClassType.ComboBox 	},
                 GetThemePropSetup());
 
             // Comes after the property set is generated and before CurStyleSet is chosen, so
@@ -93,15 +97,15 @@ namespace PelteMex.Rubicon.RubiconThemes
 
             // Each slot is indexed by its own enum value; a type that AddThemeClass does not
             // recognise leaves its slot null.
-            _classArray[(int)ThemeClassType.CtrlWindow] = AddThemeClass(ThemeClassType.CtrlWindow);
-            _classArray[(int)ThemeClassType.CtrlButton] = AddThemeClass(ThemeClassType.CtrlButton);
-            _classArray[(int)ThemeClassType.CtrlEdit] = AddThemeClass(ThemeClassType.CtrlEdit);
-            _classArray[(int)ThemeClassType.CtrlGroupbox] = AddThemeClass(ThemeClassType.CtrlGroupbox);
-            _classArray[(int)ThemeClassType.CtrlLine] = AddThemeClass(ThemeClassType.CtrlLine);
-            _classArray[(int)ThemeClassType.CtrlTabCtrl] = AddThemeClass(ThemeClassType.CtrlTabCtrl);
-            _classArray[(int)ThemeClassType.CtrlStateCtrl] = AddThemeClass(ThemeClassType.CtrlStateCtrl);
-            _classArray[(int)ThemeClassType.CtrlComboBox] = AddThemeClass(ThemeClassType.CtrlComboBox);
-            _classArray[(int)ThemeClassType.CtrlScrollBar] = AddThemeClass(ThemeClassType.CtrlScrollBar);
+            _classArray[(int)ThemeClassType.Window] = AddThemeClass(ThemeClassType.Window);
+            _classArray[(int)ThemeClassType.Button] = AddThemeClass(ThemeClassType.Button);
+            _classArray[(int)ThemeClassType.Edit] = AddThemeClass(ThemeClassType.Edit);
+            _classArray[(int)ThemeClassType.Groupbox] = AddThemeClass(ThemeClassType.Groupbox);
+            _classArray[(int)ThemeClassType.Line] = AddThemeClass(ThemeClassType.Line);
+            _classArray[(int)ThemeClassType.TabControl] = AddThemeClass(ThemeClassType.TabControl);
+            _classArray[(int)ThemeClassType.StateControl] = AddThemeClass(ThemeClassType.StateControl);
+            _classArray[(int)ThemeClassType.ComboBox] = AddThemeClass(ThemeClassType.ComboBox);
+            _classArray[(int)ThemeClassType.ScrollBar] = AddThemeClass(ThemeClassType.ScrollBar);
         }
 
         /// <summary>
@@ -110,39 +114,39 @@ namespace PelteMex.Rubicon.RubiconThemes
         /// </summary>
         protected virtual ThemeClass AddThemeClass(ThemeClassType type)
         {
-            if (type == ThemeClassType.CtrlWindow)
+            if (type == ThemeClassType.Window)
             {
                 return new BmsDfltWindowClass(this);
             }
-            if (type == ThemeClassType.CtrlButton)
+            if (type == ThemeClassType.Button)
             {
                 return new BmsDfltButtonClass(this);
             }
-            if (type == ThemeClassType.CtrlEdit)
+            if (type == ThemeClassType.Edit)
             {
                 return new BmsDfltEditClass(this);
             }
-            if (type == ThemeClassType.CtrlGroupbox)
+            if (type == ThemeClassType.Groupbox)
             {
                 return new BmsDfltGroupboxClass(this);
             }
-            if (type == ThemeClassType.CtrlLine)
+            if (type == ThemeClassType.Line)
             {
                 return new BmsDfltLineClass(this);
             }
-            if (type == ThemeClassType.CtrlTabCtrl)
+            if (type == ThemeClassType.TabControl)
             {
                 return new BmsDfltTabControlClass(this);
             }
-            if (type == ThemeClassType.CtrlStateCtrl)
+            if (type == ThemeClassType.StateControl)
             {
                 return new BmsDfltStateControlClass(this);
             }
-            if (type == ThemeClassType.CtrlComboBox)
+            if (type == ThemeClassType.ComboBox)
             {
                 return new BmsDfltComboBoxClass(this);
             }
-            if (type == ThemeClassType.CtrlScrollBar)
+            if (type == ThemeClassType.ScrollBar)
             {
                 return new BmsDfltScrollBarClass(this);
             }
@@ -155,7 +159,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             // entry i follows the order in GetThemeColors, so 0 is Background1 and 4 is Accent1. A
             // literal Color is fixed, while a ThemeColorRef keeps the slot.
             TabProps.BgColor = Colors[4][0];
-            TabProps.BgGradient = ThemeGradient.BottomToTop;
+            TabProps.BgGradient = ThemeGradient.Up;
             TabProps.BgGradientColor = Colors[4][4];
             TabProps.BorderColor = Colors[0][6];
             TabProps.BorderWidth = 2;
@@ -166,7 +170,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             TabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             TabSelectProps.BgColor = Colors[5][0];
-            TabSelectProps.BgGradient = ThemeGradient.BottomToTop;
+            TabSelectProps.BgGradient = ThemeGradient.Up;
             TabSelectProps.BgGradientColor = Colors[5][4];
             TabSelectProps.BorderColor = Colors[1][0];
             TabSelectProps.BorderWidth = 2;
@@ -187,21 +191,21 @@ namespace PelteMex.Rubicon.RubiconThemes
         {
 			// Header gradient runs from Accent6 shade 0 up to shade 5, with white text on top.
 			GroupboxProps.BgColor = new ThemeColorRef(null, 9, 0);
-            GroupboxProps.BgGradient = ThemeGradient.BottomToTop;
+            GroupboxProps.BgGradient = ThemeGradient.Up;
             GroupboxProps.BgGradientColor = new ThemeColorRef(null, 9, 5);
             GroupboxProps.BorderColor = new ThemeColorRef(null, 1, 0);
             GroupboxProps.BorderWidth = 2;
-            GroupboxProps.Shape = ShapeType.SquareSharpCorners;
+            GroupboxProps.Shape = ShapeType.Rectangle;
             GroupboxProps.FontSize = 14;
             GroupboxProps.FontColor = Color.White;
             GroupboxProps.FontBgColor = Color.Transparent;
             GroupboxProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
             GroupboxBodyProps.BgColor = new ThemeColorRef(null, 0, 0);
-            GroupboxBodyProps.BgGradient = ThemeGradient.NoGradient;
+            GroupboxBodyProps.BgGradient = ThemeGradient.None;
             GroupboxBodyProps.BorderColor = new ThemeColorRef(null, 0, 4);
             GroupboxBodyProps.BorderWidth = 2;
-            GroupboxBodyProps.Shape = ShapeType.SquareSharpCorners;
+            GroupboxBodyProps.Shape = ShapeType.Rectangle;
 
             // The radius is set, yet both Shape values above use sharp corners.
             GroupboxRadius = 12;
@@ -212,7 +216,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             // The check and radio frames run from Accent6 shade 3 to Background1; they differ only
             // in gradient direction. The check mark uses Accent4 with a Text1 border.
             CheckFrameProps.BgColor = new ThemeColorRef(null, 9, 3);
-            CheckFrameProps.BgGradient = ThemeGradient.LowerLeftToUpperRight;
+            CheckFrameProps.BgGradient = ThemeGradient.UpRight;
             CheckFrameProps.BgGradientColor = new ThemeColorRef(null, 0, 0);
             CheckFrameProps.BorderColor = new ThemeColorRef(null, 9, 6);
             CheckFrameProps.BorderWidth = 2;
@@ -223,7 +227,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             CheckFrameRadius = 3;
 
             RadioFrameProps.BgColor = new ThemeColorRef(null, 9, 3);
-            RadioFrameProps.BgGradient = ThemeGradient.UpperLeftToLowerRight;
+            RadioFrameProps.BgGradient = ThemeGradient.DownRight;
             RadioFrameProps.BgGradientColor = new ThemeColorRef(null, 0, 0);
             RadioFrameProps.BorderColor = new ThemeColorRef(null, 9, 6);
             RadioFrameProps.BorderWidth = 2;
@@ -263,7 +267,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             // differs, for example Shape in presets 0, 2 and 3 and FontColor in preset 1.
             foreach (var setup in setups)
             {
-                setup.Shape = ShapeType.SquareSharpCorners;
+                setup.Shape = ShapeType.Rectangle;
                 setup.BorderStyle = ThemeLineStyle.Solid;
 
                 setup.FontSize = 14;
@@ -279,42 +283,42 @@ namespace PelteMex.Rubicon.RubiconThemes
                 // Shade 1 of Background1 blending into pure Background1 gives a light diagonal
                 // fill.
                 setups[0].BgColor = new ThemeColorRef(null, 0, 1);
-                setups[0].BgGradient = ThemeGradient.Diagonal;
+                setups[0].BgGradient = ThemeGradient.DownRight;
                 setups[0].BgGradientColor = Colors[0][0];
                 setups[0].BorderColor = Colors[0][6];
                 setups[0].BorderWidth = 1;
-                setups[0].Shape = ShapeType.SquareRoundedCorners;
+                setups[0].Shape = ShapeType.RoundedRect1;
             }
 
             {
                 setups[1].Name = "Colored Fill";
                 setups[1].BgColor = new ThemeColorRef(null, 0, 0);
-                setups[1].BgGradient = ThemeGradient.BottomToTop;
+                setups[1].BgGradient = ThemeGradient.Up;
                 setups[1].BgGradientColor = new ThemeColorRef(null, 0, 4);
                 setups[1].BorderColor = new ThemeColorRef(null, 0, 7);
                 setups[1].BorderWidth = 1;
-                setups[1].Shape = ShapeType.RectangleTiles;
+                setups[1].Shape = ShapeType.Rectangle;
                 setups[1].FontColor = Colors[0][0];
             }
 
             {
                 setups[2].Name = "White Face";
                 setups[2].BgColor = Colors[0][0];
-                setups[2].BgGradient = ThemeGradient.NoGradient;
+                setups[2].BgGradient = ThemeGradient.None;
                 setups[2].BgGradientColor = Colors[0][0];
                 setups[2].BorderColor = new ThemeColorRef(null, 0, 0);
                 setups[2].BorderWidth = 2;
-                setups[2].Shape = ShapeType.SquareRoundedCorners;
+                setups[2].Shape = ShapeType.RoundedRect1;
             }
 
             {
                 setups[3].Name = "Round";
                 setups[3].BgColor = Colors[0][0];
-                setups[3].BgGradient = ThemeGradient.NoGradient;
+                setups[3].BgGradient = ThemeGradient.None;
                 setups[3].BgGradientColor = Colors[0][0];
                 setups[3].BorderColor = new ThemeColorRef(null, 0, 0);
                 setups[3].BorderWidth = 2;
-                setups[3].Shape = ShapeType.Ellipse;
+                setups[3].Shape = ShapeType.Circle;
             }
 
             return setups;

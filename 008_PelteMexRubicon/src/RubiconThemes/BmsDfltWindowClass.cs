@@ -41,12 +41,12 @@ namespace PelteMex.Rubicon.RubiconThemes;
 				{
 					// The colour is left null and only the numeric arguments are given, so the
 					// fill comes from the theme's colour reference, not a fixed colour.
-					_prop.BgColor = new ThemeColorRef((Color?)null, 0, 0u);
+					_prop.BgColor = new ThemeColorRef((Color?)null, 0, 0);
 					_prop.BgGradient = ThemeGradient.None;
-					_prop.BorderColor = new ThemeColorRef((Color?)null, (int?)null, 0u);
+					_prop.BorderColor = new ThemeColorRef((Color?)null, (int?)null, 0);
 					// A zero width means no border is drawn around the page.
 					_prop.BorderWidth = 0;
-					_prop.Shape = ShapeType.Rect;
+					_prop.Shape = ShapeType.Rectangle;
 				}
 			}
 		}

@@ -1,6 +1,8 @@
 using System.Drawing;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 
 namespace PelteMex.Rubicon.Themes
 {
@@ -56,7 +58,7 @@ namespace PelteMex.Rubicon.Themes
 
         public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, int borderWidth)
         {
-            if (rectType == ThemeRect.One)
+            if (rectType == ThemeRect.Client)
             {
                 // The title rect is shifted up by borderWidth so it sits above the bottom border
                 // line.

@@ -1,6 +1,8 @@
 using System.Drawing;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 
 namespace PelteMex.Rubicon.Themes
 {
@@ -50,7 +52,7 @@ namespace PelteMex.Rubicon.Themes
         public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, int borderWidth)
         {
             // There is no title area, so an empty rect is returned for ThemeRect.One.
-            if (rectType == ThemeRect.One)
+            if (rectType == ThemeRect.Client)
                 return Rectangle.Empty;
 
             return base.GetRect(rectType, rect, borderWidth);

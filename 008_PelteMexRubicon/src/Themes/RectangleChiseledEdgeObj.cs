@@ -2,6 +2,8 @@ using System.Drawing;
 using PelteMex.Themes;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 
 namespace PelteMex.Rubicon.Themes
 {
@@ -132,7 +134,7 @@ namespace PelteMex.Rubicon.Themes
 
         public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, int borderWidth)
         {
-            if (rectType == ThemeRect.One)
+            if (rectType == ThemeRect.Client)
                 return ThemeHelper.InsetRect(rect, new Size(borderWidth + (int)(rect.Width * _min), borderWidth + (int)(rect.Height * _min)));
 
             return base.GetRect(rectType, rect, borderWidth);

@@ -354,7 +354,7 @@ public abstract class ThemeClass : IThemeClass
       get
       {
         // Classes that support style sets share the owning theme's SubClassGroup for Theme styles.
-        if (_owner._supportsStyleSet && (group == ThemeSubClassGroup.Theme))
+        if (_owner._supportsStyleSet && (group == ThemeSubClassGroup.Generic))
         {
           return _owner._theme.SubClassGroup;
         }
@@ -371,7 +371,7 @@ public abstract class ThemeClass : IThemeClass
 
   public virtual ThemeSubClassGroup[] EditGroups
   {
-    get { return new ThemeSubClassGroup[] { ThemeSubClassGroup.Theme, ThemeSubClassGroup.Object, ThemeSubClassGroup.System }; }
+    get { return new ThemeSubClassGroup[] { ThemeSubClassGroup.Generic, ThemeSubClassGroup.User, ThemeSubClassGroup.System }; }
   }
 
   public virtual ThemeSubClassGroup[] EditSubGroups
@@ -385,9 +385,9 @@ public abstract class ThemeClass : IThemeClass
     {
       case ThemeSubClassGroup.System:
         return "System Styles";
-      case ThemeSubClassGroup.Object:
+      case ThemeSubClassGroup.User:
         return "Object Styles";
-      case ThemeSubClassGroup.Theme:
+      case ThemeSubClassGroup.Generic:
         return "Theme Styles";
       default:
         return "Unknown";

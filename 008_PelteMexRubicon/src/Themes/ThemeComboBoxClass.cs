@@ -7,7 +7,7 @@ namespace PelteMex.Rubicon.Themes;
 /// </summary>
 public abstract class ThemeComboBoxClass : ThemeClass
 {
-    public ThemeComboBoxClass(Theme theme, Type objectType)
+    public ThemeComboBoxClass(Theme theme, Type objectType = null)
         : base(theme, objectType, "ComboBox")
     {
     }

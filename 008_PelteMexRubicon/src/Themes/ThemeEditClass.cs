@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.Themes
 		/// <summary>
 		/// Every edit theme class registers under the fixed name "Edit".
 		/// </summary>
-		protected ThemeEditClass(Theme theme, Type objectType) : base(theme, objectType, "Edit")
+		protected ThemeEditClass(Theme theme, Type objectType = null) : base(theme, objectType, "Edit")
 		{
 		}
 	}
@@ -35,7 +35,7 @@ namespace PelteMex.Rubicon.Themes
 		/// </summary>
 		public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
 		{
-			if (rectType == ThemeRect.Inner)
+			if (rectType == ThemeRect.Client)
 			{
 				return ThemeHelper.InsetRect(rect, 2, 2, 2, 2);
 			}

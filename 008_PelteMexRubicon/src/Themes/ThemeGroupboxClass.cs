@@ -13,7 +13,7 @@ namespace PelteMex.Rubicon.Themes
 		/// <summary>
 		/// Every group-box theme class registers under the fixed name "GroupBox".
 		/// </summary>
-		protected ThemeGroupboxClass(Theme theme, Type objectType) : base(theme, objectType, "GroupBox")
+		protected ThemeGroupboxClass(Theme theme, Type objectType = null) : base(theme, objectType, "GroupBox")
 		{
 		}
 	}

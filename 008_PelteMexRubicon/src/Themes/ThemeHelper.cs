@@ -5,6 +5,8 @@ using PelteMex.Core;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.Themes;
@@ -174,7 +176,7 @@ public class ThemeHelper
 		// Order matters: the dashed pass has to go on top so both colors show.
 		DrawBorder(drawer, path, new Pen(primary, 1, ThemeLineStyle.Solid));
 
-		DrawBorder(drawer, path, new Pen(secondary, 1, ThemeLineStyle.Dash));
+		DrawBorder(drawer, path, new Pen(secondary, 1, ThemeLineStyle.SquareDash));
 	}
 
 	/// <summary>
@@ -187,7 +189,7 @@ public class ThemeHelper
 	/// <param name="borderWidth">Border width</param>
 	/// <param name="borderStyle">Border style</param>
 	public static void DrawShape(ShapeDrawer drawer, Rectangle rect, Color bgColor,
-		Color borderColor, int borderWidth, ThemeLineStyle borderStyle)
+		Color borderColor, int borderWidth, ThemeLineStyle borderStyle = ThemeLineStyle.Solid)
 	{
 		Pen pen = new(borderColor, borderWidth, borderStyle);
 		DrawShape(drawer, rect, new Brush(bgColor), pen);
@@ -246,7 +248,7 @@ public class ThemeHelper
 	/// Draw a shape - background/border - with the given params
 	/// </summary>
 	public static void DrawShape(ShapeDrawer drawer, DrawingPath path, Brush bgBrush,
-		Pen borderPen)
+		Pen borderPen = null)
 	{
 		// Create shape brush
 		drawer.DrawPath(path, borderPen, bgBrush);
@@ -547,7 +549,7 @@ public class ThemeHelper
 	///  |             |
 	///  -------------
 	/// </summary>
-	public static DrawingPath TabShape(Rectangle rect, int radius, int borderWidth)
+	public static DrawingPath TabShape(Rectangle rect, int radius, int borderWidth = 0)
 	{
 		// Cap the radius by the rect size (allot enough for a top and side ~ 1/3)
 		int maxRadius = Math.Min((rect.Width / 3), (rect.Height / 3));

@@ -11,7 +11,7 @@ namespace PelteMex.Rubicon.Themes
 		/// <summary>
 		/// Every line theme class registers under the fixed name "Line".
 		/// </summary>
-		protected ThemeLineClass(Theme theme, Type objectType) : base(theme, objectType, "Line")
+		protected ThemeLineClass(Theme theme, Type objectType = null) : base(theme, objectType, "Line")
 		{
 		}
 	}

@@ -14,7 +14,7 @@ public class ThemePropSetup : ThemeProp
 {
   public string Name;
 
-  public ThemePropSetup(Theme theme, ThemeProp parent)
+  public ThemePropSetup(Theme theme, ThemeProp parent = null)
     : base(theme, parent)
   {
   }
@@ -203,7 +203,7 @@ public abstract class Theme : ITheme
   /// </summary>
   protected void FinalizeSubClasses()
   {
-    ThemeClass.Group group = _themeClass.Groups[ThemeSubClassGroup.Theme];
+    ThemeClass.Group group = _themeClass.Groups[ThemeSubClassGroup.Generic];
     ThemeClass.SubGroup subGroup = null;
 
     foreach (ThemeStyleSet styleSet in _styleSetList)
@@ -232,7 +232,7 @@ public abstract class Theme : ITheme
           if (addNew)
           {
             Property prop = propGroup.Properties[j];
-            _themeClass.AddSubClass(new PropSubClass(_themeClass, prop.Name, new ThemeSubClassId(ThemeSubClassGroup.Theme, i, j), null));
+            _themeClass.AddSubClass(new PropSubClass(_themeClass, prop.Name, new ThemeSubClassId(ThemeSubClassGroup.Generic, i, j), null));
           }
         }
       }
@@ -259,7 +259,7 @@ public abstract class Theme : ITheme
   /// </summary>
   private void UpdateSubClassProps()
   {
-    ThemeClass.Group group = _themeClass.Groups[ThemeSubClassGroup.Theme];
+    ThemeClass.Group group = _themeClass.Groups[ThemeSubClassGroup.Generic];
     ThemeClass.SubGroup subGroup = null;
     ThemeStyleSet styleSet = StyleSets[_curStyleSet];
 

@@ -13,7 +13,7 @@ namespace PelteMex.Rubicon.Themes {
         /// Each call records into a fresh ShapeDrawer and returns its shape list; with no subclass
         /// the list is whatever an unused drawer yields.
         /// </summary>
-        public static List<IDrawShape> Draw( ThemePropHelper helper, Rectangle rect, ControlState state ) {
+        public static List<IDrawShape> Draw( this ThemePropHelper helper, Rectangle rect, ControlState state ) {
             ShapeDrawer drawer = new ShapeDrawer();
             if( helper.SubClassId.SubClass != null ) {
                 ( (ThemeSubClass)helper.SubClassId.SubClass ).Draw( drawer, rect, helper, state );
@@ -32,7 +32,7 @@ namespace PelteMex.Rubicon.Themes {
         /// placeholder shape. The first check indexes SubClass without a null test, so it needs a
         /// subclass and a valid partIdx.
         /// </summary>
-        public static List<IDrawShape> DrawPart( ThemePropHelper helper, int partIdx, Rectangle rect, ControlState state ) {
+        public static List<IDrawShape> DrawPart( this ThemePropHelper helper, int partIdx, Rectangle rect, ControlState state ) {
             ShapeDrawer drawer = new ShapeDrawer();
             if( helper.SubClassId.SubClass.Parts[partIdx] != null ) {
                 ( (ThemeSubClass)helper.SubClassId.SubClass ).DrawPart( drawer, partIdx, rect, helper, state );
@@ -59,7 +59,7 @@ namespace PelteMex.Rubicon.Themes {
         /// Without a subclass the clip is a plain rectangle offset by the margin and sized to
         /// clipSize, with no inset for the border.
         /// </summary>
-        public static bool SetClientClipping( ThemePropHelper helper, AtomDC dc, AtomMatrix transform, Size clipSize, int clipMargin, ThemeClipContent clipContent ) {
+        public static bool SetClientClipping( this ThemePropHelper helper, AtomDC dc, AtomMatrix transform, Size clipSize, int clipMargin, ThemeClipContent clipContent ) {
             if( helper.SubClassId.SubClass == null ) {
                 return dc.SetClientSpace( transform, new Rectangle( clipMargin, clipMargin, clipSize.Width, clipSize.Height ) );
             } else {

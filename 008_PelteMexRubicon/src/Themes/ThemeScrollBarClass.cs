@@ -7,7 +7,7 @@ namespace PelteMex.Rubicon.Themes;
 /// </summary>
 public abstract class ThemeScrollBarClass : ThemeClass
 {
-    protected ThemeScrollBarClass(Theme theme, Type objectType)
+    protected ThemeScrollBarClass(Theme theme, Type objectType = null)
         : base(theme, objectType, "ScrollBar")
     {
     }

@@ -22,6 +22,25 @@ namespace PelteMex.Rubicon.Themes {
     }
 
     /// <summary>
+    /// What a path step does to the figure: Start opens a new figure before the element is
+    /// added, Close closes the figure after it, None just adds the element.
+    /// </summary>
+    public enum ShapeCmd {
+        None,
+        Start,
+        Close,
+    }
+
+    /// <summary>
+    /// The element a path step adds.
+    /// </summary>
+    public enum ShapeElement {
+        Line,
+        Arc,
+        Ellipse,
+    }
+
+    /// <summary>
     /// One path step in unit coordinates (0..1). For lines, Width and Height hold the end point
     /// rather than a size; the angles are used only by arcs.
     /// </summary>
@@ -60,30 +79,31 @@ namespace PelteMex.Rubicon.Themes {
         /// </summary>
         public static ThemeShape Factory( ShapeType type ) {
             switch( type ) {
-            case ShapeType.ShapeRectangle:                  return new RectangleShapeObj();
-            case ShapeType.ShapeRoundedRect1:               return new RoundedRect1ShapeObj();
-            case ShapeType.ShapeRoundedRect2:               return new RoundedRect2ShapeObj();
-            case ShapeType.ShapeRoundedRect3:               return new RoundedRect3ShapeObj();
-            case ShapeType.ShapeRoundedRect4:               return new RoundedRect4ShapeObj();
-            case ShapeType.ShapeFolder:                     return new FolderShapeObj();
-            case ShapeType.ShapeTriangle:                   return new TriangleShapeObj();
-            case ShapeType.ShapeHexagon:                    return new HexagonShapeObj();
-            case ShapeType.ShapeOctagon:                    return new OctagonShapeObj();
-            case ShapeType.ShapeExplosion1:                 return new Explosion1ShapeObj();
-            case ShapeType.ShapeSpeechBubble:               return new SpeechBubbleShapeObj();
-            case ShapeType.ShapeCloud:                      return new CloudShapeObj();
-            case ShapeType.ShapeLeftArrow:                  return new LeftArrowShapeObj();
-            case ShapeType.ShapeRightArrow:                 return new RightArrowShapeObj();
-            case ShapeType.ShapeUpArrow:                    return new UpArrowShapeObj();
-            case ShapeType.ShapeDownArrow:                  return new DownArrowShapeObj();
-            case ShapeType.ShapeCircle:                     return new CircleShapeObj();
-            case ShapeType.ShapeCapsule:                    return new CapsuleShapeObj();
-            case ShapeType.ShapeIcon:                       return new RectangleChiseledEdgeObj();
-            case ShapeType.ShapeRuleCheckmark:              return new CheckmarkShapeObj();
-            case ShapeType.ShapeFrame1:                     return new Frame1ShapeObj();
-            case ShapeType.ShapeFrame2:                     return new Frame2ShapeObj();
-            case ShapeType.ShapeFrame3:                     return new Frame3ShapeObj();
-            case ShapeType.ShapeFolder2:                    return new FolderShape2Obj();
+            case ShapeType.Rectangle:                  return new RectangleShapeObj();
+            case ShapeType.RoundedRect1:               return new RoundedRect1ShapeObj();
+            case ShapeType.RoundedRect2:               return new RoundedRect2ShapeObj();
+            case ShapeType.RoundedRect3:               return new RoundedRect3ShapeObj();
+            case ShapeType.RoundedRect4:               return new RoundedRect4ShapeObj();
+            case ShapeType.Folder:                     return new FolderShapeObj();
+            case ShapeType.Triangle:                   return new TriangleShapeObj();
+            case ShapeType.Hexagon:                    return new HexagonShapeObj();
+            case ShapeType.Octagon:                    return new OctagonShapeObj();
+            case ShapeType.Explosion:                  return new Explosion1ShapeObj();
+            case ShapeType.SpeechBubble:               return new SpeechBubbleShapeObj();
+            case ShapeType.Cloud:                      return new CloudShapeObj();
+            case ShapeType.LeftArrow:                  return new LeftArrowShapeObj();
+            case ShapeType.RightArrow:                 return new RightArrowShapeObj();
+            case ShapeType.UpArrow:                    return new UpArrowShapeObj();
+            case ShapeType.DownArrow:                  return new DownArrowShapeObj();
+            case ShapeType.Circle:                     return new CircleShapeObj();
+            case ShapeType.Capsule:                    return new CapsuleShapeObj();
+            case ShapeType.RectangleChiseledEdge:      return new RectangleChiseledEdgeObj();
+            case ShapeType.Checkmark:                  return new CheckmarkShapeObj();
+            case ShapeType.Frame1:                     return new Frame1ShapeObj();
+            case ShapeType.Frame2:                     return new Frame2ShapeObj();
+            case ShapeType.Frame3:                     return new Frame3ShapeObj();
+            case ShapeType.Folder2:                    return new FolderShape2Obj();
+            case ShapeType.Heart:                      return new HeartShapeObj();
             }
             return null;
         }
@@ -116,8 +136,8 @@ namespace PelteMex.Rubicon.Themes {
         /// </summary>
         public virtual bool SetClientClipping( AtomDC dc, AtomMatrix transform, Size clipSize, int clipMargin, ThemeClipContent clipContent, ThemeProp props, ThemeProp overrideProps ) {
             Rectangle rect = new Rectangle( 0, 0, clipSize.Width, clipSize.Height );
-            if( clipContent == ThemeClipContent.Content ) {
-                rect = GetRect( ThemeRect.Inner, rect, props.GetBorderWidth( overrideProps ) );
+            if( clipContent == ThemeClipContent.Fit ) {
+                rect = GetRect( ThemeRect.Client, rect, props.GetBorderWidth( overrideProps ) );
             }
             rect.Inflate( -clipMargin, -clipMargin );
             clipSize = rect.Size;
@@ -126,9 +146,9 @@ namespace PelteMex.Rubicon.Themes {
         }
 
         public virtual Rectangle GetRect( ThemeRect rectType, Rectangle rect, int borderWidth ) {
-            if( rectType == ThemeRect.Inner ) {
+            if( rectType == ThemeRect.Client ) {
                 return ThemeHelper.InsetRect( rect, borderWidth );
-            } else if( rectType == ThemeRect.Outer ) {
+            } else if( rectType == ThemeRect.Window ) {
                 return ThemeHelper.InsetRect( rect, -borderWidth );
             }
             return rect;
@@ -144,9 +164,9 @@ namespace PelteMex.Rubicon.Themes {
             float top       = borderWidth + rect.Height * topPerc;
             float bottom    = borderWidth + rect.Height * bottomPerc;
 
-            if( rectType == ThemeRect.Inner ) {
+            if( rectType == ThemeRect.Client ) {
                 return ThemeHelper.InsetRect( rect, (int)left, (int)right, (int)top, (int)bottom );
-            } else if( rectType == ThemeRect.Outer ) {
+            } else if( rectType == ThemeRect.Window ) {
                 return ThemeHelper.InsetRect( rect, (int)-left, (int)-right, (int)-top, (int)-bottom );
             }
             return rect;
@@ -182,7 +202,7 @@ namespace PelteMex.Rubicon.Themes {
         }
 
         public override bool SetClientClipping( AtomDC dc, AtomMatrix transform, Size clipSize, int clipMargin, ThemeClipContent clipContent, ThemeProp props, ThemeProp overrideProps ) {
-            if( clipContent == ThemeClipContent.Shape ) {
+            if( clipContent == ThemeClipContent.Fill ) {
                 Rectangle rect = new Rectangle( 0, 0, clipSize.Width, clipSize.Height );
                 rect.Inflate( -clipMargin, -clipMargin );
                 // Clips to the rounded outline itself, inset by the margin, rather than to its
@@ -197,9 +217,9 @@ namespace PelteMex.Rubicon.Themes {
             // Insets by at least the border, or by half the radius if that is larger, so content
             // keeps clear of the corners. For example, a radius of 25 with a border of 2 gives 12.
             int radius = Math.Max( _radius / 2, borderWidth );
-            if( rectType == ThemeRect.Inner ) {
+            if( rectType == ThemeRect.Client ) {
                 return ThemeHelper.InsetRect( rect, radius );
-            } else if( rectType == ThemeRect.Outer ) {
+            } else if( rectType == ThemeRect.Window ) {
                 return ThemeHelper.InsetRect( rect, -radius );
             }
             return rect;
@@ -231,7 +251,7 @@ namespace PelteMex.Rubicon.Themes {
         }
 
         public override bool SetClientClipping( AtomDC dc, AtomMatrix transform, Size clipSize, int clipMargin, ThemeClipContent clipContent, ThemeProp props, ThemeProp overrideProps ) {
-            if( clipContent == ThemeClipContent.Shape ) {
+            if( clipContent == ThemeClipContent.Fill ) {
                 Rectangle rect = new Rectangle( 0, 0, clipSize.Width, clipSize.Height );
                 rect.Inflate( -clipMargin, -clipMargin );
                 return ThemeHelper.DoSetClientClipping( dc, transform, CreatePath( rect, props.GetBorderWidth( overrideProps ) ), props, overrideProps );
@@ -373,6 +393,27 @@ namespace PelteMex.Rubicon.Themes {
         }
         public override Rectangle GetRect( ThemeRect rectType, Rectangle rect, int borderWidth ) {
             return ScaledRect( rectType, rect, borderWidth, 0.15f, 0.15f, 0.15f, 0.15f );
+        }
+    }
+
+    /// <summary>
+    /// Heart: two lobes, each a 225 degree arc of a quarter-size circle, meeting at the bottom
+    /// point through two straight sides.
+    /// </summary>
+    public class HeartShapeObj : ThemePathShape {
+        public override string Name { get { return "Heart"; } }
+
+        protected override void InitShapeData() {
+            _data = new ThemeShapeData[4] {
+                new ThemeShapeData( ShapeCmd.Start, ShapeElement.Arc,  0,       0,       0.5f,    0.5f,    135, 225 ),
+                new ThemeShapeData( ShapeCmd.None,  ShapeElement.Arc,  0.5f,    0,       0.5f,    0.5f,    180, 225 ),
+                new ThemeShapeData( ShapeCmd.None,  ShapeElement.Line, 0.9268f, 0.4268f, 0.5f,    1,       0, 0 ),
+                new ThemeShapeData( ShapeCmd.Close, ShapeElement.Line, 0.5f,    1,       0.0732f, 0.4268f, 0, 0 ),
+            };
+        }
+
+        public override Rectangle GetRect( ThemeRect rectType, Rectangle rect, int borderWidth ) {
+            return ScaledRect( rectType, rect, borderWidth, 0.2f, 0.2f, 0.15f, 0.35f );
         }
     }
 

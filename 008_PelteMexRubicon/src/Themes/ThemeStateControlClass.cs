@@ -17,10 +17,10 @@ public abstract class ThemeStateControlClass : ThemeClass
         return null;
     }
 
-    public ThemeStateControlClass(Theme theme, Type objectType)
+    public ThemeStateControlClass(Theme theme, Type objectType = null)
         : base(theme, objectType, "Checkbox")
     {
-        AddPart(ThemeStateControlClassPart.Back);
+        AddPart(ThemeStateControlClassPart.Background);
         AddPart(ThemeStateControlClassPart.CheckFrame);
         AddPart(ThemeStateControlClassPart.CheckCheck);
         AddPart(ThemeStateControlClassPart.RadioFrame);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PelteMex.Core;
 using PelteMex.Themes;
 using PelteMex.Atom;
-using PelteMex.Atom.Rendering;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.Shapes;
 

@@ -54,7 +54,7 @@ public abstract class ThemedWindow : ThemeSubClass
 
 public abstract class ThemeWindowClass : ThemeClass
 {
-  protected ThemeWindowClass(Theme theme, Type objectType)
+  protected ThemeWindowClass(Theme theme, Type objectType = null)
     : base(theme, objectType, "Page")
   {
   }

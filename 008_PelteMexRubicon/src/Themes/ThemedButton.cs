@@ -26,11 +26,11 @@ public abstract class ThemedButton : ThemeSubClass
   {
     Size defSize = new Size(4, 4);
     
-    if (rectType == ThemeRect.Content)
+    if (rectType == ThemeRect.Client)
     {
       return ThemeHelper.InsetRect(rect, defSize);
     }
-    if (rectType == ThemeRect.OutsideContent)
+    if (rectType == ThemeRect.Window)
     {
       defSize.Width *= -1;
       defSize.Height *= -1;
@@ -43,7 +43,7 @@ public abstract class ThemedButton : ThemeSubClass
 
 public abstract class ThemeButtonClass : ThemeClass
 {
-  protected ThemeButtonClass(Theme theme, Type objectType) 
+  protected ThemeButtonClass(Theme theme, Type objectType = null) 
     : base(theme, objectType, "Button")
   {
   }

@@ -55,7 +55,7 @@ public abstract class ThemedComboBox : ThemeSubClass
 
     public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
     {
-        if (rectType == ThemeRect.Base)
+        if (rectType == ThemeRect.Client)
         {
             // The Base rectangle is inset by 1 on each side, so a 100x20 rectangle becomes 98x18.
             // Other rectangle types come back unchanged.

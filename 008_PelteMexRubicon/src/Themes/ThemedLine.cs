@@ -1,6 +1,7 @@
 using System.Drawing;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.Themes;

@@ -34,25 +34,25 @@ namespace PelteMex.Rubicon.Themes
 		{
 			// Every call adds exactly one entry to _partList, so this order fixes the indices used
 			// by the part properties above.
-			AddPart(ThemedScrollBarPart.LeftArrowPart);
-			AddPart(ThemedScrollBarPart.RightArrowPart);
-			AddPart(ThemedScrollBarPart.UpArrowPart);
-			AddPart(ThemedScrollBarPart.DownArrowPart);
-			AddPart(ThemedScrollBarPart.HorizontalThumbPart);
-			AddPart(ThemedScrollBarPart.VerticalThumbPart);
-			AddPart(ThemedScrollBarPart.LeftTrackPart);
-			AddPart(ThemedScrollBarPart.RightTrackPart);
-			AddPart(ThemedScrollBarPart.TopTrackPart);
-			AddPart(ThemedScrollBarPart.BottomTrackPart);
-			AddPart(ThemedScrollBarPart.TrackBarTrackPart);
-			AddPart(ThemedScrollBarPart.TrackBarVerticalTrackPart);
-			AddPart(ThemedScrollBarPart.TrackBarThumbPart);
-			AddPart(ThemedScrollBarPart.TrackBarVerticalThumbPart);
-			AddPart(ThemedScrollBarPart.ProgressTrackPart);
-			AddPart(ThemedScrollBarPart.VerticalProgressTrackPart);
-			AddPart(ThemedScrollBarPart.TrackBarProgressFillPart);
-			AddPart(ThemedScrollBarPart.ProgressFillPart);
-			AddPart(ThemedScrollBarPart.TrackBarProgressThumbPart);
+			AddPart(ThemedScrollBarPart.LeftArrow);
+			AddPart(ThemedScrollBarPart.RightArrow);
+			AddPart(ThemedScrollBarPart.UpArrow);
+			AddPart(ThemedScrollBarPart.DownArrow);
+			AddPart(ThemedScrollBarPart.HorizontalThumb);
+			AddPart(ThemedScrollBarPart.VerticalThumb);
+			AddPart(ThemedScrollBarPart.LeftTrack);
+			AddPart(ThemedScrollBarPart.RightTrack);
+			AddPart(ThemedScrollBarPart.TopTrack);
+			AddPart(ThemedScrollBarPart.BottomTrack);
+			AddPart(ThemedScrollBarPart.TrackBarTrack);
+			AddPart(ThemedScrollBarPart.TrackBarVerticalTrack);
+			AddPart(ThemedScrollBarPart.TrackBarThumb);
+			AddPart(ThemedScrollBarPart.TrackBarVerticalThumb);
+			AddPart(ThemedScrollBarPart.ProgressTrack);
+			AddPart(ThemedScrollBarPart.VerticalProgressTrack);
+			AddPart(ThemedScrollBarPart.TrackBarProgressFill);
+			AddPart(ThemedScrollBarPart.ProgressFill);
+			AddPart(ThemedScrollBarPart.TrackBarProgressThumb);
 		}
 
 		/// <summary>
@@ -136,25 +136,25 @@ namespace PelteMex.Rubicon.Themes
 		{
 			switch (themedScrollBarPart)
 			{
-				case ThemedScrollBarPart.LeftArrowPart: return new LeftArrowPart(this);
-				case ThemedScrollBarPart.RightArrowPart: return new RightArrowPart(this);
-				case ThemedScrollBarPart.UpArrowPart: return new UpArrowPart(this);
-				case ThemedScrollBarPart.DownArrowPart: return new DownArrowPart(this);
-				case ThemedScrollBarPart.HorizontalThumbPart: return new HorizontalThumbPart(this);
-				case ThemedScrollBarPart.VerticalThumbPart: return new VerticalThumbPart(this);
-				case ThemedScrollBarPart.LeftTrackPart: return new LeftTrackPart(this);
-				case ThemedScrollBarPart.RightTrackPart: return new RightTrackPart(this);
-				case ThemedScrollBarPart.TopTrackPart: return new TopTrackPart(this);
-				case ThemedScrollBarPart.BottomTrackPart: return new BottomTrackPart(this);
-				case ThemedScrollBarPart.TrackBarTrackPart: return new TrackBarTrackPart(this);
-				case ThemedScrollBarPart.TrackBarVerticalTrackPart: return new TrackBarVerticalTrackPart(this);
-				case ThemedScrollBarPart.TrackBarThumbPart: return new TrackBarThumbPart(this);
-				case ThemedScrollBarPart.TrackBarVerticalThumbPart: return new TrackBarVerticalThumbPart(this);
-				case ThemedScrollBarPart.ProgressTrackPart: return new ProgressTrackPart(this);
-				case ThemedScrollBarPart.VerticalProgressTrackPart: return new VerticalProgressTrackPart(this);
-				case ThemedScrollBarPart.TrackBarProgressFillPart: return new TrackBarProgressFillPart(this);
-				case ThemedScrollBarPart.ProgressFillPart: return new ProgressFillPart(this);
-				case ThemedScrollBarPart.TrackBarProgressThumbPart: return new TrackBarProgressThumbPart(this);
+				case ThemedScrollBarPart.LeftArrow: return new LeftArrowPart(this);
+				case ThemedScrollBarPart.RightArrow: return new RightArrowPart(this);
+				case ThemedScrollBarPart.UpArrow: return new UpArrowPart(this);
+				case ThemedScrollBarPart.DownArrow: return new DownArrowPart(this);
+				case ThemedScrollBarPart.HorizontalThumb: return new HorizontalThumbPart(this);
+				case ThemedScrollBarPart.VerticalThumb: return new VerticalThumbPart(this);
+				case ThemedScrollBarPart.LeftTrack: return new LeftTrackPart(this);
+				case ThemedScrollBarPart.RightTrack: return new RightTrackPart(this);
+				case ThemedScrollBarPart.TopTrack: return new TopTrackPart(this);
+				case ThemedScrollBarPart.BottomTrack: return new BottomTrackPart(this);
+				case ThemedScrollBarPart.TrackBarTrack: return new TrackBarTrackPart(this);
+				case ThemedScrollBarPart.TrackBarVerticalTrack: return new TrackBarVerticalTrackPart(this);
+				case ThemedScrollBarPart.TrackBarThumb: return new TrackBarThumbPart(this);
+				case ThemedScrollBarPart.TrackBarVerticalThumb: return new TrackBarVerticalThumbPart(this);
+				case ThemedScrollBarPart.ProgressTrack: return new ProgressTrackPart(this);
+				case ThemedScrollBarPart.VerticalProgressTrack: return new VerticalProgressTrackPart(this);
+				case ThemedScrollBarPart.TrackBarProgressFill: return new TrackBarProgressFillPart(this);
+				case ThemedScrollBarPart.ProgressFill: return new ProgressFillPart(this);
+				case ThemedScrollBarPart.TrackBarProgressThumb: return new TrackBarProgressThumbPart(this);
 				default: return null;
 			}
 		}
@@ -213,7 +213,7 @@ namespace PelteMex.Rubicon.Themes
 				_prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 0, 0, 0));
 				_prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 0, 0, 0));
 				// Drawn with the Line shape rather than the default shape, in black.
-				_prop.Shape = ShapeType.Line;
+				_prop.Shape = ShapeType.Rectangle;
 			}
 
 			public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
@@ -264,7 +264,7 @@ namespace PelteMex.Rubicon.Themes
 			{
 				_prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 184, 193, 198));
 				_prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 184, 193, 198));
-				_prop.Shape = ShapeType.Line;
+				_prop.Shape = ShapeType.Rectangle;
 			}
 
 			public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
@@ -288,7 +288,7 @@ namespace PelteMex.Rubicon.Themes
 			{
 				_prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 184, 193, 198));
 				_prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 184, 193, 198));
-				_prop.Shape = ShapeType.Line;
+				_prop.Shape = ShapeType.Rectangle;
 			}
 
 			public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)

@@ -19,7 +19,7 @@ public abstract class ThemedStateControl : ThemeSubClass
     {
         return themeStateControlClassPart switch
         {
-            ThemeStateControlClassPart.Back => new BackPart(this),
+            ThemeStateControlClassPart.Background => new BackPart(this),
             ThemeStateControlClassPart.CheckCheck => new CheckCheckPart(this),
             ThemeStateControlClassPart.CheckFrame => new CheckFramePart(this),
             ThemeStateControlClassPart.RadioRadio => new RadioRadioPart(this),
@@ -33,7 +33,7 @@ public abstract class ThemedStateControl : ThemeSubClass
     {
         // The order of these calls fixes the indices, which must stay in step with the enum order
         // used by ThemeStateControlClass. Draw expects Back at index 0.
-        AddPart(ThemeStateControlClassPart.Back);
+        AddPart(ThemeStateControlClassPart.Background);
         AddPart(ThemeStateControlClassPart.CheckFrame);
         AddPart(ThemeStateControlClassPart.CheckCheck);
         AddPart(ThemeStateControlClassPart.RadioFrame);

@@ -23,7 +23,7 @@ public abstract class ThemedTabControl : ThemeSubClass, IThemedTabControl
             ThemedTabControlPart.TabLeft => new TabControlTabLeftPart(this),
             ThemedTabControlPart.TabRight => new TabControlTabRightPart(this),
             ThemedTabControlPart.TabMiddle => new TabControlTabMiddlePart(this),
-            ThemedTabControlPart.Panel => new TabControlBodyPart(this),
+            ThemedTabControlPart.Body => new TabControlBodyPart(this),
             ThemedTabControlPart.TabBackground => new TabControlTabBackgroundPart(this),
             _ => null,
         };
@@ -38,7 +38,7 @@ public abstract class ThemedTabControl : ThemeSubClass, IThemedTabControl
         AddPart(ThemedTabControlPart.TabLeft);
         AddPart(ThemedTabControlPart.TabRight);
         AddPart(ThemedTabControlPart.TabMiddle);
-        AddPart(ThemedTabControlPart.Panel);
+        AddPart(ThemedTabControlPart.Body);
         AddPart(ThemedTabControlPart.TabBackground);
     }
 

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using PelteMex.Atom;
 using Common.Base.DataTypes;
-using Diagnostics.Base.PrerequisiteValidations;
 using PelteMex.Core;
-using Keys = PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys;
 
 namespace PelteMex.Themes
 {
@@ -22,15 +20,15 @@ namespace PelteMex.Themes
         /// </summary>
         /// <param name="color"></param>
         /// <param name="state"></param>
-        public static Color StateColor(Color color, ControlState state)
+        public static Color StateColor(this Color color, ControlState state)
         {
             // if no state given to use, then return background
             switch (state)
             {
-                // No state and disabled both return the colour unchanged, before the transparency
-                // test below.
-                case ControlState.none:
-                case ControlState.disabled:
+                // The plain states, checked or not, return the colour unchanged, before the
+                // transparency test below; disabled states fall to the grey branch at the end.
+                case ControlState.Normal:
+                case ControlState.CheckedNormal:
                     return color;
             }
             // if color is transparent, then return it, indicating we show the
@@ -40,7 +38,7 @@ namespace PelteMex.Themes
 
             // Pressed states move lightness by 0.1 toward the middle: L 0.5 becomes 0.4, while L
             // 0.05 becomes 0.15 because it cannot go darker.
-            if (state == ControlState.down || state == ControlState.hoverDown)
+            if (state == ControlState.Pressed || state == ControlState.CheckedPressed)
             {
                 ColorHSL hslColor = new ColorHSL(color);
                 // fill background with darker color if background is itself 
@@ -53,9 +51,8 @@ namespace PelteMex.Themes
                 // so ToColor receives a value in range.
                 color = hslColor.ToColor();
             }
-            else if (state == ControlState.hover || state == ControlState.dragTarget)
-            {// if we have a control that is in drag and drop target mode we will just
-                // set the color's light.
+            else if (state == ControlState.Hot || state == ControlState.CheckedHot)
+            {// a hovered control, checked or not, gets the color's light.
                 ColorHSL hslColor = new ColorHSL(color);
                 // fill background with lighter color unless background is already light
                 if (hslColor.L < .9f)
@@ -64,7 +61,7 @@ namespace PelteMex.Themes
                     hslColor.L -= .1f;
                 color = hslColor.ToColor();
             }
-            else if (state == ControlState.focus || state == ControlState.hoverFocus)
+            else if (state == ControlState.Focus || state == ControlState.HoverFocus)
             {
                 // Blends each channel four parts white to one part colour: R 0 gives (0+1020)/5 =
                 // 204, and R 255 stays 255. Alpha is kept.
@@ -164,6 +161,13 @@ namespace PelteMex.Themes
             Group = group;
             SubGroupId = subGroupId;
             SubClassId = subClassId;
+        }
+
+        /// <summary>
+        /// A subclass in the group's first sub group.
+        /// </summary>
+        public ThemeSubClassId(ThemeSubClassGroup group, int subClassId = 0) : this(group, 0, subClassId)
+        {
         }
     }
 
@@ -722,7 +726,7 @@ namespace PelteMex.Themes
         /// theme must not be null, because the font defaults below are read from it. Each reference
         /// starts with no parent link and only its fallback value.
         /// </summary>
-        public ThemeProp(ITheme theme, ThemeProp parent)
+        public ThemeProp(ITheme theme, ThemeProp parent = null)
         {
             _theme = theme;
             _parent = parent;

@@ -79,7 +79,7 @@ namespace PelteMex.Themes
 		/// <param name="color">Specific color value to which to refer.</param>
 		/// <param name="colorIdx">Theme color standard color idx to which to refer.</param>
 		/// <param name="colorSubIdx">Theme color standard color sub idx to which to refer.</param>
-		public ThemeColorRef(Color? color, int? colorIdx, int colorSubIdx)
+		public ThemeColorRef(Color? color, int? colorIdx, int colorSubIdx = 0)
 			: this(color, colorIdx, colorSubIdx, color.HasValue ? color.Value : System.Drawing.Color.Transparent)
 		{
 		}
@@ -301,6 +301,13 @@ namespace PelteMex.Themes
 		{
 			SetVal = value;
 			_curVal = _dfltVal = dfltVal;
+		}
+
+		/// <summary>
+		/// The value is both the set value and the default, as with the implicit conversion.
+		/// </summary>
+		public ThemeStringRef(string value) : this(value, value)
+		{
 		}
 
 		#endregion 
@@ -602,6 +609,13 @@ namespace PelteMex.Themes
 			SetVal = value;
 			_dfltVal = dfltVal;
 			_curVal = dfltVal;
+		}
+
+		/// <summary>
+		/// The value is also the default, as with the implicit conversion; no value gives default(T).
+		/// </summary>
+		public ThemeEnumRef(T? value) : this(value, value ?? default(T))
+		{
 		}
 
 		#endregion 

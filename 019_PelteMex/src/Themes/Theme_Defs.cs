@@ -27,6 +27,14 @@ namespace PelteMex.Themes
 	}
 
 	/// <summary>
+	/// The context a button subclass belongs to; its value is the subclass's sub group id.
+	/// </summary>
+	public enum ButtonContext
+	{
+		Standard,
+	}
+
+	/// <summary>
 	/// Enums supporting theming (custom RT draw stuff).
 	/// </summary>
 
@@ -86,6 +94,9 @@ namespace PelteMex.Themes
 		CircleIn, CircleOut,
 		HorizontalIn, HorizontalOut, VerticalIn, VerticalOut,
 		Glass,
+		// Gradients the built-in themes name that have no direction above; added at the end.
+		RadialBottomRight, EllipseDown, Rectangle2, ToSurfaceColor, VERTICAL_THIRD_LOW,
+		NorthWestSouthEastReflect, AmberWater, FirstRun,
 	}
 
 	/// <summary>
@@ -103,7 +114,9 @@ namespace PelteMex.Themes
 		RoundDot,
 		RoundDash,
 		RoundDashDot,
-		Round
+		Round,
+		/// <summary>A grooved (3D) line, from converted boards.</summary>
+		LineGroove,
 	}
 
 	public enum ThemePartDimension
@@ -210,6 +223,11 @@ namespace PelteMex.Themes
 		ActiveTabHeightDiff,
 		ActiveTabBodyOverlap,
 		TabHeadroom,
+		// Metrics that single themes answer; a theme that does not know one returns 0.
+		BodyBorder, TabBorder,
+		TopOverlap, LeftOverlap, RightOverlap,
+		TabRadius, TabBorderWidth, TabSelectBuffer,
+		TopAdjust, BottomAdjust, MinTabWidth, TabOverlap,
 	}
 
 	public enum ThemedTabControlPart
@@ -258,6 +276,7 @@ namespace PelteMex.Themes
 		DownArrow,
 		Checkmark,
         Frame1, Frame2, Frame3,
-		Folder2
+		Folder2,
+		Heart,
 	}
 }

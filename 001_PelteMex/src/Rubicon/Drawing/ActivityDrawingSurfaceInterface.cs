@@ -3,19 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
-using Atom.Core.NetStandard.Collections;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using Atlas.UI.Logging;
 using Common.NetStandard.RubiconInterface;
-using Common.NetStandard.BritezaUI;
 using PelteMex.Atom;
-using PelteMex.Atom.MainWindow;
 using PelteMex.AppManager;
 using Clipboard = AtlasCore.Refactor.RubiconRefactorInterfaces.Clipboard;
 using PelteMex.Core;
-using PelteMex.Logging.Native;
 using PelteMex.Rubicon.Atoms;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
@@ -174,7 +169,7 @@ namespace PelteMex.Rubicon.Drawing
 
         public void GotFocus()
         {
-            _mainWindowHost?.OnFocus(isFocused: true);
+            _mainWindowHost?.OnFocus(focused: true);
         }
 
         public void LostFocus()

@@ -11,7 +11,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(theme, null)
         {
             // Adds a single core subclass that keeps the base combo box drawing.
-            AddSubClass(new WinComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.CoreComponentGroup, 0, 0)));
+            AddSubClass(new WinComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
         }
 
         class WinComboBox : ThemedComboBox

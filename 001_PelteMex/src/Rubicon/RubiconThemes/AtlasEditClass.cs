@@ -13,7 +13,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(theme, null)
         {
             // The single core subclass uses index 0 and variant 0.
-            AddSubClass(new UserEdit(this, new ThemeSubClassId(ThemeSubClassGroup.CoreComponentGroup, 0, 0)));
+            AddSubClass(new UserEdit(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
         }
 
         class UserEdit : ThemeSubClass

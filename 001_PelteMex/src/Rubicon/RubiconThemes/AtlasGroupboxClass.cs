@@ -16,10 +16,10 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public AtlasGroupboxClass(Theme theme)
 			: base(theme)
 		{
-			AddSubClass(new WinGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.Xpress, 0, 0)));
+			AddSubClass(new WinGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 			// Same group and context as the first subclass, told apart only by the second id
 			// number.
-			AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.Xpress, 1, 0)));
+			AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 1, 0)));
 		}
 		
 		class WinGroupbox : ThemedGroupbox

@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public AtlasLineClass(Theme theme)
 			: base(theme)
 		{
-			AddSubClass(new NornalLine(this, new ThemeSubClassId(ThemeSubClassGroup.Xpress, 0, 0)));
+			AddSubClass(new NornalLine(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System.Drawing;
-using PelteMex.Drawing.Shapes;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Rubicon.Themes;
@@ -18,7 +17,7 @@ namespace PelteMex.Rubicon.RubiconThemes
         {
             // Allows style sets to be applied and registers the single core subclass.
             _supportsStyleSet = true;
-            AddSubClass(new AtlasStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.CoreComponentGroup, 0, 0)));
+            AddSubClass(new AtlasStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
         }
 
         protected override Themes.ThemePart CreatePart(ThemeStateControlClassPart themeStateControlClassPart)
@@ -29,11 +28,11 @@ namespace PelteMex.Rubicon.RubiconThemes
             {
                 case ThemeStateControlClassPart.CheckFrame:
                     return new AtlasStateCheckFramePart(this);
-                case ThemeStateControlClassPart.CheckMark:
+                case ThemeStateControlClassPart.CheckCheck:
                     return new AtlasStateCheckPart(this);
                 case ThemeStateControlClassPart.RadioFrame:
                     return new AtlasStateRadioFramePart(this);
-                case ThemeStateControlClassPart.RadioMark:
+                case ThemeStateControlClassPart.RadioRadio:
                     return new AtlasStateRadioPart(this);
             }
 
@@ -64,7 +63,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 
             protected override Themes.ThemePart CreatePart(ThemeStateControlClassPart themeStateControlClassPart)
             {
-                if (themeStateControlClassPart == ThemeStateControlClassPart.ControlBackground)
+                if (themeStateControlClassPart == ThemeStateControlClassPart.Background)
                 {
                     return new AtlasBackgroundPart(this);
                 }

@@ -11,7 +11,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(theme, null)
         {
 			// This subclass uses index 2, unlike the other controls, which use index 0.
-			AddSubClass(new WinTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.CoreComponentGroup, 2, 0)));
+			AddSubClass(new WinTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 2, 0)));
         }
 
         class WinTabControl : ThemedTabControl

@@ -53,15 +53,15 @@ namespace PelteMex.Rubicon.RubiconThemes
 			}
 			defaultButtonSetups[0].Name = "Standard Button";
 			defaultButtonSetups[0].BgColor = new ThemeColorRef(Color.White, null, 0);
-			defaultButtonSetups[0].BgGradient = ThemeGradient.Flat;
+			defaultButtonSetups[0].BgGradient = ThemeGradient.None;
 			defaultButtonSetups[0].BgGradientColor = new ThemeColorRef(Color.White, null, 0);
 			// Palette index 4 is the first accent in the list above.
 			defaultButtonSetups[0].BorderColor = new ThemeColorRef(null, 4, 0);
 			defaultButtonSetups[0].BorderWidth = 2;
-			defaultButtonSetups[0].Shape = ShapeType.RoundedRectangle;
+			defaultButtonSetups[0].Shape = ShapeType.RoundedRect1;
 			defaultButtonSetups[1].Name = "Colored Fill";
 			defaultButtonSetups[1].BgColor = new ThemeColorRef(null, 0, 0);
-			defaultButtonSetups[1].BgGradient = ThemeGradient.Flat;
+			defaultButtonSetups[1].BgGradient = ThemeGradient.None;
 			defaultButtonSetups[1].BgGradientColor = new ThemeColorRef(Color.White, null, 0);
 			defaultButtonSetups[1].BorderColor = new ThemeColorRef(null, 0, 5);
 			defaultButtonSetups[1].BorderWidth = 1;
@@ -71,14 +71,14 @@ namespace PelteMex.Rubicon.RubiconThemes
 			defaultButtonSetups[2].BgGradientColor = new ThemeColorRef(null, 0, 5);
 			defaultButtonSetups[2].BorderColor = new ThemeColorRef(Color.White, null, 0);
 			defaultButtonSetups[2].BorderWidth = 3;
-			defaultButtonSetups[2].Shape = ShapeType.RoundedRectangle;
+			defaultButtonSetups[2].Shape = ShapeType.RoundedRect1;
 			defaultButtonSetups[3].Name = "Gradient Fill 2";
 			defaultButtonSetups[3].BgColor = new ThemeColorRef(null, 0, 0);
 			defaultButtonSetups[3].BgGradient = ThemeGradient.FirstRun;
 			defaultButtonSetups[3].BgGradientColor = new ThemeColorRef(Color.White, null, 0);
 			defaultButtonSetups[3].BorderColor = new ThemeColorRef(null, 0, 2);
 			defaultButtonSetups[3].BorderWidth = 2;
-			defaultButtonSetups[3].Shape = ShapeType.Ellipse;
+			defaultButtonSetups[3].Shape = ShapeType.Circle;
 			// Indices 4 to 9 are the six accent colours, handed over with the button presets to
 			// build the property set.
 			defaultStyleSet.GeneratePropertySet(new int[] { 4,5,6,7,8,9 }, defaultButtonSetups);

@@ -18,7 +18,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(theme, null)
         {
             // The single core subclass uses group index 0 and variant 0.
-            AddSubClass(new BlankWindow(this, new ThemeSubClassId(ThemeSubClassGroup.CoreComponentGroup, 0, 0)));
+            AddSubClass(new BlankWindow(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
         }
 
         class BlankWindow : ThemedWindow
@@ -45,7 +45,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                     // The null colour reference together with a zero border width means no border
                     // is drawn.
                     _prop.BgColor = new ThemeColorRef(Color.White, null, 0);
-                    _prop.BgGradient = ThemeGradient.No;
+                    _prop.BgGradient = ThemeGradient.None;
                     _prop.BorderColor = new ThemeColorRef(null, null, 0);
                     _prop.BorderWidth = 0;
                     _prop.Shape = ShapeType.Rectangle;

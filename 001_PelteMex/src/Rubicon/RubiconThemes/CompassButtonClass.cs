@@ -2,7 +2,6 @@ using System.Drawing;
 
 using PelteMex.Rubicon.Themes;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Drawing.Shapes.Xml;
 using PelteMex.Themes;
 using PelteMex.Core;
 
@@ -20,13 +19,13 @@ namespace PelteMex.Rubicon.RubiconThemes
 			// Lets these buttons take colours from the theme's style set.
 			_supportsStyleSet = true;
 
-			AddSubClass( new DfltButton( this, new ThemeSubClassId( ThemeSubClassGroup.Compass, (int)ButtonContext.Standard, 0 ) ) );
-			AddSubClass( new ToolButton( this, new ThemeSubClassId( ThemeSubClassGroup.Compass, (int)ButtonContext.Standard, 1 ) ) );
-			AddSubClass( new AccentButton( this, new ThemeSubClassId( ThemeSubClassGroup.Compass, (int)ButtonContext.Standard, 2 ) ) );
-			AddSubClass( new PrimaryButton( this, new ThemeSubClassId( ThemeSubClassGroup.Compass, (int)ButtonContext.Standard, 3 ) ) );
-			AddSubClass( new PositiveButton( this, new ThemeSubClassId( ThemeSubClassGroup.Compass, (int)ButtonContext.Standard, 4 ) ) );
-			AddSubClass( new NegativeButton( this, new ThemeSubClassId( ThemeSubClassGroup.Compass, (int)ButtonContext.Standard, 5 ) ) );
-			AddSubClass( new HotspotButton( this, new ThemeSubClassId( ThemeSubClassGroup.Compass, (int)ButtonContext.Standard, 6 ) ) );
+			AddSubClass( new DfltButton( this, new ThemeSubClassId( ThemeSubClassGroup.System, (int)ButtonContext.Standard, 0 ) ) );
+			AddSubClass( new ToolButton( this, new ThemeSubClassId( ThemeSubClassGroup.System, (int)ButtonContext.Standard, 1 ) ) );
+			AddSubClass( new AccentButton( this, new ThemeSubClassId( ThemeSubClassGroup.System, (int)ButtonContext.Standard, 2 ) ) );
+			AddSubClass( new PrimaryButton( this, new ThemeSubClassId( ThemeSubClassGroup.System, (int)ButtonContext.Standard, 3 ) ) );
+			AddSubClass( new PositiveButton( this, new ThemeSubClassId( ThemeSubClassGroup.System, (int)ButtonContext.Standard, 4 ) ) );
+			AddSubClass( new NegativeButton( this, new ThemeSubClassId( ThemeSubClassGroup.System, (int)ButtonContext.Standard, 5 ) ) );
+			AddSubClass( new HotspotButton( this, new ThemeSubClassId( ThemeSubClassGroup.System, (int)ButtonContext.Standard, 6 ) ) );
 		}
 
 		/// <summary>
@@ -74,7 +73,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				// Text takes palette index 1, the same index as the theme's text colour entry in
 				// its palette.
 				_prop.FontColor = new ThemeColorRef( null, 1, 0 );
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -88,7 +87,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef( Color.Black, 0, 0 );
 				_prop.BorderWidth = 1;
 				_prop.FontColor = new ThemeColorRef( null, 3, 0 );
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -102,7 +101,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef( Color.Black, 0, 0 );
 				_prop.BorderWidth = 1;
 				_prop.FontColor = new ThemeColorRef( null, 1, 0 );
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -115,7 +114,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef( Color.Black, 0, 0 );
 				_prop.BorderWidth = 1;
 				_prop.FontColor = new ThemeColorRef( null, 3, 0 );
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -128,7 +127,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef( Color.Black, 0, 0 );
 				_prop.BorderWidth = 1;
 				_prop.FontColor = new ThemeColorRef( null, 3, 0 );
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -141,7 +140,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef( Color.Black, 0, 0 );
 				_prop.BorderWidth = 1;
 				_prop.FontColor = new ThemeColorRef( null, 3, 0 );
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -155,7 +154,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef( Color.FromArgb( 153, 153, 153 ), 0, 0 );
 				_prop.BorderWidth = 1;
 				_prop.FontColor = new ThemeColorRef( null, 1, 0 );
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 	}

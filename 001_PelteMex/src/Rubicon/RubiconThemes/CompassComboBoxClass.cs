@@ -11,7 +11,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public CompassComboBoxClass( Theme theme )
 			: base( theme )
 		{
-			AddSubClass( new DfltComboBox( this, new ThemeSubClassId( ThemeSubClassGroup.Xpress, 0, 0 ) ) );
+			AddSubClass( new DfltComboBox( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, 0 ) ) );
 		}
 
 		/// <summary>

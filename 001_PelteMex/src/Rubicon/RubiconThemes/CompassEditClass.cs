@@ -14,7 +14,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public CompassEditClass(Theme theme)
 			: base(theme)
 		{
-			AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.Xpress, 0, 0)));
+			AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		/// <summary>
@@ -28,7 +28,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgColor = new ThemeColorRef(Color.White);
 				_prop.BorderColor = new ThemeColorRef(Color.FromArgb(172, 172, 172));
 				_prop.BorderWidth = 1;
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 				_prop.FontSize = 14;
 			}
 		}

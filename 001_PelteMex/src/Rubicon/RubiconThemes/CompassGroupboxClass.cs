@@ -11,8 +11,8 @@ using PelteMex.Core;
 namespace PelteMex.Rubicon.RubiconThemes {
 	public class CompassGroupboxClass : ThemeGroupboxClass {
 		public CompassGroupboxClass(Theme theme) : base(theme, null) {
-			AddSubClass(new DfltGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.Dflt, 0, 0)));
-			AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.Dflt, 1, 0)));
+			AddSubClass(new DfltGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
+			AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 1, 0)));
 		}
 
 		private class DfltGroupbox : ThemedGroupbox {
@@ -77,7 +77,7 @@ namespace PelteMex.Rubicon.RubiconThemes {
 			}
 
 			public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props) {
-				if(rectType == ThemeRect.Body) {
+				if(rectType == ThemeRect.Client) {
 					int titleHeight = _titleProp.GetFontSize(props) * _margin / 2;
 					// The border width here comes from the title props, while Draw takes it from
 					// the body props.

@@ -11,7 +11,7 @@ namespace PelteMex.Rubicon.RubiconThemes {
 	/// </summary>
 	public class CompassLineClass : ThemeLineClass {
 		public CompassLineClass(Theme theme) : base(theme, null) {
-			AddSubClass(new DfltLine(this, new ThemeSubClassId(ThemeSubClassGroup.Dflt, 0, 0)));
+			AddSubClass(new DfltLine(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		private class DfltLine : ThemedLine {

@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public CompassScrollBarClass( Theme theme )
 			: base( theme )
 		{
-			AddSubClass( new DfltScrollBar( this, new ThemeSubClassId( ThemeSubClassGroup.Xpress, 0, 0 ) ) );
+			AddSubClass( new DfltScrollBar( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, 0 ) ) );
 		}
 
 		/// <summary>

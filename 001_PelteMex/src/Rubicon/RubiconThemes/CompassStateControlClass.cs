@@ -3,6 +3,8 @@ using System.Drawing;
 using PelteMex.Themes;
 
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 
 using PelteMex.Core;
@@ -16,7 +18,7 @@ namespace PelteMex.Rubicon.RubiconThemes {
 	public class CompassStateControlClass : ThemeStateControlClass {
 		public CompassStateControlClass(Theme theme) : base(theme, null) {
 			_supportsStyleSet = true;
-			AddSubClass(new DfltStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.Dflt, 0, 0)));
+			AddSubClass(new DfltStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		/// <summary>
@@ -25,16 +27,16 @@ namespace PelteMex.Rubicon.RubiconThemes {
 		/// </summary>
 		protected override ThemePart CreatePart(ThemeStateControlClassPart themeStateControlClassPart) {
 			switch(themeStateControlClassPart) {
-				case ThemeStateControlClassPart.Frame:
+				case ThemeStateControlClassPart.CheckFrame:
 					return new DfltCheckFramePart(this);
 
-				case ThemeStateControlClassPart.Check:
+				case ThemeStateControlClassPart.CheckCheck:
 					return new DfltCheckCheckPart(this);
 
 				case ThemeStateControlClassPart.RadioFrame:
 					return new DfltRadioFramePart(this);
 
-				case ThemeStateControlClassPart.RadioCheck:
+				case ThemeStateControlClassPart.RadioRadio:
 					return new DfltRadioCheckPart(this);
 
 				default:
@@ -80,7 +82,7 @@ namespace PelteMex.Rubicon.RubiconThemes {
 			/// and MixedPressed; in any other state both outputs are null and callers skip drawing.
 			/// </summary>
 			public void GetCheckBrushAndPen(ControlState state, bool isFrame, Rectangle rect, out Brush bgBrush, out Pen borderPen) {
-				if(!isFrame && (state != ControlState.Pressed) && (state != ControlState.Checked)
+				if(!isFrame && (state != ControlState.Pressed) && (state != ControlState.CheckedNormal)
 				&& (state != ControlState.Mixed) && (state != ControlState.MixedPressed)) {
 					bgBrush = null;
 					borderPen = null;
@@ -140,7 +142,7 @@ namespace PelteMex.Rubicon.RubiconThemes {
 			public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state) {
 				// The check mark's outline is the theme's shared Check shape; this part supplies
 				// only its fill and pen.
-				ThemeShape themeShape = _theme.Shapes[ShapeType.Check];
+				ThemeShape themeShape = _theme.Shapes[ShapeType.Checkmark];
 
 				GetCheckBrushAndPen(state, false, rect, out Brush bgBrush, out Pen borderPen);
 				if(bgBrush == null) {

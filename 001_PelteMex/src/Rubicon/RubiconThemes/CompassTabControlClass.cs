@@ -4,6 +4,8 @@ using System.Drawing;
 using PelteMex.Themes;
 
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 
 using PelteMex.Core;
@@ -15,8 +17,8 @@ namespace PelteMex.Rubicon.RubiconThemes {
 	/// </summary>
 	public class CompassTabControlClass : ThemeTabControlClass {
 		public CompassTabControlClass(Theme theme) : base(theme, null) {
-			AddSubClass(new DfltTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.Dflt, 0, 0)));
-			AddSubClass(new PageBgTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.Dflt, 0, 1)));
+			AddSubClass(new DfltTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
+			AddSubClass(new PageBgTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 1)));
 		}
 
 		private class BaseTabControl : ThemedTabControl {
@@ -43,7 +45,7 @@ namespace PelteMex.Rubicon.RubiconThemes {
 				// The body is inset by the larger of half the radius and the border width on three
 				// sides, with a fixed 3 at the position passed third. Radius 10 and border 2 give
 				// an inset of 5.
-				if(rectType == ThemeRect.Body) {
+				if(rectType == ThemeRect.Client) {
 					int radius = ((CompassTheme)_theme).TabRadius;
 					int borderWidth = (int)((CompassTheme)_theme).TabProps.BorderWidth;
 
@@ -65,10 +67,10 @@ namespace PelteMex.Rubicon.RubiconThemes {
 					case ThemedTabControlPart.TabMiddle:
 						return new MiddlePart(this);
 
-					case ThemedTabControlPart.TabTop:
+					case ThemedTabControlPart.TabLeft:
 						return new MiddlePart(this);
 
-					case ThemedTabControlPart.TabBottom:
+					case ThemedTabControlPart.TabRight:
 						return new MiddlePart(this);
 
 					case ThemedTabControlPart.Body:
@@ -85,7 +87,7 @@ namespace PelteMex.Rubicon.RubiconThemes {
 					case ThemedTabControlMetrics.TopOverlap:
 						return 0;
 
-					case ThemedTabControlMetrics.BottomOverlap:
+					case ThemedTabControlMetrics.ActiveTabBodyOverlap:
 						return 1;
 
 					case ThemedTabControlMetrics.LeftOverlap:
@@ -134,9 +136,9 @@ namespace PelteMex.Rubicon.RubiconThemes {
 				public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state) {
 					ThemeProp themeProp;
 
-					// Pressed and Mixed mark the selected tab, which takes the subclass fill
+					// Pressed and Focus mark the selected tab, which takes the subclass fill
 					// colour; other tabs keep TabProps' own colour.
-					if((state == ControlState.Pressed) || (state == ControlState.Mixed)) {
+					if((state == ControlState.Pressed) || (state == ControlState.Focus)) {
 						themeProp = (ThemeProp)((CompassTheme)_theme).TabSelectProps.Clone();
 						themeProp.BgColor = BgColor;
 					} else {

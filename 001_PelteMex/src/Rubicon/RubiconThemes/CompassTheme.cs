@@ -174,7 +174,7 @@ namespace PelteMex.Rubicon.RubiconThemes
          TabProps.FontBgColor = Color.Transparent;
          // Tab text is drawn in the plain font style; the same plain setting is used for the other
          // fonts in this theme.
-         TabProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Plain);
+         TabProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Regular);
 
 
          // The selected tab and the tab background share the LightYellow palette colour, so the
@@ -187,12 +187,12 @@ namespace PelteMex.Rubicon.RubiconThemes
          TabSelectProps.FontSize = 12;
          TabSelectProps.FontColor = Color.FromArgb(255, 85, 85, 85);
          TabSelectProps.FontBgColor = Color.Transparent;
-         TabSelectProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Plain);
+         TabSelectProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Regular);
 
          TabBackgroundProps.BgColor = Colors[(int)AtlasThemeColor.LightYellow][0];
          TabBackgroundProps.BorderColor = Color.Transparent;
          TabBackgroundProps.BorderWidth = 0;
-         TabBackgroundProps.Shape = ShapeType.Default;
+         TabBackgroundProps.Shape = ShapeType.Rectangle;
 
          // Corner radius in pixels for tab outlines.
          TabRadius = 6;
@@ -203,21 +203,21 @@ namespace PelteMex.Rubicon.RubiconThemes
          GroupboxProps.BgColor = new ThemeColorRef(null, 2, 1);
          // The groupbox header blends diagonally between two palette references. The body below
          // stays flat.
-         GroupboxProps.BgGradient = ThemeGradient.UpDiagonal;
+         GroupboxProps.BgGradient = ThemeGradient.UpRight;
          GroupboxProps.BgGradientColor = new ThemeColorRef(null, 2, 4);
          GroupboxProps.BorderColor = new ThemeColorRef(null, 1, 0);
          GroupboxProps.BorderWidth = 2;
-         GroupboxProps.Shape = ShapeType.Default;
+         GroupboxProps.Shape = ShapeType.Rectangle;
          GroupboxProps.FontSize = 14;
          GroupboxProps.FontColor = new ThemeColorRef(null, 1, 0);
          GroupboxProps.FontBgColor = Color.Transparent;
-         GroupboxProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Plain);
+         GroupboxProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Regular);
 
          GroupboxBodyProps.BgColor = new ThemeColorRef(null, 0, 0);
          GroupboxBodyProps.BgGradient = ThemeGradient.None;
          GroupboxBodyProps.BorderColor = Color.Black;
          GroupboxBodyProps.BorderWidth = 2;
-         GroupboxBodyProps.Shape = ShapeType.Default;
+         GroupboxBodyProps.Shape = ShapeType.Rectangle;
 
          // Corner radius in pixels for group boxes, twice the tab radius.
          GroupboxRadius = 12;
@@ -227,28 +227,28 @@ namespace PelteMex.Rubicon.RubiconThemes
       {
          // Check boxes use a square frame and radio buttons an ellipse. Both frames are white with
          // the same thin palette-based border.
-         CheckFrameProps.Shape = ShapeType.Rect;
+         CheckFrameProps.Shape = ShapeType.Rectangle;
          CheckFrameProps.BgGradient = ThemeGradient.None;
          CheckFrameProps.BgColor = Color.White;
          CheckFrameProps.BorderColor = new ThemeColorRef(null, 1, 4);
          CheckFrameProps.BorderWidth = 1;
 
-         CheckCheckProps.Shape = ShapeType.Check;
+         CheckCheckProps.Shape = ShapeType.Checkmark;
          CheckCheckProps.BgColor = Color.Green;
          CheckCheckProps.BorderColor = Color.Green;
          // Corner radius in pixels for the check box frame.
          CheckFrameRadius = 3;
 
-         RadioFrameProps.Shape = ShapeType.Ellipse;
+         RadioFrameProps.Shape = ShapeType.Circle;
          RadioFrameProps.BgGradient = ThemeGradient.None;
          RadioFrameProps.BgColor = Color.White;
          RadioFrameProps.BorderColor = new ThemeColorRef(null, 1, 4);
          RadioFrameProps.BorderWidth = 1;
 
-         RadioCheckProps.Shape = ShapeType.Ellipse;
+         RadioCheckProps.Shape = ShapeType.Circle;
          RadioCheckProps.BorderColor = Color.FromArgb(255, 21, 95, 147);
          RadioCheckProps.BgColor = Color.FromArgb(255, 112, 190, 218);
-         RadioFrameProps.BgGradient = ThemeGradient.FromCenterToCorners;
+         RadioFrameProps.BgGradient = ThemeGradient.CircleOut;
          RadioFrameProps.BgGradientColor = Color.FromArgb(255, 21, 95, 147);
          RadioCheckProps.BorderWidth = 1;
       }
@@ -282,13 +282,13 @@ namespace PelteMex.Rubicon.RubiconThemes
          for (int x = 0; x < props.Length; x++)
          {
             props[x] = new ThemePropSetup(this);
-            props[x].Shape = ShapeType.Default;
+            props[x].Shape = ShapeType.Rectangle;
             props[x].BorderStyle = ThemeLineStyle.Solid;
             props[x].FontSize = 14;
             // Index [0] takes the first shade of the palette's Black entry.
             props[x].FontColor = Colors[(int)AtlasThemeColor.Black][0];
             ((ThemeProp)props[x]).FontBgColor = Color.Transparent;
-            ((ThemeProp)props[x]).FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Plain);
+            ((ThemeProp)props[x]).FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Regular);
          }
 
          props[0].Name = "Default";
@@ -299,7 +299,7 @@ namespace PelteMex.Rubicon.RubiconThemes
          props[0].BorderWidth = 1;
          // The Default style sets Shape after the shared loop value, so it is drawn as a rounded
          // rectangle.
-         props[0].Shape = ShapeType.RoundRect;
+         props[0].Shape = ShapeType.RoundedRect1;
 
          props[1].Name = "Colored Fill";
          props[1].BgColor = new ThemeColorRef(null, 0, 0);
@@ -307,7 +307,7 @@ namespace PelteMex.Rubicon.RubiconThemes
          ((ThemeProp)props[1]).BgGradientColor = new ThemeColorRef(null, 0, 4);
          props[1].BorderColor = new ThemeColorRef(null, 0, 7);
          props[1].BorderWidth = 1;
-         props[1].Shape = ShapeType.Rect;
+         props[1].Shape = ShapeType.Rectangle;
          // Text colour comes from palette entry 3 at shade 5, not from the shared black.
          props[1].FontColor = Colors[3][5];
 
@@ -317,7 +317,7 @@ namespace PelteMex.Rubicon.RubiconThemes
          ((ThemeProp)props[2]).BgGradientColor = Colors[0][0];
          ((ThemeProp)props[2]).BorderColor = new ThemeColorRef(null, 0, 0);
          ((ThemeProp)props[2]).BorderWidth = 2;
-         ((ThemeProp)props[2]).Shape = ShapeType.RoundRect;
+         ((ThemeProp)props[2]).Shape = ShapeType.RoundedRect1;
          ((ThemeProp)props[2]).FontColor = Color.Black;
 
          props[3].Name = "Round";
@@ -376,7 +376,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                _prop.BgGradient = ThemeGradient.None;
                _prop.BorderColor = new ThemeColorRef(null, null, 0);
                _prop.BorderWidth = 0;
-               _prop.Shape = ShapeType.Default;
+               _prop.Shape = ShapeType.Rectangle;
 
             }
          }
@@ -420,7 +420,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                _prop.BgGradient = ThemeGradient.None;
                _prop.BorderColor = new ThemeColorRef(null, null, 0);
                _prop.BorderWidth = 0;
-               _prop.Shape = ShapeType.Default;
+               _prop.Shape = ShapeType.Rectangle;
             }
          }
          #endregion mainPart
@@ -460,7 +460,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                _prop.BgGradient = ThemeGradient.None;
                _prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
                _prop.BorderWidth = 1;
-               _prop.Shape = ShapeType.Default;
+               _prop.Shape = ShapeType.Rectangle;
             }
 
             public override void Draw(PelteMex.Rubicon.Drawing.Shapes.ShapeDrawer drawer, Rectangle rect, ThemeProp props, PelteMex.Core.ControlState state)

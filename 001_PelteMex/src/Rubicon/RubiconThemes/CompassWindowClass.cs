@@ -2,6 +2,7 @@ using System.Drawing;
 
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 
@@ -15,9 +16,9 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public CompassWindowClass(Theme theme)
 			: base( theme )
 		{
-			AddSubClass( new DfltWindow( this, new ThemeSubClassId( ThemeSubClassGroup.Xpress, 0, 0 ) ) );
-			AddSubClass( new HeaderWindow1( this, new ThemeSubClassId( ThemeSubClassGroup.Xpress, 0, 1 ) ) );
-			AddSubClass( new HeaderWindow2( this, new ThemeSubClassId( ThemeSubClassGroup.Xpress, 0, 2 ) ) );
+			AddSubClass( new DfltWindow( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, 0 ) ) );
+			AddSubClass( new HeaderWindow1( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, 1 ) ) );
+			AddSubClass( new HeaderWindow2( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, 2 ) ) );
 		}
 
 		class DfltWindow : ThemedWindow
@@ -44,7 +45,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				public mainPart( ThemeSubClass subClass ) : base( subClass, "Frame" )
 				{
 					_prop.BgColor = new ThemeColorRef( null, 0, 0 );
-					_prop.BgGradient = ThemeGradient.Flat;
+					_prop.BgGradient = ThemeGradient.None;
 					// No fixed colour and no palette index, with zero width, so no border is
 					// drawn.
 					_prop.BorderColor = new ThemeColorRef( null, null, 0 );

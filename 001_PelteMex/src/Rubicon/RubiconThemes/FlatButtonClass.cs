@@ -16,13 +16,13 @@ namespace PelteMex.Rubicon.RubiconThemes
 			_supportsStyleSet = true;
 			// The last number of each id runs 0 to 6 in registration order; keep ids distinct when
 			// adding or reordering subclasses.
-			AddSubClass(new DfltButton(this, new ThemeSubClassId(ThemeSubClassGroup.Any, 0, 0)));
-			AddSubClass(new FolderButton(this, new ThemeSubClassId(ThemeSubClassGroup.Any, 0, 1)));
-			AddSubClass(new ActionButton(this, new ThemeSubClassId(ThemeSubClassGroup.Any, 0, 2)));
-			AddSubClass(new HistoricalButton(this, new ThemeSubClassId(ThemeSubClassGroup.Any, 0, 3)));
-			AddSubClass(new TransparentButton(this, new ThemeSubClassId(ThemeSubClassGroup.Any, 0, 4)));
-			AddSubClass(new HighlightButton(this, new ThemeSubClassId(ThemeSubClassGroup.Any, 0, 5)));
-			AddSubClass(new ActionButton2(this, new ThemeSubClassId(ThemeSubClassGroup.Any, 0, 6)));
+			AddSubClass(new DfltButton(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
+			AddSubClass(new FolderButton(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 1)));
+			AddSubClass(new ActionButton(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 2)));
+			AddSubClass(new HistoricalButton(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 3)));
+			AddSubClass(new TransparentButton(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 4)));
+			AddSubClass(new HighlightButton(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 5)));
+			AddSubClass(new ActionButton2(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 6)));
 		}
 
 		/// <summary>

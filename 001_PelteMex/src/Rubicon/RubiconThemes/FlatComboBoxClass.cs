@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 	{
 		public FlatComboBoxClass(Theme theme) : base(theme)
 		{
-			AddSubClass(new DfltComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.Common, 0, 0)));
+			AddSubClass(new DfltComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		private class DfltComboBox : ThemedComboBox

@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 	{
 		public FlatEditClass(Theme theme) : base(theme)
 		{
-			AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.Common, 0, 0)));
+			AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		private class DfltEdit : ThemeSubClass

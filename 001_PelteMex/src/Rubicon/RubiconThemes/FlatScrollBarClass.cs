@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 	{
 		public FlatScrollBarClass(Theme theme) : base(theme)
 		{
-			AddSubClass(new DfltScrollBar(this, new ThemeSubClassId(ThemeSubClassGroup.Common, 0, 0)));
+			AddSubClass(new DfltScrollBar(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		private class DfltScrollBar : ThemedScrollBar

@@ -1,6 +1,5 @@
 using PelteMex.Themes;
 using System.Drawing;
-using PelteMex.Drawing;
 using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Core;
 using PelteMex.Rubicon.Themes;
@@ -16,7 +15,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public FlatStateControlClass(Theme theme) : base(theme)
 		{
 			_supportsStyleSet = true;
-			AddSubClass(new DfltStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.Common, 0, 0)));
+			AddSubClass(new DfltStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0)));
 		}
 
 		/// <summary>
@@ -33,7 +32,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 					return new DfltCheckCheckPart(this);
 				case ThemeStateControlClassPart.RadioFrame:
 					return new DfltRadioFramePart(this);
-				case ThemeStateControlClassPart.RadioCheck:
+				case ThemeStateControlClassPart.RadioRadio:
 					return new DfltRadioCheckPart(this);
 				default:
 					return base.CreatePart(themeStateControlClassPart);
@@ -89,14 +88,14 @@ namespace PelteMex.Rubicon.RubiconThemes
 			}
 
 			/// <summary>
-			/// Frames always get a brush and pen; marks get them only in the Down, PartialDown,
-			/// Disabled and PartialDisabled states.
+			/// Frames always get a brush and pen; marks get them only in the CheckedNormal, Mixed,
+			/// Disabled and MixedDisabled states.
 			/// </summary>
 			public void GetCheckBrushAndPen(ControlState state, bool isFrame, Rectangle rect,
 				out PelteMex.Rubicon.Drawing.Shapes.Brush bgBrush, out PelteMex.Rubicon.Drawing.Shapes.Pen borderPen)
 			{
-				if (!isFrame && state != ControlState.Down && state != ControlState.PartialDown &&
-					state != ControlState.Disabled && state != ControlState.PartialDisabled)
+				if (!isFrame && state != ControlState.CheckedNormal && state != ControlState.Mixed &&
+					state != ControlState.Disabled && state != ControlState.MixedDisabled)
 				{
 					// A null brush is the signal to callers to skip drawing, so the pen is set to
 					// null as well.
@@ -168,7 +167,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 			public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
 			{
 				// The tick outline comes from the theme's shape table, keyed by ShapeType.Check.
-				ThemeShape themeShape = _theme.Shapes[ShapeType.Check];
+				ThemeShape themeShape = _theme.Shapes[ShapeType.Checkmark];
 				// not drawn when Normal
 				PelteMex.Rubicon.Drawing.Shapes.Brush bgBrush;
 				PelteMex.Rubicon.Drawing.Shapes.Pen borderPen;

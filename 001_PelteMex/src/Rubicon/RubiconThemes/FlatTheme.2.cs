@@ -94,37 +94,37 @@ namespace PelteMex.Rubicon.RubiconThemes
 
 			// Each slot of _classArray is indexed by its ThemeClassType value; a type left out
 			// here keeps whatever the base class placed in that slot.
-			_classArray[(int)ThemeClassType.kThemeClassHWND] = this.AddThemeClass(ThemeClassType.kThemeClassHWND);
-			_classArray[(int)ThemeClassType.kThemeClassButton] = this.AddThemeClass(ThemeClassType.kThemeClassButton);
-			_classArray[(int)ThemeClassType.kThemeClassEdit] = this.AddThemeClass(ThemeClassType.kThemeClassEdit);
-			_classArray[(int)ThemeClassType.kThemeClassGroupbox] = this.AddThemeClass(ThemeClassType.kThemeClassGroupbox);
-			_classArray[(int)ThemeClassType.kThemeClassLine] = this.AddThemeClass(ThemeClassType.kThemeClassLine);
-			_classArray[(int)ThemeClassType.kThemeClassTabControl] = this.AddThemeClass(ThemeClassType.kThemeClassTabControl);
-			_classArray[(int)ThemeClassType.kThemeClassStateControl] = this.AddThemeClass(ThemeClassType.kThemeClassStateControl);
-			_classArray[(int)ThemeClassType.kThemeClassCombobox] = this.AddThemeClass(ThemeClassType.kThemeClassCombobox);
-			_classArray[(int)ThemeClassType.kThemeClassScrollbar] = this.AddThemeClass(ThemeClassType.kThemeClassScrollbar);
+			_classArray[(int)ThemeClassType.Window] = this.AddThemeClass(ThemeClassType.Window);
+			_classArray[(int)ThemeClassType.Button] = this.AddThemeClass(ThemeClassType.Button);
+			_classArray[(int)ThemeClassType.Edit] = this.AddThemeClass(ThemeClassType.Edit);
+			_classArray[(int)ThemeClassType.Groupbox] = this.AddThemeClass(ThemeClassType.Groupbox);
+			_classArray[(int)ThemeClassType.Line] = this.AddThemeClass(ThemeClassType.Line);
+			_classArray[(int)ThemeClassType.TabControl] = this.AddThemeClass(ThemeClassType.TabControl);
+			_classArray[(int)ThemeClassType.StateControl] = this.AddThemeClass(ThemeClassType.StateControl);
+			_classArray[(int)ThemeClassType.ComboBox] = this.AddThemeClass(ThemeClassType.ComboBox);
+			_classArray[(int)ThemeClassType.ScrollBar] = this.AddThemeClass(ThemeClassType.ScrollBar);
 		}
 
 		//class creation
 		protected virtual ThemeClass AddThemeClass(ThemeClassType type)
 		{
-			if (type == ThemeClassType.kThemeClassHWND)
+			if (type == ThemeClassType.Window)
 				return new FlatWindowClass(this);
-			else if (type == ThemeClassType.kThemeClassButton)
+			else if (type == ThemeClassType.Button)
 				return new FlatButtonClass(this);
-			else if (type == ThemeClassType.kThemeClassEdit)
+			else if (type == ThemeClassType.Edit)
 				return new FlatEditClass(this);
-			else if (type == ThemeClassType.kThemeClassGroupbox)
+			else if (type == ThemeClassType.Groupbox)
 				return new FlatGroupboxClass(this);
-			else if (type == ThemeClassType.kThemeClassLine)
+			else if (type == ThemeClassType.Line)
 				return new FlatLineClass(this);
-			else if (type == ThemeClassType.kThemeClassTabControl)
+			else if (type == ThemeClassType.TabControl)
 				return new FlatTabControlClass(this);
-			else if (type == ThemeClassType.kThemeClassStateControl)
+			else if (type == ThemeClassType.StateControl)
 				return new FlatStateControlClass(this);
-			else if (type == ThemeClassType.kThemeClassCombobox)
+			else if (type == ThemeClassType.ComboBox)
 				return new FlatComboBoxClass(this);
-			else if (type == ThemeClassType.kThemeClassScrollbar)
+			else if (type == ThemeClassType.ScrollBar)
 				return new FlatScrollBarClass(this);
 			else
 				return null;
@@ -138,7 +138,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 			// and the tab background share a paler fill, so the selected tab blends into the area
 			// beneath it.
 			TabProps.BgColor = Color.FromArgb(0xFF, 0xFF, 0xCC, 0x33);
-			TabProps.BgGradient = ThemeGradient.kThemeGradientNone;
+			TabProps.BgGradient = ThemeGradient.None;
 			// The gradient colour matches the fill, so the tab stays a solid colour even if a
 			// gradient mode is later turned on.
 			TabProps.BgGradientColor = Color.FromArgb(0xFF, 0xFF, 0xCC, 0x33);
@@ -147,27 +147,27 @@ namespace PelteMex.Rubicon.RubiconThemes
 			TabProps.FontSize = 14;
 			TabProps.FontColor = Color.Black;
 			TabProps.FontBgColor = Color.Transparent;
-			TabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+			TabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
 			TabSelectProps.BgColor = Color.FromArgb(0xFF, 0xFF, 0xFF, 0xCC);
-			TabSelectProps.BgGradient = ThemeGradient.kThemeGradientNone;
+			TabSelectProps.BgGradient = ThemeGradient.None;
 			TabSelectProps.BgGradientColor = Color.FromArgb(0xFF, 0xFF, 0xFF, 0xCC);
 			TabSelectProps.BorderColor = Color.Transparent;
 			TabSelectProps.BorderWidth = 0;
 			TabSelectProps.FontSize = 14;
 			TabSelectProps.FontColor = Color.Black;
 			TabSelectProps.FontBgColor = Color.Transparent;
-			TabSelectProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+			TabSelectProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
 			TabBackgroundProps.BgColor = Color.FromArgb(0xFF, 0xFF, 0xFF, 0xCC);
 			TabBackgroundProps.BorderColor = Color.Transparent;
 			TabBackgroundProps.BorderWidth = 0;
-			TabBackgroundProps.Shape = ShapeType.kRectangle;
+			TabBackgroundProps.Shape = ShapeType.Rectangle;
 
 			TabNoBackgroundProps.BgColor = Color.Transparent;
 			TabNoBackgroundProps.BorderColor = Color.Transparent;
 			TabNoBackgroundProps.BorderWidth = 0;
-			TabNoBackgroundProps.Shape = ShapeType.kRectangle;
+			TabNoBackgroundProps.Shape = ShapeType.Rectangle;
 
 			TabRadius = 0;
 		}
@@ -177,22 +177,22 @@ namespace PelteMex.Rubicon.RubiconThemes
 			// ThemeColorRef arguments are given as two indexes with a null owner; how they resolve
 			// against the colour table is decided by ThemeColorRef.
 			GroupboxProps.BgColor = new ThemeColorRef(null, 2, 1);
-			GroupboxProps.BgGradient = ThemeGradient.kThemeGradientNone;
+			GroupboxProps.BgGradient = ThemeGradient.None;
 			GroupboxProps.BgGradientColor = new ThemeColorRef(null, 2, 4);
 			GroupboxProps.BorderColor = new ThemeColorRef(null, 1, 0);
 			GroupboxProps.BorderWidth = 2;
-			GroupboxProps.Shape = ShapeType.kRectangle;
+			GroupboxProps.Shape = ShapeType.Rectangle;
 
 			GroupboxProps.FontSize = 14;
 			GroupboxProps.FontColor = new ThemeColorRef(null, 1, 0);
 			GroupboxProps.FontBgColor = Color.Transparent;
-			GroupboxProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+			GroupboxProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
 			GroupboxBodyProps.BgColor = new ThemeColorRef(null, 0, 0);
-			GroupboxBodyProps.BgGradient = ThemeGradient.kThemeGradientNone;
+			GroupboxBodyProps.BgGradient = ThemeGradient.None;
 			GroupboxBodyProps.BorderColor = Color.Black;
 			GroupboxBodyProps.BorderWidth = 2;
-			GroupboxBodyProps.Shape = ShapeType.kRectangle;
+			GroupboxBodyProps.Shape = ShapeType.Rectangle;
 
 			GroupboxRadius = 0;
 		}
@@ -200,15 +200,15 @@ namespace PelteMex.Rubicon.RubiconThemes
 		/// <summary> Sets the themeprops for drawing check and radio buttons </summary>
 		protected virtual void SetStateCtrlProps()
 		{
-			CheckFrameProps.Shape = ShapeType.kRectangle;
-			CheckFrameProps.BgGradient = ThemeGradient.kThemeGradientNone;
+			CheckFrameProps.Shape = ShapeType.Rectangle;
+			CheckFrameProps.BgGradient = ThemeGradient.None;
 			CheckFrameProps.BgColor = Color.White;
 			CheckFrameProps.BorderColor = new ThemeColorRef(null, 1, 4);
 			// With a zero border width the check box frame shows no border, so the BorderColor set
 			// above takes effect only if the width is raised; radio frames use 1 and do show it.
 			CheckFrameProps.BorderWidth = 0;
 			
-			CheckCheckProps.Shape = ShapeType.kCheck;
+			CheckCheckProps.Shape = ShapeType.Checkmark;
 			// The check mark is drawn in the framework's Green, which differs from the Green
 			// palette entry in GetThemeColors.
 			CheckCheckProps.BgColor = Color.Green;
@@ -216,18 +216,18 @@ namespace PelteMex.Rubicon.RubiconThemes
 
 			CheckFrameRadius = 0;
 
-			RadioFrameProps.Shape = ShapeType.kCircle;
-			RadioFrameProps.BgGradient = ThemeGradient.kThemeGradientNone;
+			RadioFrameProps.Shape = ShapeType.Circle;
+			RadioFrameProps.BgGradient = ThemeGradient.None;
 			RadioFrameProps.BgColor = Color.White;
 			RadioFrameProps.BorderColor = new ThemeColorRef(null, 1, 4);
 			RadioFrameProps.BorderWidth = 1;
 
-			RadioCheckProps.Shape = ShapeType.kCircle;
+			RadioCheckProps.Shape = ShapeType.Circle;
 			RadioCheckProps.BorderColor = Color.FromArgb(0xFF, 0x15, 0x5F, 0x93);
 			// The radio dot fill matches the Blue palette entry, and the border is a darker shade
 			// of it.
 			RadioCheckProps.BgColor = Color.FromArgb(0xFF, 0x33, 0x99, 0xFF);
-			RadioCheckProps.BgGradient = ThemeGradient.kThemeGradientNone;
+			RadioCheckProps.BgGradient = ThemeGradient.None;
 			RadioCheckProps.BgGradientColor = Color.FromArgb(0xFF, 0x33, 0x99, 0xFF);
 		}
 
@@ -269,51 +269,51 @@ namespace PelteMex.Rubicon.RubiconThemes
 			int setupIndex = 0;
 			retval[setupIndex].Name = "Default";
 			retval[setupIndex].BgColor = new ThemeColorRef(null, 0, 1);
-			retval[setupIndex].BgGradient = ThemeGradient.kThemeGradientNone;
+			retval[setupIndex].BgGradient = ThemeGradient.None;
 			retval[setupIndex].BgGradientColor = new ThemeColorRef(null, 0, 3);
 			retval[setupIndex].BorderColor = Color.Black;
 			retval[setupIndex].BorderWidth = 0;
-			retval[setupIndex].Shape = ShapeType.kRectangle;
-			retval[setupIndex].BorderStyle = ThemeLineStyle.kThemeLineSolid;
+			retval[setupIndex].Shape = ShapeType.Rectangle;
+			retval[setupIndex].BorderStyle = ThemeLineStyle.Solid;
 			retval[setupIndex].FontSize = 14;						
 			// FontColor is read from this.Colors while the presets are built, so it takes the
 			// colour value at that moment rather than a reference that follows later palette
 			// changes.
 			retval[setupIndex].FontColor = this.Colors[1][0];
 			retval[setupIndex].FontBgColor = Color.Transparent;
-			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
 			//Setup Colored Fills
 			setupIndex = 1;
 			retval[setupIndex].Name = "Colored Fill";
 			retval[setupIndex].BgColor = new ThemeColorRef(null, 0, 0);
-			retval[setupIndex].BgGradient = ThemeGradient.kThemeGradientNone;
+			retval[setupIndex].BgGradient = ThemeGradient.None;
 			retval[setupIndex].BgGradientColor = new ThemeColorRef(null, 0, 4);
 			retval[setupIndex].BorderColor = new ThemeColorRef(null, 0, 7);
 			retval[setupIndex].BorderWidth = 0;
-			retval[setupIndex].Shape = ShapeType.kRectangle;
-			retval[setupIndex].BorderStyle = ThemeLineStyle.kThemeLineSolid;			
+			retval[setupIndex].Shape = ShapeType.Rectangle;
+			retval[setupIndex].BorderStyle = ThemeLineStyle.Solid;			
 			retval[setupIndex].FontSize = 14;
 			retval[setupIndex].FontColor = this.Colors[3][5];
 			retval[setupIndex].FontBgColor = Color.Transparent;
-			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
 			//Setup White Face
 			setupIndex = 2;
 			retval[setupIndex].Name = "White Face";
 			retval[setupIndex].BgColor = Color.White;
-			retval[setupIndex].BgGradient = ThemeGradient.kThemeGradientNone;
+			retval[setupIndex].BgGradient = ThemeGradient.None;
 			// With no gradient set this gradient colour has no visible effect; it is kept only so
 			// that turning a gradient on gives a defined second colour.
 			retval[setupIndex].BgGradientColor = this.Colors[0][0];
 			retval[setupIndex].BorderColor = new ThemeColorRef(null, 0, 0);
 			retval[setupIndex].BorderWidth = 2;
-			retval[setupIndex].Shape = ShapeType.kRectangle;
-			retval[setupIndex].BorderStyle = ThemeLineStyle.kThemeLineSolid;			
+			retval[setupIndex].Shape = ShapeType.Rectangle;
+			retval[setupIndex].BorderStyle = ThemeLineStyle.Solid;			
 			retval[setupIndex].FontSize = 14;
 			retval[setupIndex].FontColor = Color.Black;
 			retval[setupIndex].FontBgColor = Color.Transparent;
-			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
 			//Setup Round
 			setupIndex = 3;
@@ -321,16 +321,16 @@ namespace PelteMex.Rubicon.RubiconThemes
 			// colour.
 			retval[setupIndex].Name = "Round";
 			retval[setupIndex].BgColor = Color.White;
-			retval[setupIndex].BgGradient = ThemeGradient.kThemeGradientNone;
+			retval[setupIndex].BgGradient = ThemeGradient.None;
 			retval[setupIndex].BgGradientColor = this.Colors[0][0];
 			retval[setupIndex].BorderColor = new ThemeColorRef(null, 0, 0);
 			retval[setupIndex].BorderWidth = 2;
-			retval[setupIndex].Shape = ShapeType.kRoundedRectangle;
-			retval[setupIndex].BorderStyle = ThemeLineStyle.kThemeLineSolid;			
+			retval[setupIndex].Shape = ShapeType.RoundedRect1;
+			retval[setupIndex].BorderStyle = ThemeLineStyle.Solid;			
 			retval[setupIndex].FontSize = 14;
 			retval[setupIndex].FontColor = this.Colors[1][0];
 			retval[setupIndex].FontBgColor = Color.Transparent;
-			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Normal);
+			retval[setupIndex].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 
 			return retval;
 		}

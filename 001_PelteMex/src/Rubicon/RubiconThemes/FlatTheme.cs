@@ -4,6 +4,8 @@ using System.Text.RegularExpressions;
 
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 
@@ -41,18 +43,18 @@ namespace PelteMex.Rubicon.RubiconThemes
                 (_parts[(int)ThemedTabControlPart.Background] as BackgroundPart).BgColor = bgColor;
                 (_parts[(int)ThemedTabControlPart.Background] as BackgroundPart).HightlightBg = bHighlightBg;
 
-                (_parts[(int)ThemedTabControlPart.Left] as MiddlePart).BgColor = bgColor;
+                (_parts[(int)ThemedTabControlPart.TabLeft] as MiddlePart).BgColor = bgColor;
 
-                (_parts[(int)ThemedTabControlPart.Middle] as MiddlePart).BgColor = bgColor;
+                (_parts[(int)ThemedTabControlPart.TabMiddle] as MiddlePart).BgColor = bgColor;
 
-                (_parts[(int)ThemedTabControlPart.Right] as MiddlePart).BgColor = bgColor;
+                (_parts[(int)ThemedTabControlPart.TabRight] as MiddlePart).BgColor = bgColor;
 
                 (_parts[(int)ThemedTabControlPart.Body] as BodyPart).BgColor = bgColor;
             }
 
             public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
             {
-                if (rectType == ThemeRect.ControlContent)
+                if (rectType == ThemeRect.Client)
                 {
                     int nRadius = ((FlatTheme)_theme).TabRadius;
                     int nBorder = (int)((FlatTheme)_theme).TabProps.BorderWidth;
@@ -75,11 +77,11 @@ namespace PelteMex.Rubicon.RubiconThemes
                 {
                     case ThemedTabControlPart.Background:
                         return new BackgroundPart(this);
-                    case ThemedTabControlPart.Left:
+                    case ThemedTabControlPart.TabLeft:
                         return new MiddlePart(this);
-                    case ThemedTabControlPart.Right:
+                    case ThemedTabControlPart.TabRight:
                         return new MiddlePart(this);
-                    case ThemedTabControlPart.Middle:
+                    case ThemedTabControlPart.TabMiddle:
                         return new MiddlePart(this);
                     case ThemedTabControlPart.Body:
                         return new BodyPart(this);
@@ -96,11 +98,11 @@ namespace PelteMex.Rubicon.RubiconThemes
                         return 0;
                     case ThemedTabControlMetrics.RightOverlap:
                         return 0;
-                    case ThemedTabControlMetrics.StartOffset:
+                    case ThemedTabControlMetrics.FirstTabInset:
                         return 0;
                     // Each tab is shifted by 1 px, and tabs neither overlap nor have a start
                     // offset.
-                    case ThemedTabControlMetrics.OffsetPerTab:
+                    case ThemedTabControlMetrics.TabSpacing:
                         return 1;
                     default:
                         return 0;
@@ -122,9 +124,9 @@ namespace PelteMex.Rubicon.RubiconThemes
                     // The highlight flag picks which theme props fill the background. The props
                     // are cloned before they are passed on.
                     if (HightlightBg)
-                        props2 = ((FlatTheme)_theme).TabBackgroundProps.Clone();
+                        props2 = (ThemeProp)((FlatTheme)_theme).TabBackgroundProps.Clone();
                     else
-                        props2 = ((FlatTheme)_theme).TabNoBackgroundProps.Clone();
+                        props2 = (ThemeProp)((FlatTheme)_theme).TabNoBackgroundProps.Clone();
 
                     ThemeHelper.DrawThemeShape(drawer, rect, props2, props, state);
 
@@ -161,15 +163,15 @@ namespace PelteMex.Rubicon.RubiconThemes
                     ThemeProp props2 = null;
                     // Selected tabs, hovered or not, take the control background colour so the
                     // active tab blends into the panel below it.
-                    if (state == ControlState.Selected || state == ControlState.SelectedHover)
+                    if (state == ControlState.Focus || state == ControlState.HoverFocus)
                     {
                         // The selected props are cloned before BgColor is overwritten, so the
                         // shared theme props keep their own colour.
-                        props2 = ((FlatTheme)_theme).TabSelectProps.Clone();
+                        props2 = (ThemeProp)((FlatTheme)_theme).TabSelectProps.Clone();
                         ((ThemeProp)props2).BgColor = BgColor;
                     }
                     else
-                        props2 = ((FlatTheme)_theme).TabProps.Clone();
+                        props2 = (ThemeProp)((FlatTheme)_theme).TabProps.Clone();
 
                     // An override of -1 or any negative value means "use the theme value"; zero is
                     // a valid override and gives no border or a square corner.
@@ -178,7 +180,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                     Brush brush = ThemeHelper.CreateBrush(rect, props2.BgGradient, IThemeHelper.StateColor(props2.BgColor, state), props2.BgGradientColor);
                     // Only the top corners are rounded, so the bottom of the tab sits flush
                     // against the panel.
-                    ThemeHelper.DrawShape(drawer, rect, ThemeHelper.RoundRectLocation.F_TOP, radius, brush, new Pen(IThemeHelper.StateColor(props2.BorderColor, state), thickness, props2.BorderStyle));
+                    ThemeHelper.DrawShape(drawer, rect, ThemeHelper.RoundRectLocation.Top, radius, brush, new Pen(IThemeHelper.StateColor(props2.BorderColor, state), thickness, props2.BorderStyle));
                 }
             }
         }
@@ -284,7 +286,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 
             public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
             {
-                if (rectType == ThemeRect.ControlContent)
+                if (rectType == ThemeRect.Client)
                 {
                     // This uses the same two-and-a-half-times title height as Draw, so the content
                     // area begins under the title band, with 2 more pixels added below it.

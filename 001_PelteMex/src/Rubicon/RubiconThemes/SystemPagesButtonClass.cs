@@ -31,23 +31,23 @@ public class SystemPagesButtonClass : ThemeButtonClass
 
     public SystemPagesButtonClass(Theme theme) : base(theme, null)
     {
-        AddSubClass(new ButtonPlain(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.Plain), false));
-        AddSubClass(new ButtonPrimary(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.Primary), false));
-        AddSubClass(new ButtonPositive(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.Positive), false));
-        AddSubClass(new ButtonNegative(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.Negative), false));
+        AddSubClass(new ButtonPlain(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.Plain), false));
+        AddSubClass(new ButtonPrimary(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.Primary), false));
+        AddSubClass(new ButtonPositive(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.Positive), false));
+        AddSubClass(new ButtonNegative(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.Negative), false));
 
-        AddSubClass(new ButtonPlain(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.PlainToolbar), true));
-        AddSubClass(new ButtonPrimary(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.PrimaryToolbar), true));
-        AddSubClass(new ButtonPositive(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.PositiveToolbar), true));
-        AddSubClass(new ButtonNegative(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.NegativeToolbar), true));
-        AddSubClass(new ButtonOverview(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.Overview)));
-        AddSubClass(new ButtonOptional(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.Optional), false));
-        AddSubClass(new ButtonOptional(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.OptionalToolbar), true));
+        AddSubClass(new ButtonPlain(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.PlainToolbar), true));
+        AddSubClass(new ButtonPrimary(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.PrimaryToolbar), true));
+        AddSubClass(new ButtonPositive(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.PositiveToolbar), true));
+        AddSubClass(new ButtonNegative(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.NegativeToolbar), true));
+        AddSubClass(new ButtonOverview(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.Overview)));
+        AddSubClass(new ButtonOptional(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.Optional), false));
+        AddSubClass(new ButtonOptional(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.OptionalToolbar), true));
 
-        AddSubClass(new ButtonToolbarContainerMain(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.ToolbarContainerMain)));
-        AddSubClass(new ButtonToolbarContainerEdit(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.ToolbarContainerEdit)));
-        AddSubClass(new ButtonToolbar(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.Toolbar)));
-        AddSubClass(new ButtonToolbarDark(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)ButtonSubClassId.ToolbarDark)));
+        AddSubClass(new ButtonToolbarContainerMain(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.ToolbarContainerMain)));
+        AddSubClass(new ButtonToolbarContainerEdit(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.ToolbarContainerEdit)));
+        AddSubClass(new ButtonToolbar(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.Toolbar)));
+        AddSubClass(new ButtonToolbarDark(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ButtonSubClassId.ToolbarDark)));
     }
 
     class BaseButton : ThemedButton
@@ -56,17 +56,17 @@ public class SystemPagesButtonClass : ThemeButtonClass
         {
             _prop.FontColor = new ThemeColorRef(Color.Black);
             _prop.BgColor = new ThemeColorRef(Color.White);
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.Gray);
             if (toolbar)
             {
                 _prop.BorderWidth = 0;
-                _prop.Shape = ShapeType.roundedRectangle;
+                _prop.Shape = ShapeType.RoundedRect1;
             }
             else
             {
                 _prop.BorderWidth = 1;
-                _prop.Shape = ShapeType.roundedRectangle;
+                _prop.Shape = ShapeType.RoundedRect1;
             }
         }
 
@@ -82,9 +82,9 @@ public class SystemPagesButtonClass : ThemeButtonClass
         {
             _prop.FontColor = new ThemeColorRef(Color.Black, 0, 0);
             _prop.BgColor = new ThemeColorRef(Color.White);
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
-            _prop.Shape = ShapeType.oval;
+            _prop.Shape = ShapeType.Circle;
         }
     }
 
@@ -94,9 +94,9 @@ public class SystemPagesButtonClass : ThemeButtonClass
         {
             _prop.FontColor = new ThemeColorRef(Color.White, 0, 0);
             _prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 0, 175, 102));
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 0, 175, 102)); // same as bg
-            _prop.Shape = ShapeType.roundedRectangle;
+            _prop.Shape = ShapeType.RoundedRect1;
         }
     }
 
@@ -106,9 +106,9 @@ public class SystemPagesButtonClass : ThemeButtonClass
         {
             _prop.FontColor = new ThemeColorRef(Color.White, 0, 0);
             _prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 0, 175, 102));
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 0, 175, 102)); // same as bg
-            _prop.Shape = ShapeType.roundedRectangle;
+            _prop.Shape = ShapeType.RoundedRect1;
         }
     }
 
@@ -118,9 +118,9 @@ public class SystemPagesButtonClass : ThemeButtonClass
         {
             _prop.FontColor = new ThemeColorRef(Color.Black, 0, 0);
             _prop.BgColor = new ThemeColorRef(Color.White);
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
-            _prop.Shape = ShapeType.roundedRectangle;
+            _prop.Shape = ShapeType.RoundedRect1;
         }
     }
 
@@ -134,12 +134,12 @@ public class SystemPagesButtonClass : ThemeButtonClass
             _prop.BgGradient = ThemeGradient.VERTICAL_THIRD_LOW;
             _prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 204, 204, 204));
             _prop.BorderWidth = 1;
-            _prop.Shape = ShapeType.oval;
+            _prop.Shape = ShapeType.Circle;
         }
 
         public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
         {
-            if (rectType == ThemeRect.MARGIN)
+            if (rectType == ThemeRect.Client)
                 return base.GetRect(rectType, rect, props);
             else
                 return rect;
@@ -171,10 +171,10 @@ public class SystemPagesButtonClass : ThemeButtonClass
         {
             _prop.FontColor = new ThemeColorRef(Color.Transparent, 0, 0);
             _prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 64, 64, 64));
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 204, 204, 204));
             _prop.BorderWidth = 0;
-            _prop.Shape = ShapeType.rectangle;
+            _prop.Shape = ShapeType.Rectangle;
         }
 
         public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
@@ -189,10 +189,10 @@ public class SystemPagesButtonClass : ThemeButtonClass
         {
             _prop.FontColor = new ThemeColorRef(Color.Transparent, 0, 0);
             _prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 35, 46, 57));
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 204, 204, 204));
             _prop.BorderWidth = 0;
-            _prop.Shape = ShapeType.rectangle;
+            _prop.Shape = ShapeType.Rectangle;
         }
 
         public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
@@ -211,37 +211,37 @@ public class SystemPagesButtonClass : ThemeButtonClass
             _prop.FontColor = new ThemeColorRef(Color.White, 0, 0);
             _prop.FontSize = 9;
             _prop.BgColor = new ThemeColorRef(Color.Transparent);
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.Transparent);
             _prop.BorderWidth = 1;
-            _prop.Shape = ShapeType.rectangle;
+            _prop.Shape = ShapeType.Rectangle;
 
             _hotProp = new ThemeProp(_theme, null);
             _hotProp.FontColor = new ThemeColorRef(Color.White, 0, 0);
             _hotProp.FontSize = 9;
             _hotProp.BgColor = new ThemeColorRef(Color.Black);
-            _hotProp.BgGradient = ThemeGradient.NONE;
+            _hotProp.BgGradient = ThemeGradient.None;
             _hotProp.BorderColor = new ThemeColorRef(Color.White);
             _hotProp.BorderWidth = 1;
-            _hotProp.Shape = ShapeType.rectangle;
+            _hotProp.Shape = ShapeType.Rectangle;
 
             _downProp = new ThemeProp(_theme, null);
             _downProp.FontColor = new ThemeColorRef(Color.White, 0, 0);
             _downProp.FontSize = 9;
             _downProp.BgColor = new ThemeColorRef(Color.Black);
-            _downProp.BgGradient = ThemeGradient.NONE;
+            _downProp.BgGradient = ThemeGradient.None;
             _downProp.BorderColor = new ThemeColorRef(Color.Transparent);
             _downProp.BorderWidth = 1;
-            _downProp.Shape = ShapeType.rectangle;
+            _downProp.Shape = ShapeType.Rectangle;
         }
 
         public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
         {
-            if (state == ControlState.INDICATED)
+            if (state == ControlState.Pressed)
             {
                 ThemeHelper.DrawThemeShape(drawer, rect, _downProp, props, state);
             }
-            else if (state == ControlState.HOVERED)
+            else if (state == ControlState.Hot)
             {
                 ThemeHelper.DrawThemeShape(drawer, rect, _hotProp, props, state);
             }

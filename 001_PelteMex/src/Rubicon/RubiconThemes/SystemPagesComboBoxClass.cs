@@ -2,6 +2,8 @@ using System.Drawing;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Core;
 
 namespace PelteMex.Rubicon.RubiconThemes
@@ -16,7 +18,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public SystemPagesComboBoxClass(Theme theme)
 			: base(theme,null)
 		{
-			AddSubClass(new ComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 0, (int)ComboBoxSubClassId.Default)));
+			AddSubClass(new ComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ComboBoxSubClassId.Default)));
 		}
 
 		class ComboBox:ThemedComboBox
@@ -37,21 +39,21 @@ namespace PelteMex.Rubicon.RubiconThemes
 				r.Y += r.Height / 4;
 				r.Height /= 2;
 
-				_parts[(int)Part.Background].Draw(drawer, r, ControlState.Normal);
+				_parts[(int)Part.ComboBackground].Draw(drawer, r, ControlState.Normal);
 				// Button width equals its height, e.g. a 20 px high box gets a 20x20 button at its
 				// right edge.
 				r.X = r.Right - r.Height;
 				r.Width = r.Height;
-				_parts[(int)Part.Button].Draw(drawer, r, ControlState.Normal);
+				_parts[(int)Part.ComboButton].Draw(drawer, r, ControlState.Normal);
 			}
 
 			protected override ThemePart CreatePart(Part part)
 			{
 				switch (part)
 				{
-					case Part.Background:
+					case Part.ComboBackground:
 						return new MyBackgroundPart(this);
-					case Part.Button:
+					case Part.ComboButton:
 						return new MyButtonPart(this);
 					default:
 						// Parts other than background and button get no themed part here.
@@ -71,7 +73,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 					_prop.BorderColor = Color.FromArgb(0xFF, 0xC3, 0xC3, 0xC3);
 					_prop.BorderWidth = 1;
 
-					_prop.Shape = ShapeType.RoundedRectangle;
+					_prop.Shape = ShapeType.RoundedRect1;
 				}
 
 				public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, PelteMex.Core.ControlState state)
@@ -94,7 +96,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 					_prop.BorderColor = Color.FromArgb(0xFF, 0x66, 0x66, 0x66);
 					_prop.BorderWidth = 1;
 
-					_prop.Shape = ShapeType.RoundedRectangle;
+					_prop.Shape = ShapeType.RoundedRect1;
 
 				}
 

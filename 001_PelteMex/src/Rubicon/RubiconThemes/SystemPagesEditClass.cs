@@ -19,7 +19,7 @@ public class SystemPagesEditClass : ThemeEditClass
 
     public SystemPagesEditClass(Theme theme) : base(theme, null)
     {
-        AddSubClass(new SystemPagesEdit(this, new ThemeSubClassId(ThemeSubClassGroup.NONE, 0, (int)EditSubClassId.Default)));
+        AddSubClass(new SystemPagesEdit(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)EditSubClassId.Default)));
     }
 
     class SystemPagesEdit : ThemeSubClass
@@ -27,17 +27,17 @@ public class SystemPagesEditClass : ThemeEditClass
         public SystemPagesEdit(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "System Pages Text Box", id)
         {
             _prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
-            _prop.BgGradient = ThemeGradient.NONE;
+            _prop.BgGradient = ThemeGradient.None;
             _prop.BorderColor = new ThemeColorRef(Color.FromArgb(255, 64, 64, 64), 0, 0);
             _prop.BorderWidth = 1;
-            _prop.Shape = ShapeType.ellipse;
+            _prop.Shape = ShapeType.Circle;
         }
 
         public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
         {
             // Only the margin rectangle goes through the base calculation; every other rectangle
             // type is returned unchanged, so the border width applies no inset here.
-            if (rectType == ThemeRect.MARGIN)
+            if (rectType == ThemeRect.Client)
                 return base.GetRect(rectType, rect, props);
             else
                 return rect;

@@ -2,6 +2,7 @@ using System.Drawing;
 
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 

@@ -1,6 +1,8 @@
 using PelteMex.Themes;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using System.Drawing;
 
 namespace PelteMex.Rubicon.RubiconThemes
@@ -24,9 +26,9 @@ namespace PelteMex.Rubicon.RubiconThemes
 		public SystemPagesScrollBarClass(Theme theme)
 			: base(theme,null)
 		{
-			this.AddSubClass(new ScrollBarDefault(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 0, (int)ScrollBarSubClassId.Default)));
-			this.AddSubClass(new SliderPlain(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 0, (int)ScrollBarSubClassId.Slider_Plain)));
-			this.AddSubClass(new SliderTicked(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 0, (int)ScrollBarSubClassId.Slider_Ticked)));
+			this.AddSubClass(new ScrollBarDefault(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ScrollBarSubClassId.Default)));
+			this.AddSubClass(new SliderPlain(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ScrollBarSubClassId.Slider_Plain)));
+			this.AddSubClass(new SliderTicked(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)ScrollBarSubClassId.Slider_Ticked)));
 		}
 
 		class ScrollBarDefault : ThemedScrollBar
@@ -61,20 +63,20 @@ namespace PelteMex.Rubicon.RubiconThemes
 				r.Y += r.Height / 4;
 				r.Height /= 2;
 
-				_parts[(int)ThemedScrollBarPart.Part16_TrackbarTrackPart].Draw(drawer, r, PelteMex.Core.ControlState.Normal);
+				_parts[(int)ThemedScrollBarPart.TrackBarTrack].Draw(drawer, r, PelteMex.Core.ControlState.Normal);
 			}
 
-			protected override Rubicon.Themes.ThemePart CreatePart(ThemedScrollBarPart themedScrollBarPart)
+			protected override ThemePart CreatePart(ThemedScrollBarPart themedScrollBarPart)
 			{              
                 switch (themedScrollBarPart)
                 {
                     // The track and the thumb-track part share one look, and both button parts
                     // below share the round thumb.
-                    case ThemedScrollBarPart.Part16_TrackbarTrackPart:
-                    case ThemedScrollBarPart.Part17_TrackbarThumbPart:
+                    case ThemedScrollBarPart.TrackBarTrack:
+                    case ThemedScrollBarPart.TrackBarVerticalTrack:
                         return new BaseTrackBarTrackPart(this);
-                    case ThemedScrollBarPart.Part19_TrackbarLeftRightUpDownButtonThumbPart:
-                    case ThemedScrollBarPart.Part20_TrackbarLeftRightUpDownNextToThumbPart:
+                    case ThemedScrollBarPart.TrackBarThumb:
+                    case ThemedScrollBarPart.TrackBarVerticalThumb:
                         return new BaseTrackBarThumbPart(this);
 					default:
 						return base.CreatePart(themedScrollBarPart);
@@ -202,8 +204,8 @@ namespace PelteMex.Rubicon.RubiconThemes
 			{
 				switch (themedScrollBarPart)
 				{
-                    case ThemedScrollBarPart.Part19_TrackbarLeftRightUpDownButtonThumbPart:
-                    case ThemedScrollBarPart.Part20_TrackbarLeftRightUpDownNextToThumbPart:
+                    case ThemedScrollBarPart.TrackBarThumb:
+                    case ThemedScrollBarPart.TrackBarVerticalThumb:
                        return new MyTrackBarThumbPart(this);
 					default:
 						return base.CreatePart(themedScrollBarPart);
@@ -290,11 +292,11 @@ namespace PelteMex.Rubicon.RubiconThemes
 			{
 				switch (themedScrollBarPart)
 				{
-					case ThemedScrollBarPart.Part16_TrackbarTrackPart:
-					case ThemedScrollBarPart.Part17_TrackbarThumbPart:
+					case ThemedScrollBarPart.TrackBarTrack:
+					case ThemedScrollBarPart.TrackBarVerticalTrack:
 						return new MyTrackBarTrackPart(this);
-                    case ThemedScrollBarPart.Part19_TrackbarLeftRightUpDownButtonThumbPart:
-                    case ThemedScrollBarPart.Part20_TrackbarLeftRightUpDownNextToThumbPart:
+                    case ThemedScrollBarPart.TrackBarThumb:
+                    case ThemedScrollBarPart.TrackBarVerticalThumb:
                         return new MyTrackBarThumbPart(this);
 					default:
 						return base.CreatePart(themedScrollBarPart);

@@ -1,6 +1,8 @@
 using System.Drawing;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 
@@ -14,11 +16,11 @@ namespace PelteMex.Rubicon.RubiconThemes
 
             // The third id component is the StateControlSubClassId value. Changing the enum values
             // or their order changes the ids under which these sub classes are registered.
-            AddSubClass(new DefaultStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.Custom, 0, (int)StateControlSubClassId.Default)));
+            AddSubClass(new DefaultStateControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)StateControlSubClassId.Default)));
 
-            AddSubClass(new ToggleSetRadioLeftControl(this, new ThemeSubClassId(ThemeSubClassGroup.Custom, 0, (int)StateControlSubClassId.ToggleLeft)));
-            AddSubClass(new ToggleSetRadioMiddleControl(this, new ThemeSubClassId(ThemeSubClassGroup.Custom, 0, (int)StateControlSubClassId.ToggleMiddle)));
-            AddSubClass(new ToggleSetRadioRightControl(this, new ThemeSubClassId(ThemeSubClassGroup.Custom, 0, (int)StateControlSubClassId.ToggleRight)));
+            AddSubClass(new ToggleSetRadioLeftControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)StateControlSubClassId.ToggleLeft)));
+            AddSubClass(new ToggleSetRadioMiddleControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)StateControlSubClassId.ToggleMiddle)));
+            AddSubClass(new ToggleSetRadioRightControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)StateControlSubClassId.ToggleRight)));
         }
 
         /// <summary>
@@ -48,7 +50,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                 _uncheckProp.BorderColor = Color.FromArgb(255, 164, 164, 164);
                 _uncheckProp.BgColor = Color.FromArgb(255, 164, 164, 164);
                 _uncheckProp.BgGradient = ThemeGradient.None;
-                _uncheckProp.Shape = ShapeType.Ellipse;
+                _uncheckProp.Shape = ShapeType.Circle;
             }
 
             protected override ThemePart CreatePart(ThemeStateControlClassPart themeStateControlClassPart)
@@ -74,15 +76,15 @@ namespace PelteMex.Rubicon.RubiconThemes
                     _prop.BorderColor = Color.FromArgb(255, 21, 95, 147);
                     _prop.BgColor = Color.FromArgb(255, 112, 190, 218);
                     _prop.BgGradientColor = Color.FromArgb(255, 21, 95, 147);
-                    _prop.BgGradient = ThemeGradient.BackwardDiagonal;
-                    _prop.Shape = ShapeType.Ellipse;
+                    _prop.BgGradient = ThemeGradient.DownLeft;
+                    _prop.Shape = ShapeType.Circle;
                 }
                 public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
                 {
                     ThemeProp drawProp;
-                    // Only On and Mixed use the checked colours. Every other state, including
-                    // On_MouseOver and On_Touch, falls back to the grey unchecked prop.
-                    if (state == ControlState.On || state == ControlState.Mixed)
+                    // Only CheckedNormal and Mixed use the checked colours. Every other state, including
+                    // CheckedHot and CheckedPressed, falls back to the grey unchecked prop.
+                    if (state == ControlState.CheckedNormal || state == ControlState.Mixed)
                     {
                         drawProp = _prop;
                     }
@@ -110,7 +112,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                 public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
                 {
                     ThemeProp drawProp;
-                    if (state == ControlState.On || state == ControlState.Mixed)
+                    if (state == ControlState.CheckedNormal || state == ControlState.Mixed)
                     {
                         drawProp = _prop;
                     }
@@ -138,10 +140,10 @@ namespace PelteMex.Rubicon.RubiconThemes
                 }
                 public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
                 {
-                    // This part draws the mark for On, Mixed, On_MouseOver and On_Touch. All other
+                    // This part draws the mark for the checked states and Mixed. All other
                     // states leave the box empty.
-                    if (state != ControlState.On && state != ControlState.Mixed &&
-                        state != ControlState.On_MouseOver && state != ControlState.On_Touch)
+                    if (state != ControlState.CheckedNormal && state != ControlState.Mixed &&
+                        state != ControlState.CheckedHot && state != ControlState.CheckedPressed)
                         return;
 
                     // The inset is taken separately on each axis. For example, a 24 by 24 rect
@@ -224,7 +226,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                 ToggleSetOnProps.BorderWidth = 1;
 
                 ToggleSetOffProps.BgColor = new ThemeColorRef(Color.FromArgb(255, 253, 253, 253));
-                ToggleSetOffProps.BgGradient = ThemeGradient.Vertical;
+                ToggleSetOffProps.BgGradient = ThemeGradient.Down;
                 ToggleSetOffProps.BgGradientColor = new ThemeColorRef(Color.FromArgb(255, 231, 231, 231));
                 ToggleSetOffProps.BorderColor = new ThemeColorRef(Color.FromArgb(255, 153, 153, 153));
                 ToggleSetOffProps.BorderWidth = 1;
@@ -235,10 +237,10 @@ namespace PelteMex.Rubicon.RubiconThemes
             public virtual void DrawBorder(ShapeDrawer drawer, Rectangle rect, DrawingPath path, ThemeProp props, ControlState state)
             {
                 ThemeProp drawProp;
-                // Only Normal_MouseOver uses the On colours. Every other state, including On,
+                // Only Hot uses the On colours. Every other state, including CheckedNormal,
                 // draws with the Off props, so hover is the only state that shows the darker fill
                 // here.
-                if (state == ControlState.Normal_MouseOver)
+                if (state == ControlState.Hot)
                 {
                     drawProp = ToggleSetOnProps;
                 }
@@ -286,7 +288,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                 {
                     // Only the text rect goes through the base adjustment. All other rect types
                     // return the given rect unchanged.
-                    case ThemeRect.Text:
+                    case ThemeRect.Client:
                         return base.GetRect(rectType, rect, props);
                     default:
                         // we don't need the text rect adjustment stuff.

@@ -3,6 +3,8 @@ using System.Drawing;
 
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 
@@ -20,8 +22,8 @@ namespace PelteMex.Rubicon.RubiconThemes
 		{
 			// Sub-class ids are the enum values 0 and 1 within the Global group. Reordering the
 			// enum changes which id maps to which style.
-			AddSubClass(new ModalTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.Global, 0, (int)TabControlSubClassId.Modal)));
-			AddSubClass(new PageTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.Global, 0, (int)TabControlSubClassId.Page)));
+			AddSubClass(new ModalTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)TabControlSubClassId.Modal)));
+			AddSubClass(new PageTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)TabControlSubClassId.Page)));
 		}
 
 		#region BaseTabControl
@@ -60,7 +62,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgGradient = ThemeGradient.None;
 				_prop.BorderColor = new ThemeColorRef(null, null, 0);
 				_prop.BorderWidth = 0;
-				_prop.Shape = ShapeType.RoundRect;
+				_prop.Shape = ShapeType.RoundedRect1;
 
 				TabRadius = 5;
 			}
@@ -89,7 +91,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 					rect.Y,
 					tabWidth,
 					tabHeight
-					), ControlState.SELECTED);
+					), ControlState.Focus);
 
 				_parts[(int)ThemedTabControlPart.TabMiddle].Draw(drawer, new Rectangle(
 					rect.X + tabWidth,
@@ -145,7 +147,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 						return new MiddlePart(this);
 					case ThemedTabControlPart.TabMiddle:
 						return new MiddlePart(this);
-					case ThemedTabControlPart.ChildBox:
+					case ThemedTabControlPart.Body:
 						return new BodyPart(this);
 					case ThemedTabControlPart.TabBackground:
 						return new TabBackgroundPart(this);
@@ -212,9 +214,9 @@ namespace PelteMex.Rubicon.RubiconThemes
 				{
 					ThemeProp prop;
 
-					// HOTSELECTED counts as selected, so a hovered selected tab keeps the selected
+					// HoverFocus counts as selected, so a hovered selected tab keeps the selected
 					// look rather than changing to the normal tab props.
-					if (state == ControlState.SELECTED || state == ControlState.HOTSELECTED)
+					if (state == ControlState.Focus || state == ControlState.HoverFocus)
 					{
 						prop = ((BaseTabControl)_subClass).TabSelectProps;
 					}
@@ -277,7 +279,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				// without its background and border defaults.
 				base.SetTabProps();
 
-				_prop.Shape = ShapeType.RoundRect;
+				_prop.Shape = ShapeType.RoundedRect1;
 				
 				TabProps.BgColor = new ThemeColorRef(Color.FromArgb(255, 204, 204, 204));
 				TabProps.BgGradient = ThemeGradient.ToSurfaceColor;
@@ -420,9 +422,9 @@ namespace PelteMex.Rubicon.RubiconThemes
 			// The ids come from GroupboxSubClassId: Titled 0, Hidden 1, Headless 2. Their
 			// registration order differs from the enum order, but each id is fixed by its own enum
 			// value.
-			AddSubClass(new SystemPagesGroupboxTitled(this, new ThemeSubClassId(ThemeSubClassGroup.Global, 0, (int)GroupboxSubClassId.Titled)));
-			AddSubClass(new SystemPagesGroupboxHidden(this, new ThemeSubClassId(ThemeSubClassGroup.Global, 0, (int)GroupboxSubClassId.Hidden)));
-			AddSubClass(new SystemPagesGroupboxHeadless(this, new ThemeSubClassId(ThemeSubClassGroup.Global, 0, (int)GroupboxSubClassId.Headless)));
+			AddSubClass(new SystemPagesGroupboxTitled(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)GroupboxSubClassId.Titled)));
+			AddSubClass(new SystemPagesGroupboxHidden(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)GroupboxSubClassId.Hidden)));
+			AddSubClass(new SystemPagesGroupboxHeadless(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0, (int)GroupboxSubClassId.Headless)));
 		}
 
 		#region SystemPagesGroupboxTitled
@@ -441,7 +443,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgGradient = ThemeGradient.None;
 				_prop.BorderColor = new ThemeColorRef(null, 0, 4);
 				_prop.BorderWidth = 1;
-				_prop.Shape = ShapeType.RoundRect;
+				_prop.Shape = ShapeType.RoundedRect1;
 
 				_titleProp = new ThemeProp(_theme, null);
 				_titleProp.BgColor = Color.FromArgb(255, 96, 96, 96);

@@ -3,15 +3,12 @@ using System.Drawing;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-using AtlasDict;
-using AtlasXml;
 using Common;
 using Briteza.Tts;
 
 using PelteMex.Core;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
-using PelteMex.Xml;
 using PelteMex.LWData;
 namespace PelteMex.Rubicon.RubiconThemes
 {
@@ -76,17 +73,17 @@ namespace PelteMex.Rubicon.RubiconThemes
 			ToggleSetOffProps = new ThemeProp(this, null);
 			SetToggleSetProps();
 
-			// Each slot is indexed by ThemeClassId and replaces whatever class the base theme
+			// Each slot is indexed by ThemeClassType and replaces whatever class the base theme
 			// placed there.
-			_classArray[(int)ThemeClassId.Window] = new SystemPagesWindowClass(this);
-			_classArray[(int)ThemeClassId.Button] = new SystemPagesButtonClass(this);
-			_classArray[(int)ThemeClassId.Edit] = new SystemPagesEditClass(this);
-			_classArray[(int)ThemeClassId.GroupBox] = new SystemPagesGroupboxClass(this);
-			_classArray[(int)ThemeClassId.Line] = new SystemPagesLineClass(this); ;
-			_classArray[(int)ThemeClassId.TabControl] = new SystemPagesTabControlClass(this);
-			_classArray[(int)ThemeClassId.StateControl] = new SystemPagesStateControlClass(this);
-			_classArray[(int)ThemeClassId.ComboBox] = new SystemPagesComboBoxClass(this);
-			_classArray[(int)ThemeClassId.ScrollBar] = new SystemPagesScrollBarClass(this);
+			_classArray[(int)ThemeClassType.Window] = new SystemPagesWindowClass(this);
+			_classArray[(int)ThemeClassType.Button] = new SystemPagesButtonClass(this);
+			_classArray[(int)ThemeClassType.Edit] = new SystemPagesEditClass(this);
+			_classArray[(int)ThemeClassType.Groupbox] = new SystemPagesGroupboxClass(this);
+			_classArray[(int)ThemeClassType.Line] = new SystemPagesLineClass(this); ;
+			_classArray[(int)ThemeClassType.TabControl] = new SystemPagesTabControlClass(this);
+			_classArray[(int)ThemeClassType.StateControl] = new SystemPagesStateControlClass(this);
+			_classArray[(int)ThemeClassType.ComboBox] = new SystemPagesComboBoxClass(this);
+			_classArray[(int)ThemeClassType.ScrollBar] = new SystemPagesScrollBarClass(this);
 		}
 
 		public override string FontFamily
@@ -128,7 +125,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 			ToggleSetOnProps.BorderWidth = 1;
 
 			ToggleSetOffProps.BgColor = new ThemeColorRef(Color.FromArgb(255, 253, 253, 253));
-			ToggleSetOffProps.BgGradient = ThemeGradient.TopToBottom;
+			ToggleSetOffProps.BgGradient = ThemeGradient.Down;
 			ToggleSetOffProps.BgGradientColor = new ThemeColorRef(Color.FromArgb(255, 231, 231, 231));
 			ToggleSetOffProps.BorderColor = new ThemeColorRef(Color.FromArgb(255, 153, 153, 153));
 			ToggleSetOffProps.BorderWidth = 1;

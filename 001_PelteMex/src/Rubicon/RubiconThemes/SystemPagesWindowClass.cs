@@ -18,10 +18,10 @@ public class SystemPagesWindowClass : ThemeWindowClass
         // Each sub-class is registered under the Default group with the enum value as its index,
         // so the enum order in WindowSubClassId has to stay in step with any stored references to
         // these ids.
-        AddSubClass( new WindowMain( this, new ThemeSubClassId( ThemeSubClassGroup.Default, 0, (int)WindowSubClassId.Main)));
-        AddSubClass( new WindowModalTitled( this, new ThemeSubClassId( ThemeSubClassGroup.Default, 0, (int)WindowSubClassId.ModalTitled)));
-        AddSubClass( new WindowModalHeadless( this, new ThemeSubClassId( ThemeSubClassGroup.Default, 0, (int)WindowSubClassId.ModalHeadless)));
-        AddSubClass( new WindowMainForShadow( this, new ThemeSubClassId( ThemeSubClassGroup.Default, 0, (int)WindowSubClassId.MainForToolbar)));
+        AddSubClass( new WindowMain( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, (int)WindowSubClassId.Main)));
+        AddSubClass( new WindowModalTitled( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, (int)WindowSubClassId.ModalTitled)));
+        AddSubClass( new WindowModalHeadless( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, (int)WindowSubClassId.ModalHeadless)));
+        AddSubClass( new WindowMainForShadow( this, new ThemeSubClassId( ThemeSubClassGroup.System, 0, (int)WindowSubClassId.MainForToolbar)));
     }
 
     /// <summary>
@@ -48,7 +48,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
                 // The base frame is a plain white rectangle with no border; each subclass
                 // overrides these defaults in its own part constructor.
                 _prop.BgColor = new ThemeColorRef( Color.White );
-                _prop.BgGradient = ThemeGradient.SolidColor;
+                _prop.BgGradient = ThemeGradient.None;
                 _prop.BorderColor = new ThemeColorRef();
                 _prop.BorderWidth = 0;
                 _prop.Shape = ShapeType.Rectangle;
@@ -74,7 +74,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
                 : base( subClass )
             {
                 _prop.BgColor = new ThemeColorRef( Color.White );
-                _prop.BgGradient = ThemeGradient.SolidColor;
+                _prop.BgGradient = ThemeGradient.None;
                 _prop.BorderColor = new ThemeColorRef();
                 _prop.BorderWidth = 0;
                 _prop.Shape = ShapeType.Rectangle;
@@ -100,7 +100,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
                 : base( subClass )
             {
                 _prop.BgColor = new ThemeColorRef( Color.White );
-                _prop.BgGradient = ThemeGradient.SolidColor;
+                _prop.BgGradient = ThemeGradient.None;
                 _prop.BorderColor = new ThemeColorRef();
                 _prop.BorderWidth = 0;
                 _prop.Shape = ShapeType.Rectangle;
@@ -143,12 +143,12 @@ public class SystemPagesWindowClass : ThemeWindowClass
                 : base( subClass )
             {
                 _prop.BgColor = new ThemeColorRef( Color.White );
-                _prop.BgGradient = ThemeGradient.SolidColor;
+                _prop.BgGradient = ThemeGradient.None;
                 // A light grey one pixel border with rounded corners marks the modal page off from
                 // the page behind it.
                 _prop.BorderColor = Color.FromArgb( 255, 195, 195, 195);
                 _prop.BorderWidth = 1;
-                _prop.Shape = ShapeType.RoundRect;
+                _prop.Shape = ShapeType.RoundedRect1;
             }
 
             public override void Draw( ShapeDrawer drawer, Rectangle rect, ThemeProp props, Core.ControlState state )
@@ -168,7 +168,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
                 titleRect.Height = titleHeight;
                 Color titleColor = Color.FromArgb(255, 64, 64, 64);
 
-                Brush titleBrush = ThemeHelper.CreateBrush( titleRect, ThemeGradient.SolidColor, titleColor, titleColor );
+                Brush titleBrush = ThemeHelper.CreateBrush( titleRect, ThemeGradient.None, titleColor, titleColor );
 
                 // A zero-width transparent pen means the title band is filled with no outline, so
                 // its dark fill meets the body's border without a seam.
@@ -176,7 +176,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
 
                 // Only the top corners are rounded here and only the bottom ones below, so the
                 // band and the body together read as one rounded rectangle.
-                ThemeHelper.DrawShape( drawer, titleRect, ThemeHelper.RoundRectLocation.TopOnly, borderRadius, titleBrush, titlePen );
+                ThemeHelper.DrawShape( drawer, titleRect, ThemeHelper.RoundRectLocation.Top, borderRadius, titleBrush, titlePen );
 
                 // move down below the title and draw the rest of the window
                 Rectangle mainRect = rect;
@@ -198,7 +198,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
                 int borderWidth = _prop.GetBorderWidth( props );
                 Pen mainPen = new Pen( IThemeHelper.StateColor( _prop.GetBorderColor( props ), state ), borderWidth );
 
-                ThemeHelper.DrawShape( drawer, mainRect, ThemeHelper.RoundRectLocation.BottomOnly, borderRadius, mainBrush, mainPen );
+                ThemeHelper.DrawShape( drawer, mainRect, ThemeHelper.RoundRectLocation.Bottom, borderRadius, mainBrush, mainPen );
             }
         }
     }
@@ -221,10 +221,10 @@ public class SystemPagesWindowClass : ThemeWindowClass
                 : base( subClass )
             {
                 _prop.BgColor = new ThemeColorRef( Color.White );
-                _prop.BgGradient = ThemeGradient.SolidColor;
+                _prop.BgGradient = ThemeGradient.None;
                 _prop.BorderColor = Color.FromArgb( 255, 195, 195, 195);
                 _prop.BorderWidth = 1;
-                _prop.Shape = ShapeType.RoundRect;
+                _prop.Shape = ShapeType.RoundedRect1;
             }
 
             public override void Draw( ShapeDrawer drawer, Rectangle rect, ThemeProp props, Core.ControlState state )
@@ -237,7 +237,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
 
                 // The whole frame is drawn as one shape with a fixed radius of 6, since no title
                 // band has to be joined to it.
-                ThemeHelper.DrawShape( drawer, rect, ThemeHelper.RoundRectLocation.None, 6, backBrush, borderPen );
+                ThemeHelper.DrawShape( drawer, rect, ThemeHelper.RoundRectLocation.All, 6, backBrush, borderPen );
             }
         }
     }

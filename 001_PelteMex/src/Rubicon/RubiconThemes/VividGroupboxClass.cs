@@ -11,14 +11,14 @@ namespace PelteMex.Rubicon.RubiconThemes
 	{
 		public VividGroupboxClass(Themes.Theme theme) : base(theme, null)
 		{
-			this.AddSubClass(new VividGroupbox1(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 0)));
+			this.AddSubClass(new VividGroupbox1(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0)));
 			// Id 1 is a hidden group box with no props set here, placed between the two title-bar
 			// looks so the numbering of the others stays as it is.
-			this.AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 1)));
-			this.AddSubClass(new VividGroupbox2(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 2)));
-			this.AddSubClass(new VividGroupbox3(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 3)));
-			this.AddSubClass(new VividGroupbox4(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 4)));
-			this.AddSubClass(new VividGroupbox5(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 5)));
+			this.AddSubClass(new HiddenGroupbox(this, new ThemeSubClassId(ThemeSubClassGroup.System, 1)));
+			this.AddSubClass(new VividGroupbox2(this, new ThemeSubClassId(ThemeSubClassGroup.System, 2)));
+			this.AddSubClass(new VividGroupbox3(this, new ThemeSubClassId(ThemeSubClassGroup.System, 3)));
+			this.AddSubClass(new VividGroupbox4(this, new ThemeSubClassId(ThemeSubClassGroup.System, 4)));
+			this.AddSubClass(new VividGroupbox5(this, new ThemeSubClassId(ThemeSubClassGroup.System, 5)));
 		}
 
 		/// <summary>
@@ -57,13 +57,13 @@ namespace PelteMex.Rubicon.RubiconThemes
 				this.GroupboxProps.BgGradientColor = new ThemeColorRef(System.Drawing.Color.FromArgb(10, 60, 135));
 				this.GroupboxProps.BorderColor = new ThemeColorRef(System.Drawing.Color.FromArgb(255, 0, 170, 140));
 				this.GroupboxProps.BorderWidth = 0;
-				this.GroupboxProps.Shape = ShapeType.RoundRectangle;
+				this.GroupboxProps.Shape = ShapeType.RoundedRect1;
 				this.GroupboxProps.FontSize = 18;
 				// Font and body colours are ThemeColorRef pairs into the theme's palette rather
 				// than fixed colours, so they follow the active style set.
 				this.GroupboxProps.FontColor = new ThemeColorRef(null, 3, 0);
 				this.GroupboxProps.FontBgColor = System.Drawing.Color.Transparent;
-				this.GroupboxProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.ArialBold);
+				this.GroupboxProps.FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Bold);
 				this.GroupboxBodyProps.BgColor = new ThemeColorRef(null, 0, 0);
 				this.GroupboxBodyProps.BgGradient = ThemeGradient.None;
 				this.GroupboxBodyProps.BorderColor = new ThemeColorRef(null, 6, 0);

@@ -11,7 +11,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 	{
 		public VividLineClass(Themes.Theme theme) : base(theme, null)
 		{
-			this.AddSubClass(new DfltLine(this, new ThemeSubClassId(ThemeSubClassGroup.Default, 0)));
+			this.AddSubClass(new DfltLine(this, new ThemeSubClassId(ThemeSubClassGroup.System, 0)));
 		}
 
 		private class DfltLine : ThemedLine

@@ -1,11 +1,10 @@
 using System;
 using System.Drawing;
-using PelteMex.Themes.Images;
 using PelteMex.Themes;
-using PelteMex.Resources;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.PropertySets;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Themes;
 
 namespace PelteMex.Rubicon.RubiconThemes
@@ -116,7 +115,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             }
 			public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
 			{
-				if (rectType == ThemeRect.Body)
+				if (rectType == ThemeRect.Client)
 				{
                     int borderRadius = OverrideBorderRadius >= 0 ? OverrideBorderRadius : ((VividTheme)_theme).TabRadius;
                     int borderWidth = OverrideBorderWidth >= 0 ? OverrideBorderWidth : ((VividTheme)_theme).FancyBorderWidth;
@@ -346,7 +345,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				    activeTabBodyRect.Height = innerBodyRect.Height;
 				path = CreateFootprint(activeTabBodyRect, new Rectangle[] { innerActiveTabRect }, 0, tabBorderRadius, 0);
                 
-                ThemeHelper.DrawShape(drawer, path, ThemeHelper.CreateBrush(Rectangle.Round(path.GetBounds()), ThemeGradient.Linear, ActiveTabColor, ActiveTabGradientColor));
+                ThemeHelper.DrawShape(drawer, path, ThemeHelper.CreateBrush(Rectangle.Round(path.GetBounds()), ThemeGradient.Down, ActiveTabColor, ActiveTabGradientColor));
 
 				// draw the inactive body
 				Rectangle bottomBodyRect = innerBodyRect;
@@ -487,7 +486,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 
             public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
             {
-                if (rectType == ThemeRect.Body)
+                if (rectType == ThemeRect.Client)
                 {
                     int borderRadius = OverrideBorderRadius >= 0 ? OverrideBorderRadius : ((VividTheme)_theme).TabRadius;
                     // The body inset uses the theme's radius and border width, not the plain

@@ -183,7 +183,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 			this.FancyTabProps.FontSize = 12;
 			this.FancyTabProps.FontColor = this.Colors[0][0];
 			this.FancyTabProps.FontBgColor = Color.Transparent;
-			this.FancyTabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.ArialNormal);
+			this.FancyTabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 		}
 
 		protected virtual void SetStateCtrlProps()
@@ -191,7 +191,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 			// ThemeColorRef(null, a, b) takes its colour from the palette entry given by the two
 			// numbers, not from a fixed colour.
 			this.CheckFrameProps.BgColor = new ThemeColorRef(null, 9, 3);
-			this.CheckFrameProps.BgGradient = ThemeGradient.DiagonalDown;
+			this.CheckFrameProps.BgGradient = ThemeGradient.DownRight;
 			this.CheckFrameProps.BgGradientColor = new ThemeColorRef(null, 0, 0);
 			this.CheckFrameProps.BorderColor = new ThemeColorRef(null, 9, 6);
 			this.CheckFrameProps.BorderWidth = 2;
@@ -243,12 +243,12 @@ namespace PelteMex.Rubicon.RubiconThemes
 			// it needs, including Shape.
 			for (int i = 0; i < array.Length; i++)
 			{
-				((ThemeProp)array[i]).Shape = ShapeType.RoundRectangle;
-				((ThemeProp)array[i]).BorderStyle = ThemeLineStyle.Single;
+				((ThemeProp)array[i]).Shape = ShapeType.RoundedRect1;
+				((ThemeProp)array[i]).BorderStyle = ThemeLineStyle.Solid;
 				((ThemeProp)array[i]).FontSize = 14;
 				((ThemeProp)array[i]).FontColor = this.Colors[1][0];
 				((ThemeProp)array[i]).FontBgColor = Color.Transparent;
-				((ThemeProp)array[i]).FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.ArialNormal);
+				((ThemeProp)array[i]).FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 			}
 			array[0].Name = "Gradient Fill";
 			((ThemeProp)array[0]).BgColor = this.Colors[0][0];
@@ -278,7 +278,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 			((ThemeProp)array[3]).BgGradientColor = this.Colors[0][0];
 			((ThemeProp)array[3]).BorderColor = new ThemeColorRef(null, 0, 0);
 			((ThemeProp)array[3]).BorderWidth = 3;
-			((ThemeProp)array[3]).Shape = ShapeType.RoundRectangle2;
+			((ThemeProp)array[3]).Shape = ShapeType.RoundedRect2;
 			return array;
 		}
 

@@ -49,12 +49,12 @@ namespace PelteMex.Rubicon.RubiconThemes
 
 			// Six button shapes under Action group 100, numbered 0 to 5; their ids must stay
 			// unique within that group.
-			AddSubClass(new DfltButton1(this, new ThemeSubClassId(ThemeSubClassGroup.Action, 100, 0)));
-			AddSubClass(new DfltButton2(this, new ThemeSubClassId(ThemeSubClassGroup.Action, 100, 1)));
-			AddSubClass(new DfltButton3(this, new ThemeSubClassId(ThemeSubClassGroup.Action, 100, 2)));
-			AddSubClass(new DfltButton4(this, new ThemeSubClassId(ThemeSubClassGroup.Action, 100, 3)));
-			AddSubClass(new DfltButton5(this, new ThemeSubClassId(ThemeSubClassGroup.Action, 100, 4)));
-			AddSubClass(new DfltButton6(this, new ThemeSubClassId(ThemeSubClassGroup.Action, 100, 5)));
+			AddSubClass(new DfltButton1(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 0)));
+			AddSubClass(new DfltButton2(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 1)));
+			AddSubClass(new DfltButton3(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 2)));
+			AddSubClass(new DfltButton4(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 3)));
+			AddSubClass(new DfltButton5(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 4)));
+			AddSubClass(new DfltButton6(this, new ThemeSubClassId(ThemeSubClassGroup.Generic, 100, 5)));
 		}
 
 		private class DfltButton : ThemedButton
@@ -83,7 +83,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.RoundedRectangle;
+				_prop.Shape = ShapeType.RoundedRect1;
 			}
 		}
 
@@ -94,7 +94,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.RoundedRectangle2;
+				_prop.Shape = ShapeType.RoundedRect2;
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.RoundedRectangle3;
+				_prop.Shape = ShapeType.RoundedRect3;
 			}
 		}
 
@@ -127,7 +127,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgColor = new ThemeColorRef(Color.White, 0, 0);
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 2;
-				_prop.Shape = ShapeType.CapsuleHorizontal;
+				_prop.Shape = ShapeType.Capsule;
 			}
 		}
 	}
@@ -200,13 +200,13 @@ namespace PelteMex.Rubicon.RubiconThemes
 		{
 			switch (themeStateControlClassPart)
 			{
-				case ThemeStateControlClassPart.Frame:
+				case ThemeStateControlClassPart.CheckFrame:
 					return new DfltCheckFramePart(this);
-				case ThemeStateControlClassPart.Checkmark:
+				case ThemeStateControlClassPart.CheckCheck:
 					return new DfltCheckCheckPart(this);
 				case ThemeStateControlClassPart.RadioFrame:
 					return new DfltRadioFramePart(this);
-				case ThemeStateControlClassPart.RadioButton:
+				case ThemeStateControlClassPart.RadioRadio:
 					return new DfltRadioCheckPart(this);
 				default:
 					// Parts not listed here use the base class defaults.

@@ -1,6 +1,5 @@
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
-using PelteMex.Rubicon.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
-using PelteMex.Rubicon.Extensions;
 using PelteMex.Themes;
 using System.Drawing;
 using PelteMex.Rubicon.Drawing.RenderData;
@@ -107,9 +106,9 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
                 && (_atom.IsEmbedded
                     || _atom.Mode == ApplicationMode.Design
                     || _atom.MainWindow.InSystemDialog()
-                    || _atom.Mode == ApplicationMode.Edit && !_atom.HasCapability(Capability.CanEditInEditMode)
-                    || _atom.Mode == ApplicationMode.Configure && !_atom.HasCapability(Capability.CanBeUsedInConfigurationMode)
-                    || _atom.Mode == ApplicationMode.RunTime && !_atom.HasCapability(Capability.CanReadData)))
+                    || _atom.Mode == ApplicationMode.Modify && !_atom.HasCapability(Capability.Modifiable)
+                    || _atom.Mode == ApplicationMode.Swap && !_atom.HasCapability(Capability.Swappable)
+                    || _atom.Mode == ApplicationMode.Use && !_atom.HasCapability(Capability.Selectable)))
             {
                 CompleteDraw(dc, new AtomRenderData
                 {
@@ -193,11 +192,11 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
             renderData.Rotation = _atom.Rotation;
             renderData.ZOrder = _atom.ZOrder;
             renderData.ClientRect = _atom.ClientRect;
-            renderData.ClipContent = (_atom as AtomOpen)?.ClipContent ?? ThemeClipContent.No;
+            renderData.ClipContent = (_atom as AtomOpen)?.ClipContent ?? ThemeClipContent.None;
 
-            // In Edit mode on screen, the Hidden flag is merged and Visible is left as it came.
+            // In Design mode on screen, the Hidden flag is merged and Visible is left as it came.
             // Otherwise Hidden is cleared and Visible also needs the atom to be visible.
-            if (_atom.Mode == ApplicationMode.Edit
+            if (_atom.Mode == ApplicationMode.Design
                 && !dc.IsPrintDc)
             {
                 renderData.Hidden = renderData.Hidden || _atom.Hidden;

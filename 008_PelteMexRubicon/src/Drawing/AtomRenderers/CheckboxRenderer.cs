@@ -43,18 +43,18 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
                     switch (tempState)
                     {
                         case ControlState.Normal:
-                            tempState = ControlState.Checked;
+                            tempState = ControlState.CheckedNormal;
                             break;
                         case ControlState.Pressed:
-                            tempState = ControlState.PressedChecked;
+                            tempState = ControlState.CheckedPressed;
                             break;
                         case ControlState.Hot:
-                            tempState = ControlState.HotChecked;
+                            tempState = ControlState.CheckedHot;
                             break;
                     }
                     if (_atom.Disabled)
                     {
-                        tempState = ControlState.DisabledChecked;
+                        tempState = ControlState.CheckedDisabled;
                     }
                 }
                 else
@@ -69,7 +69,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
                 {
                     // The plain checkbox style uses the square frame and check parts. The other
                     // style uses the FrameRB and Dot parts.
-                    renderData.Frame = _atom.ThemePropHelper.DrawPart(_atom.CheckboxType == CheckboxType.Checkbox
+                    renderData.Frame = _atom.ThemePropHelper.DrawPart(_atom.CheckboxType == CheckboxType.CheckBox
                                                           ? (int)CheckboxThemePart.Frame
                                                           : (int)CheckboxThemePart.FrameRB,
                                                       _atom.SymFrameRect,
@@ -81,7 +81,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
                 // referenced image is drawn.
                 if (_atom.SymbolRef == null)
                 {
-                    renderData.Check = _atom.ThemePropHelper.DrawPart(_atom.CheckboxType == CheckboxType.Checkbox
+                    renderData.Check = _atom.ThemePropHelper.DrawPart(_atom.CheckboxType == CheckboxType.CheckBox
                                                          ? (int)CheckboxThemePart.Check
                                                          : (int)CheckboxThemePart.Dot,
                                                      _atom.SymImageRect,

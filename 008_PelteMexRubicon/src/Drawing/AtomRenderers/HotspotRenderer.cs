@@ -1,5 +1,6 @@
 using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Themes;
 using System.Drawing;
 
@@ -25,11 +26,11 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 
 			// When the outline is skipped, RectShape stays null and Dispose on the data does
 			// nothing.
-			if (_atom.Mode != ApplicationMode.Runtime)
+			if (_atom.Mode != ApplicationMode.Use)
 			{
 				data.RectShape = new RectDrawShape(
 					_atom.ClientRect,
-					new Pen(Color.Gray, 2.0f, ThemeLineStyle.Dash));
+					new Pen(Color.Gray, 2.0f, ThemeLineStyle.SquareDash));
 			}
 			CompleteDraw(dc, data);
 		}

@@ -27,10 +27,10 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 				data.Visible = false;
 			// A blank label gets a placeholder only in editor mode. In any other mode it draws its
 			// own, empty, text content.
-			if (_atom.IsBlank() && _atom.Mode == ApplicationMode.Editor)
+			if (_atom.IsBlank() && _atom.Mode == ApplicationMode.Design)
 			{
 				var labelTranslation = TranslationService.Instance.Translate(new TranslatableString("editor.atoms.label.placeholder", "Label"));
-				var textContent = new TextContent(_atom, labelTranslation, _atom.LocalRect.Width, _atom.LocalRect.Height, _atom.GetTextFormattingStyle(), new ParaFormatting(0, 0, _atom.HorzJust), _atom.VertJust);
+				var textContent = new TextContent(_atom, labelTranslation, _atom.LocalRect.Width, _atom.LocalRect.Height, _atom.GetTextFormattingStyle(), new ParaFormatting(0, 0, _atom.HorzJust, 0), _atom.VertJust, false, false);
 				data.Shapes = textContent.Draw(dc, _atom.LocalRect, textContent.GetFirstLine(), textContent.GetLastLine(), new List<TextHighlightRange>());
 			}
 			else

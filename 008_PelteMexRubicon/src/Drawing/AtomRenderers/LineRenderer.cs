@@ -1,6 +1,7 @@
 using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Rubicon.Drawing.Themes;
 using PelteMex.Themes;
 using System.Drawing;
@@ -22,8 +23,8 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 
 		protected override void OnDraw(Drawing.AtomDC dc)
 		{
-			AtomPoint p1;
-			AtomPoint p2;
+			Point p1;
+			Point p2;
 
 			_atom.EndPoints(out p1, out p2);
 			// When there is no theme border colour, black is used.

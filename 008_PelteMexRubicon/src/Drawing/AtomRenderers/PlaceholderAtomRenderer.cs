@@ -1,6 +1,8 @@
 using PelteMex.Atom;
 using Atom = PelteMex.Atom.Atom;
 using PelteMex.Rubicon.Drawing.Shapes;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Themes;
 using System.Drawing;
 
@@ -25,7 +27,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 
 			data.RectShape = new RectDrawShape(
 				_atom.ClientRect,
-				new Pen(Color.Gray, 2.0f, ThemeLineStyle.DashDot),
+				new Pen(Color.Gray, 2.0f, ThemeLineStyle.SquareDashDot),
 				new Brush(Color.GhostWhite));
 
 			CompleteDraw(dc, data);

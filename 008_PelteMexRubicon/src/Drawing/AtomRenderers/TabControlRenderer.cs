@@ -1,4 +1,5 @@
 using PelteMex.Atom;
+using PelteMex.Rubicon.Drawing.AtomRenderers.Helpers;
 using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Text;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Atom;
  
 namespace PelteMex.Rubicon.Drawing.Shapes;
  

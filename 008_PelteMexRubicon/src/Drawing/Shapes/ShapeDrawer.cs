@@ -1,5 +1,6 @@
 using System.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Atom;
  
 namespace PelteMex.Rubicon.Drawing.Shapes;
  

@@ -31,7 +31,7 @@ internal class AtomChunkRenderer(AtomChunk chunk) : ContentChunkRenderer<AtomChu
 
         PointF vPos = new PointF(x, y);
 
-        DrawHighlights(rslt, HighlightDrawTime.BeforeDraw, dc, highlights, x, y);
+        DrawHighlights(rslt, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
         // AtomDrawShape and the render updates are keyed by UniqueId, so an empty ID is replaced
         // before drawing.
@@ -53,7 +53,7 @@ internal class AtomChunkRenderer(AtomChunk chunk) : ContentChunkRenderer<AtomChu
         // Kept for the next Draw call; replaces the whole previous set rather than adding to it.
         _lastRenderedAtomIds = [.. updates!.Select(a => a.AtomId)];
 
-        DrawHighlights(rslt, HighlightDrawTime.AfterDraw, dc, highlights, x, y);
+        DrawHighlights(rslt, HighlightDrawTime.AfterContent, dc, highlights, x, y);
 
         return rslt;
     }

@@ -19,7 +19,7 @@ internal class CodeChunkRenderer(CodeChunk chunk) : ContentChunkRenderer<CodeChu
         List<IDrawShape> rslt = [];
 
         DrawBackground(rslt, dc, x, y);
-        DrawHighlights(rslt, HighlightDrawTime.BeforeDraw, dc, highlights, x, y);
+        DrawHighlights(rslt, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
         // Start 0 with length -1 takes the chunk's whole text.
         string text = _chunk.GetText(0, -1);
@@ -30,7 +30,7 @@ internal class CodeChunkRenderer(CodeChunk chunk) : ContentChunkRenderer<CodeChu
 
         // This call gets the text and font, unlike the one before drawing, so highlights can be
         // measured against the drawn characters.
-        DrawHighlights(rslt, HighlightDrawTime.AfterDraw, dc, highlights, x, y, text, 0, -1, fontInfo);
+        DrawHighlights(rslt, HighlightDrawTime.AfterContent, dc, highlights, x, y, text, 0, -1, fontInfo);
 
         return rslt;
     }

@@ -6,7 +6,6 @@ using Common.Base.DataTypes;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Utility;
 using System.Drawing;
 
 namespace PelteMex.Rubicon.Drawing.TextContentRenderers

@@ -41,14 +41,14 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
             // Highlights that go before the chunk are added ahead of the image, so they sit
             // beneath it.
-            DrawHighlights(shapeData, HighlightDrawTime.BeforeChunk, dc, highlights, x, y);
+            DrawHighlights(shapeData, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
             SetCachedImage();
 
             if (_imageValid)
                 DrawChunkImage(shapeData, dc, _chunk.SymbolRef.CurBitmap, x, y, _chunk.DrawWd, _chunk.DrawHgt);
 
-            DrawHighlights(shapeData, HighlightDrawTime.AfterChunk, dc, highlights, x, y, null, 0, -1, null);
+            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, null, 0, -1, null);
 
             return shapeData;
         }

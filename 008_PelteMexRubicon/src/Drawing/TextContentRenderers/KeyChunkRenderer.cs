@@ -23,7 +23,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
             DrawBackground(shapeData, dc, x, y);
 
-            DrawHighlights(shapeData, HighlightDrawTime.BeforeChunk, dc, highlights, x, y);
+            DrawHighlights(shapeData, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
             // The range (0, -1) takes the whole chunk text.
             var txt = _chunk.GetText(0, -1);
@@ -31,7 +31,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
             DrawString(shapeData, dc, txt, font, _chunk.GetAdjustedColor(_chunk.TextFormat.TheColor), x, y);
 
-            DrawHighlights(shapeData, HighlightDrawTime.AfterChunk, dc, highlights, x, y, txt, 0, -1, font);
+            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, txt, 0, -1, font);
 
             return shapeData;
         }

@@ -25,9 +25,9 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
             var txt = _chunk.GetText(0, -1);
             var font = MakeFont();
 
-            DrawHighlights(shapeData, HighlightDrawTime.BeforeChunk, dc, highlights, x, y);
+            DrawHighlights(shapeData, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
             DrawString(shapeData, dc, txt, font, _chunk.GetAdjustedColor(_chunk.TextFormat.TheColor), x, y);
-            DrawHighlights(shapeData, HighlightDrawTime.AfterChunk, dc, highlights, x, y, txt, 0, -1, font);
+            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, txt, 0, -1, font);
 
             return shapeData;
         }

@@ -24,11 +24,11 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
             var shapeData = new List<IDrawShape>();
             DrawBackground(shapeData, dc, x, y);
-            DrawHighlights(shapeData, HighlightDrawTime.BeforeChunk, dc, highlights, x, y);
+            DrawHighlights(shapeData, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
             DrawString(shapeData, dc, _chunk.Value, font, _chunk.GetAdjustedColor(_chunk.SlotColor), x, y);
 
-            DrawHighlights(shapeData, HighlightDrawTime.AfterChunk, dc, highlights, x, y, _chunk.Value, 0, -1, font);
+            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, _chunk.Value, 0, -1, font);
 
             return shapeData;
         }
@@ -42,7 +42,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
         {
             // Bold is added to any existing style. For example, Italic becomes Italic plus Bold.
             AtomFontStyle style = _chunk.TextFormat.FontDescr.Style;
-            if (style == AtomFontStyle.Normal)
+            if (style == AtomFontStyle.Regular)
                 style = AtomFontStyle.Bold;
             else
                 style |= AtomFontStyle.Bold;

@@ -26,13 +26,13 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
             var txt = _chunk.GetText(0, -1);
             var font = MakeFont();
 
-            DrawHighlights(shapeData, HighlightDrawTime.BeforeChunk, dc, highlights, x, y);
+            DrawHighlights(shapeData, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
             DrawString(shapeData, dc, txt, font, _chunk.GetAdjustedColor(_chunk.TextFormat.TheColor), x, y);
 
             // Passes the position rounded to whole pixels as the index and length, e.g. x = 10.6
             // gives 11.
-            DrawHighlights(shapeData, HighlightDrawTime.AfterChunk, dc, highlights, x, y, txt, (int)(x + 0.5f), (int)(y + 0.5f), font);
+            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, txt, (int)(x + 0.5f), (int)(y + 0.5f), font);
 
             return shapeData;
         }

@@ -1,7 +1,5 @@
-using Common.UI.Text;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
-using PelteMex.AtlasCore.NetStandard.Atom.Rendering;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
 using System.Collections.Generic;
@@ -51,7 +49,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
             DrawParams.Add(new RectDrawShape(new RectangleF(x, y, wd, hgt), _chunk.GetAdjustedColor(_color), _chunk.GetAdjustedColor(Color.Black), 1));
 
-            DrawHighlights(DrawParams, HighlightDrawTime.inBackOfText, dc, highlights, x, y);
+            DrawHighlights(DrawParams, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
             var font = MakeFont();
 
@@ -60,7 +58,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
                 DrawString(DrawParams, dc, _text, font, _chunk.GetAdjustedColor(Color.Black), x + _labelOffX, y + _labelOffY);
             }
 
-            DrawHighlights(DrawParams, HighlightDrawTime.afterText, dc, highlights, x, y, _text, 0, -1, font);
+            DrawHighlights(DrawParams, HighlightDrawTime.AfterContent, dc, highlights, x, y, _text, 0, -1, font);
 
             return DrawParams;
         }

@@ -44,13 +44,13 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
                 _chunk.GetAdjustedColor(_color),
                 _chunk.GetAdjustedColor(Color.Black)));
 
-            DrawHighlights(shapeData, HighlightDrawTime.BeforeChunk, dc, highlights, x, y);
+            DrawHighlights(shapeData, HighlightDrawTime.BeforeContent, dc, highlights, x, y);
 
             var font = GrabFont();
             if (_text != null)
                 DrawString(shapeData, dc, _text, font, _chunk.GetAdjustedColor(Color.Black), x + _labelOffX, y + _labelOffY);
 
-            DrawHighlights(shapeData, HighlightDrawTime.AfterChunk, dc, highlights, x, y, _text, 0, -1, font);
+            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, _text, 0, -1, font);
 
             return shapeData;
         }

@@ -5,8 +5,6 @@ using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Speech;
-using PelteMex.Rubicon.XmlMessaging;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -198,7 +196,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
                 _chunk.OwningTextContent.Owner == null ||
                 !(_chunk.OwningTextContent.Owner is IAtomSymbolatable symLoc))
                 return true;
-            return symLoc.SymbolateLoc == SymbolateLocation.below;
+            return symLoc.SymbolateLoc == SymbolateLocation.OnBottom;
         }
 
         private float SymbolUnderhang()

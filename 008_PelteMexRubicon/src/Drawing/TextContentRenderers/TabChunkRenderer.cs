@@ -1,5 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.AtlasCore.NetStandard.Atom.Rendering;
 using PelteMex.Rubicon.Drawing.Shapes;
 using System.Collections.Generic;
 
@@ -41,7 +40,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
         public override IEnumerable<IDrawShape> Draw(AtomDC dc, float x, float y, float wd, List<TextHighlightRange> highlights)
         {
             var drawParams = new List<IDrawShape>();
-            DrawHighlights(drawParams, HighlightDrawTime.inFrontOfEverything, dc, highlights, x, y);
+            DrawHighlights(drawParams, HighlightDrawTime.All, dc, highlights, x, y);
             return drawParams;
         }
     }

@@ -1,9 +1,6 @@
 using PelteMex.Atom;
-using PelteMex.AtlasCore.NetStandard.Atom.Rendering;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Speech;
-using PelteMex.Rubicon.XmlMessaging;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -36,11 +33,11 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
             FontDescr fd = MakeFont();
             var txt = _chunk.DisplayText.Text;
-            DrawTextHighlights(drawParams, HighlightDrawTime.inBackOfText, dc, x, y, highlights, fd, txt);
+            DrawTextHighlights(drawParams, HighlightDrawTime.BeforeContent, dc, x, y, highlights, fd, txt);
 
             DrawString(drawParams, dc, txt, fd, MakeTextColor(), x, y);
 
-            DrawTextHighlights(drawParams, HighlightDrawTime.afterText, dc, x, y, highlights, fd, txt);
+            DrawTextHighlights(drawParams, HighlightDrawTime.AfterContent, dc, x, y, highlights, fd, txt);
 
             return drawParams;
         }
@@ -63,7 +60,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
             {
                 foreach (var highlight in highlights)
                 {
-                    if (highlight.IntersectsChunk(drawTime, _chunk, ref startAt, ref endAt))
+                    if (highlight.IntersectsChunk(drawTime, _chunk, out startAt, out endAt))
                     {
                         if (!GetFullHighlightExtent(dc, txt, font, startAt, endAt, highlight.highlightType, out var left, out var right))
                         {

@@ -1,5 +1,9 @@
 using System.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.AtlasCore.NetStandard.Atom.Render;
+using PelteMex.Atom;
+using PelteMex.Atom.Render;
+using PelteMex.Core;
  
 namespace PelteMex.Rubicon.Drawing.TextContentRenderers;
  
@@ -101,6 +105,16 @@ internal class TextContentRenderer : ITextContentRenderer
         return shapeData;
     }
  
+    /// <summary>
+    /// Starts a resize with an empty buffer: the text is drawn as shapes, not into a bitmap, so
+    /// there is no picture of it to keep. The buffer of an earlier resize is released.
+    /// </summary>
+    public void InitResizeDoubleBuffer()
+    {
+        _resizingDblBuff?.Dispose();
+        _resizingDblBuff = null;
+    }
+
     public IEnumerable<IDrawShape> DrawForResize(AtomDC dc, RectangleF rect, RectangleF refreshRect, ContentChunk chunk)
     {
         // Only the width and height of this offset rectangle are used; the image position stays at

@@ -1,5 +1,7 @@
 using System.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Atom;
+using PelteMex.Core;
  
 namespace PelteMex.Rubicon.Drawing.TextContentRenderers;
  
@@ -16,13 +18,13 @@ public class TextHighlightRangeRenderer
             case TTSRangeHighlightType.Primary:
                 shapeData.Add(new Shapes.RectDrawShape(new RectangleF(x, y, wd, hgt), TextContent.HighlightColor, TextContent.HighlightColor, 1f));
                 break;
-            case TTSRangeHighlightType.Background:
+            case TTSRangeHighlightType.FillColor:
                 shapeData.Add(new Shapes.RectDrawShape(new RectangleF(x, y, wd, hgt), highlightRange.color, highlightRange.color, 1f));
                 break;
-            case TTSRangeHighlightType.Outline:
+            case TTSRangeHighlightType.OutlineColor:
                 shapeData.Add(new Shapes.RectDrawShape(new RectangleF(x, y, wd, hgt), null, highlightRange.color, 2f));
                 break;
-            case TTSRangeHighlightType.Text:
+            case TTSRangeHighlightType.TextColor:
                 if (text != null)
                 {
                     // Idx is clamped to 0..text.Length, so an index out of range gives an empty or

@@ -1,5 +1,4 @@
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.Atom;
 
 namespace PelteMex.Rubicon.Input

@@ -43,7 +43,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
             // text, and only then is the draw completed.
             var renderData = new MessageWindowRenderData();
             DrawBackground(dc, renderData);
-            if (_atom.Mode == ApplicationMode.Design && _atom.EditMode == MessageWindowEditMode.Input)
+            if (_atom.Mode == ApplicationMode.Design && _atom.EditMode == MessageWindowEditMode.PlayMode)
             {
                 DrawDesignMode(dc, renderData);
             }
@@ -59,7 +59,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
         {
             if (_atom.ThemePropHelper != null)
             {
-                renderData.Background = ThemePropHelperRenderer.Draw(_atom.ThemePropHelper, _atom.LocalRect, _atom.Enabled ? Core.ControlState.Active : Core.ControlState.Locked);
+                renderData.Background = ThemePropHelperRenderer.Draw(_atom.ThemePropHelper, _atom.LocalRect, _atom.Enabled ? Core.ControlState.Normal : Core.ControlState.Disabled);
             }
         }
 
@@ -100,7 +100,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
             {
                 // Only ranges on a single line get a squiggle. Ranges that span lines, or whose
                 // coordinates can't be resolved, are skipped.
-                if (!range.GetXYs(_atom, ref startX, ref startY, ref endX, ref endY) || startY != endY)
+                if (!range.GetXYs(_atom, out startX, out startY, out endX, out endY) || startY != endY)
                 {
                     continue;
                 }

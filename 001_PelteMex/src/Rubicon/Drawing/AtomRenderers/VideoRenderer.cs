@@ -98,7 +98,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
             renderData.ShowControls = false;
             // Playback controls appear only in View mode and never when printing. The control
             // strip takes 65 pixels off the bottom of the video area.
-            if (_atom.ShowControls && _atom.MainWindow.Mode == ApplicationMode.View && !_atom.MainWindow.IsPrint)
+            if (_atom.ShowControls && _atom.MainWindow.Mode == ApplicationMode.Use && !_atom.MainWindow.IsPrint)
             {
                 var gripClr = Color.FromArgb(255, 235, 241, 246);
                 var gripHeight = 65;
@@ -118,10 +118,10 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 
             // PreviewImage is used here without a null check, but the check on the next line
             // suggests it may be null.
-            _atom.PreviewImage.ImageWrap = AtomImageWrap.Fill;
-            if (_atom.PreviewImage?.HasStateImage(Core.ControlState.Active) == true)
+            _atom.PreviewImage.ImageWrap = AtomImageWrap.Stretch;
+            if (_atom.PreviewImage?.HasStateImage(Core.ControlState.Normal) == true)
             {
-                renderData.PreviewImage = _backgroundRenderer.Draw(_atom, Core.ControlState.Active, dc);
+                renderData.PreviewImage = _backgroundRenderer.Draw(_atom, Core.ControlState.Normal, dc);
             }
 
             CompleteDraw(dc, renderData);

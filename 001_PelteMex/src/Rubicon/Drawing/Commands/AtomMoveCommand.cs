@@ -16,8 +16,8 @@ namespace PelteMex.Rubicon.Drawing.Commands
 
         private readonly string[] _affectedAtomIds;
         
-        public AtomMoveCommand(IEnumerable<MoveItem> atoms, AtomMoveState moveState, bool isCopy,
-            bool isTransparent)
+        public AtomMoveCommand(IEnumerable<MoveItem> atoms, AtomMoveState moveState, bool isCopy = false,
+            bool isTransparent = false)
         {
             var atomArray = atoms.Select(a => new MoveAtom(a.Atom.UniqueId, Point.Round(a.CurPageScreenRect.Location))).ToArray();
             MoveAtom[] atomDataArray = atomArray;

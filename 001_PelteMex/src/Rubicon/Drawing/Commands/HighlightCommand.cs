@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using PelteMex.Atom;
 
 namespace PelteMex.Rubicon.Drawing.Commands
 {

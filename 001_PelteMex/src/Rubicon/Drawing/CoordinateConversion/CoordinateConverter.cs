@@ -72,7 +72,7 @@ namespace PelteMex.Rubicon.Drawing.CoordinateConversion
             var rmat = atom.ScreenMatrix.Clone();
             var lmat = page.ScreenMatrix.Clone();
             lmat.Invert();
-            rmat.Multiply(lmat, AtomMatrixOrder.PREPEND);
+            rmat.Multiply(lmat, AtomMatrixOrder.Prepend);
             return rmat.TransformRect(rect);
         }
         
@@ -81,8 +81,8 @@ namespace PelteMex.Rubicon.Drawing.CoordinateConversion
             var rmat = atom.ScreenMatrix.Clone();
             var lmat = page.ScreenMatrix.Clone();
             rmat.Invert();
-            lmat.Multiply(rmat, AtomMatrixOrder.PREPEND);
-            lmat.Multiply(atom.Parent.LocalClientMatrix, AtomMatrixOrder.PREPEND);
+            lmat.Multiply(rmat, AtomMatrixOrder.Prepend);
+            lmat.Multiply(atom.Parent.LocalClientMatrix, AtomMatrixOrder.Prepend);
             return Rectangle.Round(lmat.TransformRect(pageRect));
         }
     }

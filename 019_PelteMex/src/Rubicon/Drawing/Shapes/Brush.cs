@@ -24,5 +24,8 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		public ThemeGradient Gradient { get; set; }
 
 		public AtomRectF? Rect { get; set; }
+
+		/// <summary>True when the brush paints something: it has a colour that is not fully transparent.</summary>
+		public bool HasFill => Color.HasValue && Color.Value.A != 0;
 	}
 }

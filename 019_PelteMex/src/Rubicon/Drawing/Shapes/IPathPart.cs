@@ -1,5 +1,6 @@
 using PelteMex.Core;
 using System.Drawing;
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 
 namespace PelteMex.Rubicon.Drawing.Shapes
 {
@@ -39,7 +40,11 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <summary>
 		/// Clip the current figure to the embeded path
 		/// </summary>
-		ClippingPath
+		ClippingPath,
+		/// <summary>
+		/// Ellipse; EllipsePathPart reports Arc, of which an ellipse is the full sweep
+		/// </summary>
+		Ellipse
 	}
 
 	/// <summary>

@@ -35,5 +35,11 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// The line style for the pen
 		/// </summary>
 		public ThemeLineStyle LineStyle { get; set; }
+
+		/// <summary>
+		/// True when the pen draws a visible line: a colour that is not fully transparent and a
+		/// width above zero.
+		/// </summary>
+		public bool HasOutLine => Color.HasValue && Color.Value.A != 0 && Width > 0;
 	}
 }

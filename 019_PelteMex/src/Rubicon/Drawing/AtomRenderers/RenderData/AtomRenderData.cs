@@ -1,9 +1,8 @@
 using System;
 using System.Drawing;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Drawing.AtomRenderers.Text2;
-using PelteMex.Rubicon.Drawing.Drawing;
-using PelteMex.Rubicon.Drawing.Drawing.SurfaceImages;
+using Brush = PelteMex.Rubicon.Drawing.Shapes.Brush;
+using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;
 using PelteMex.Themes;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.NetStandard.Atom.Render;
