@@ -71,7 +71,7 @@ namespace PelteMex.AtlasUI
 			              		BgColor = Color.Transparent,
 			              		Font = new FontDescr("Gilroy", _fontSize, AtomFontStyle.Regular),
 			              		Text = result,
-			              		SymbolLayout = SmartSymLayout.TextOnly
+			              		SymbolLayout = SmartSymLayout.LabelOnlyCenter
 			              	};
 			              	item.OnButtonSelect += _item_OnButtonSelect;
 			              	_stringList .AddChild( item );
@@ -125,14 +125,14 @@ namespace PelteMex.AtlasUI
 			// Set up title label.
 			_titleLabel.Font = new FontDescr("Gilroy", 14, AtomFontStyle.Regular);
 			_titleLabel.TextColor = Color.Black;
-			_titleLabel.SetText(title, true, SymbolateType.None);
+			_titleLabel.SetText(title, true, SymbolateType.Never);
 			
 			// Create & add choice buttons.
 			int choiceBtnX = 10;
 			int choiceBtnY = 40;
 			
 			_stringList = new Button(_mainWindow) {
-				ButtonType = ButtonType.ScrollUnscrollable,
+				ButtonType = ButtonType.Group,
 					LayoutType = AtomLayoutType.Grid,
 					GridColumns = 1,
 					GridRows = 8,
@@ -149,7 +149,7 @@ namespace PelteMex.AtlasUI
 			// items in 8 slots.
 			if ( _items.Count > _stringList.GridRows * _stringList.GridColumns )
 			{
-				_scrollBar = new DvScrollBar(_mainWindow, DvScrollBar.ScrollStyle.VerticalRight) {
+				_scrollBar = new DvScrollBar(_mainWindow, DvScrollBar.ScrollStyle.Vertical) {
 					MinVal = 0,
 					MaxVal = _items.Count - 1,
 					Increment = 1,

@@ -49,7 +49,7 @@ namespace PelteMex.AtlasUI
 		{
 			// Text is read only on OK, so after Cancel the Text property keeps whatever the last
 			// OK stored, or null.
-			_text	= _textBox.GetText(GetTextType.Invariant, false, false, false);
+			_text	= _textBox.GetText(GetTextType.Plain, false, false, false);
 			Close (DialogReturn.OK);
 		}
 		public void InitializeDialog(string prompt, string seed, bool numeric)
@@ -58,11 +58,11 @@ namespace PelteMex.AtlasUI
 			// An empty or null prompt or seed leaves the template's own text in place.
 			if ( !string.IsNullOrEmpty(prompt) )
 			{
-				_label.SetText(prompt, true, SymbolateType.None);
+				_label.SetText(prompt, true, SymbolateType.Never);
 			}
 			if ( !string.IsNullOrEmpty(seed) )
 			{
-				_textBox.SetText(seed, true, SymbolateType.None);
+				_textBox.SetText(seed, true, SymbolateType.Never);
 			}
 			if ( numeric )
 			{
@@ -80,11 +80,11 @@ namespace PelteMex.AtlasUI
 			// Show onscreen keyboard when dialog opens.
 			if ( _numeric )
 			{
-				OnScreenKeyboardFactory.Instance.ShowKeyboard(KeyboardIntent.NumericalEntry );
+				OnScreenKeyboardFactory.Instance.ShowKeyboard(KeyboardIntent.Number );
 			}
 			else
 			{
-				OnScreenKeyboardFactory.Instance.ShowKeyboard(KeyboardIntent.Default );
+				OnScreenKeyboardFactory.Instance.ShowKeyboard(KeyboardIntent.Text );
 			}
 		}
 		

@@ -11,15 +11,15 @@ using DataManager;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.NetStandard.Atom.Render;
-using PelteMex.AtlasUI.NetStandard.Properties;
-using PelteMex.Config;
 using PelteMex.Core;
 using PelteMex.Interfaces;
-using PelteMex.Liberty;
 using PelteMex.LWData;
 using ProjectSys;
 using Button = PelteMex.Atom.Button;
 using TextBox = PelteMex.Atom.TextBox;
+using SearchEntry = PelteMex.LWData.SearchEntry;
+using SearchResult = PelteMex.LWData.SearchResult;
+using SearchResultType = PelteMex.LWData.SearchResultType;
 
 namespace PelteMex.AtlasUI
 {
@@ -185,7 +185,7 @@ namespace PelteMex.AtlasUI
             var result = (SearchResult) button.Tag;
 
             // A symbol is only selected, while a folder or tag opens a new search.
-            if (result.ResultType == SearchResultType.SymbolResult)
+            if (result.ResultType == SearchResultType.Symbol)
             {
                 _symbol_OnButtonSelect(button);
                 return;
@@ -205,7 +205,7 @@ namespace PelteMex.AtlasUI
         private void _folder_OnButtonSelect(SearchResult result)
         {
             // Results of any other type do nothing when pressed.
-            if (result.ResultType != SearchResultType.NoteResult && result.ResultType != SearchResultType.TagResult)
+            if (result.ResultType != SearchResultType.Folder && result.ResultType != SearchResultType.Tag)
             {
                 return;
             }
@@ -216,11 +216,11 @@ namespace PelteMex.AtlasUI
             }
             else if (result.ResultObject is TagCore tagCore)
             {
-                SetSearch(new SearchEntry(tagCore, result.ResultType == SearchResultType.NoteResult));
+                SetSearch(new SearchEntry(tagCore, result.ResultType == SearchResultType.Folder, false));
             }
             else if (result.ResultObject is TagRecord tag)
             {
-                SetSearch(new SearchEntry(tag, result.ResultType == SearchResultType.NoteResult));
+                SetSearch(new SearchEntry(tag, result.ResultType == SearchResultType.Folder, false));
             }
         }
         #endregion
@@ -297,13 +297,13 @@ namespace PelteMex.AtlasUI
                 {
                     BorderWidth = 0,
                     BgColor = Color.Transparent,
-                    SymbolLayout = SmartSymLayout.VerticalLayout,
+                    SymbolLayout = SmartSymLayout.BottomCenter,
                     Font = font,
                     Visible = false
                 };
                 symbolButton.OnButtonSelect += itemButton_OnButtonSelect;
 
-                var symbol = new SmartSym(_mainWindow, new Rectangle(), null, string.Empty, SmartSymLayout.VerticalLayout, null);
+                var symbol = new SmartSym(_mainWindow, new Rectangle(), (SymbolReference)null, string.Empty, SmartSymLayout.BottomCenter, null);
                 symbolButton.AddChild(symbol);
 
                 _itemList.AddChild(symbolButton);
@@ -344,7 +344,7 @@ namespace PelteMex.AtlasUI
                     // another result.
                     smartSym.SymbolRef?.Dispose();
 
-                    if (result.ResultType == SearchResultType.SymbolResult)
+                    if (result.ResultType == SearchResultType.Symbol)
                     {
                         smartSym.SymbolRef = new SymbolReference(result.ResultSymbol);
                     }
@@ -424,7 +424,7 @@ namespace PelteMex.AtlasUI
 
             _itemList = new Button(_mainWindow)
             {
-                ButtonType = ButtonType.Plain,
+                ButtonType = ButtonType.Group,
                 LayoutType = AtomLayoutType.Grid,
                 GridColumns = 6,
                 GridRows = 4,
@@ -436,7 +436,7 @@ namespace PelteMex.AtlasUI
             AddChild(_itemList);
 
             // PageSize in rows matches the row-based value used in _scrollBar_ValueChanged.
-            _scrollBar = new DvScrollBar(_mainWindow, DvScrollBar.ScrollStyle.VerticalNoArrows)
+            _scrollBar = new DvScrollBar(_mainWindow, DvScrollBar.ScrollStyle.Vertical | DvScrollBar.ScrollStyle.DragBar)
             {
                 MinVal = 0,
                 Increment = 1,

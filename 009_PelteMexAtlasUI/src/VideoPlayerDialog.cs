@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.IO;
 
-using PelteMex.Core.Exceptions;
 using PelteMex.Interfaces;
 
 namespace PelteMex.AtlasUI

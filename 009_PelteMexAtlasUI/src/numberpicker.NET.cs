@@ -150,7 +150,7 @@ namespace PelteMex.AtlasUI
 			{
 				convertStr = initial_val.ToString();
 			}
-            _valueBox.InsertText(convertStr, true, SymbolateType.Normal);
+            _valueBox.InsertText(convertStr, true, SymbolateType.Default);
 			// The initial text is selected so the first key press can replace it instead of
 			// appending to it.
 			_valueBox.SelectAll();
@@ -178,7 +178,7 @@ namespace PelteMex.AtlasUI
 			_minInt = min;
 			_maxInt = max;
 			_useFloat = false;
-			this._valueBox.SetText(initial_val.ToString(), true, SymbolateType.Normal);
+			this._valueBox.SetText(initial_val.ToString(), true, SymbolateType.Default);
 			_valueBox.SelectAll();
 			// Same rule as the float path: a null lower bound keeps the sign key visible.
 			if ( min != null && min >= 0 )
@@ -249,14 +249,14 @@ namespace PelteMex.AtlasUI
 			{
 				// The sign key edits the text directly: a leading '-' is removed, otherwise one is
 				// prepended, so pressing it twice restores the original text.
-				string currentVal = _valueBox.GetText(GetTextType.ToSpeak, false, false, false).Trim();
+				string currentVal = _valueBox.GetText(GetTextType.Speaking, false, false, false).Trim();
 				if ( currentVal.Length > 0 && currentVal[0] == '-' )
 				{
-					_valueBox.SetText(currentVal.Substring(1), true, SymbolateType.Normal);
+					_valueBox.SetText(currentVal.Substring(1), true, SymbolateType.Default);
 				}
 				else
 				{
-					_valueBox.SetText("-"+currentVal, true, SymbolateType.Normal);
+					_valueBox.SetText("-"+currentVal, true, SymbolateType.Default);
 				}
 			}
 		}
@@ -265,7 +265,7 @@ namespace PelteMex.AtlasUI
 		{
 			// Input is only accepted here; nothing is checked while keys are pressed, so the text
 			// may hold several points or signs until OK rejects it.
-			string currentVal = _valueBox.GetText(GetTextType.ToSpeak, false, false, false).Trim();
+			string currentVal = _valueBox.GetText(GetTextType.Speaking, false, false, false).Trim();
 			if ( _useFloat )
 			{
 				// An empty box skips parsing and keeps this MaxValue, so empty input fails any max

@@ -86,7 +86,7 @@ namespace PelteMex.AseAtom
                     // Only the first setting of type Atom is taken as the source.
                     for (int i = 0; i < settings.Length; i++)
                     {
-                        if (settings[i].Type == AtomCore.EventObjectType.Atom)
+                        if (settings[i].Type == AtomCore.EventObjectType.ThisObject)
                         {
                             curEventAtom = settings[i].Value as AtomCore.Atom;
                             break;

@@ -3,22 +3,8 @@ using System.Drawing;
 using PelteMex.Atom;
 using PelteMex.AseActionCommon;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseHelpers;
-using PelteMex.Audio.Players;
-using PelteMex.Instrumentation;
 using PelteMex.LWData;
-using PelteMex.MVP.Paragon.AAC.Core;
-using PelteMex.MVP.Paragon.AAC.Core.Data.Navigation;
-using PelteMex.MVP.Paragon.Search;
-using PelteMex.Utility;
 using ProjectSys;
-using ProjectSys.CommandSys;
-using ProjectSys.CommandSys.Actions;
-using ProjectSys.CommandSys.History;
-using ProjectSys.Paragon;
-using ProjectSys.UI.Builder;
-using ProjectSys.UI.Widget;
-using ProjectSys.Utility;
 
 namespace PelteMex.AseAtom;
 

@@ -110,7 +110,7 @@ public class AtomButtonRef : AtomRef
         else if (buttonStyle == ButtonStyle.Hotspot)
             button = new Hotspot(context.MainWindow);
 
-        else if (buttonStyle == ButtonStyle.Button)
+        else if (buttonStyle == ButtonStyle.Standard)
             button = new Button(context.MainWindow);
 
         else

@@ -653,7 +653,7 @@ namespace PelteMex.AseAtom
 				MessageWindow messageWindow = MsgWin(context);
 				if (messageWindow != null)
 				{
-					await messageWindow.ChooseAndLoadFile(symbolate: false);
+					await messageWindow.ChooseAndLoadFile(doSymbolate: false);
 				}
 			}
 		}
@@ -664,7 +664,7 @@ namespace PelteMex.AseAtom
 		{
 			if (AseType.IsActionSupported(null, "LoadText"))
 			{
-				await _msgWin.ChooseAndLoadFile(symbolate: false);
+				await _msgWin.ChooseAndLoadFile(doSymbolate: false);
 			}
 		}
 
@@ -676,7 +676,7 @@ namespace PelteMex.AseAtom
 				MessageWindow messageWindow = MsgWin(context);
 				if (messageWindow != null)
 				{
-					await messageWindow.ChooseAndLoadFile(symbolate: true);
+					await messageWindow.ChooseAndLoadFile(doSymbolate: true);
 				}
 			}
 		}
@@ -808,9 +808,9 @@ namespace PelteMex.AseAtom
 		{
 			// Checks for text first so reading an empty or non-text clipboard returns an empty
 			// string rather than null.
-			if (RubiconRefactorInterfaces.Clipboard.ContainsText())
+			if (global::AtlasCore.Refactor.RubiconRefactorInterfaces.Clipboard.ContainsText())
 			{
-				string text = RubiconRefactorInterfaces.Clipboard.GetText();
+				string text = global::AtlasCore.Refactor.RubiconRefactorInterfaces.Clipboard.GetText();
 				// A null or empty clipboard read is normalised to an empty string, so scripts
 				// never receive null.
 				if (!string.IsNullOrEmpty(text))

@@ -3,16 +3,12 @@ using PelteMex.AseActionCommon;
 using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Compiler;
 using PelteMex.AseCore.Engine;
-using PelteMex.AtomUtils;
 using PelteMex.Core;
 using DataManager;
-using PelteMex.Languages;
 using ProjectSys;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
-using UserData;
-using PelteMex.AseCore.Utils;
 
 namespace PelteMex.AseAtom
 {

@@ -1,16 +1,10 @@
 using System;
 using System.Linq;
 using System.Text;
-using PelteMex.AseCore.Errors;
 using PelteMex.AseCore.Ast;
-using PelteMex.AseCore.Support;
-using PelteMex.AseCore.Cdf;
-using PelteMex.AseCore.Cbf;
 using PelteMex.AseActionCommon;
 using PelteMex.AseCore.Engine;
 using PelteMex.Core;
-using PelteMex.AseCore.Root;
-using PelteMex.Core.AudioPlayer;
 
 namespace PelteMex.AseAtom
 {

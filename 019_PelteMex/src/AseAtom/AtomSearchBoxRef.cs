@@ -4,15 +4,8 @@ using System.Reflection;
 using PelteMex.Atom;
 using PelteMex.AseActionCommon;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseHelpers;
-using PelteMex.Audio.Players;
 using PelteMex.LWData;
-using PelteMex.MVP.Paragon.AAC.Core;
-using PelteMex.MVP.Paragon.Search;
 using ProjectSys;
-using ProjectSys.CommandSys;
-using ProjectSys.CommandSys.Actions;
-using ProjectSys.Paragon;
 
 namespace PelteMex.AseAtom;
 

@@ -2,20 +2,8 @@ using System.Drawing;
 using PelteMex.Atom;
 using PelteMex.AseActionCommon;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseHelpers;
-using PelteMex.Audio.Players;
-using PelteMex.Instrumentation;
 using PelteMex.LWData;
-using PelteMex.MVP.Paragon.AAC.Core;
-using PelteMex.MVP.Paragon.AAC.Core.Data.Navigation;
-using PelteMex.MVP.Paragon.Search;
-using PelteMex.PageBuilder.Data;
-using PelteMex.PageBuilder.Operations;
 using ProjectSys;
-using ProjectSys.CommandSys;
-using ProjectSys.CommandSys.Actions;
-using ProjectSys.CommandSys.History;
-using ProjectSys.Paragon;
 
 namespace PelteMex.AseAtom;
 

@@ -861,7 +861,7 @@ namespace PelteMex.AseAtom
                     lexeme = sense.DefaultActiveLexeme;
                     if (lexeme == null)
                     {
-                        Sense link = sense.GetLinkedToken(TagRelationEnum.kRELAnyRelation) as Sense;
+                        Sense link = sense.GetLinkedToken(TagRelationEnum.Unknown) as Sense;
                         if (link != null)
                         {
                             lexeme = link.DefaultActiveLexeme;

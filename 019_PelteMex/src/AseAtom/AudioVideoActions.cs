@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 
-using PelteMex.AtlasCore.NetStandard.Data;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.Atom;
-using PelteMex.Common.NetStandard;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using ProjectSys;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PelteMex.AseCore.Ast;
 using PelteMex.AseActionCommon;
-using PelteMex.AseCore.Errors;
-using PelteMex.Heritage.Entities;
-using PelteMex.Atlas.Dictionary;
 
 namespace PelteMex.AseAtom
 {

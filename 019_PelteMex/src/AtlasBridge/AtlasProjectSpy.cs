@@ -775,9 +775,9 @@ namespace AtlasBridge
 				return ProjectNodeType.MaxContentType;
 			int i = record.ObjectTypeID;
 			// Plain folders and project folders both map to Folder.
-			if (i == (int)ObjectTypeRubicon.DataRecord.ProjectFolder || i == (int)ObjectTypeRubicon.DataRecord.Folder)
+			if (i == (int)MpsObjectType.Project || i == (int)MpsObjectType.UserFolder)
 				return ProjectNodeType.Folder;
-			else if (i == (int)ObjectTypeRubicon.DataRecord.Page)
+			else if (i == (int)MpsObjectType.Page)
 				return ProjectNodeType.Page;
 
 			// MaxContentType is used as the "not exportable" marker by GetContent.

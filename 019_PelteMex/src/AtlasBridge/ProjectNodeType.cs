@@ -9,5 +9,6 @@ namespace AtlasBridge
         Folder,
         Page,
         MaxContentType,
+        Project,
     }
 }

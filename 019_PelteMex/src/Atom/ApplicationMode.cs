@@ -10,5 +10,7 @@ public enum ApplicationMode
 	Modify,
 	Swap,
 	None,
-	MAX_APP_MODE = None
+	MAX_APP_MODE = None,
+	// Named by the drag handlers, which take no drops in it; not one of the real modes above.
+	Preview = MAX_APP_MODE + 1
 }

@@ -50,8 +50,8 @@ namespace PelteMex.Atom
 
     public AtomImage()
     {
-      _symRef = new SymbolReference[(int)AtomImageType.Count];
-      _isValid = new bool[(int)AtomImageType.Count];
+      _symRef = new SymbolReference[(int)AtomImageType._Max];
+      _isValid = new bool[(int)AtomImageType._Max];
     }
 
     public AtomImage(string symId, MpsMediaCacheManager mediaMngr) : this()
@@ -71,7 +71,7 @@ namespace PelteMex.Atom
 
     public string GetSymbolId(AtomImageType type)
     {
-      if (type >= AtomImageType.Count)
+      if (type >= AtomImageType._Max)
         return null;
 
       if (_symRef[(int)type] == null)
@@ -84,7 +84,7 @@ namespace PelteMex.Atom
     {
       get { return _wrap; }
       // Changing the wrap changes the render size, so every cached bitmap must be rebuilt.
-      set { _wrap = value; for (int i = 0; i < (int)AtomImageType.Count; i++) _isValid[i] = false; }
+      set { _wrap = value; for (int i = 0; i < (int)AtomImageType._Max; i++) _isValid[i] = false; }
     }
 
     public AtomImage Clone()
@@ -95,7 +95,7 @@ namespace PelteMex.Atom
       // start invalid.
       clone._wrap = _wrap;
 
-      for (int i = 0; i < (int)AtomImageType.Count; i++)
+      for (int i = 0; i < (int)AtomImageType._Max; i++)
         clone.SetSymbolRef((AtomImageType)i, _symRef[i] != null ? _symRef[i].Clone() : null);
 
       return clone;
@@ -105,7 +105,7 @@ namespace PelteMex.Atom
     {
       // Slots not present in the XML end up empty instead of keeping earlier symbols; _isValid is
       // left as it was.
-      for (int i = 0; i < (int)AtomImageType.Count; i++)
+      for (int i = 0; i < (int)AtomImageType._Max; i++)
         _symRef[i] = null;
 
       string version = node.GetAttribute(XmlAttr_Version, string.Empty);
@@ -127,7 +127,7 @@ namespace PelteMex.Atom
           continue;
         }
 
-        for (int i = 0; i < (int)AtomImageType.Count; i++)
+        for (int i = 0; i < (int)AtomImageType._Max; i++)
         {
           // Element names are "symRef" plus the enum name, matched case-insensitively; this must
           // stay in step with Save.
@@ -151,7 +151,7 @@ namespace PelteMex.Atom
 
       Atom.WriteXmlValue(writer, XmlNode_Wrap, _wrap.ToString());
 
-      for (int i = 0; i < (int)AtomImageType.Count; i++)
+      for (int i = 0; i < (int)AtomImageType._Max; i++)
       {
         if (_symRef[i] != null)
           _symRef[i].Save(writer, string.Format("{0}{1}", "symRef", ((AtomImageType)i).ToString()));
@@ -167,7 +167,7 @@ namespace PelteMex.Atom
 
     public SymbolReference GetSymbolRef(AtomImageType type)
     {
-      if (type >= AtomImageType.Count)
+      if (type >= AtomImageType._Max)
         return null;
 
       return _symRef[(int)type];
@@ -183,13 +183,13 @@ namespace PelteMex.Atom
         case Core.ControlState.Pressed:
         case Core.ControlState.Pressed | Core.ControlState.Scanning:
           {
-            symRefIdx = (int)AtomImageType.Down;
+            symRefIdx = (int)AtomImageType.Pressed;
             break;
           }
-        case Core.ControlState.Touched:
-        case Core.ControlState.Touched | Core.ControlState.Scanning:
+        case Core.ControlState.Hot:
+        case Core.ControlState.Hot | Core.ControlState.Scanning:
           {
-            symRefIdx = (int)AtomImageType.Over;
+            symRefIdx = (int)AtomImageType.Hot;
             break;
           }
       }
@@ -254,7 +254,7 @@ namespace PelteMex.Atom
 
     public bool SetSymbolRef(AtomImageType type, SymbolReference symRef)
     {
-      if (type >= AtomImageType.Count)
+      if (type >= AtomImageType._Max)
         return false;
 
       // Assigning the same reference keeps the cached bitmap valid; any other reference, including
@@ -270,7 +270,7 @@ namespace PelteMex.Atom
 
     public void IncrementReferences(MpsContext context, string refPath)
     {
-      for (int i = 0; i < (int)AtomImageType.Count; i++)
+      for (int i = 0; i < (int)AtomImageType._Max; i++)
       {
         if (_symRef[i] != null)
         {

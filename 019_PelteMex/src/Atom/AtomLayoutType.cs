@@ -11,5 +11,7 @@ public enum AtomLayoutType
 	AutoCenter,
 	AutoGrid,
 	AutoCircular,
-	Grid
+	Grid,
+	// Children flow with the text of a rich-text container.
+	RichText
 }

@@ -9,13 +9,9 @@ using System.Reflection;
 using System.Xml;
 using System.Xml.XPath;
 using CommonRefactor.Base.DataTypes;
-using PelteMex.APIs.LWData.RefactorCareObjects.CareSetups;
 using PelteMex.AppManager;
-using PelteMex.Atom.PropertyEditors;
 using PelteMex.Core;
 using PelteMex.LWData;
-using PelteMex.LWData.CareObjects;
-using PelteMex.Sentences;
 using PelteMex.Themes;
 using ProjectSys;
 using static ProjectSys.MpsContext;
@@ -779,6 +775,16 @@ namespace PelteMex.Atom
             return ChildFind(name, null, true, false);
         }
 
+        public Atom ChildFind(String name, Type type)
+        {
+            return ChildFind(name, type, true, false);
+        }
+
+        public Atom ChildFind(String name, Type type, bool bRecurse)
+        {
+            return ChildFind(name, type, bRecurse, false);
+        }
+
         public Atom ChildFind(String name, Type type, bool bRecurse, bool includeNonVisible)
         {
             return ChildFind(name, type, true, null, bRecurse, includeNonVisible);
@@ -1222,7 +1228,7 @@ namespace PelteMex.Atom
                         flagsItem = ScreenModelItemFlags.IsGroup;
                     }
                 }
-                else if (_movableType != MovableType.None)
+                else if (_movableType != MovableObjectType.None)
                 {
                     flagsItem = ScreenModelItemFlags.IsSelectable;
                 }
@@ -1899,7 +1905,7 @@ namespace PelteMex.Atom
             if (_gridSnapType == AtomGridSnapType.Center)
             {
                 Rectangle childRect = child.BoundingBox;
-                Rectangle centerRect = Common.AspectRect(childRect.Width, childRect.Height, snapRect);
+                Rectangle centerRect = PelteMex.Core.Common.AspectRect(childRect.Width, childRect.Height, snapRect);
                 // In Center snap mode a child larger than the cell is aspect-fitted into it. A
                 // smaller one keeps its size and is centred.
                 if (centerRect.Width < childRect.Width ||
@@ -1965,7 +1971,7 @@ namespace PelteMex.Atom
                         case VerticalAlign.Stretch:
                             childRect.Height = clientRect.Height - child.Padding.Vertical;
                             break;
-                        case VerticalAlign.Middle:
+                        case VerticalAlign.Center:
                             childRect.Y = ((clientRect.Height - childRect.Height) / 2);
                             break;
                     }

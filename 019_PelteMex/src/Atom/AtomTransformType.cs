@@ -14,7 +14,8 @@ namespace PelteMex.Atom
 		Scale			=	0x04,
 		Scroll			=	0x08,
 		Offset			=	0x10,
-		Rotation		=	0x20
+		Rotation		=	0x20,
+		None			=	0x00
 	}
 	
 }

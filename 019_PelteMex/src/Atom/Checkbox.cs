@@ -15,8 +15,9 @@ using PelteMex.AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.Atom.Render;
 using PelteMex.Core;
 using PelteMex.LWData;
-using PelteMex.ProjectSys;
+using ProjectSys;
 using PelteMex.Themes;
+using PelteMex.AseCore.Engine;
 
 namespace PelteMex.Atom
 {
@@ -99,7 +100,7 @@ namespace PelteMex.Atom
         private void SetState(ControlState newState)
         {
             if (Mode == ApplicationMode.Design
-                && newState == ControlState.MouseOver)
+                && newState == ControlState.Hot)
             {
                 newState = ControlState.Normal;
             }
@@ -123,7 +124,7 @@ namespace PelteMex.Atom
             {
                 Checked = !_isChecked;
             }
-            else if (Mode == ApplicationMode.Normal)
+            else if (Mode == ApplicationMode.Use)
             {
                 Checked = true;
             }
@@ -135,7 +136,7 @@ namespace PelteMex.Atom
             // The Selected script event runs only in Normal mode and only when the caller asks for
             // it. StartChecked passes false, so setting the design value never runs scripts.
             if (fireEvent
-                && Mode == ApplicationMode.Normal)
+                && Mode == ApplicationMode.Use)
             {
                 HandleEvent(ScriptEventType.Selected);
             }
@@ -305,7 +306,7 @@ namespace PelteMex.Atom
                 }
                 else
                 {
-                    AddChild(new Label(_mainWindow, value, GetTextFormattingStyle(), HorizontalJust.Center, VerticalJust.Middle, ClientRect));
+                    AddChild(new Label(_mainWindow, value, GetTextFormattingStyle(), HorizontalJust.Center, VerticalJust.Center, ClientRect));
                     SymbolLayout = SmartSymLayout.LabelRightSymbolLeft;
                 }
             }
@@ -327,7 +328,7 @@ namespace PelteMex.Atom
                 {
                     // The label is created empty and the markup is applied afterwards through
                     // base, so the new label receives the formatting instead of plain text.
-                    AddChild(new Label(_mainWindow, "", GetTextFormattingStyle(), HorizontalJust.Center, VerticalJust.Middle, ClientRect));
+                    AddChild(new Label(_mainWindow, "", GetTextFormattingStyle(), HorizontalJust.Center, VerticalJust.Center, ClientRect));
                     SymbolLayout = SmartSymLayout.LabelRightSymbolLeft;
                     base.MarkedUpText = value;
                 }
@@ -450,7 +451,7 @@ namespace PelteMex.Atom
         /// </summary>
         public override Atom EditInPlace(EditInPlaceCmd eCmd, Point p)
         {
-            if (eCmd == EditInPlaceCmd.OnMouseDown)
+            if (eCmd == EditInPlaceCmd.Start)
             {
                 if (SymFrameRect.Contains(p))
                 {
@@ -632,7 +633,7 @@ namespace PelteMex.Atom
         {
             if (AppMngr.SettingsCache.ShowHoverState)
             {
-                SetState(ControlState.MouseOver);
+                SetState(ControlState.Hot);
             }
             base.OnMouseEnter(e);
         }
@@ -651,7 +652,7 @@ namespace PelteMex.Atom
         {
             _mouseDown = true;
             MouseCapture = true;
-            SetState(ControlState.MouseDown);
+            SetState(ControlState.Pressed);
         }
 
         /// <summary>
@@ -670,7 +671,7 @@ namespace PelteMex.Atom
             if (LocalRect.Contains(e.X, e.Y))
             {
                 DoCheckChange();
-                SetState(AppMngr.SettingsCache.ShowHoverState ? ControlState.MouseOver : ControlState.Normal);
+                SetState(AppMngr.SettingsCache.ShowHoverState ? ControlState.Hot : ControlState.Normal);
             }
             else
             {
@@ -678,7 +679,7 @@ namespace PelteMex.Atom
             }
 
             // The cursor goes back to default only when the Selected event has no interrupt set.
-            if (Events.GetInterruptType(ScriptEventType.Selected) == ScriptEvent.InterruptType.None)
+            if (Events.GetInterruptType(ScriptEventType.Selected) == AseInterruptType.Default)
             {
                 Cursor = AtomCursors.Default;
             }
@@ -690,11 +691,11 @@ namespace PelteMex.Atom
             {
                 if (LocalRect.Contains(e.X, e.Y))
                 {
-                    SetState(ControlState.MouseDown);
+                    SetState(ControlState.Pressed);
                 }
                 else
                 {
-                    SetState(AppMngr.SettingsCache.ShowHoverState ? ControlState.MouseOver : ControlState.Normal);
+                    SetState(AppMngr.SettingsCache.ShowHoverState ? ControlState.Hot : ControlState.Normal);
                 }
             }
             else
@@ -703,7 +704,7 @@ namespace PelteMex.Atom
                 {
                     if (LocalRect.Contains(e.X, e.Y))
                     {
-                        SetState(ControlState.MouseOver);
+                        SetState(ControlState.Hot);
                         return;
                     }
                 }
@@ -794,7 +795,7 @@ namespace PelteMex.Atom
         {
             get
             {
-                return !_showFrame ? base.SymbolPadding : new AtlasPadding(_propHelper.GetPartSize((_checkboxType == CheckboxType.CheckBox) ? (int)ThemePart.Checkbox_Frame : (int)ThemePart.Radiobutton_Frame, ThemePartDimension.Thickness));
+                return !_showFrame ? base.SymbolPadding : new AtlasPadding(_propHelper.GetPartSize((_checkboxType == CheckboxType.CheckBox) ? (int)ThemeStateControlClassPart.CheckFrame : (int)ThemeStateControlClassPart.RadioFrame, ThemePartDimension.Thickness));
             }
         }
 
@@ -1040,7 +1041,7 @@ namespace PelteMex.Atom
             string oldCheckRTEMarkedUpText = "";
 
             HorizontalJust checkboxTextPosition = HorizontalJust.Left;
-            Label tempLabel = new Label(MainWindow, "", GetTextFormattingStyle(), HorizontalJust.Left, VerticalJust.Middle, new Rectangle(0, 0, 0, 0));
+            Label tempLabel = new Label(MainWindow, "", GetTextFormattingStyle(), HorizontalJust.Left, VerticalJust.Center, new Rectangle(0, 0, 0, 0));
 
             // Only version 1.0 stored its own text, colour and font, with Arial 20 as the default.
             // For other versions those child elements are ignored.

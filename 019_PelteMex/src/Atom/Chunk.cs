@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using PelteMex.Core;
 using PelteMex.Atom;
-using PelteMex.General;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using AtlasCore.Base.RubiconRefactorInterfaces;
 
@@ -364,18 +363,18 @@ namespace PelteMex.Atom
 
         bool DrawTimeMatchesHighlightType(HighlightDrawTime drawTime, TTSRangeHighlightType hiType)
         {
-			// Reading highlights draw only at reading time; word, phrase and sentence highlights
-			// at any other draw time.
+			// Fill highlights draw before the content, beneath the text; outline, invert and
+			// text-colour highlights draw after it, over the text.
 			if(drawTime == HighlightDrawTime.All)
 				return true;
 
 	        switch(drawTime)
 			{
-				case HighlightDrawTime.Reading:
-					return hiType == TTSRangeHighlightType.Reading;
+				case HighlightDrawTime.BeforeContent:
+					return hiType == TTSRangeHighlightType.FillColor;
 				default:
-					return hiType ==  TTSRangeHighlightType.Word || hiType == TTSRangeHighlightType.Phrase
-						|| hiType == TTSRangeHighlightType.Sentence;
+					return hiType ==  TTSRangeHighlightType.OutlineColor || hiType == TTSRangeHighlightType.Invert
+						|| hiType == TTSRangeHighlightType.TextColor;
 			}
         }
 

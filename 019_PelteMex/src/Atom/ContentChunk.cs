@@ -38,6 +38,9 @@ namespace PelteMex.Atom
         /// <param name="pos2">first char position after selection end, or ChunkText().Length for the last char in the chunk</param>
         public abstract string GetText(int pos1, int pos2);
 
+        /// <summary>The whole text of the chunk.</summary>
+        public string GetText() => GetText(-1, -1);
+
 		/// <summary>
 		/// Get the width of the chunk, when rendered at its _currentFrame
 		/// </summary>

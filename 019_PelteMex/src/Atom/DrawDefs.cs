@@ -336,7 +336,8 @@ namespace PelteMex.Atom
         Bold,
         Italic,
         Underline,
-        Strikeout
+        Strikeout,
+        Regular
     }
     public enum TextFormatChange
     {
@@ -396,6 +397,17 @@ namespace PelteMex.Atom
         Image,
         ImageRef,
         Atom,
+        // Speech prompt items the sound manager handles; no markup abbreviation stands for them,
+        // so the parser never produces them.
+        SoundText,
+        Utf16Text,
+        Style,
+        SpeechPitchDelta,
+        SpeechRateDelta,
+        SpeechFilestr,
+        SpeechText,
+        SpeechSource,
+        SpeechMarkType,
     }
     /*********************************************************
     * TextPositionVisibility enum

@@ -5,7 +5,6 @@ using System.Xml;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using CommonRefactor.Base.Threading;
 using PelteMex.AtlasCore.Base.Input;
-using PelteMex.AtlasCore.Dialogs;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.Themes;

@@ -1,4 +1,3 @@
-using PelteMex.AtlasCore.Properties;
 
 namespace PelteMex.Atom
 {

@@ -58,7 +58,7 @@ namespace PelteMex.Atom
         #region constructors
 
         public Hotspot(MainWindow mainWindow)
-            : base(mainWindow, new Rectangle(), ShapeType.Rectangle, Color.Transparent, Color.Transparent, RubiconTheme.Undefined)
+            : base(mainWindow, new Rectangle(), ShapeType.Rectangle, Color.Transparent, Color.Transparent, 0)
         {
             this.Capabilities = Capability.Selectable | Capability.Editable | Capability.Modifiable | Capability.Movable | Capability.Saveable | Capability.Sizable;
         }

@@ -1,5 +1,4 @@
 using PelteMex.AtlasCore.Base.Input;
-using PelteMex.AtlasCore.Base.Input.Messages;
 using PelteMex.Core;
 
 namespace PelteMex.Atom
@@ -25,6 +24,13 @@ namespace PelteMex.Atom
 		void OnDragOver(DragEventArgs e);
 		void OnDragDrop(DragEventArgs e);
 		void OnDragLeave(System.EventArgs e);
+		/// <summary>
+		/// Drags the host draws itself (items dragged in from the page around the board).
+		/// </summary>
+		void OnVisualDragEnter(DragEventArgs e);
+		void OnVisualDragOver(DragEventArgs e);
+		void OnVisualDragDrop(DragEventArgs e);
+		void OnVisualDragLeave(DragEventArgs e);
 		void OnSysButtonDown(SysButton eBtn);
 		void OnSysButtonUp(SysButton eBtn);
 	}

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using PelteMex.AtlasCore.Base.Input.Messages;
 using PelteMex.Core;
-using PelteMex.PlatformUtilities;
 
 namespace PelteMex.Atom
 {

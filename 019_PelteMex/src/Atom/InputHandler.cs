@@ -1,8 +1,4 @@
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.DataTypes.DeviceManagerDataTypes;
-using PelteMex.AtlasCore.InputMonitoring;
-using PelteMex.AtlasCore.Plugin;
-using PelteMex.AtlasCore.Properties;
 using System;
 using PelteMex.AtlasCore.Base.Input;
 
@@ -114,6 +110,30 @@ namespace PelteMex.Atom
         {
             if (_targetHandler != null)
                 _targetHandler.OnDragLeave(e);
+        }
+
+        public virtual void OnVisualDragEnter(DragEventArgs e)
+        {
+            if (_targetHandler != null)
+                _targetHandler.OnVisualDragEnter(e);
+        }
+
+        public virtual void OnVisualDragOver(DragEventArgs e)
+        {
+            if (_targetHandler != null)
+                _targetHandler.OnVisualDragOver(e);
+        }
+
+        public virtual void OnVisualDragDrop(DragEventArgs e)
+        {
+            if (_targetHandler != null)
+                _targetHandler.OnVisualDragDrop(e);
+        }
+
+        public virtual void OnVisualDragLeave(DragEventArgs e)
+        {
+            if (_targetHandler != null)
+                _targetHandler.OnVisualDragLeave(e);
         }
 
         public virtual void OnSysButtonDown(SysButton eBtn)

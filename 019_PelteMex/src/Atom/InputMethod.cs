@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PelteMex.AtlasCore.Properties;
 using PelteMex.LWData;
 using System.Drawing;
 using System.Linq;
@@ -371,7 +370,7 @@ namespace PelteMex.Atom
             {
                 // The atom is remembered for a later drag only when the flags allow drag sources
                 // and the atom can be dragged.
-                if (((_modelFlags & ScreenModelFlags.DragSource) != 0) && atom.DragType != DragType.None)
+                if (((_modelFlags & ScreenModelFlags.DragSource) != 0) && atom.DragType != MovableObjectType.None)
                     _modelDragAtom = atom;
             }
 

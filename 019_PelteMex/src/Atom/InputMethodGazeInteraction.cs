@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PelteMex.AtlasCore.Properties;
 using PelteMex.LWData;
 
 namespace PelteMex.Atom

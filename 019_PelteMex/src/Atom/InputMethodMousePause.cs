@@ -1,5 +1,4 @@
 using System;
-using PelteMex.AtlasCore.Properties;
 using PelteMex.LWData;
 using System.Drawing;
 

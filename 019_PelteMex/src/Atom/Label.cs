@@ -8,11 +8,7 @@ using System.Xml.XPath;
 using AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.Base.XMsg;
-using PelteMex.AtlasCore.Base.XMsg.Notifications;
 using PelteMex.AtlasCore.NetStandard.Media;
-using PelteMex.AtlasCore.SharedStuff;
-using PelteMex.ComponentModel;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
@@ -288,7 +284,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 		// it.
 		Initialize(new Rectangle(0, 0, 100, 100)); // Start with a (clipping) bounding rect of 100x100 -- say 1 inch square.
 	}
-	public Label(MainWindow mainWindow, string text, TextFormatting format, HorizontalJust hJust, VerticalJust vJust, Rectangle rect)
+	public Label(MainWindow mainWindow, string text, TextFormatting format, HorizontalJust hJust, VerticalJust vJust, Rectangle rect = default)
 		: this(mainWindow) {
 		_boundingBox = rect;
 		var tf0 = GetBaseTextFormatting();
@@ -686,7 +682,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 			return false;
 		// Outside Build mode, a hit anywhere in the bounding rect counts. In Build mode a
 		// Content-selection label only counts hits on its text.
-		if (Mode != DrawMode.Build)
+		if (Mode != ApplicationMode.Design)
 			return true; // Hide we just did the bounding rect detection, there is more to do.
 		return _selectionType != AtomCommandType.Content || PointInText(point);		// see if we are clicking in the text
 	}
@@ -760,7 +756,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 	public bool HasContent() {
 		if (_textContent == null) return false;
 		string text = _textContent.GetText(null, null, GetTextType.TextMarkup, false,
-			includePageBreaks: true, includeSpeech: true);
+			includeCode: true, includeSpeech: true);
 		// A label holding only markup with no visible characters still counts as having content if
 		// the markup string is not empty.
 		return text != null && text.Length > 0;
@@ -858,7 +854,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 		return CanExecute(false);
 	}
 	public override Atom EditInPlace(EditInPlaceCmd eCmd, Point p) {
-		if (eCmd == EditInPlaceCmd.Begin) {
+		if (eCmd == EditInPlaceCmd.Start) {
 			// Any leftover editor is removed before a new one is created, so at most one editor is
 			// ever attached.
 			DisposeEditor(); // just in case.
@@ -1212,7 +1208,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 		string text = GetText(GetTextType.Plain, includeFormatting: false, false, false);
 		_textContent.Clear();
 		// The media manager is passed only in Build mode. Other modes look symbols up without one.
-		SymbolReference symbol = (Mode == DrawMode.Build)
+		SymbolReference symbol = (Mode == ApplicationMode.Design)
 			? LWDataManager.GetBestSymbolRef(text, SymbolateWhat, SymbolateWords, MainWindow.MediaManager)
 			: LWDataManager.GetBestSymbolRef(text, SymbolateWhat, SymbolateWords, (MpsMediaCacheManager)null);
 		// If the whole text matches one symbol, the result is a single button. Otherwise each
@@ -1230,7 +1226,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 					bool textTruncated;
 					_textContent.InsertText(chunk.Replace("\n", "{:p}"), _textContent.EndPositionOf(), out textTruncated);
 				} else {
-					symbol = (Mode == DrawMode.Build)
+					symbol = (Mode == ApplicationMode.Design)
 						? LWDataManager.GetBestSymbolRef(chunk, SymbolateWhat, SymbolateWords, MainWindow.MediaManager)
 						: LWDataManager.GetBestSymbolRef(chunk, SymbolateWhat, SymbolateWords, (MpsMediaCacheManager)null);
 					_textContent.InsertSymButton(chunk, symbol, SymbolateHgt, _textContent.EndPositionOf(), null, null);

@@ -4,25 +4,11 @@ using System.Drawing;
 using System.Xml.XPath;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base.Input;
-using Common.NetStandard.SpellChecking;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using Common.NetStandard.Search;
-using Common.NetStandard.Text;
 using Common.NetStandard.Threading;
-using AtlasCore.Logging.EventLogging;
 using PelteMex.Atom;
-using PelteMex.Atom.EventManagement;
-using PelteMex.Atom.Handlers;
-using PelteMex.Atom.Logging.Abstractions;
-using PelteMex.Atom.SearchProcessing;
-using PelteMex.Atom.Service;
-using PelteMex.Atom.Service.Objects;
-using PelteMex.Atom.Service.States;
 using PelteMex.Core;
 using PelteMex.Themes;
-using Common.NetStandard.FileSystem;
-using PelteMexActivePerformance.Helpers.Editing;
-using PelteMex.AtlasCore.Base.ServiceRouterObjects;
 using AtlasCore.Base.RubiconRefactorInterfaces;
 
 namespace PelteMex.Atom

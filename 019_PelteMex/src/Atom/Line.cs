@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Xml;
 using System.Xml.XPath;
-using PelteMex.AtlasCore.Base.ServiceRouterObjects;
-using PelteMex.Atom.Service;
-using PelteMex.Atom.Service.Data;
 using PelteMex.Core;
 using PelteMex.Themes;
 

@@ -230,7 +230,7 @@ namespace PelteMex.Atom
         /// <summary>
         /// Register a delete action
         /// </summary>
-        public void RegisterDelete(TextPosition p1, TextPosition p2, bool fromBackspace)
+        public void RegisterDelete(TextPosition p1, TextPosition p2, bool fromBackspace = false)
         {
             // The deleted markup is captured by the action's constructor, so this must be called
             // before the range is actually removed.

@@ -15,12 +15,10 @@ using AtlasCore.Base.RubiconRefactorInterfaces;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.AppManager;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.Forms.Media;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.Rubicon.Input;
 using PelteMex.LWData;
-using PelteMex.Services.Diagnostics;
 using PelteMex.Themes;
 
 namespace PelteMex.Atom
@@ -978,7 +976,7 @@ namespace PelteMex.Atom
 			if (ProjectContext != null)
 			{
 				// A queue that did not execute returns false and never raises the selection event.
-				if (ProjectContext.Execute(eventQueue) == AtomEventResult.NotExecuted)
+				if (ProjectContext.Execute(eventQueue) == AseUpdateResult.Error)
 				{
 					return false;
 				}
@@ -1007,7 +1005,7 @@ namespace PelteMex.Atom
 				return false;
 			}
 
-			return ProjectContext.Execute(atomEvent, settings) != AtomEventResult.NotExecuted;
+			return ProjectContext.Execute(atomEvent, settings) != AseUpdateResult.Error;
 		}
 
 		/// <summary>
@@ -1041,7 +1039,7 @@ namespace PelteMex.Atom
 				return false;
 			}
 
-			return ProjectContext.Evaluate(script, null, new EventObjectSetting(EventObjectType.ThisObject, srcAtom));
+			return ProjectContext.Evaluate(script, null, new[] { new EventObjectSetting(EventObjectType.ThisObject, srcAtom) });
 		}
 
 		public void ExecuteProjectEvent(ScriptEventType type, MpsPage curPageRec)
@@ -1076,7 +1074,7 @@ namespace PelteMex.Atom
 
 				if (scriptEvent != null)
 				{
-					ProjectContext.Evaluate(scriptEvent, proj);
+					ProjectContext.Evaluate(scriptEvent, proj, Array.Empty<EventObjectSetting>());
 				}
 			}
 		}
@@ -1111,7 +1109,7 @@ namespace PelteMex.Atom
 
 				if (scriptEvent != null)
 				{
-					ProjectContext.Evaluate(scriptEvent, newProj, new EventObjectSetting(EventObjectType.ActivityName, newProj.GetFullPathName()));
+					ProjectContext.Evaluate(scriptEvent, newProj, new[] { new EventObjectSetting(EventObjectType.ActivityName, newProj.GetFullPathName()) });
 				}
 			}
 			else if (type == ScriptEventType.ActivityClose && oldProj != null)
@@ -1120,7 +1118,7 @@ namespace PelteMex.Atom
 
 				if (scriptEvent != null)
 				{
-					ProjectContext.Evaluate(scriptEvent, oldProj, new EventObjectSetting(EventObjectType.ActivityName, oldProj.GetFullPathName()));
+					ProjectContext.Evaluate(scriptEvent, oldProj, new[] { new EventObjectSetting(EventObjectType.ActivityName, oldProj.GetFullPathName()) });
 				}
 			}
 		}
@@ -1580,7 +1578,7 @@ namespace PelteMex.Atom
 			bool result = false;
 
 			// External pages always go through the name dialog, the same as Save As.
-			if (saveAs || page.Location == Page.PageLocation.External)
+			if (saveAs || page.Location == Page.PageLocation.Unknown)
 			{
 				SavePageData data = new SavePageData();
 
@@ -3147,7 +3145,7 @@ namespace PelteMex.Atom
 		{
 			if (selected == null)
 			{
-				atomArgs = GetAtomMouseArgs(e, type == OnSelectType.Up ? HitTestContext.SelectedUp : HitTestContext.SelectedDown);
+				atomArgs = GetAtomMouseArgs(e, type == OnSelectType.Up ? HitTestContext.SelectUp : HitTestContext.SelectDown);
 				if (atomArgs.atom == null || atomArgs.atom == this)
 				{
 					return false;
@@ -4118,7 +4116,7 @@ namespace PelteMex.Atom
 			foreach (EventQueueItem eventQueueItem in eventQueue)
 			{
 				if (eventQueueItem.Event?.Type == ScriptEventType.Selected &&
-					eventQueueItem.Event.GetExecInterruptType() == AtomEventExecInterruptType.WaitForFinish &&
+					eventQueueItem.Event.GetExecInterruptType() == AseInterruptType.Exclusive &&
 					!string.IsNullOrEmpty(eventQueueItem.Event.Script))
 				{
 					OnExecuteSelectionEvent(eventQueueItem, EventArgs.Empty);

@@ -1,15 +1,10 @@
 using AtlasCore.Refactor.AppManager;
 using Brevity;
-using PelteMex.Atom.Properties;
 using PelteMex.Themes;
-using AtlasCore.Refactor.Atoms;
-using AtlasCore.Refactor.AppInterfaces;
 using PelteMex.Core;
-using PelteMex.GraphicsUtil;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Input;
-using PelteMex.Symbol.SymbolService;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -21,13 +16,10 @@ using System.Security;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.XPath;
-using AtlasCore.Refactor.Common;
-using AtlasCore.Refactor.Models;
-using MsgWndPropertiesDlg = AtlasCore.Interfaces.FeatureService.Abstractions.IMessageWindowPropertiesDialog;
 
 namespace PelteMex.Atom;
 
-public class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IWeakMessageHandler<UserSettingsChangedMessage>, IOnScreenKeyboardInput
+public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IWeakMessageHandler<UserSettingsChangedMessage>, IOnScreenKeyboardInput
 {
     public override bool Load(XPathNavigator node, bool bDisplay)
     {
@@ -79,9 +71,9 @@ public class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IWeakMessa
             else if (string.Equals(iter.Current.Name, "scrollMode", StringComparison.OrdinalIgnoreCase))
                 _scrollMode = (MessageWindowScrollMode)TextConverter.Enum(typeof(MessageWindowScrollMode), iter.Current.GetAttribute(XmlAttr_Value, string.Empty), MessageWindowScrollMode.Scroll);
             else if (string.Equals(iter.Current.Name, "hjust", StringComparison.OrdinalIgnoreCase))
-                _hJust = (HorizontalJust)TextConverter.Enum(typeof(HorizontalJust), iter.Current.GetAttribute(XmlAttr_Value, string.Empty), HorizontalJust.JustLeft);
+                _hJust = (HorizontalJust)TextConverter.Enum(typeof(HorizontalJust), iter.Current.GetAttribute(XmlAttr_Value, string.Empty), HorizontalJust.Left);
             else if (string.Equals(iter.Current.Name, "vjust", StringComparison.OrdinalIgnoreCase))
-                _vJust = (VerticalJust)TextConverter.Enum(typeof(VerticalJust), iter.Current.GetAttribute(XmlAttr_Value, string.Empty), VerticalJust.JustTop);
+                _vJust = (VerticalJust)TextConverter.Enum(typeof(VerticalJust), iter.Current.GetAttribute(XmlAttr_Value, string.Empty), VerticalJust.Top);
             else if (string.Equals(iter.Current.Name, "scrollMode", StringComparison.OrdinalIgnoreCase))
                 _scrollMode = (MessageWindowScrollMode)TextConverter.Enum(typeof(MessageWindowScrollMode), iter.Current.GetAttribute(XmlAttr_Value, string.Empty), MessageWindowScrollMode.Scroll);
             else if (string.Equals(iter.Current.Name, "content", StringComparison.OrdinalIgnoreCase))
@@ -330,7 +322,7 @@ public class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IWeakMessa
                 throw new InvalidOperationException("Attempt to set wrapping on a non-empty message window.");
             
             _textContent.NoWrap = noWrap;
-            _textContent.SetHorzJust(_textContent.StartPositionOf(), _textContent.EndPositionOf(), PelteMex.Core.HorizontalJust.JustLeft);
+            _textContent.SetHorzJust(_textContent.StartPositionOf(), _textContent.EndPositionOf(), PelteMex.Core.HorizontalJust.Left);
         }
         _noWrap = noWrap;
     }

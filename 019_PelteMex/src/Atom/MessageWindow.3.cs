@@ -1,4 +1,3 @@
-using Brevity.TypingModel;
 using PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.Interfaces;
@@ -878,9 +877,12 @@ namespace PelteMex.Atom
             return false;
         }
 
+        // AppStrings slot of the user text files folder.
+        private const int TextDirIndex = 24;
+
         private string TextStartPath()
         {
-            return AppMngr.AppUI.AppStrings[AppLocs.TextDir];
+            return AppMngr.AppUI.AppStrings[TextDirIndex];
         }
 
         /// <summary>
@@ -1194,7 +1196,7 @@ namespace PelteMex.Atom
                  SymbolateWhat != SymbolateWordType.WordsOnList)
             {
                 label = pairs[idx++].Text;
-                if (Mode == ProgramMode.Usage)
+                if (Mode == ApplicationMode.Use)
                     symbolRef = LWDataManager.GetBestSymbolRef(label, SymbolateWhat, null, this.MainWindow.MediaManager);
                 else
                     symbolRef = LWDataManager.GetBestSymbolRef(label, SymbolateWhat, null, (MpsMediaCacheManager) null);
@@ -1241,7 +1243,7 @@ namespace PelteMex.Atom
             for (int n = endWord; n >= idx; n--)
             {
                 string labelToTest = BuildLabelFromTextPairs(pairs, idx, n);
-                if (Mode == ProgramMode.Usage)
+                if (Mode == ApplicationMode.Use)
                    symbolRef = LWDataManager.GetBestSymbolRef(labelToTest, SymbolateWhat, SymbolateWords, this.MainWindow.MediaManager);
                 else
                    symbolRef = LWDataManager.GetBestSymbolRef(labelToTest, SymbolateWhat, SymbolateWords, (MpsMediaCacheManager)null);

@@ -1,23 +1,17 @@
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 using System.Globalization;
-using ApplicationMode = PelteMex.LWData.ApplicationMode;
 
 namespace PelteMex.Atom;
 
 using PelteMex.AtlasCore.NetStandard;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.Themes;
-using PelteMex.Atom.Overlay;
 using PelteMex.Core;
-using PelteMex.AtlasCore.NetStandard.Licensing;
-using PelteMex.LWData.Semantics;
 using System;
 using System.Threading.Tasks;
-using PelteMex.Atom.Helpers;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.LWData.Weak;
 using PelteMex.Rubicon.Input;
 using Keys = PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys;
 using KeyEventArgs = PelteMex.AtlasCore.Base.Input.KeyEventArgs;
@@ -30,7 +24,7 @@ using DragDropEffects = PelteMex.AtlasCore.Base.Input.DragDropEffects;
 /// </summary>
 public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IWeakMessageHandler<UserSettingsChangedMessage>, IOnScreenKeyboardInput
 {
-		public void InsertButton(string text, SymbolReference symbolRef, string soundFile, string speechText)
+		public void InsertButton(string text, SymbolReference symbolRef, string soundFile = null, string speechText = null)
 		{
 			// With symbols disabled, only the label text is inserted, without autospace.
 			if (DontAllowSymbols)
@@ -286,7 +280,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 		{
 			// Drops are accepted in user mode, and in design mode unless the editor is testing
 			// text messages.
-			if (Mode != ApplicationMode.User && (Mode != ApplicationMode.Design || _editMode == MessageWindowEditMode.TestTextMessages))
+			if (Mode != ApplicationMode.Use && (Mode != ApplicationMode.Design || _editMode == MessageWindowEditMode.PlayAndDesignMode))
 			{
 				return;
 			}
@@ -349,7 +343,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 			}
 			if (Mode == ApplicationMode.Design)
 			{
-				PelteMex.LWData.Page? page = this.PageOf();
+				Page? page = this.PageOf();
 				if (page != null)
 				{
 					MainWindowHost.OnPostPageEdit(page, "Drag & Drop");
@@ -838,7 +832,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 			}
 			// The speech start is the selection start if there is one, else the start of the
 			// current word stem, else the cursor.
-			GetStemPositions(includeNewText: false, out var start, out var _);
+			GetStemPositions(false, out var start, out var _);
 			return start ?? CurrentPosition;
 		}
 
@@ -856,7 +850,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 			DoInsertText(str, true);
 		}
 
-		public void DoInsertText(string str, bool doAutospace)
+		public void DoInsertText(string str, bool doAutospace = true)
 		{
 			ValidateCachedPositions();
 			SuppressSpelling();
@@ -947,7 +941,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 			{
 				_undoStack.RegisterInsert(str, start, new MWUndoPosition(textPosition));
 			}
-			EvaluatePosition(addNewTextToStem: true);
+			EvaluatePosition(true);
 			RestoreSpelling();
 			UpdateSpelling(MsgWndActionType.InsertText, start.TextPositionOf(this));
 			MarkAsModified();
@@ -1096,7 +1090,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 			}
 			GetOrderedSelection(out var first, out var last);
 			// The selection is cleared first so the markup inserts below do not replace it.
-			SetSelection(null, null, doEventByWindow: true);
+			SetSelection(null, null, true);
 			if (first == null)
 			{
 				return;

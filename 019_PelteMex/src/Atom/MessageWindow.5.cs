@@ -10,14 +10,10 @@ using Common.Base.DataTypes;
 using Brevity;
 
 using PelteMex.Core;
-using PelteMex.ProjectSys;
+using ProjectSys;
 using PelteMex.Interfaces;
 using PelteMex.Themes;
-using PelteMex.Refactor.LWDataRefactorInterfaces;
-using PelteMex.UIControls.Controls;
 using PelteMex.LWData;
-using PelteMex.Helper;
-using PelteMex.XPL2;
 using PelteMex.AppManager;
 using PelteMex.Rubicon.Input;
 using PelteMex.AtlasCore.Base.Input;
@@ -1214,13 +1210,13 @@ namespace PelteMex.Atom
 			if (e.Button == MouseButtons.Left)
 			{
 				await RespondToMouseSelection(e, hadCapture);
-				if (Mode == ApplicationMode.Runtime)
+				if (Mode == ApplicationMode.Use)
 					HandleEvent(ScriptEventType.Selected);
 			}
 			else if (e.Button == MouseButtons.Right)
 			{
 				await RespondToRightMouseSelection(e);
-				if (Mode == ApplicationMode.Runtime)
+				if (Mode == ApplicationMode.Use)
 					HandleEvent(ScriptEventType.RightSelected);
 			}
 		}

@@ -8,7 +8,6 @@ using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
-using PelteMex.Misc;
 using PelteMex.Rubicon.Input;
 using PelteMex.Themes;
 
@@ -139,7 +138,7 @@ namespace PelteMex.Atom
 
 		public virtual bool GetsOrSetsState()
 		{
-			return (EditMode == MessageWindowEditMode.Off && !_saveInPlayMode);
+			return (EditMode == MessageWindowEditMode.DesignMode && !_saveInPlayMode);
 		}
 
 
@@ -337,7 +336,7 @@ namespace PelteMex.Atom
 		/// </summary>
 		private async Task<(bool, string, SymbolReference, List<SymbolReference>)> EditSymbolateButton(string label, List<SymbolReference> symbolRefList)
 		{
-			if (Mode != ApplicationMode.Run)
+			if (Mode != ApplicationMode.Use)
 			{
 				// In-place editing must not end while the query dialog is open. It is re-enabled
 				// once the dialog returns.
@@ -429,7 +428,7 @@ namespace PelteMex.Atom
 						// The media manager is passed only in Run mode. Otherwise symbol lookup
 						// runs without it.
 						ProjectSys.MpsMediaCacheManager manager =
-							(msgWnd != null && msgWnd.Mode == ApplicationMode.Run) ?
+							(msgWnd != null && msgWnd.Mode == ApplicationMode.Use) ?
 							mainWindow.MediaManager : null;
 						SymbolReference slotValSymbolRef =
 							msgWnd != null ?
@@ -574,10 +573,10 @@ namespace PelteMex.Atom
 		//=============================================================================
 		#region Spell Checking
 
-		private void UpdateSpelling(MsgWndActionType action, TextPosition prevPos)
+		private void UpdateSpelling(MsgWndActionType action, TextPosition prevPos = null)
 		{
 			// With spelling off, stale marks are dropped so nothing stays underlined.
-			if (SpellMode == MessageWindowSpellMode.Off)
+			if (SpellMode == MessageWindowSpellMode.None)
 			{
 				if (_misspellings != null)
 				{
@@ -796,7 +795,7 @@ namespace PelteMex.Atom
 		//=============================================================================
 
 
-		private void EvaluatePosition(bool afterInsert)
+		private void EvaluatePosition(bool afterInsert = false)
 		{
 			if (Autoprocessing && Autocapitalize)
 			{
@@ -857,7 +856,7 @@ namespace PelteMex.Atom
 
 				TextPosition paraStart = para.StartPositionOf();
 				TextPosition prevPos = null;
-				var manager = (Mode == ApplicationMode.Run) ? _mainWindow.MediaManager : null;
+				var manager = (Mode == ApplicationMode.Use) ? _mainWindow.MediaManager : null;
 
 				if (CurrentPosition == paraStart || (prevPos = _textContent.PrevPosition(CurrentPosition)) == null)
 				{

@@ -2,22 +2,13 @@ using CommonRefactor.Base.Threading;
 using PelteMex.AseCore.Ast;
 using PelteMex.AtlasCore.Base;
 using PelteMex.AtlasCore.Base.Input;
-using PelteMex.AtlasCore.Base.Logging;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.NetStandard.Media;
-using PelteMex.BuildAlertRefactor.Interfaces;
 using PelteMex.Core;
-using PelteMex.Core.Input;
 using PelteMex.Interfaces;
-using PelteMex.Interfaces.Input;
 using PelteMex.LWData;
-using PelteMex.LWData.Events;
-using PelteMex.MediaInfo;
 using PelteMex.Rubicon.Input;
-using PelteMex.StateEngine;
-using PelteMex.StateEngine.Interfaces;
 using PelteMex.Themes;
-using PelteMex.Utils;
 using ProjectSys;
 using System;
 using System.Collections.Generic;
@@ -225,7 +216,7 @@ namespace PelteMex.Atom
         /// </summary>
         public async override void OnSelect(OnSelectType type, Atom selected, int id, MouseEventArgs e)
         {
-            if (type == OnSelectType.Last)
+            if (type == OnSelectType.Up)
             {
                 if (MainWindowHost.InputType != InputMethodType.Scanning || _mainWindow.InSystemDialog())
                 {
@@ -251,7 +242,7 @@ namespace PelteMex.Atom
 
                     await RespondToMouseSelection(e, true);
 
-                    if (Mode == ApplicationMode.Play)
+                    if (Mode == ApplicationMode.Use)
                     {
                         HandleEvent(ScriptEventType.Selected);
                     }
@@ -452,7 +443,7 @@ namespace PelteMex.Atom
             string text = _textContent.GetText(startPos, endPos);
             // Only play mode passes the media manager to the symbol lookup. Design mode looks up
             // with a null cache manager.
-            if (Mode == ApplicationMode.Play)
+            if (Mode == ApplicationMode.Use)
             {
                 symbolRef = LWDataManager.GetBestSymbolRef(text, MainWindow.MediaManager);
             }
@@ -758,8 +749,8 @@ namespace PelteMex.Atom
         /// <summary>
         /// Uses the highlight type, styles and colours from the user settings cache.
         /// </summary>
-        private bool SpeakTextAndHighlight(string text, TextPosition startPos, TextPosition afterHighlightPos,
-                    SoundFinishedCallback finishedCallback,
+        private bool SpeakTextAndHighlight(string text, TextPosition startPos, TextPosition afterHighlightPos = null,
+                    SoundFinishedCallback finishedCallback = null,
                     bool restorePositionAfterHighlight = true)
         {
             return SpeakTextAndHighlight(text, startPos, afterHighlightPos,

@@ -6,23 +6,11 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using ICSharpCode.SharpZipLib.Zip;
 using AtlasCore;
-using AtlasCore.Startup;
 using PelteMex.Core;
-using PelteMex.Data;
-using PelteMex.Datamodel;
-using PelteMex.Input;
 using PelteMex.Interfaces;
-using PelteMex.InterfaceSetup;
-using PelteMex.Keyboard;
 using PelteMex.LWData;
-using PelteMex.LWRuntime;
-using PelteMex.Platform;
-using PelteMex.Platform.Data;
 using PelteMex.Rubicon.Input;
-using PelteMex.SalsaEffects;
 using PelteMex.Themes;
-using PelteMex.Translation;
-using PelteMex.Windows.Legacy.CommonDialogs;
 using System.Threading;
 using Brevity;
 
@@ -951,7 +939,7 @@ namespace PelteMex.Atom
 
 		private TextLine MakePositionVisible(TextLine curStart, TextPosition pos)
 		{
-			if (ScrollMode == MessageWindowScrollMode.Line)
+			if (ScrollMode == MessageWindowScrollMode.Scroll)
 				return _textContent.MakePositionVisible(curStart, pos);
 				
 			// In page mode a position already on the current page keeps the page, so the view does
@@ -1092,7 +1080,7 @@ namespace PelteMex.Atom
 		public void GoToPage(int n)
 		{
 			// Page numbers mean nothing in line mode; the call does nothing there.
-			if (ScrollMode == MessageWindowScrollMode.Line)
+			if (ScrollMode == MessageWindowScrollMode.Scroll)
 				return;
 
 			TextLine startLine, endLine;
@@ -1119,7 +1107,7 @@ namespace PelteMex.Atom
 		/// </summary>
 		public int CurrentPageNumber()
 		{
-			if (ScrollMode == MessageWindowScrollMode.Line)
+			if (ScrollMode == MessageWindowScrollMode.Scroll)
 				return -1;
 			
 			TextLine startLine, endLine;
@@ -1143,7 +1131,7 @@ namespace PelteMex.Atom
 		/// </summary>
 		public int NumPages()
 		{
-			if (ScrollMode == MessageWindowScrollMode.Line)
+			if (ScrollMode == MessageWindowScrollMode.Scroll)
 				return -1;
 
 			TextLine startLine, endLine;

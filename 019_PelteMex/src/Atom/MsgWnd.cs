@@ -1,11 +1,6 @@
 using ProjectSys;
 using static PelteMex.Atom.MessageWindow;
-using PelteMex.AtlasCore.Base.Services;
-using PelteMex.AtlasCore.Core;
-using PelteMex.AtlasCore.Base.Adapters.MouseService;
-using PelteMex.AtlasCore.Base.Adapters.MouseService.Enums;
 using MouseButtons = PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.MouseButtons;
-using PelteMex.AtlasCore.Base.Input.Messages;
 using Keys = PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys;
 
 namespace PelteMex.Atom

@@ -101,7 +101,7 @@ namespace PelteMex.Atom
       {
         // A single-selection answer notifies its question on every check change, even when
         // cleared; otherwise only when it becomes checked.
-        if ((CheckboxType.SingleSelection == CheckboxType) || Checked)
+        if ((CheckboxType.RadioButton == CheckboxType) || Checked)
         {
           // SelectedAnswer is set before the Selected event fires so handlers see the new answer.
           Question.SelectedAnswer = this;

@@ -1288,7 +1288,7 @@ namespace PelteMex.Atom
         {
             foreach (MultipleChoiceAnswer answer in _answers)
             {
-                answer.ResetLiveImage();
+                answer.ResetLiveImage(true);
             }
         }
 
@@ -1410,11 +1410,11 @@ namespace PelteMex.Atom
             {
                 // Spacing is added to the group size here, because groupSize holds the cells
                 // alone.
-                rAvailable = Common.AspectRect(groupSize.Width + totalSpacing, groupSize.Height, rAvailable, HorzJust, VertJust);
+                rAvailable = PelteMex.Core.Common.AspectRect(groupSize.Width + totalSpacing, groupSize.Height, rAvailable, HorzJust, VertJust);
             }
             else
             {
-                rAvailable = Common.AspectRect(groupSize.Width, groupSize.Height + totalSpacing, rAvailable, HorzJust, VertJust);
+                rAvailable = PelteMex.Core.Common.AspectRect(groupSize.Width, groupSize.Height + totalSpacing, rAvailable, HorzJust, VertJust);
             }
 
             int x = rAvailable.Left;

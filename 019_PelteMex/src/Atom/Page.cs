@@ -7,15 +7,10 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.XPath;
 using AtlasCore.Base.RubiconRefactorInterfaces;
-using Ase.Core.Logging.Helpers;
-using AseCore.Engine;
-using Common.Media.Images;
 using Common.NetStandard.RubiconInterface;
-using Core;
 using DataManager;
 using PelteMex.AppManager;
 using PelteMex.AseCore;
-using Ase.Core.Logging;
 using PelteMex.AseCore.Engine;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
@@ -23,8 +18,6 @@ using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 using PelteMex.Themes;
-using Logging;
-using NewGrids;
 using ProjectSys;
 
 namespace PelteMex.Atom
@@ -57,6 +50,9 @@ namespace PelteMex.Atom
         ProjectSys.MpsPage _pageRec;
 
         string _fileName;
+
+        /// <summary>Element that may wrap a page element, as the popup element does.</summary>
+        const string keyDynamicWrapper = "dynamicPage";
 
 
         /// <summary>
@@ -313,6 +309,57 @@ namespace PelteMex.Atom
             }
         }
 
+        /// <summary>Reads the page from an XML document whose root is the page element.</summary>
+        public bool Load(Stream stream)
+        {
+            if (stream == null)
+                return false;
+
+            XPathNavigator root = new XPathDocument(stream).CreateNavigator();
+            if (!root.MoveToFirstChild())
+                return false;
+            while (root.NodeType != XPathNodeType.Element && root.MoveToNext())
+            {
+            }
+            return root.NodeType == XPathNodeType.Element && Load(root, true);
+        }
+
+        /// <summary>Reads the page from a page file.</summary>
+        public bool Load(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                return false;
+
+            using FileStream stream = File.OpenRead(fileName);
+            return Load(stream);
+        }
+
+        /// <summary>Writes the page as an XML document whose root is the page element.</summary>
+        public bool Save(Stream stream)
+        {
+            if (stream == null)
+                return false;
+
+            XmlWriterSettings settings = new XmlWriterSettings { Indent = true, Encoding = new System.Text.UTF8Encoding(false), CloseOutput = false };
+            using (XmlWriter writer = XmlWriter.Create(stream, settings))
+            {
+                writer.WriteStartDocument();
+                Save(writer);
+                writer.WriteEndDocument();
+            }
+            return true;
+        }
+
+        /// <summary>Writes the page to a page file; with createNew an existing file is not replaced.</summary>
+        public bool Save(string fileName, bool createNew = false)
+        {
+            if (string.IsNullOrEmpty(fileName) || (createNew && File.Exists(fileName)))
+                return false;
+
+            using FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
+            return Save(stream);
+        }
+
         public sealed override bool Load(XPathNavigator node, bool bDisplay)
         {
             string themeGuid = null;
@@ -527,7 +574,7 @@ namespace PelteMex.Atom
             int maxHeight = pageRect.Height * 3 / 4;
             int width = symbolRef.NativeWidth;
             int height = symbolRef.NativeHeight;
-            Rectangle symbolRect = Common.AspectRect(width, height, maxSize, maxHeight,
+            Rectangle symbolRect = PelteMex.Core.Common.AspectRect(width, height, maxSize, maxHeight,
                                                      HorizontalJust.Left, VerticalJust.Top, false);
             // The symbol is centered on the drop point, so it can extend past the page edge near a
             // border.
@@ -599,7 +646,7 @@ namespace PelteMex.Atom
 
             // Only in run mode is the page activated again and its PageOpen event raised, so
             // scripts start as on a fresh open.
-            if (_mainWindow.MainWindowHost.Mode == MainWindowHostMode.Run)
+            if (_mainWindow.MainWindowHost.Mode == ApplicationMode.Use)
             {
                 this.OnActivate(true);
                 //Tell the page to run its static event to start things off.
@@ -686,7 +733,7 @@ namespace PelteMex.Atom
             Point vOffset = new Point(inverseOffsetRectangle.Width * Math.Sign(offset.X), inverseOffsetRectangle.Height * Math.Sign(offset.Y));
 
             Rectangle innerRectangle = _mainWindow.CurrentPage.ScreenRect;
-            Common.JustifyRect(vOffset, hJust, vJust, innerRectangle, ref outerRectangle);
+            PelteMex.Core.Common.JustifyRect(vOffset, hJust, vJust, innerRectangle, ref outerRectangle);
 
             return outerRectangle.Location;
         }
@@ -1150,7 +1197,7 @@ namespace PelteMex.Atom
             VJust = vJust;
         }
 
-        public PageListItem(Page page, bool modal, Atom prevFocus)
+        public PageListItem(Page page, bool modal = false, Atom prevFocus = null)
             : this(page, modal, prevFocus, new Point(), HorizontalJust.Center, VerticalJust.Center)
         { }
     }

@@ -425,10 +425,10 @@ namespace PelteMex.Atom
 			float xx;
 			switch (Formatting.HorzJust)
 			{
-				case HorizontalJust.hjustCenter:
+				case HorizontalJust.Center:
 					xx = (usableWd - wd) / 2;
 					break;
-				case HorizontalJust.hjustRight:
+				case HorizontalJust.Right:
 					xx = usableWd - wd;
 					break;
 				default:

@@ -488,8 +488,8 @@ namespace PelteMex.Atom
 				{
 					if (PredictOnlyOnce && _previousPredictionDictionary.ContainsKey(p.Lemma.ToLower()))
 						continue;
-					if (p.POS == PartOfSpeech.Garbage1    || p.POS == PartOfSpeech.Garbage2 ||
-					    p.POS == PartOfSpeech.GarbageFSA1 || p.POS == PartOfSpeech.GarbageFSA2 ||
+					if (p.POS == PartOfSpeech.Punctuation || p.POS == PartOfSpeech.Emoticon ||
+					    p.POS == PartOfSpeech.Symbol ||
 					    ContainsWhitespace(p.Lemma))
 					{
 						continue;

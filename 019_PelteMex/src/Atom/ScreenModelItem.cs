@@ -3,10 +3,6 @@ using System.Drawing;
 using System.Windows;
 using PelteMex.LWData;
 using PelteMex.Core;
-using PelteMex.Core.Datatypes;
-using PelteMex.Core.Localization;
-using PelteMex.Logging;
-using ColorExtensions = PelteMex.Core.ColorExtensions;
 
 namespace PelteMex.Atom
 {

@@ -15,12 +15,8 @@ namespace PelteMex.Atom
     using System.Collections.Generic;
     using System.Linq;
     using Brevity.XmlExtensions;
-    using AtomCore.Base.DataTypes;
-    using AtomCore.Render;
-    using MediaPlayerRefactorInterface;
     using PelteMex.AtlasCore.Base.Input;
     using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-    using PelteMex.AtlasCore.Base.DataTypes.RefactorDataTypes.ProjectSysDataTypes;
     using PelteMex.AtlasCore.NetStandard.Media;
 
     public class SmartSym : AtomOpen
@@ -32,7 +28,7 @@ namespace PelteMex.Atom
         public SmartSym(MainWindow mainWindow, Rectangle rect, SymbolReference symbolRef, Label label, SmartSymLayout layout) : this(mainWindow) { Init(rect, symbolRef, null, label, null, layout, null); }
         public SmartSym(MainWindow mainWindow, Rectangle rect, Label label, SmartSymLayout layout, TextFormatting formatting) : this(mainWindow) { Init(rect, null, null, label, null, layout, formatting); }
 
-        protected SmartSym(MainWindow mainWindow) : base(mainWindow)
+        public SmartSym(MainWindow mainWindow) : base(mainWindow)
         {
             Capabilities = Capability.Editable | Capability.Modifiable | Capability.Movable | Capability.Saveable | Capability.Sizable;
             _labels = new Label[2];
@@ -875,7 +871,7 @@ namespace PelteMex.Atom
             if (base.ContainsLocalPoint(point) == false)
                 return false;
 
-            if (Mode != DesignEditModes.Run)
+            if (Mode != ApplicationMode.Use)
                 return true;
 
             if (_selectionType == AtomCommandType.None)

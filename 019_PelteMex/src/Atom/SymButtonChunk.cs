@@ -4,7 +4,7 @@ using System.Xml.XPath;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
-using PelteMex.ProjectSys;
+using ProjectSys;
 
 namespace PelteMex.Atom;
 
@@ -225,7 +225,7 @@ public class SymButtonChunk : TextChunk
         {
             // Only Presenter mode passes the window's media manager to the lookup. Other modes
             // pass a null cache.
-            if (OwningTextContent.Owner.Mode == AtlasEditMode.Presenter)
+            if (OwningTextContent.Owner.Mode == ApplicationMode.Use)
                 _symbolRef = LWDataManager.GetBestSymbolRef(UnicodeText.Text, parent.SymbolateWhat, parent.SymbolateWords, OwningTextContent.Owner.MainWindow.MediaManager);
             else
                 _symbolRef = LWDataManager.GetBestSymbolRef(UnicodeText.Text, parent.SymbolateWhat, parent.SymbolateWords, (MpsMediaCacheManager)null);

@@ -1,5 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.Element;
 using PelteMex.LWData;
 
 

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Xml.XPath;
 using PelteMex.Interfaces;
 using PelteMex.Core;
-using PelteMex.Device;
 using PelteMex.Themes;
 
 namespace PelteMex.Atom

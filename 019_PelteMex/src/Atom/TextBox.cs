@@ -6,7 +6,6 @@ using PelteMex.LWData;
 using PelteMex.Core;
 using PelteMex.AtlasCore.Base.Input;
 using drawing = System.Drawing;
-using PelteMex.Atoms;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 
 namespace PelteMex.Atom

@@ -472,7 +472,7 @@ namespace PelteMex.Atom
         //# constructor with all necessary formatting info
         public TextContent(Atom owner, string markedUpText, float wd, float hgt,
                     TextFormatting textForm, ParaFormatting paraForm,
-                    VerticalJust vJust, bool showCode, bool isPassword, bool singleLine = false) 
+                    VerticalJust vJust, bool showCode = false, bool isPassword = false, bool singleLine = false) 
                 : this(owner, wd, hgt, showCode, isPassword, singleLine, textForm)
         {
             _vJust = vJust;
@@ -998,12 +998,12 @@ namespace PelteMex.Atom
                 // This holds the line's height, not its width. If the line grows taller after the
                 // insert, the caller is told the layout changed.
                 float oldWd = para.Lines[wdLineIdx].GetHeight();
-                TextPosition endOfText = para.InsertText(text, pos);
+                TextPosition endOfInsert = para.InsertText(text, pos);
                 if (oldWd < para.Lines[wdLineIdx].GetHeight())
                     wrapped = true;
 
                 // helps keep track of the new position after rewrapping
-                para.EmbedPositionMarker(endOfText, "PositionMarker");
+                para.EmbedPositionMarker(endOfInsert, "PositionMarker");
 
                 // scan backwards to catch hanging words
                 if (wdLineIdx > 0)
@@ -2167,7 +2167,7 @@ namespace PelteMex.Atom
         }
 
         //# return a plain unicode string for the given range
-        public string GetText(TextPosition ipos1, TextPosition ipos2)
+        public string GetText(TextPosition ipos1 = null, TextPosition ipos2 = null)
         {
             return GetText(ipos1, ipos2, GetTextType.Plain, false, false, false);
         }
@@ -2184,7 +2184,7 @@ namespace PelteMex.Atom
             return GetTextHelper(pos1, pos2, type, includeFormatting, includeCode, includeSpeech, false);
         }
 
-        public string GetSpeakingText(TextPosition ipos1, TextPosition ipos2)
+        public string GetSpeakingText(TextPosition ipos1 = null, TextPosition ipos2 = null)
         {
             return GetText(ipos1, ipos2, GetTextType.Speaking, false, false, true);
         }

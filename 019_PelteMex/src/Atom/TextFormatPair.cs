@@ -1,4 +1,3 @@
-using PelteMex.Element;
 
 
 namespace PelteMex.Atom

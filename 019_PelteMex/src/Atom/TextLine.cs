@@ -4,7 +4,6 @@ using System.Drawing;
 using PelteMex.LWData;
 using PelteMex.Core;
 using Common.Base.DataTypes;
-using Common.Base.Utility;
 
 namespace PelteMex.Atom
 {

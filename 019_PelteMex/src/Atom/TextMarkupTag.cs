@@ -1206,7 +1206,7 @@ namespace PelteMex.Atom
 					// AtomChunks store a reference to the MpsProject, in order to create
 					// MediaAtomBlocks for themselves with the appropriate reference to the
 					// MpsMediaCacheManager.
-					return new ProjectSys.AtomChunk(line, format, style, _stringValue, line.OwningParagraph.OwningContent.Owner);
+					return new AtomChunk(line, format, style, _stringValue, line.OwningParagraph.OwningContent.Owner);
 			}
 
 			// unknown tag type

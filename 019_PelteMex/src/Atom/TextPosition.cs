@@ -71,7 +71,7 @@ public class TextPosition
     /// Only the offset is set when the chunk has no owning line; the other indices stay 0 and the
     /// content stays null, so IsAttached is then false.
     /// </summary>
-    public TextPosition(ContentChunk chunk, int idx)
+    public TextPosition(ContentChunk chunk, int idx = 0)
     {
         _inChunkIdx = idx;
         TextLine owningLine = chunk.OwningLine;

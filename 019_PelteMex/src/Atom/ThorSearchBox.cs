@@ -446,7 +446,7 @@ namespace PelteMex.Atom
                     InsertAtPos(_tmplBtns[1], pos, null);
                 }
             }
-            else if (Mode == ApplicationMode.Run)
+            else if (Mode == ApplicationMode.Use)
             {
                 ExecuteSearchQuery();
             }

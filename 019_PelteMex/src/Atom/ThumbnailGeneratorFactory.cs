@@ -1,4 +1,3 @@
-using Interfaces;
 
 namespace PelteMex.Atom
 {

@@ -1,5 +1,4 @@
 using PelteMex.AtlasCore.Base.Input;
-using PelteMex.Com.PowerTools.PalComponents;
 
 namespace PelteMex.Atom
 {

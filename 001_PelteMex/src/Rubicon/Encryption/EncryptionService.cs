@@ -40,5 +40,18 @@ namespace PelteMex.Rubicon.Encryption
             cryptoStream.Close();
             return Convert.ToBase64String(cipherTextBytes);
         }
+
+        /// <summary>
+        /// Reverses Encrypt: the same key, salt and vector, from Base64 text.
+        /// </summary>
+        public string Decrypt(string cipherText)
+        {
+            var keyBytes = new PasswordDeriveBytes(PassPhrase, Encoding.ASCII.GetBytes(SaltValue), HashAlgorithm, PasswordIterations).GetBytes(KeySize / 8);
+            var symmetricKey = new RijndaelManaged { Mode = CipherMode.CBC };
+            using var decryptor = symmetricKey.CreateDecryptor(keyBytes, Encoding.ASCII.GetBytes(InitVector));
+            using var cryptoStream = new CryptoStream(new MemoryStream(Convert.FromBase64String(cipherText)), decryptor, CryptoStreamMode.Read);
+            using var reader = new StreamReader(cryptoStream, Encoding.UTF8);
+            return reader.ReadToEnd();
+        }
     }
 }

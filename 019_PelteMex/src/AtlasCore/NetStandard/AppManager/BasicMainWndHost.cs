@@ -2,7 +2,6 @@ using PelteMex.Atom;
 using PelteMex.AppManager;
 using System;
 using System.Drawing;
-using PelteMex.Symbolics;
 using ProjectSys;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
@@ -136,7 +135,7 @@ namespace PelteMex.AtlasCore.NetStandard.AppManager
         {
         }
 
-        public void OnChildTransformChanged(Atom.Atom child, AtomTransformType type)
+        public void OnChildTransformChanged(PelteMex.Atom.Atom child, AtomTransformType type)
         {
         }
 

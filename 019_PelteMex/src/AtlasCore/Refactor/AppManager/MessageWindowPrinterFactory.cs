@@ -1,5 +1,4 @@
 using System;
-using Diagnostics.Base.Printer;
 
 namespace AtlasCore.Refactor.AppManager
 {

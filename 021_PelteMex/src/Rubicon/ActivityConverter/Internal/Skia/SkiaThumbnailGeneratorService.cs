@@ -257,7 +257,7 @@ internal sealed class SkiaThumbnailGeneratorService : IThumbnailGeneratorService
         }
         else
         {
-            _painter.DrawImage(canvas, background.ImageSrc, background.Rect, clip: false);
+            _painter.DrawImage(canvas, background.ImageSrc, background.Rect, disabled: false);
         }
     }
 
