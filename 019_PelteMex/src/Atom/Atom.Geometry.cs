@@ -388,7 +388,6 @@ namespace PelteMex.Atom
 		/// <summary>This atom's client space to its parent's client space.</summary>
 		public void ClientToParent(ref Rectangle rect) => rect = LocalClientMatrix.TransformRect(rect);
 
-		public void ClientToParent(ref Point p) => LocalClientMatrix.TransformPoint(ref p);
 
 		/// <summary>The parent's client space to this atom's local space.</summary>
 		public Point ParentToLocal(Point p)

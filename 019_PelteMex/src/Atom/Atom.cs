@@ -723,8 +723,6 @@ namespace PelteMex.Atom
 			return true;
 		}
 
-		public string AudioCueText => _audioCue;
-
 		public virtual string AudioCue
 		{
 			get => _audioCue;
