@@ -1,6 +1,7 @@
 using Autofac;
 using Common.NetStandard.Diagnostics;
 using PelteMex.Interfaces;
+using PelteMex.Rubicon.Infrastructure.IoC;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Rubicon;
 using Microsoft.Extensions.Logging;
@@ -59,7 +60,9 @@ public partial class App : Application
                 // Stored on MauiProgram so other code can reach the manager; the debug line above
                 // logs whether it was already set before this point.
                 MauiProgram.AppMngr = _serviceProvider.GetRequiredService<AppMngr>();
-                await MauiProgram.AppMngr.InitializeAsync(_serviceProvider, startupProgress, ProductType.LFSEditor).ConfigureAwait(false);
+                // The test-build flag is the one that InteropDotnetModule recorded in the container.
+                var isTestBuild = _serviceProvider.GetRequiredService<ILifetimeScope>().ComponentRegistry.Properties[ContainerBuilderExtensions.IsInTestBuildKey] is true;
+                await MauiProgram.AppMngr.InitializeAsync(_serviceProvider, startupProgress, ProductType.LFSEditor, isTestBuild).ConfigureAwait(false);
             }
 
             // Reclaim InitializeAsync's transient heap before the splash tears down.

@@ -1,14 +1,10 @@
 using Autofac;
 using Boardmaker.AppHostBase.Client;
 using Boardmaker.AppHostServices;
-using Boardmaker.Common;
 using Microsoft.Extensions.Logging;
 using NLog;
-using Rubicon.Interface;
-using Logger = Rubicon.Interface.Logger;
 using Microsoft.UI.Windowing;
 using WinRT.Interop;
-using Boardmaker.Models;
 using Microsoft.Maui.Platform;
 using Color = Microsoft.Maui.Graphics.Color;
 

@@ -7,7 +7,6 @@ using PelteMex.Rubicon.Diagnostics;
 using PelteMex.Rubicon.Mobile;
 using PelteMex.Rubicon.Mobile.Services;
 using PelteMex.Rubicon.Interface.Javascript.ObjectProxies;
-using QuickBoard.Mobile.WebViewInterface;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;

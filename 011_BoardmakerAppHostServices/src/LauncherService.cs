@@ -1,7 +1,6 @@
 using AppHostServices = Boardmaker.AppHostServices;
 using Boardmaker.Crypto;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.LWData.Navigation;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;
 using System.Diagnostics;

@@ -26,9 +26,9 @@ public class TextToSpeechService : TtsService
             pEngineDir,
             pVoiceDir);
 
-        // The native TTS manager is created on Windows only; on Mac and Android
-        // nothing is set up here and no warning is logged.
-        if (OperatingSystem.IsWindows())
+        // The native TTS manager is created on Windows only (or over the engine's stand-in where
+        // TTsMngrFactory uses it); on Mac and Android nothing is set up here and no warning is logged.
+        if (OperatingSystem.IsWindows() || TTsMngrFactory.UsesStandInEngine)
         {
             TTsMngrFactory factory = new TTsMngrFactory();
             _ttsMngr = factory.CreateTTSManager(logger, pEngineDir, pVoiceDir);

@@ -538,10 +538,10 @@ public enum SearchTypeEnum
 	Anything,
 	/// <summary>Text contains space-separated list of symbol identifiers.</summary>
 	IDList,
-	/// <summary>The symbol search the symbol service uses by default.</summary>
-	Symphony,
+	/// <summary>The symbol search the symbol service uses by default: the symbol search's own default.</summary>
+	Symphony = LabelAnywhere,
 	/// <summary>Text is a consonant/vowel pattern such as "cvcv".</summary>
-	ConsonantVowelPattern
+	ConsonantVowelPattern = IDList + 2
 }
 /// <summary>Controls the preferred ordering of secondary sense labels.</summary>
 public enum SenseLabelSortEnum

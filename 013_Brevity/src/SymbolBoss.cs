@@ -148,8 +148,7 @@ public class SymbolBoss : TokenBoss
     int processedCount = 0;
     var languageLabelIndex = new LanguageLabelIndex(symbolLanguages, ParentModel);
     // Progress is reported about three times per batch; a batch of 200 reports after every 67
-    // symbols. When SymbolList is empty, batchSize is 0 and Partitioner.Create throws for a range
-    // size below one.
+    // symbols. An empty SymbolList has no batches: Partitioner.Create throws for an empty range.
     int reportInterval = (batchSize + 2) / 3;
 
     void ReportCompleted(int completed)
@@ -160,6 +159,7 @@ public class SymbolBoss : TokenBoss
         progress!.Report((double)current / symbolCount);
     }
 
+    if (symbolCount > 0)
     Parallel.ForEach(
         Partitioner.Create(0, symbolCount, batchSize),
         options,

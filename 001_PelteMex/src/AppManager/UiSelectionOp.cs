@@ -24,9 +24,9 @@ public class UiSelectionOp : UiMarqueeOp
     /// </summary>
     private const int MinMoveDelta = 3;
 
-    // The AtomRendererTypes that this op is allowed to select
-    private const Capability HitTestCaps = Capability.Editable 
-        | Capability.Modifiable 
+    // The AtomRendererTypes that this op is allowed to select: atoms that can be placed by
+    // themselves, so neither the page nor a button's own symbol.
+    private const Capability HitTestCaps = Capability.Movable
         | Capability.HitTestAllowLocked
         ;
 

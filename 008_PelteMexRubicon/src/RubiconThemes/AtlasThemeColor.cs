@@ -7,9 +7,10 @@ namespace PelteMex.Rubicon.RubiconThemes
 	/// </summary>
 	public enum AtlasThemeColor
 	{
+		// The compass theme indexes its ten-colour palette by these members' values, so they come first.
+		Gray, Black, LightYellow, White, PromptOrange, LightBlue, DarkBlue, LightGreen, DarkRed, Yellow,
 		Background, Text, BackgroundSecondary, TextAccent,
 		Accent1, Accent2, Accent3, Accent4, Accent5, Accent6,
-		LightYellow, Gray, Black, White, PromptOrange, LightBlue, DarkBlue, LightGreen, DarkRed, Yellow,
 		Default, DefaultText, BackgroundText, Active, Inactive,
 		AddAttention, RemoveAttention, SubtleBorders, WindowBorders,
 		WhiteBlueTone, WhitishYellow1, Brown, Green, Blue, Orange, SoftLavender, DarkScarlet,

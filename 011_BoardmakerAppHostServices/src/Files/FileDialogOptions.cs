@@ -1,4 +1,3 @@
-using Common.NetStandard.OSDesktopAnalytics;
 using PelteMex.Rubicon.Rubicon;
 using System.Windows;
 

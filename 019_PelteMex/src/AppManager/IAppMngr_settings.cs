@@ -41,7 +41,6 @@ namespace PelteMex.AppManager
 	{
 		IAppMngr _owner;
 		Type _thisType;
-		bool _loaded;
 		List<CachedSetting> _cachedSettings;
 
 		public SettingsCache(IAppMngr owner)
@@ -56,12 +55,6 @@ namespace PelteMex.AppManager
 
 		public void LoadSettings()
 		{
-			// Loading runs only once per instance; later calls do nothing.
-			if (_loaded)
-				return;
-
-			_loaded = true;
-
 			foreach (CachedSetting setting in _cachedSettings)
 			{
 				try

@@ -23,8 +23,10 @@ namespace PelteMex.AppManager
         Invalid = Cancel,
         Failure = Cancel,
         Error = Cancel,
-        FinishedNoUndo = Done,
         DoneNoRedraw = Done,
+        // A finished move (UiMoveOp): the undo stack holds the page after each edit, so a move
+        // needs its own undo point like every other edit of the page.
+        FinishedNoUndo = DoneEdit,
         Save = DoneEdit,
         Undoable = DoneEdit,
         Do = DoneEdit,

@@ -11,8 +11,10 @@ using PelteMex.Themes;
 namespace PelteMex.Atom
 {
 	// Loading, saving, copying and cloning. Each class writes its own element with its values
-	// and the element of its base class inside; the base atom's element holds the values below,
-	// each as <name value="..."/>, then the theme values, the events and the background image.
+	// and the element of its base class inside; the base atom's element carries the name as an
+	// attribute (as every atom's element does) and holds its bounding box as <boundingBox X Y Width
+	// Height/> (as PageMetaInfo reads it), the values below, each as <name value="..."/>, then the
+	// theme values, the events and the background image.
 	public abstract partial class Atom
 	{
 		public static string XmlNode_Object = "atom";
@@ -30,7 +32,7 @@ namespace PelteMex.Atom
 		public const string XmlNode_IsTarget = "IsTarget";
 
 		private const string XmlNode_UniqueId = "uid";
-		private const string XmlNode_Rect = "rect";
+		private const string XmlNode_BoundingBox = "boundingBox";
 		private const string XmlNode_Hidden = "Hidden";
 		private const string XmlNode_Disabled = "Disabled";
 		private const string XmlNode_ScanOrder = "ScanOrder";
@@ -71,6 +73,7 @@ namespace PelteMex.Atom
 				return false;
 			}
 
+			_name = node.GetAttribute(XmlNode_Name, string.Empty);
 			XPathNodeIterator iter = node.SelectChildren(XPathNodeType.Element);
 			while (iter.MoveNext())
 			{
@@ -78,9 +81,9 @@ namespace PelteMex.Atom
 				string name = cur.Name;
 				string val = cur.GetAttribute(XmlAttr_Value, string.Empty);
 
-				if (Is(name, XmlNode_Name)) _name = val;
-				else if (Is(name, XmlNode_UniqueId)) _uniqueId = string.IsNullOrEmpty(val) ? null : val;
-				else if (Is(name, XmlNode_Rect)) _boundingBox = TextConverter.Rectangle(val, _boundingBox);
+				if (Is(name, XmlNode_UniqueId)) _uniqueId = string.IsNullOrEmpty(val) ? null : val;
+				else if (Is(name, XmlNode_BoundingBox)) _boundingBox = new Rectangle(TextConverter.Int(cur.GetAttribute("X", string.Empty), _boundingBox.X), TextConverter.Int(cur.GetAttribute("Y", string.Empty), _boundingBox.Y),
+					TextConverter.Int(cur.GetAttribute("Width", string.Empty), _boundingBox.Width), TextConverter.Int(cur.GetAttribute("Height", string.Empty), _boundingBox.Height));
 				else if (Is(name, XmlNode_Locked)) _locked = TextConverter.Bool(val, false);
 				else if (Is(name, XmlNode_Hidden)) _hidden = TextConverter.Bool(val, false);
 				else if (Is(name, XmlNode_Disabled)) _enabled = !TextConverter.Bool(val, false);
@@ -131,12 +134,17 @@ namespace PelteMex.Atom
 			writer.WriteStartElement(XmlNode_Object);
 			writer.WriteAttributeString(XmlNode_Version, _currentAtomVersion);
 
-			WriteXmlValue(writer, XmlNode_Name, _name);
+			writer.WriteAttributeString(XmlNode_Name, _name ?? string.Empty);
 			if (HasUniqueId())
 			{
 				WriteXmlValue(writer, XmlNode_UniqueId, _uniqueId);
 			}
-			WriteXmlValue(writer, XmlNode_Rect, TextConverter.ToString(_boundingBox));
+			writer.WriteStartElement(XmlNode_BoundingBox);
+			writer.WriteAttributeString("X", _boundingBox.X.ToString());
+			writer.WriteAttributeString("Y", _boundingBox.Y.ToString());
+			writer.WriteAttributeString("Width", _boundingBox.Width.ToString());
+			writer.WriteAttributeString("Height", _boundingBox.Height.ToString());
+			writer.WriteEndElement();
 			WriteXmlValue(writer, XmlNode_Locked, _locked.ToString());
 			WriteXmlValue(writer, XmlNode_Hidden, _hidden.ToString());
 			WriteXmlValue(writer, XmlNode_Disabled, (!_enabled).ToString());
@@ -203,6 +211,12 @@ namespace PelteMex.Atom
 		{
 			Atom atom = CreateInstance();
 			atom.CopyOrClone(this, isCopy, fullCopy);
+			// A clone keeps its source's parent (without being one of its children), so it still
+			// knows where it was: the designer pastes, sprays and inserts it from its screen rect.
+			if (!isCopy)
+			{
+				atom._parent = _parent;
+			}
 			return atom;
 		}
 

@@ -12,5 +12,8 @@ public enum InputMethodType
 	MousePause = 4,
 	EyeTracking = 5,
 
-	MAX_SelectionMethod = 6
+	MAX_SelectionMethod = 6,
+
+	// The host's own state with no input method object (design mode, or passing through to force a reload).
+	Standard = -1
 }

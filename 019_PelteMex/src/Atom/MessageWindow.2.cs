@@ -94,7 +94,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
                     }
                 }
             }
-            else if (string.Equals(iter.Current.Name, XmlNode_ObjectProp, StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(iter.Current.Name, base.XmlNode_ObjectProp, StringComparison.OrdinalIgnoreCase))
                 base.Load(iter.Current, bDisplay);
             else if (string.Equals(iter.Current.Name, "keyboardIntent", StringComparison.OrdinalIgnoreCase))
                 KeyboardIntent = (KeyboardIntent)TextConverter.Enum(typeof(KeyboardIntent), iter.Current.GetAttribute(XmlAttr_Value, string.Empty), KeyboardIntent.None);

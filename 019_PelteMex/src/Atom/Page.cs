@@ -315,7 +315,7 @@ namespace PelteMex.Atom
             if (stream == null)
                 return false;
 
-            XPathNavigator root = new XPathDocument(stream).CreateNavigator();
+            XPathNavigator root = new XPathDocument(XmlReader.Create(stream)).CreateNavigator();
             if (!root.MoveToFirstChild())
                 return false;
             while (root.NodeType != XPathNodeType.Element && root.MoveToNext())

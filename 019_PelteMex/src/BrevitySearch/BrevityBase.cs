@@ -41,6 +41,9 @@ public class BrevityBase
         {
             model.LoadFromBinary(path, new SerializationContext(StorageMethodEnum.ClassicBinary) { LoadTagDefinitions = true }, step);
             model.InitializeAfterLoad();
+            // Symbols are found by the labels of every language (SearchBoss.SearchSymbolForSymbol).
+            model.CultureBoss.SetSymbolLanguages((Language[])null);
+            model.SymbolBoss.SetAllSearchLabels(false, DictionaryStyleEnum.None, null);
         }).ConfigureAwait(false);
         Model = model;
         _logger.LogDebug("Language model loaded from {Path}.", path);

@@ -488,7 +488,7 @@ public class LanguageBoss : ISearchable
             {
                 GlobalSymbolBoss.SetSoloSearchLabels(null, false, DictionaryStyleEnum.None);
             }
-            else if (GlobalSymbolBoss.SoloSearchLanguage.ISOName != language.ISOName)
+            else if (GlobalSymbolBoss.SoloSearchLanguage?.ISOName != language.ISOName)
             {
                 GlobalSymbolBoss.SetSoloSearchLabels(language, false, DictionaryStyleEnum.None);
             }
@@ -749,7 +749,7 @@ public class LanguageBoss : ISearchable
         // Recomputed before every symbol search so the static filter reflects the current maturity
         // and library settings.
         UpdateSymbolPreferences();
-        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmasAndSymbols, true, SearchSequenceEnum.TermOnly);
+        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmas, true, SearchSequenceEnum.TermOnly);
         // Symbolate preferences are only meant to apply to this search, so the flag is cleared
         // straight after.
         LocalSearchBoss.UseSymbolatePreferences = false;
@@ -949,7 +949,7 @@ public class LanguageBoss : ISearchable
         LocalSearchBoss.UseLowercaseSearch = true;
         LocalSearchBoss.SetSearchLanguage(CultureBoss.ActiveLanguage);
 
-        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmasAndSymbols, false, SearchSequenceEnum.TermOnly);
+        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmas, false, SearchSequenceEnum.TermOnly);
         // The dynamic filter is cleared after each one-off search so a library restriction does
         // not carry into later searches.
         LocalSearchBoss.DynamicMediaFilter.ClearAll();
@@ -973,7 +973,7 @@ public class LanguageBoss : ISearchable
             LocalSearchBoss.LiteralSearchType = SearchTypeEnum.WordExact;
         }
 
-        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmasAndSymbols, false, SearchSequenceEnum.TermOnly);
+        LocalSearchBoss.DoTokenSearch(SearchMethodEnum.SymbolsViaLemmas, false, SearchSequenceEnum.TermOnly);
         LocalSearchBoss.DynamicMediaFilter.ClearAll();
 
         if (LocalSearchBoss.ResultList.Count == 0)

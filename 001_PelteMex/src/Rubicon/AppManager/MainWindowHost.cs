@@ -76,7 +76,7 @@ public class MainWindowHost : MainWindowHostBase
     {
         get
         {
-            return (_inputMethod == null) ? InputMethodType.Null : _inputMethod.Type;
+            return (_inputMethod == null) ? InputMethodType.Standard : _inputMethod.Type;
         }
         // The old method is reset before the new one is built, and disposed only after the input
         // handler has been retargeted, so input always has a live target.
@@ -105,7 +105,7 @@ public class MainWindowHost : MainWindowHostBase
                 _inputHandler.SetTarget(CurrentModeHandler, MainWindow);
             }
 
-            var prevType = InputMethodType.Null;
+            var prevType = InputMethodType.Standard;
             if (prevMethod != null)
             {
                 prevType = prevMethod.Type;
@@ -371,7 +371,7 @@ public class MainWindowHost : MainWindowHostBase
 
         if (newMode == ApplicationMode.Design)
         {
-            InputType = InputMethodType.Null;
+            InputType = InputMethodType.Standard;
         }
         else
         {

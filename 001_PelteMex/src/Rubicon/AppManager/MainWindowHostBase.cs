@@ -244,7 +244,7 @@ public abstract class MainWindowHostBase : IMainWindowHost, IDisposable
     public virtual void ReloadInputMethod()
     {
         var inputType = InputType;
-        InputType = InputMethodType.Null;
+        InputType = InputMethodType.Standard;
         InputType = inputType;
     }
 

@@ -237,9 +237,10 @@ public class AtomScriptInterface
         // Blocks are joined one per line, with CRLF line breaks.
         string script = string.Join("\r\n", blocksContent);
         
-        // Check the validity of the script by evaluating it, ignore result
+        // Check the validity of the script by evaluating it; the evaluator gives null for a script that does not parse
         AseEvaluator aseEvaluator = new() { SingleLineMode = true };
-        aseEvaluator.EvaluateScript(script);
+        if (aseEvaluator.EvaluateScript(script) == null && blocks.Length > 0)
+            throw new FormatException($"The script does not compile: {script}");
 
         return script;
     }

@@ -2,6 +2,7 @@ using PelteMex.Rubicon.Bmo.Api.Model;
 using PelteMex.Rubicon.Http;
 using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Rubicon;
+using HttpMethod = PelteMex.Rubicon.Http.HttpMethod;
 
 namespace Boardmaker.Editor.Services.Files;
 

@@ -20,6 +20,9 @@ namespace Boardmaker.Editor.Services.Files
         /// </summary>
         private const string BuildTypeFolderName = "production";
 
+        // Names the folder that holds all of the app's data on Linux.
+        internal const string DataRootVariable = "BM_EDITOR_DATA_ROOT";
+
         // Fonts folder relative to the application base directory.
         internal const string FontsRelativePath = "Resources/fonts/";
 
@@ -133,9 +136,15 @@ namespace Boardmaker.Editor.Services.Files
             {
                 return FileSystem.AppDataDirectory; // It is already app specific data folder.
             }
+            else if (OperatingSystem.IsLinux() && Environment.GetEnvironmentVariable(DataRootVariable) is { Length: > 0 } dataRoot)
+            {
+                // Linux has no install of its own: everything the app keeps goes under the folder
+                // that the variable names.
+                return dataRoot;
+            }
             else
             {
-                // Platforms other than Mac, Windows and Android are rejected. This runs during
+                // Other platforms, and Linux without the variable, are rejected. This runs during
                 // static initialization, so the whole type fails to load.
                 throw new PlatformNotSupportedException();
             }
@@ -153,6 +162,10 @@ namespace Boardmaker.Editor.Services.Files
             {
                 // Android is sandboxed per app, so the user-content root is the local data directory.
                 return GetLocalUserDataPath();
+            }
+            else if (OperatingSystem.IsLinux())
+            {
+                return Path.Combine(GetLocalUserDataPath(), "Documents");
             }
             else
             {

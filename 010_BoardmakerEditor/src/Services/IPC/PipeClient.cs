@@ -65,8 +65,8 @@ public sealed class PipeClient : IDisposable
     private PipeClient(ILogger<PipeClient> logger)
     {
         _logger = logger;
-        // The same name is passed on every platform; the stream is told separately whether it runs
-        // on Darwin.
+        // The same name is passed on every platform; the stream is told separately whether it takes
+        // the Unix-socket path (Darwin and Linux) or the Windows pipe.
         const string pipeName = "/tmp/BritezaUpdater.Service";
         // Sent as machineUserIdentifier in every payload so the service can tell apart OS users on
         // one machine.
@@ -78,7 +78,7 @@ public sealed class PipeClient : IDisposable
             IpcConstants.SetWindowsValues();
         }
 
-        var is_darwin = OperatingSystem.IsMacCatalyst() || OperatingSystem.IsMacOS();
+        var is_darwin = OperatingSystem.IsMacCatalyst() || OperatingSystem.IsMacOS() || OperatingSystem.IsLinux();
         _messageStream = new NodeIpcPipeClientStream(pipeName, logger, is_darwin);
     }
 

@@ -11,6 +11,7 @@ using Boardmaker.Editor.Platforms.Windows;
 using Boardmaker.Editor.Services;
 using Boardmaker.Editor.Services.AppMenu;
 using Boardmaker.Editor.Services.Files;
+using Boardmaker.Editor.Services.IPC;
 using Boardmaker.Editor.Services.Views;
 using Boardmaker.AppHostServices;
 using Boardmaker.AppHostServices.Files;
@@ -118,6 +119,10 @@ namespace Boardmaker.Editor.Services.IoC
 
             builder.RegisterType<UnsupportedMicrophoneRecorder>().As<IMicrophoneRecorder>().SingleInstance();
 
+            // Updater pipe: one client for the app's lifetime, whose read loop starts with the container.
+            builder.RegisterType<TdUpdaterService>().AsSelf().SingleInstance()
+                .OnActivated(e => e.Instance.SetupUpdatesChecker()).AutoActivate();
+
             // Platform-specific implementations are registered last, after the shared services.
             RegisterPlatformServices(builder);
         }
@@ -131,7 +136,7 @@ namespace Boardmaker.Editor.Services.IoC
             builder.RegisterType<FileOperations>().As<IFileOperations>().SingleInstance();
             builder.RegisterType<FileSystemFontProvider>().As<IPlatformFontProvider>().SingleInstance();
             builder.RegisterType<DeviceMemoryProvider>().As<IDeviceMemoryProvider>().SingleInstance();
-            builder.RegisterType<OpenPdfService>().As<IOpenPdfService>().SingleInstance();
+            builder.RegisterType<PelteMex.Rubicon.Pdf.OpenPdfService>().As<IOpenPdfService>().SingleInstance();
             builder.RegisterType<PrintService>().As<IPrintService>().SingleInstance();
         }
     }

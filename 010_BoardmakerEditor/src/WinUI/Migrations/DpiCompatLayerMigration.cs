@@ -140,9 +140,9 @@ internal sealed partial class DpiCompatLayerMigration : IStartupMigration
             RelaunchMarker.Touch();
             bool relaunched = ProcessRelauncher.TryRelaunch(commandLineArgs, Log);
             Log.Write(relaunched ? "Relaunch succeeded; exiting this instance." : "Relaunch FAILED; continuing in this (zoomed) instance.");
-            // SkipRest tells the caller to stop running the remaining migrations, since this
+            // ExitProcess tells the caller to stop running the remaining migrations, since this
             // instance is exiting in favour of the relaunched one.
-            return relaunched ? MigrationOutcome.SkipRest : MigrationOutcome.Continue;
+            return relaunched ? MigrationOutcome.ExitProcess : MigrationOutcome.Continue;
         }
         catch (Exception ex)
         {

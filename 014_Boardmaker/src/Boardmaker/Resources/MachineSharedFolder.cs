@@ -6,7 +6,8 @@ public static class MachineSharedFolder
 
     /// <summary>
     /// Windows uses ProgramData and macOS uses /Users/Shared so all users see one folder. Android
-    /// and iOS fall back to the per-app local data folder. Any other platform throws.
+    /// and iOS fall back to the per-app local data folder. Any other platform uses the folder that
+    /// the BM_EDITOR_DATA_ROOT environment variable names, and throws without it.
     /// </summary>
     public static string Resolve() =>
         OperatingSystem.IsWindows()
@@ -15,5 +16,7 @@ public static class MachineSharedFolder
                 ? Path.Combine("/", "Users", "Shared", FolderName)
                 : OperatingSystem.IsAndroid() || OperatingSystem.IsIOS()
                     ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FolderName)
-                    : throw new PlatformNotSupportedException();
+                    : Environment.GetEnvironmentVariable("BM_EDITOR_DATA_ROOT") is { Length: > 0 } dataRoot
+                        ? Path.Combine(dataRoot, FolderName)
+                        : throw new PlatformNotSupportedException();
 }

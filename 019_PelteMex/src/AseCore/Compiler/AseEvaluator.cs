@@ -509,8 +509,8 @@ namespace PelteMex.AseCore.Compiler
             EatRestOfLine();
 
             AstNode elseIfNode;
-            // The body ParseBlock of an if ends on its "elseif", so curNode here is the End node
-            // whose parent is the if.
+            // The "elseif" line is read by the ParseBlock of the if's body, so curNode here is that
+            // body, whose parent is the if.
             AstNode ifBlock = SingleLineMode ? null : GetIfBlock(curNode);
             if (SingleLineMode || ifBlock != null)
             {
@@ -994,12 +994,12 @@ namespace PelteMex.AseCore.Compiler
         }
 
         /// <summary>
-        /// Only an End whose parent is an If or ElseIf counts, i.e. the if body was just closed by
-        /// the elseif/else line.
+        /// Only a body Block whose parent is an If or ElseIf counts, i.e. the elseif/else line stands
+        /// in the body of that if.
         /// </summary>
         public static AstNode GetIfBlock(AstNode curNode)
         {
-            if (curNode.Type != AstType.End)
+            if (curNode.Type != AstType.Block)
             {
                 return null;
             }

@@ -899,10 +899,11 @@ namespace PelteMex.AseCore.Engine
             if (_curParam.Value is Task)
                 return AseUpdateResult.Ok;
 
-            // Otherwise, we're done with this param stack item; go to the next.
+            // Otherwise, we're done with this param stack item; go to the next, and finish this update
+            // while params are left, so the node runs only once all of them have values.
             AseUpdateResult retval = (_curParam.ValueNode.Type == AstType.Function) ? AseUpdateResult.Updating : AseUpdateResult.Done;
             _curParam = _callStack.PrevParam(_curParam);
-            return retval;
+            return _curParam == null ? retval : AseUpdateResult.Ok;
         }
 
         public virtual void NotifyParentContext()

@@ -29,7 +29,6 @@ namespace PelteMex.Rubicon.Design.IoC
 			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.BorderColor);		
 			RegisterAtomPropertyAccessor<SymbolPropertyAccessor>(builder, AtomPropertyType.SymEdit);
 			RegisterAtomPropertyAccessor<AtomImageWrapPropertyAccessor>(builder, AtomPropertyType.BkgImageWrap);
-			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.FontColor);
 			RegisterAtomPropertyAccessor<ThemeIntRefAccessor>(builder, AtomPropertyType.BorderWidth);
 			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<PelteMex.Themes.ThemeLineStyle>>(builder, AtomPropertyType.BorderStyle);
 			RegisterAtomPropertyAccessor<ButtonTypePropertyAccessor>(builder, AtomPropertyType.ButtonType);

@@ -15,6 +15,8 @@ namespace PelteMex.Rubicon.Design.IoC
 			builder.RegisterType<SymbolToolProvider>().InstancePerLifetimeScope();
 			builder.RegisterType<ImageToolProvider>().InstancePerLifetimeScope();
 			builder.RegisterType<VideoToolProvider>().InstancePerLifetimeScope();
+			// The image and video providers' pending loads, cancelled when the activity changes mode.
+			builder.RegisterType<PelteMex.Rubicon.Infrastructure.AsyncTaskTracker>().As<PelteMex.Rubicon.Infrastructure.IAsyncTaskTracker>().InstancePerLifetimeScope();
 		}
 	}
 }

@@ -7,21 +7,6 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking;
 /// fields must not be reordered, added or resized.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
-public struct TobiiVector2
-{
-    public float x;
-    public float y;
-}
-
-[StructLayout(LayoutKind.Sequential)]
-public struct TobiiVector3
-{
-    public float x;
-    public float y;
-    public float z;
-}
-
-[StructLayout(LayoutKind.Sequential)]
 internal struct RECT
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.IO.Compression;
-using Common.NetStandard.Exceptions;
 using Common.NetStandard.Resources;
 using Microsoft.Extensions.Logging;
 

@@ -6,8 +6,9 @@ namespace PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
 /// <summary>
 /// A context is one background thread working through a queue. Code running on it sees the context
 /// as <see cref="Current"/>; work queued from its own thread runs at once, so it cannot wait on
-/// itself. The thread has no synchronization context, so awaits inside the work resume on the
-/// thread pool.
+/// itself. The thread has a plain synchronization context (as SettingsService sets on a calling
+/// thread): engine code that captures the caller's context (PagePrintManager, the atoms' timers)
+/// gets one, and awaits inside the work resume on the thread pool.
 /// </summary>
 public sealed class ExecutionContext : IExecutionContext, IDisposable
 {
@@ -23,6 +24,7 @@ public sealed class ExecutionContext : IExecutionContext, IDisposable
         new Thread(() =>
         {
             _current = this;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             foreach (var work in _queue.GetConsumingEnumerable())
                 work();
             logger.LogDebug("Execution context {Name} stopped", name);

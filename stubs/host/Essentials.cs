@@ -1,0 +1,140 @@
+// Stands in for the MAUI Essentials platform parts that throw on plain net10.0: FileSystem,
+// Preferences, SecureStorage and AppInfo. Everything they keep lives in the data folder the host
+// names; the app package is the program's output folder. Installed through the internal setters
+// that Essentials has for each of them.
+using System.Reflection;
+using System.Text.Json;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Storage;
+
+namespace HostStandIns;
+
+public static class Essentials
+{
+    public static void Install(string dataRoot)
+    {
+        Set(typeof(FileSystem), "SetCurrent", new DataFolderFileSystem(dataRoot));
+        Set(typeof(Preferences), "SetDefault", new JsonFileStore(Path.Combine(dataRoot, "preferences.json")));
+        Set(typeof(SecureStorage), "SetDefault", new JsonFileStore(Path.Combine(dataRoot, "securestorage.json")));
+        Set(typeof(AppInfo), "SetCurrent", new EntryAssemblyAppInfo());
+    }
+
+    private static void Set(Type type, string setter, object implementation)
+        => type.GetMethod(setter, BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, [implementation]);
+
+    private sealed class DataFolderFileSystem(string dataRoot) : IFileSystem
+    {
+        public string CacheDirectory => Directory.CreateDirectory(Path.Combine(dataRoot, "cache")).FullName;
+
+        public string AppDataDirectory => Directory.CreateDirectory(dataRoot).FullName;
+
+        public Task<Stream> OpenAppPackageFileAsync(string filename)
+            => Task.FromResult<Stream>(File.OpenRead(Path.Combine(AppContext.BaseDirectory, filename)));
+
+        public Task<bool> AppPackageFileExistsAsync(string filename)
+            => Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
+    }
+
+    /// <summary>
+    /// Preferences (per shared name) and secure storage (one unnamed set) as JSON in one file each.
+    /// </summary>
+    private sealed class JsonFileStore : IPreferences, ISecureStorage
+    {
+        private readonly string _path;
+        private readonly Dictionary<string, Dictionary<string, JsonElement>> _sets;
+
+        public JsonFileStore(string path)
+        {
+            _path = path;
+            _sets = File.Exists(path)
+                ? JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, JsonElement>>>(File.ReadAllText(path))!
+                : [];
+        }
+
+        public bool ContainsKey(string key, string? sharedName = null)
+        {
+            lock (_sets) return Entries(sharedName).ContainsKey(key);
+        }
+
+        public void Remove(string key, string? sharedName = null)
+        {
+            lock (_sets) if (Entries(sharedName).Remove(key)) Save();
+        }
+
+        public void Clear(string? sharedName = null)
+        {
+            lock (_sets) if (_sets.Remove(sharedName ?? "")) Save();
+        }
+
+        public void Set<T>(string key, T value, string? sharedName = null)
+        {
+            lock (_sets)
+            {
+                Entries(sharedName)[key] = JsonSerializer.SerializeToElement(value);
+                Save();
+            }
+        }
+
+        public T Get<T>(string key, T defaultValue, string? sharedName = null)
+        {
+            lock (_sets) return Entries(sharedName).TryGetValue(key, out var value) ? value.Deserialize<T>()! : defaultValue;
+        }
+
+        public Task<string?> GetAsync(string key) => Task.FromResult(Get<string?>(key, null, null));
+
+        public Task SetAsync(string key, string value)
+        {
+            Set(key, value, null);
+            return Task.CompletedTask;
+        }
+
+        bool ISecureStorage.Remove(string key)
+        {
+            lock (_sets)
+            {
+                var removed = Entries(null).Remove(key);
+                if (removed) Save();
+                return removed;
+            }
+        }
+
+        public void RemoveAll() => Clear(null);
+
+        private Dictionary<string, JsonElement> Entries(string? sharedName)
+        {
+            var name = sharedName ?? "";
+            if (!_sets.TryGetValue(name, out var set))
+            {
+                _sets[name] = set = [];
+            }
+            return set;
+        }
+
+        private void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
+            File.WriteAllText(_path, JsonSerializer.Serialize(_sets));
+        }
+    }
+
+    private sealed class EntryAssemblyAppInfo : IAppInfo
+    {
+        private readonly AssemblyName _name = Assembly.GetEntryAssembly()!.GetName();
+
+        public string PackageName => _name.Name!;
+        public string Name => _name.Name!;
+        public Version Version => _name.Version!;
+        public string VersionString => Version.ToString(3);
+        public string BuildString => Version.Revision.ToString();
+        public AppTheme RequestedTheme => AppTheme.Light;
+        public AppPackagingModel PackagingModel => AppPackagingModel.Unpackaged;
+        public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
+
+        /// <summary>
+        /// The host has no settings page to show.
+        /// </summary>
+        public void ShowSettingsUI()
+        {
+        }
+    }
+}

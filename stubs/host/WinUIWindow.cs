@@ -1,0 +1,51 @@
+// Stands in for the Windows App SDK's top-level window (Microsoft.UI.Xaml.Window), its AppWindow and
+// OverlappedPresenter (Microsoft.UI.Windowing), and the WinRT.Interop namespace, which are not served
+// here. There is no screen: the presenter keeps the window's state (minimized, maximized, restored;
+// border, title bar) for whoever asks.
+namespace Microsoft.UI.Xaml
+{
+    public class Window
+    {
+        public Microsoft.UI.Windowing.AppWindow AppWindow { get; } = new();
+    }
+}
+
+namespace Microsoft.UI.Windowing
+{
+    public class AppWindow
+    {
+        public AppWindowPresenter Presenter { get; } = new OverlappedPresenter();
+    }
+
+    public class AppWindowPresenter;
+
+    public enum OverlappedPresenterState { Maximized, Minimized, Restored }
+
+    public class OverlappedPresenter : AppWindowPresenter
+    {
+        public OverlappedPresenterState State { get; private set; } = OverlappedPresenterState.Restored;
+        public bool HasBorder { get; private set; } = true;
+        public bool HasTitleBar { get; private set; } = true;
+        public bool IsMaximizable { get; set; } = true;
+        public bool IsMinimizable { get; set; } = true;
+        public bool IsResizable { get; set; } = true;
+
+        public void Minimize() => State = OverlappedPresenterState.Minimized;
+        public void Maximize() => State = OverlappedPresenterState.Maximized;
+        public void Restore() => State = OverlappedPresenterState.Restored;
+
+        public void SetBorderAndTitleBar(bool hasBorder, bool hasTitleBar)
+        {
+            HasBorder = hasBorder;
+            HasTitleBar = hasTitleBar;
+        }
+    }
+}
+
+namespace WinRT.Interop
+{
+    /// <summary>
+    /// Namespace shim: only Windows-only code, which is not compiled here, calls into it.
+    /// </summary>
+    public static class WindowNative;
+}

@@ -1,0 +1,54 @@
+using Color = System.Drawing.Color;
+using PelteMex.Atom;
+using PelteMex.Rubicon.Drawing.AtomRenderers;
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Rubicon.Drawing.Shapes;
+
+namespace Program.Tests.Engine;
+
+[Collection(EngineCollection.Name)]
+public class RenderDataTests(EngineFixture engine)
+{
+    [Fact]
+    public async Task RenderDataOfAPageHoldsEachAtomsBoundsTextAndColours()
+    {
+        using var board = await Board.Build(engine, "Render");
+        await board.Set(board.Hello, "TextColor", "#0000FF", AtomPropertyType.FontColor);
+        Dictionary<string, AtomRenderData> data = board.Render();
+
+        var page = Assert.IsType<PageRenderData>(data.Values.Single(d => d.AtomType == "Page"));
+        Assert.Equal((0, 0, 800, 600, 1.25f), (page.Rect.X, page.Rect.Y, page.Rect.Width, page.Rect.Height, page.Scale.X));
+        var window = Assert.IsType<MessageWindowRenderData>(data[board.MessageWindow]);
+        Assert.Equal((40, 40, 480, 80), (window.Rect.X, window.Rect.Y, window.Rect.Width, window.Rect.Height));
+        Assert.Equal(Color.White.ToArgb(), Assert.IsType<RectDrawShape>(Assert.Single(window.Background)).Fill.Color!.Value.ToArgb());
+
+        var hello = Assert.IsType<ButtonRenderData>(data[board.Hello]);
+        Assert.Equal((240, 240, 50, 50), (hello.Rect.X, hello.Rect.Y, hello.Rect.Width, hello.Rect.Height));
+        var face = Assert.IsType<RectDrawShape>(Assert.Single(hello.Background));
+        Assert.Equal((Color.Red.ToArgb(), Color.Black.ToArgb()), (face.Fill.Color!.Value.ToArgb(), face.Outline.Color!.Value.ToArgb()));
+        Assert.Equal([("Hi", Color.Blue.ToArgb())], Label(data, board.Hello));
+        Assert.Equal([("Go", Color.Black.ToArgb())], Label(data, board.Next));
+    }
+
+    [Fact]
+    public async Task AHiddenAtomIsMarkedHiddenInDesignModeAndInvisibleInUseMode()
+    {
+        using var board = await Board.Build(engine, "RenderHidden");
+        await board.Set(board.Next, "Hidden", true, AtomPropertyType.Hidden);
+        Assert.True(board.Render()[board.Next].Hidden);
+        Assert.True(board.Render()[board.Hello] is { Hidden: false, Visible: true });
+
+        board.Play();
+        Dictionary<string, AtomRenderData> data = board.Render();
+        Assert.False(data[board.Next].Visible);
+        Assert.True(data[board.Hello].Visible);
+    }
+
+    /// <summary>The text shapes of the label inside a button's symbol area: text and colour.</summary>
+    private static IEnumerable<(string, int)> Label(Dictionary<string, AtomRenderData> data, string button)
+    {
+        string symbol = data.Values.Single(d => d.ParentAtomId == button).AtomId;
+        var label = Assert.IsType<LabelRenderData>(data.Values.Single(d => d.ParentAtomId == symbol));
+        return label.Shapes.Cast<TextDrawShape>().Select(t => (t.Text, t.TextColor.ToArgb()));
+    }
+}

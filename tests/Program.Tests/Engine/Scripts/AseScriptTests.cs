@@ -1,0 +1,146 @@
+using System.Diagnostics;
+using PelteMex.AseCore.Ast;
+using PelteMex.AseCore.Compiler;
+using PelteMex.AseCore.Engine;
+using PelteMex.Atom;
+using PelteMex.Rubicon.Activities;
+using PelteMex.Rubicon.AtomScripts;
+using ProjectSys;
+
+namespace Program.Tests.Engine.Scripts;
+
+/// <summary>
+/// ASE scripts as the page joins them: the script editor saves a page's PageOpen script through
+/// AtomScriptInterface, use mode opens the page and the page's idle calls run it; the results land in
+/// project variables that the activity declares.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class AseScriptTests(EngineFixture engine)
+{
+    private const string Menu = "XmlNodeFromString(\"<menu><item id='1'>tea</item><item id='2'>cake</item></menu>\")";
+
+    [Fact]
+    public async Task ScriptWithVariablesBuiltInFunctionAndXPathQueryCompilesAndRuns()
+    {
+        var values = await Run(("menu", Menu), ("n", "2"), ("dish", "XmlGetValue(menu, \"item[@id=$var1]\", n)"), ("side", "Sqrt(n * 8)"));
+        Assert.Equal("cake", values["dish"]);
+        Assert.Equal(4.0, values["side"]);
+    }
+
+    [Fact]
+    public async Task ScriptWithSyntaxErrorIsReportedAndNotSaved()
+    {
+        var (activity, page) = await CreateActivity();
+        try
+        {
+            var scripts = activity.GetAtomScriptInterface();
+            Assert.ThrowsAny<Exception>(() => scripts.SaveScript([page], ScriptEventType.PageOpen, [Line("side", "(1 + 2))")]));
+            Assert.Null(scripts.GetScript([page], ScriptEventType.PageOpen).Raw);
+        }
+        finally
+        {
+            activity.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task UnknownFunctionIsTracedAndTheScriptGoesOn()
+    {
+        var trace = new Listener();
+        Trace.Listeners.Add(trace);
+        try
+        {
+            var values = await Run(("side", "NoSuchAction(2)"), ("dish", "\"after\""));
+            Assert.Null(values["side"]);
+            Assert.Equal("after", values["dish"]);
+            Assert.Contains(trace.Lines, l => l.Contains("Action/Macro 'NoSuchAction' not found"));
+        }
+        finally
+        {
+            Trace.Listeners.Remove(trace);
+        }
+    }
+
+    [Fact]
+    public async Task FailingXPathQueryGivesNullAndIsTraced()
+    {
+        var trace = new Listener();
+        Trace.Listeners.Add(trace);
+        try
+        {
+            var values = await Run(("menu", Menu), ("dish", "XmlGetValue(menu, \"item[\")"), ("side", "1"));
+            Assert.Null(values["dish"]);
+            Assert.Equal(1.0, values["side"]);
+            Assert.Contains(trace.Lines, l => l.Contains("XPath(item[) Error"));
+        }
+        finally
+        {
+            Trace.Listeners.Remove(trace);
+        }
+    }
+
+    [Fact]
+    public async Task LocalVariableShadowsTheProjectVariable()
+    {
+        var values = await Run(("local dish", "\"inner\""), ("side", "StringLength(dish)"));
+        Assert.Null(values["dish"]);
+        Assert.Equal(5.0, values["side"]);
+    }
+
+    [Fact]
+    public void ElseRunsOnlyWhenItsIfConditionFails()
+    {
+        // Scripts with IF come from activity files (the editor's blocks write none); compiled as an atom's
+        // event compiles them and run on the engine that AppMngr starts.
+        var script = new ScriptEvent(ScriptEventType.PageOpen,
+            "global elseTest = 0\r\nloop i from 1 to 3\r\n if i = 2\r\n  elseTest = elseTest + 10\r\n else\r\n  elseTest = elseTest + 1\r\n end\r\nend");
+        new AseContext(engine.AppMngr.ScriptEngine).Evaluate(null, script.Compile(new AseEvaluator()));
+        Assert.Equal(12.0, engine.AppMngr.ScriptEngine.GetVariable("elseTest").Var.Value);
+    }
+
+    private async Task<Dictionary<string, object?>> Run(params (string Name, string Value)[] lines)
+    {
+        var (manager, page) = await CreateActivity();
+        try
+        {
+            int root = manager.GetActivityTree(false).Id;
+            var variables = manager.GetProjectVariableInterface();
+            Assert.True(variables.SetProjectVariables("Project", root,
+                [new ProjectVariable { Name = "dish", Type = AseValueType.Text }, new ProjectVariable { Name = "side", Type = AseValueType.Number }]));
+            manager.GetAtomScriptInterface().SaveScript([page], ScriptEventType.PageOpen, lines.Select(l => Line(l.Name, l.Value)).ToArray());
+            manager.GetDesignerInterface().SaveOpenPages();
+
+            manager.SetApplicationMode(ApplicationMode.Use, manager.GetCurrentPageId());
+            var surface = manager.GetDrawingSurfaceInterface();
+            for (int i = 0; i < 100 && surface.AppIdle(100); i++) { }
+            return manager.GetProjectVariableInterface().GetProjectVariables("Project", root).ToDictionary(v => v.Name, v => v.Value);
+        }
+        finally
+        {
+            manager.Dispose();
+        }
+    }
+
+    /// <summary>A script line as the script editor sends it: an assignment of an expression.</summary>
+    private static ScriptBlock Line(string name, string expression) =>
+        new AssignmentBlock { AssignmentVariable = name, Value = new LiteralBlock { ValueType = RubiconValueType.Expression, Value = expression } };
+
+    /// <summary>A new activity with one page, open in design mode with the page selected; returns the page's atom id.</summary>
+    private async Task<(ActivityManager, string)> CreateActivity()
+    {
+        var service = await engine.Create<ActivityService>();
+        var manager = service.CreateActivity(new CreateActivityInfo
+        {
+            TempFile = Path.Combine(engine.Paths.UserProjectsPath, Guid.NewGuid().ToString("N")), Type = ProjectFileType.Project,
+            Size = new(800, 600), CreateNewPage = true, NewPageName = "Home",
+        });
+        return (manager, manager.GetDesignerInterface().GetSelectedAtoms().Single().AtomId);
+    }
+
+    private sealed class Listener : TraceListener
+    {
+        public readonly List<string> Lines = [];
+        public override void Write(string? message) { }
+        public override void WriteLine(string? message) { lock (Lines) Lines.Add(message ?? ""); }
+    }
+}

@@ -1,0 +1,98 @@
+using Brevity;
+using Microsoft.Extensions.Logging.Abstractions;
+using PelteMex.AtlasCore.NetStandard.BrevitySearch;
+using PelteMex.LWData;
+using PelteMex.Rubicon.Symbols;
+using SearchResultType = PelteMex.LWData.SearchResultType;
+
+namespace Program.Tests.Engine;
+
+/// <summary>
+/// A small symbol library, written as the program ships its libraries: the symbols and their labels in the language
+/// model (Brevity.Data), their images in a .library file; the page has the program reload them.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class SymbolSearchTests(EngineFixture engine)
+{
+    [Fact]
+    public async Task SymbolsOfTheLibraryAreFoundByTheirLabelAndTheLibraryIsListed()
+    {
+        await WithLibrary(async () =>
+        {
+            var libraries = await engine.Create<SymbolLibraryService>();
+            SymbolLibrary fruit = libraries.GetSymbolLibraries().Single(l => l.LibraryName == "Fruit");
+            Assert.Equal(("Fruit", 3), (fruit.FamilyName, fruit.SymbolCount));
+
+            var search = await engine.Create<SymbolSearchService>();
+            // "apple pie" is tagged with a library the settings leave off.
+            SymbolSearchResult found = Assert.Single(search.Search("Apple", null));
+            Assert.Equal(("1", "red apple", SearchResultType.Symbol), (found.Id, found.Name, found.Type));
+            Assert.Empty(search.Search("cherry", null));
+        });
+    }
+
+    [Fact]
+    public async Task ABlackAndWhiteSearchFindsOnlySymbolsWithAMonoImageUnderTheirMonoId()
+    {
+        await WithLibrary(async () =>
+        {
+            var search = await engine.Create<SymbolSearchService>();
+            var blackAndWhite = new SymbolSearchFilterOptions { ColorScheme = SymbolColorScheme.BlackAndWhite };
+            Assert.Equal("2.BW", Assert.Single(search.Search("banana", blackAndWhite)).Id);
+            Assert.Empty(search.Search("apple", blackAndWhite));
+            Assert.Equal("1", Assert.Single(search.Search("apple", null)).Id);
+        });
+    }
+
+    /// <summary>
+    /// Runs <paramref name="test"/> with the engine's language model and libraries replaced by the small library;
+    /// puts the fixture's back afterwards.
+    /// </summary>
+    private async Task WithLibrary(Func<Task> test)
+    {
+        string model = Path.Combine(engine.Paths.LanguagesDataPath, BrevityBase.ModelFileName);
+        string library = Path.Combine(engine.Paths.SymbolLibraryFolderPath, "Fruit.library");
+        byte[] shipped = File.ReadAllBytes(model);
+        WriteModel(model, (1, "red apple", @"Library:PCS\Core"), (2, "banana", @"Library:PCS\Core"), (3, "apple pie", "Library:Off"));
+        using (var file = new LibraryFile())
+        {
+            file.Open(library);
+            var folder = new SymbolDataFolder("Fruit", false) { LibraryName = "Fruit", FamilyName = "Fruit", IsReadOnly = true, CompositeNameList = [@"Library:PCS\Core", "Library:Off"] };
+            file.RootFolder!.Add(folder);
+            foreach (var id in new[] { "1", "2", "3" })
+                folder.Add(new SymbolDataRecord(id) { MonoFrameCount = (byte)(id == "2" ? 1 : 0) });
+        }
+        try
+        {
+            await (await engine.Create<SymbolLibraryService>()).RefreshSymbolLibraryFiles();
+            await test();
+        }
+        finally
+        {
+            File.Delete(library);
+            File.WriteAllBytes(model, shipped);
+            await LWDataManager.LoadLibraryFiles(Common.NetStandard.Diagnostics.StartupProgress.NoProgress());
+        }
+    }
+
+    /// <summary>A language model holding the symbols, each with its en-US label and library tag.</summary>
+    private static void WriteModel(string path, params (int Id, string Label, string Library)[] symbols)
+    {
+        var model = new LanguageModel("Brevity", Path.GetDirectoryName(path)!, NullLogger.Instance);
+        foreach (Language language in model.CultureBoss.SenseLanguageList)
+            _ = new LemmaBoss(language, model);
+        Language english = model.CultureBoss.GetLanguageFromISOLanguageName("en-US")!;
+        model.TagBoss.CreateTagCore(@"Legacy:Label\en-US");
+        foreach (var (id, label, library) in symbols)
+        {
+            var symbol = new Symbol(id, model);
+            model.SymbolBoss.AddSymbol(symbol);
+            symbol.SetLabels(label, english);
+            symbol.AddTag(model.TagBoss.GetTagCore(library) ?? model.TagBoss.CreateTagCore(library, TagTypeEnum.Library));
+        }
+        model.TagBoss.ResetTagIndices();
+        model.SaveToBinary(path, new SerializationContext(StorageMethodEnum.ClassicBinary));
+    }
+
+    private sealed class LibraryFile() : DataManager.DataManager(NullLogger.Instance);
+}
