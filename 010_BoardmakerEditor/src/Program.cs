@@ -23,8 +23,11 @@ public static class Program
 
         var mauiApp = MauiProgram.CreateMauiApp();
         var app = mauiApp.Services.GetRequiredService<IApplication>();
+        app.Handler = new HostStandIns.WinUIApplicationHandler();
         var window = (Window)app.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
-        window.Handler = new HostStandIns.WinUIWindowHandler();
+        window.Handler = new HostStandIns.WinUIWindowHandler(mauiApp.Services);
+        var windowClosed = false;
+        window.Destroying += (_, _) => windowClosed = true;
 
         // The splash screen starts the app; the main page takes its place, or it shows the error.
         var shell = (AppShell)window.Page!;
@@ -36,7 +39,9 @@ public static class Program
             return 1;
         }
 
-        // The web view gets its platform view; its page loads and the bridge scripts run.
+        // The pages and the web view get their platform views; the page loads and the bridge scripts run.
+        shell.Handler = new HostStandIns.WinUIPageHandler();
+        mainPage.Handler = new HostStandIns.WinUIPageHandler();
         mainPage.MainWebView.Handler = new HostStandIns.WebView2Handler();
         loop.RunUntil(() => loop.IsIdle);
         var page = ((WebView2)mainPage.MainWebView.Handler.PlatformView!).CoreWebView2!;
@@ -53,7 +58,7 @@ public static class Program
             }
             loop.Dispatch(() => inputEnded = true);
         }) { IsBackground = true, Name = "StandardInput" }.Start();
-        loop.RunUntil(() => inputEnded && loop.IsIdle);
+        loop.RunUntil(() => (inputEnded || windowClosed) && loop.IsIdle);
 
         // As when the window closes.
         var termination = MauiProgram.OnTermination();

@@ -33,7 +33,7 @@ namespace CommunityToolkit.Maui.Storage
         private sealed class ProposedFileSaver : IFileSaver
         {
             public Task<FileSaverResult> SaveAsync(string fileName, Stream stream, CancellationToken cancellationToken = default) =>
-                SaveAsync(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), fileName, stream, cancellationToken);
+                SaveAsync(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), fileName, stream, cancellationToken);
 
             public async Task<FileSaverResult> SaveAsync(string initialPath, string fileName, Stream stream, CancellationToken cancellationToken = default)
             {

@@ -1,10 +1,11 @@
 // Stands in for the MAUI Essentials platform parts that throw on plain net10.0: FileSystem,
-// Preferences, SecureStorage and AppInfo. Everything they keep lives in the data folder the host
-// names; the app package is the program's output folder. Installed through the internal setters
-// that Essentials has for each of them.
+// Preferences, SecureStorage, AppInfo, DeviceInfo and Browser. Everything they keep lives in the data folder the host
+// names; the app package is the program's output folder; the browser shows its pages on the Screen. Installed through
+// the internal setters that Essentials has for each of them.
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
 
 namespace HostStandIns;
@@ -17,6 +18,8 @@ public static class Essentials
         Set(typeof(Preferences), "SetDefault", new JsonFileStore(Path.Combine(dataRoot, "preferences.json")));
         Set(typeof(SecureStorage), "SetDefault", new JsonFileStore(Path.Combine(dataRoot, "securestorage.json")));
         Set(typeof(AppInfo), "SetCurrent", new EntryAssemblyAppInfo());
+        Set(typeof(Browser), "SetDefault", new ScreenBrowser());
+        Set(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo());
     }
 
     private static void Set(Type type, string setter, object implementation)
@@ -135,6 +138,33 @@ public static class Essentials
         /// </summary>
         public void ShowSettingsUI()
         {
+        }
+    }
+
+    /// <summary>
+    /// This machine as the operating system describes it; model and maker from its firmware table where it has one.
+    /// </summary>
+    private sealed class HostDeviceInfo : IDeviceInfo
+    {
+        public string Model => Firmware("product_name");
+        public string Manufacturer => Firmware("sys_vendor");
+        public string Name => Environment.MachineName;
+        public string VersionString => Version.ToString();
+        public Version Version => Environment.OSVersion.Version;
+        public DevicePlatform Platform { get; } = DevicePlatform.Create(Environment.OSVersion.Platform.ToString());
+        public DeviceIdiom Idiom => DeviceIdiom.Desktop;
+        public DeviceType DeviceType => DeviceType.Unknown;
+
+        private static string Firmware(string name) =>
+            File.Exists("/sys/class/dmi/id/" + name) ? File.ReadAllText("/sys/class/dmi/id/" + name).Trim() : "Unknown";
+    }
+
+    private sealed class ScreenBrowser : IBrowser
+    {
+        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
+        {
+            Screen.Show($"browser ({options.LaunchMode}): {uri}");
+            return Task.FromResult(true);
         }
     }
 }

@@ -12,6 +12,7 @@ public static class Host
     {
         var loop = MainLoop.Install();
         Essentials.Install(dataRoot);
+        Screen.Install(dataRoot);
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontNamedSizes());
         return loop;
     }

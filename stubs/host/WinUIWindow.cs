@@ -1,12 +1,16 @@
 // Stands in for the Windows App SDK's top-level window (Microsoft.UI.Xaml.Window), its AppWindow and
 // OverlappedPresenter (Microsoft.UI.Windowing), and the WinRT.Interop namespace, which are not served
 // here. There is no screen: the presenter keeps the window's state (minimized, maximized, restored;
-// border, title bar) for whoever asks.
+// border, title bar) for whoever asks, and shows each change of that state on the Screen.
 namespace Microsoft.UI.Xaml
 {
     public class Window
     {
         public Microsoft.UI.Windowing.AppWindow AppWindow { get; } = new();
+
+        public event EventHandler? Closed;
+
+        public void Close() => Closed?.Invoke(this, EventArgs.Empty);
     }
 }
 
@@ -30,9 +34,11 @@ namespace Microsoft.UI.Windowing
         public bool IsMinimizable { get; set; } = true;
         public bool IsResizable { get; set; } = true;
 
-        public void Minimize() => State = OverlappedPresenterState.Minimized;
-        public void Maximize() => State = OverlappedPresenterState.Maximized;
-        public void Restore() => State = OverlappedPresenterState.Restored;
+        public void Minimize() => Show(State = OverlappedPresenterState.Minimized);
+        public void Maximize() => Show(State = OverlappedPresenterState.Maximized);
+        public void Restore() => Show(State = OverlappedPresenterState.Restored);
+
+        private static void Show(OverlappedPresenterState state) => HostStandIns.Screen.Show("window " + state);
 
         public void SetBorderAndTitleBar(bool hasBorder, bool hasTitleBar)
         {

@@ -3340,7 +3340,7 @@ public class DesignMode: AppModeHandler
     {
         for (var i = 0; i < _selectionList.Count; i++)
         {
-            if (_selectionList[i].Atom.HasCapability(Capability.AcceptChildren))
+            if (_selectionList[i].Atom.IsContainer)
             {
                 return true;
             }

@@ -158,7 +158,7 @@ public class UiSelectionOp : UiMarqueeOp
             // In non-dynamic mode, a press starts a marquee when nothing is under the pointer,
             // when the atom is unselected, or when the press is inside a selected container's
             // inner area. This lets you drag-select inside a container.
-            if(_curAtom is null || !_curAtom.Selected || _curAtom.HasCapability(Capability.AcceptChildren) && _curSelFrame is not null && _curSelFrame.ContainsInner(_owner.PageToScreen(e.Location)))
+            if(_curAtom is null || !_curAtom.Selected || _curAtom.IsContainer && _curSelFrame is not null && _curSelFrame.ContainsInner(_owner.PageToScreen(e.Location)))
             {
                 base.OnMouseDown(e, ref newOp);
             }
@@ -223,7 +223,7 @@ public class UiSelectionOp : UiMarqueeOp
                     FinishNudge();
                     _owner.SelectionToggle(_curAtom, true);
                 }
-                else if (!_curAtom.Selected && !_curAtom.HasCapability(Capability.AcceptChildren))
+                else if (!_curAtom.Selected && !_curAtom.IsContainer)
                 {
                     FinishNudge();
                     _owner.SelectionAdd(_curAtom);
@@ -339,7 +339,7 @@ public class UiSelectionOp : UiMarqueeOp
             {
                 // Inside a selected container's inner area the pointer targets its children, not
                 // the container frame.
-                if(mouseOverSelection.Atom.HasCapability(Capability.AcceptChildren) && mouseOverSelection.ContainsInner(screenPoint))
+                if(mouseOverSelection.Atom.IsContainer && mouseOverSelection.ContainsInner(screenPoint))
                 {
                     mouseOverSelection = null;
                 }
@@ -435,7 +435,7 @@ public class UiSelectionOp : UiMarqueeOp
             {
                 // In dynamic mode, a bare click only selects containers here, because other atoms
                 // were already selected on press.
-                if (!_dynamic || _curAtom is not null && _curAtom.HasCapability(Capability.AcceptChildren)) //only add from a click if it's non-dynamic or if the atom is a container
+                if (!_dynamic || _curAtom is not null && _curAtom.IsContainer) //only add from a click if it's non-dynamic or if the atom is a container
                 {
                     if (_curAtom is not null)
                     {
@@ -657,7 +657,7 @@ public class UiSelectionOp : UiMarqueeOp
     {
         // Selected atoms, containers and a marquee in progress show no hover frame. Their frames
         // are drawn elsewhere or must not be drawn.
-        if (_inMarquee || _curAtom is null || _curAtom.Selected || _curAtom.HasCapability(Capability.AcceptChildren))
+        if (_inMarquee || _curAtom is null || _curAtom.Selected || _curAtom.IsContainer)
         {
             _owner.AtomCommander.SendCommandAsync(new SetHoverAtomCommand(null, SelectionFrameStyle.None));
         }  
@@ -676,7 +676,7 @@ public class UiSelectionOp : UiMarqueeOp
 
         // Container frames are set up with the container flag so their inner area can be told
         // apart from the border.
-        _hoverFrame.Set(style, atom, _curAtom.HasCapability(Capability.AcceptChildren));
+        _hoverFrame.Set(style, atom, _curAtom.IsContainer);
         _curSelFrame = _hoverFrame;
     }
     #endregion
@@ -723,7 +723,7 @@ public class UiSelectionOp : UiMarqueeOp
             // Check the basics - anything that could be moved can be selected
             // Containers can't, though.
             else if (((_dynamic || atom.Selected) && atom.HasCapability(Capability.Movable))
-                 || atom.HasCapability(Capability.AcceptChildren)
+                 || atom.IsContainer
                  || !_dynamic)
             {
                 // Selection step one - see if there's something selected
@@ -744,7 +744,7 @@ public class UiSelectionOp : UiMarqueeOp
                     {
                         // if it's a container we don't let it be 
                         // moved, just because the cursor was on top
-                        if (!atom.HasCapability(Capability.AcceptChildren) || !_curSelFrame.ContainsInner(point))
+                        if (!atom.IsContainer || !_curSelFrame.ContainsInner(point))
                         {
                             curCur = AtomCursors.SizeAll;
                             _selectionType = SelectionType.Move;

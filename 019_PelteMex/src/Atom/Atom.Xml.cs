@@ -122,7 +122,11 @@ namespace PelteMex.Atom
 				else if (Is(name, XmlNode_BkgImage)) _bkgImage = new AtomImage(cur, _mainWindow?.MediaManager);
 			}
 
-			_visible = !_hidden;
+			// A hidden atom starts invisible outside design mode; the designer draws it ghosted.
+			if (Mode != ApplicationMode.Design)
+			{
+				_visible = !_hidden;
+			}
 			return true;
 		}
 

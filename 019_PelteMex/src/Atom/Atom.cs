@@ -301,6 +301,12 @@ namespace PelteMex.Atom
 		/// <summary>True when every flag of cap is set.</summary>
 		public bool HasCapability(Capability cap) => (_capabilities & cap) == cap;
 
+		/// <summary>
+		/// A container in the designer: it takes children that its filter leaves selectable by
+		/// themselves (a standard button's symbol is part of the button, so the button is none).
+		/// </summary>
+		public bool IsContainer => HasCapability(Capability.AcceptChildren) && (FilterChildCaps(null, Capability.Selectable) & Capability.Selectable) != 0;
+
 		public void AddCapabilities(Capability caps) => _capabilities |= caps;
 
 		public void RemoveCapabilities(Capability caps) => _capabilities &= ~caps;
@@ -501,7 +507,7 @@ namespace PelteMex.Atom
 			}
 		}
 
-		/// <summary>Saved design setting; it also sets the run-time visibility.</summary>
+		/// <summary>Saved design setting: outside design mode it also sets the run-time visibility; the designer draws a hidden atom ghosted.</summary>
 		public bool Hidden
 		{
 			get => _hidden;
@@ -510,7 +516,10 @@ namespace PelteMex.Atom
 				if (_hidden != value)
 				{
 					_hidden = value;
-					_visible = !value;
+					if (Mode != ApplicationMode.Design)
+					{
+						_visible = !value;
+					}
 					Invalidate();
 				}
 			}

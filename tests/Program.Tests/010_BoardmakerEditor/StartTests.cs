@@ -34,6 +34,11 @@ public class StartTests
         private readonly string _dataRoot = Directory.CreateTempSubdirectory("bm-editor-").FullName;
         private readonly Process _process;
 
+        public string DataRoot => _dataRoot;
+
+        /// <summary>Every line the editor printed so far.</summary>
+        public List<string> Lines { get; } = [];
+
         public Editor([CallerFilePath] string testFile = "")
         {
             string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile)!, "..", "..", ".."));
@@ -46,6 +51,9 @@ public class StartTests
             foreach (string arg in new[] { "run", "--no-build", "--project", "010_BoardmakerEditor/Boardmaker.Editor.csproj" })
                 start.ArgumentList.Add(arg);
             start.Environment["BM_EDITOR_DATA_ROOT"] = _dataRoot;
+            // The user's documents folder (where save dialogs propose files) and temp folder lie in it too.
+            start.Environment["XDG_DOCUMENTS_DIR"] = Path.Combine(_dataRoot, "Home", "Documents");
+            start.Environment["TMPDIR"] = Directory.CreateDirectory(Path.Combine(_dataRoot, "tmp")).FullName;
             _process = Process.Start(start)!;
         }
 
@@ -59,8 +67,11 @@ public class StartTests
         {
             using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(2));
             while (await _process.StandardOutput.ReadLineAsync(timeout.Token) is { } line)
+            {
+                Lines.Add(line);
                 if (line.Contains(part))
                     return line;
+            }
             throw new EndOfStreamException($"The editor ended before it printed '{part}'.");
         }
 

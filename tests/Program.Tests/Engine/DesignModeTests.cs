@@ -126,6 +126,32 @@ public class DesignModeTests(EngineFixture engine)
     }
 
     [Fact]
+    public async Task AStandardButtonIsNoContainerOfItsSymbolWhileAGroupButtonIs()
+    {
+        using var d = await DesignSurface.Open(engine, "Container");
+        Atom b1 = d.Place(100, 100), b2 = d.Place(300, 100);
+        Assert.False(d.ContextMenu(d.Center(b2), "activities.contextMenu.clearContents"));
+        d.Drag(new(50, 50), new(400, 250));
+        d.Drag(d.Center(b1), new(d.Center(b1).X + 20, d.Center(b1).Y + 10));
+        Assert.Equal([(119, 109), (319, 109)], d.Page.Children.Select(b => (b.BoundingBox.X, b.BoundingBox.Y)));
+        Assert.True(d.ContextMenu(d.Center(b1), "activities.contextMenu.lock"));
+        Assert.All(d.Page.Children, b => Assert.True(b.Locked));
+
+        d.Designer.SetCurrentTool(DesignToolType.GroupButton);
+        d.Click(new(500, 100));
+        Assert.True(d.ContextMenu(d.Center(d.Page.Children[2]), "activities.contextMenu.clearContents"));
+    }
+
+    [Fact]
+    public async Task AMessageWindowPlacedWithOneClickTakesASizeFromItsTool()
+    {
+        using var d = await DesignSurface.Open(engine, "MessageWindowClick");
+        d.Designer.SetCurrentTool(DesignToolType.MessageWindow);
+        d.Click(new(100, 100));
+        Assert.True(Assert.Single(d.Mode.SelectionList).Atom.BoundingBox is { Width: > 0, Height: > 0 });
+    }
+
+    [Fact]
     public async Task ZoomStaysBetweenAQuarterAndSixTimes()
     {
         using var d = await DesignSurface.Open(engine, "Zoom");
@@ -172,7 +198,7 @@ internal sealed class DesignSurface : IDisposable
 
     public Point Center(Atom a) => new(Bounds(a).X + Bounds(a).Width / 2, Bounds(a).Y + Bounds(a).Height / 2);
 
-    /// <summary>A point on the band inside a selected button's edge, which grabs the button (its inner area reaches its symbol).</summary>
+    /// <summary>A point on the band inside a selected button's edge, which grabs the button.</summary>
     public Point Band(Atom a) => new(Bounds(a).X + 3, Bounds(a).Y + 12);
 
     public Atom Atom(string id) => Page.Children.Single(a => a.UniqueId == id);

@@ -35,13 +35,15 @@ public class RenderDataTests(EngineFixture engine)
     {
         using var board = await Board.Build(engine, "RenderHidden");
         await board.Set(board.Next, "Hidden", true, AtomPropertyType.Hidden);
-        Assert.True(board.Render()[board.Next].Hidden);
+        Assert.True(board.Render()[board.Next] is { Hidden: true, Visible: true });
         Assert.True(board.Render()[board.Hello] is { Hidden: false, Visible: true });
 
         board.Play();
         Dictionary<string, AtomRenderData> data = board.Render();
         Assert.False(data[board.Next].Visible);
         Assert.True(data[board.Hello].Visible);
+        board.Activity.SetApplicationMode(ApplicationMode.Design, board.Activity.GetCurrentPageId());
+        Assert.True(board.Render()[board.Next] is { Hidden: true, Visible: true });
     }
 
     /// <summary>The text shapes of the label inside a button's symbol area: text and colour.</summary>

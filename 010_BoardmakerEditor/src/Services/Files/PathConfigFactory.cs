@@ -232,6 +232,11 @@ namespace Boardmaker.Editor.Services.Files
             {
                 return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "License");
             }
+            else if (OperatingSystem.IsLinux())
+            {
+                // With the rest of the app's data, under the folder that BM_EDITOR_DATA_ROOT names.
+                return Path.Combine(_localUserData, "License");
+            }
 
             // Development runs use a "_dev" folder so they do not touch the installed license.
             var suffix = Environment.GetEnvironmentVariable("DOTNET_ENVIRONMENT") == "Development" ? "_dev" : String.Empty;
