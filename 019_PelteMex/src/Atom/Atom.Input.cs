@@ -243,8 +243,8 @@ namespace PelteMex.Atom
 		/// <summary>Whether the editor's client area contains the point.</summary>
 		public virtual bool EditInPlaceClientContains(int x, int y) => ClientRect.Contains(x, y);
 
-		/// <summary>Whether the editor stays open after a click outside it.</summary>
-		public virtual bool EditInPlacePersists() => false;
+		/// <summary>Whether the editor stays open once started (an editor that acts at once and is done returns false).</summary>
+		public virtual bool EditInPlacePersists() => true;
 
 		public virtual bool KeyCancelsEditInPlace(KeyEventArgs e) => e.KeyCode == Keys.Escape;
 

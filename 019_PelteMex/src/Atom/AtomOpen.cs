@@ -1735,9 +1735,10 @@ namespace PelteMex.Atom
                 return false;
             }
 
-            // Dropping a child back on its own cell in the same grid changes nothing. Returning
-            // early keeps the displacement logic below from running.
-            if ((origParent == this) && (child.GridLocation.X == p.X) && (child.GridLocation.Y == p.Y))
+            // Dropping a child back on its own cell in the same grid (or placing a new atom on the
+            // cell it was given when added) changes nothing. Returning early keeps the
+            // displacement logic below from running.
+            if ((origParent == this || child.Parent == this) && (child.GridLocation.X == p.X) && (child.GridLocation.Y == p.Y))
             {
                 return true; // no changes
             }
