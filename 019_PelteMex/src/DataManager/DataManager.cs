@@ -37,6 +37,8 @@ public abstract class DataManager : IDisposable
     private readonly BinaryWriter                   _memWriter;
     private byte[]?                                 _zipBuffer;
     private readonly SortedDictionary<int, DataRecord> _recordDictionary;
+    // The headers the last CompactFile(toFileName) wrote, each with the place it had in this file.
+    private readonly List<(int OldLoc, VFatRecord Header)> _compactedHeaders = [];
     protected readonly ILogger                      _logger;
 
     // Constructor
@@ -213,6 +215,37 @@ public abstract class DataManager : IDisposable
         return (100f * ((float)GetUnusedSpace()/(float)_fileStream.Length));
         }
 
+    /// <summary>
+    /// Closes the file but keeps the records open, so that the file can be replaced by the copy
+    /// CompactFile(toFileName) wrote and reopened with ReopenCompacted.
+    /// </summary>
+    public void             CloseFile()
+        {
+        Flush();
+        _fileReader?.Dispose();
+        _fileReader = null;
+        _fileWriter?.Dispose();
+        _fileWriter = null;
+        _fileStream?.Dispose();
+        _fileStream = null;
+        }
+
+    /// <summary>
+    /// Reopens the file, now the compacted copy, after CloseFile: each open record takes the place
+    /// and size it has in the copy, which has no free space.
+    /// </summary>
+    public void             ReopenCompacted()
+        {
+        _fileStream = new FileStream(_fullPath, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, FileOptions.WriteThrough);
+        _fileReader = new BinaryReader(_fileStream, Encoding.Unicode);
+        _fileWriter = new BinaryWriter(_fileStream, Encoding.Unicode);
+        foreach (var (oldLoc, header) in _compactedHeaders)
+            if (_recordDictionary.TryGetValue(header._recordUID, out var record) && record.RecordLocation == oldLoc)
+                record.InternalSetHeaderOnLoad(header);
+        _compactedHeaders.Clear();
+        _freeRecords.Clear();
+        }
+
     #endregion
 
     #region Records API
@@ -243,6 +276,7 @@ public abstract class DataManager : IDisposable
         {
         if (!_isOpen)
             return false;
+        _compactedHeaders.Clear();
 
         try
             {
@@ -283,6 +317,9 @@ public abstract class DataManager : IDisposable
                     if (curVFatRec._type != VFatBlockType.FreeBlock)
                         {
                         curVFatRec._recordSize  = 50 + curVFatRec._dataSize;
+                        var moved = curVFatRec.NewCopyOrClone(true);
+                        moved._recordLoc = curOutPos;
+                        _compactedHeaders.Add((curInPos, moved));
                         try
                             {
                             curVFatRec.WriteData(outWriter);

@@ -42,7 +42,7 @@ public class ActivityCompactor : IActivityCompactor
 
         if (_projectManager.CompactFile(tempPath))
         {
-            _projectManager.Close(); //Must close file to allow write-access to modify file
+            _projectManager.CloseFile(); //Must close file to allow write-access to modify file; the open activity keeps its records
 
             // The GUID keeps the backup name from clashing with an existing file.
             string backupFile = filePath + $"{Guid.NewGuid()}.bak"; // GUID added just to be safe
@@ -58,7 +58,7 @@ public class ActivityCompactor : IActivityCompactor
                 File.Delete(backupFile);
 
                 //step 4. re-open compacted file
-                _projectManager.Open(filePath, FileAccess.ReadWrite, true);
+                _projectManager.ReopenCompacted();
             }
             catch (Exception)
             {
