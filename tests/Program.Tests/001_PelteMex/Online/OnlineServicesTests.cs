@@ -93,6 +93,27 @@ public class OnlineServicesTests
     }
 
     [Fact]
+    public async Task DeletedActivities_AreDeletedOnTheServer_TrackedAndOnlineOnly()
+    {
+        await using var h = await OnlineHarness.Start();
+        string folder = await h.StartSync();
+        var tracked = await Synced(h, Path.Combine(folder, "Board.bpf"), "one board");
+        var onlineOnly = await Synced(h, Path.Combine(folder, "Colors.bpf"), "colors");
+        // Gone from disk outside the program: the next sync stops tracking it, and it is left only online.
+        var store = h.Container.Resolve<PelteMex.Rubicon.Activities.Service.IActivityStateStore>();
+        File.Delete(Path.Combine(folder, "Colors.bpf"));
+        h.Container.Resolve<ISyncEngine>().RequestSync("deleted by hand");
+        await OnlineHarness.Eventually(() => Task.FromResult(store.SnapshotValues().Any(i => i.ActivityId == onlineOnly.Id) ? null : ""));
+
+        foreach (var activity in new[] { tracked, onlineOnly })
+            Assert.Equal(FileIntentStatus.Succeeded, (await h.Container.Resolve<IFileIntentService>().SubmitIntent(
+                new FileIntent { Kind = FileIntentKind.DeleteActivity, ActivityId = activity.Id })).Status);
+        Assert.False(File.Exists(Path.Combine(folder, "Board.bpf")));
+        await OnlineHarness.Eventually(async () =>
+            (await h.Container.Resolve<IBmoApiClient>().GetOnlineActivities()).Data!.Length == 0 && store.Count == 0 ? "" : null);
+    }
+
+    [Fact]
     public async Task TrackedEvent_ReachesTheTelemetryEndpoint()
     {
         await using var h = await OnlineHarness.Start();
@@ -116,8 +137,8 @@ public class OnlineServicesTests
         await File.WriteAllTextAsync(file, content);
         h.Container.Resolve<ISyncEngine>().RequestSync("saved");
         var store = h.Container.Resolve<PelteMex.Rubicon.Activities.Service.IActivityStateStore>();
-        var activity = await OnlineHarness.Eventually(async () =>
-            (await h.Container.Resolve<IBmoApiClient>().GetOnlineActivities()).Data!.FirstOrDefault());
+        var activity = await OnlineHarness.Eventually(async () => (await h.Container.Resolve<IBmoApiClient>().GetOnlineActivities())
+            .Data!.FirstOrDefault(a => a.Name == Path.GetFileNameWithoutExtension(file)));
         await OnlineHarness.Eventually(() => Task.FromResult(store.Values.FirstOrDefault(i =>
             i.ActivityId == activity.Id && i.SyncContentRevision == activity.ContentRevision) is { } ? activity : null));
         return activity;

@@ -107,11 +107,11 @@ public class ActivityStoreUIProxy : IActivityStoreUIProxy
         IReadOnlySet<int> onlineActivityIds,
         BmoFolder[] folders)
     {
-        // Keeps items with no id, or whose id is absent from the server list, and skips New and
-        // Deleted states.
+        // Keeps items with no id, or whose id is absent from the server list, and skips new items
+        // with no sync intent yet (Default) and pending deletes.
         var localOnlyItems = localItems
             .Where(item => (item.ActivityId is not int activityId || !onlineActivityIds.Contains(activityId))
-                           && item.SyncStatus is not (SynchronizationStatus.New or SynchronizationStatus.Deleted))
+                           && item.SyncStatus is not (SynchronizationStatus.Default or SynchronizationStatus.PendingDelete))
             .ToList();
 
         if (localOnlyItems.Count == 0)

@@ -22,11 +22,5 @@ public enum SynchronizationStatus
 	MovedOnline,
 	PendingDelete,
 	PendingMove,
-	Rejected,
-	AwaitingCreate,
-	AwaitingModify,
-	New,
-	Deleted,
-	Pending,
-	ProviderDeleted
+	Rejected
 }

@@ -468,9 +468,9 @@ namespace PelteMex.Rubicon.FileSync.Service
                 switch (item.SyncStatus)
                 {
                     case SynchronizationStatus.Synced:
-                    case SynchronizationStatus.Pending:
+                    case SynchronizationStatus.Default:
                     case SynchronizationStatus.PendingDelete:
-                    case SynchronizationStatus.ProviderDeleted:
+                    case SynchronizationStatus.Conflict:
                         return true;
                     default:
                         return false;

@@ -182,7 +182,7 @@ namespace PelteMex.Rubicon.FileSync.Service
             {
                 // Keep items that still await synchronization.
                 var removeStale = _store.Items[staleRelativePath].SyncStatus is not
-                    (SynchronizationStatus.AwaitingCreate or SynchronizationStatus.AwaitingModify);
+                    (SynchronizationStatus.PendingDelete or SynchronizationStatus.PendingMove);
                 if (removeStale)
                 {
                     _store.Remove(staleRelativePath);
