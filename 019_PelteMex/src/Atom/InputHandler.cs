@@ -112,29 +112,16 @@ namespace PelteMex.Atom
                 _targetHandler.OnDragLeave(e);
         }
 
-        public virtual void OnVisualDragEnter(DragEventArgs e)
-        {
-            if (_targetHandler != null)
-                _targetHandler.OnVisualDragEnter(e);
-        }
+        // Drags that the host draws itself arrive as visual drags and are handled as ordinary drag
+        // and drop, so each handler of the chain (the design mode among them) sees them.
 
-        public virtual void OnVisualDragOver(DragEventArgs e)
-        {
-            if (_targetHandler != null)
-                _targetHandler.OnVisualDragOver(e);
-        }
+        public virtual void OnVisualDragEnter(DragEventArgs e) => OnDragEnter(e);
 
-        public virtual void OnVisualDragDrop(DragEventArgs e)
-        {
-            if (_targetHandler != null)
-                _targetHandler.OnVisualDragDrop(e);
-        }
+        public virtual void OnVisualDragOver(DragEventArgs e) => OnDragOver(e);
 
-        public virtual void OnVisualDragLeave(DragEventArgs e)
-        {
-            if (_targetHandler != null)
-                _targetHandler.OnVisualDragLeave(e);
-        }
+        public virtual void OnVisualDragDrop(DragEventArgs e) => OnDragDrop(e);
+
+        public virtual void OnVisualDragLeave(DragEventArgs e) => OnDragLeave(e);
 
         public virtual void OnSysButtonDown(SysButton eBtn)
         {

@@ -152,6 +152,27 @@ public class DesignModeTests(EngineFixture engine)
     }
 
     [Fact]
+    public async Task ADroppedSymbolAndADroppedToolArePlacedAtTheDropPoint()
+    {
+        using var d = await DesignSurface.Open(engine, "Drop");
+        IInputInterface input = d.Activity.GetInputInterface();
+        Point[] points = [new(300, 250), new(600, 400)];
+        DragItem[] items = [new() { Type = "draggable/Symbol", Id = "4711", Name = "cat" }, new() { Type = "draggable/DesignTool", Id = "Label" }];
+        for (int i = 0; i < items.Length; i++)
+        {
+            // The page's drag comes in from the left and is dropped at the point.
+            Point p = d.Mode.PageToScreen(points[i]);
+            await input.DragEnter(new MouseEvent { Buttons = 1, X = p.X - 50, Y = p.Y }, items[i]);
+            await input.DragOver(new MouseEvent { Buttons = 1, X = p.X, Y = p.Y }, items[i]);
+            await input.DragDrop(new MouseEvent { Buttons = 1, X = p.X, Y = p.Y }, items[i]);
+            await input.DragLeave(new MouseEvent { X = p.X, Y = p.Y }, items[i]);
+        }
+        Assert.Equal([typeof(SmartSym), typeof(PelteMex.Atom.Label)], d.Page.Children.Select(a => a.GetType()));
+        Assert.Equal(points, d.Page.Children.Select(d.Center));
+        Assert.True(d.Designer.HasUnsavedChanges());
+    }
+
+    [Fact]
     public async Task ZoomStaysBetweenAQuarterAndSixTimes()
     {
         using var d = await DesignSurface.Open(engine, "Zoom");
