@@ -23,7 +23,7 @@ namespace PelteMex.Rubicon.Design.IoC
 		private void LoadAtomPropertyAccessors(Autofac.ContainerBuilder builder)
 		{
 			RegisterAtomPropertyAccessor<AtomArrangeTypePropertyAccessor>(builder, AtomPropertyType.AutoArrange);
-			RegisterAtomPropertyAccessor<AtomOptionVisibilityPropertyAccessor>(builder, AtomPropertyType.GridVisible);
+			RegisterAtomPropertyAccessor<AtomOptionVisibilityPropertyAccessor>(builder, AtomPropertyType.AutoInsert);
 			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.BgColor);
 			RegisterAtomPropertyAccessor<ThemeEnumRefAccessor<PelteMex.Themes.ThemeGradient>>(builder, AtomPropertyType.BgGradient);
 			RegisterAtomPropertyAccessor<ThemeColorRefAccessor>(builder, AtomPropertyType.BorderColor);		
@@ -51,7 +51,6 @@ namespace PelteMex.Rubicon.Design.IoC
 			// These property types are mapped on purpose to UnsupportedObjectAccessor rather than
 			// left to the default accessor.
 			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.Events);
-			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.Symbolate);
 			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.TabControls);
 			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.MultipleChoiceAnswers);
 			RegisterAtomPropertyAccessor<UnsupportedObjectAccessor>(builder, AtomPropertyType.VocabularyList);
