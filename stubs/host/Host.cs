@@ -13,6 +13,7 @@ public static class Host
         var loop = MainLoop.Install();
         Essentials.Install(dataRoot);
         Screen.Install(dataRoot);
+        User32.Install();
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontNamedSizes());
         return loop;
     }

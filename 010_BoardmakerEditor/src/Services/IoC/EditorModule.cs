@@ -138,6 +138,7 @@ namespace Boardmaker.Editor.Services.IoC
             builder.RegisterType<DeviceMemoryProvider>().As<IDeviceMemoryProvider>().SingleInstance();
             builder.RegisterType<PelteMex.Rubicon.Pdf.OpenPdfService>().As<IOpenPdfService>().SingleInstance();
             builder.RegisterType<PrintService>().As<IPrintService>().SingleInstance();
+            builder.RegisterType<WindowsCursorService>().As<ICursorService>().SingleInstance();
         }
     }
 }
