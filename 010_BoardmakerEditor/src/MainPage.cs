@@ -32,6 +32,7 @@ public partial class MainPage : ContentPage
     InitializeComponent();
 
     _windowHandlerLogger = appScope.Resolve<ILogger<WindowHandler>>();
+    ShowAppMenu(appScope.Resolve<Services.AppMenu.AppMenuState>());
 
     mainPageHelper = new MainPageHelper(this, appScope);
     mainPageHelper.InitWebView();

@@ -7,7 +7,9 @@ namespace Boardmaker.Editor;
 /// The start on a host without Windows: the host stand-ins (stubs/host) take the place of the WinUI
 /// window, its WebView2 and the UI thread. The page's messages come from standard input, one
 /// JsMessage JSON a line, and each script that the program runs in the page goes to standard
-/// output, a line each. BM_EDITOR_DATA_ROOT names the folder that keeps the editor's data.
+/// output, a line each; a line "menu LABEL" chooses that item of the window's menu instead, and
+/// "pointer X Y" moves the pointer to that point of the screen.
+/// BM_EDITOR_DATA_ROOT names the folder that keeps the editor's data.
 /// </summary>
 public static class Program
 {
@@ -25,7 +27,8 @@ public static class Program
         var app = mauiApp.Services.GetRequiredService<IApplication>();
         app.Handler = new HostStandIns.WinUIApplicationHandler();
         var window = (Window)app.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
-        window.Handler = new HostStandIns.WinUIWindowHandler(mauiApp.Services);
+        var windowHandler = new HostStandIns.WinUIWindowHandler(mauiApp.Services);
+        window.Handler = windowHandler;
         var windowClosed = false;
         window.Destroying += (_, _) => windowClosed = true;
 
@@ -51,7 +54,15 @@ public static class Program
         {
             while (Console.In.ReadLine() is { } line)
             {
-                if (!string.IsNullOrWhiteSpace(line))
+                if (line.StartsWith("menu "))
+                {
+                    loop.DispatchTracked(() => windowHandler.ChooseMenuItem(line["menu ".Length..]));
+                }
+                else if (line.Split(' ') is ["pointer", var x, var y])
+                {
+                    loop.DispatchTracked(() => HostStandIns.User32.MovePointer(int.Parse(x), int.Parse(y)));
+                }
+                else if (!string.IsNullOrWhiteSpace(line))
                 {
                     loop.DispatchTracked(() => page.PostWebMessageAsJson(line));
                 }

@@ -1,7 +1,7 @@
 // Stands in for the MAUI Essentials platform parts that throw on plain net10.0: FileSystem,
-// Preferences, SecureStorage, AppInfo, DeviceInfo and Browser. Everything they keep lives in the data folder the host
-// names; the app package is the program's output folder; the browser shows its pages on the Screen. Installed through
-// the internal setters that Essentials has for each of them.
+// Preferences, SecureStorage, AppInfo, DeviceInfo, Browser and FilePicker. Everything they keep lives in the data folder the host
+// names; the app package is the program's output folder; the browser shows its pages on the Screen; the file picker
+// picks the files that BM_EDITOR_PICKED_FILES names. Installed through the internal setters that Essentials has for each of them.
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
@@ -20,6 +20,7 @@ public static class Essentials
         Set(typeof(AppInfo), "SetCurrent", new EntryAssemblyAppInfo());
         Set(typeof(Browser), "SetDefault", new ScreenBrowser());
         Set(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo());
+        Set(typeof(FilePicker), "SetDefault", new NamedFilePicker());
     }
 
     private static void Set(Type type, string setter, object implementation)
@@ -157,6 +158,19 @@ public static class Essentials
 
         private static string Firmware(string name) =>
             File.Exists("/sys/class/dmi/id/" + name) ? File.ReadAllText("/sys/class/dmi/id/" + name).Trim() : "Unknown";
+    }
+
+    /// <summary>
+    /// Nobody sits at the screen to pick: the picker picks the files that BM_EDITOR_PICKED_FILES names (separated by
+    /// ':'), the first of them when it picks one, and is cancelled when it names none.
+    /// </summary>
+    private sealed class NamedFilePicker : IFilePicker
+    {
+        public async Task<FileResult?> PickAsync(PickOptions? options = null) => (await PickMultipleAsync(options)).FirstOrDefault();
+
+        public Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null)
+            => Task.FromResult<IEnumerable<FileResult?>>((Environment.GetEnvironmentVariable("BM_EDITOR_PICKED_FILES") ?? "")
+                .Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries).Select(file => new FileResult(Path.GetFullPath(file))).ToList());
     }
 
     private sealed class ScreenBrowser : IBrowser

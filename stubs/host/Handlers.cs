@@ -1,7 +1,8 @@
 // Stands in for the Windows handlers of MAUI (ApplicationHandler, WindowHandler, PageHandler,
 // WebViewHandler), which give the MAUI app, its window, pages and web view their WinUI platform
-// views. Without a screen they only hand out the stand-in platform views; no property is mapped.
-// The window's context serves the app's services and the window's alerts, which show on the Screen.
+// views. Without a screen they only hand out the stand-in platform views; no property is mapped but
+// the window's menu bar, which shows on the Screen and whose items the host can choose. The window's
+// context serves the app's services and the window's alerts, which show on the Screen.
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
@@ -22,12 +23,43 @@ public sealed class WinUIApplicationHandler() : ElementHandler<IApplication, obj
 }
 
 /// <summary>
-/// A window whose platform window has closed is destroyed, as WinUI's Closed event does it.
+/// A window whose platform window has closed is destroyed, as WinUI's Closed event does it. Its menu
+/// bar shows on the Screen each time it changes, a menu a line ("menu Name: Item, Other (disabled)").
 /// </summary>
 public sealed class WinUIWindowHandler : ElementHandler<IWindow, Microsoft.UI.Xaml.Window>
 {
-    public WinUIWindowHandler(IServiceProvider services) : base(new PropertyMapper<IWindow, WinUIWindowHandler>())
+    private IMenuBar? _menuBar;
+
+    public WinUIWindowHandler(IServiceProvider services) : base(new PropertyMapper<IWindow, WinUIWindowHandler>
+        {
+            [nameof(IMenuBarElement.MenuBar)] = MapMenuBar,
+        })
         => SetMauiContext(new MauiContext(new WindowServices(services)));
+
+    /// <summary>
+    /// What a click on the menu bar's enabled item with this label does; any other label does nothing.
+    /// </summary>
+    public void ChooseMenuItem(string label)
+        => (_menuBar?.SelectMany(menu => menu).OfType<IMenuFlyoutItem>().FirstOrDefault(item => item.Text == label && item.IsEnabled))?.Clicked();
+
+    private static void MapMenuBar(WinUIWindowHandler handler, IWindow window)
+    {
+        var menuBar = (window as IMenuBarElement)?.MenuBar;
+        if (menuBar is null && handler._menuBar is null)
+        {
+            return;
+        }
+        handler._menuBar = menuBar;
+        IList<IMenuBarItem> menus = menuBar is null ? [] : menuBar;
+        if (menus.Count == 0)
+        {
+            Screen.Show("menu");
+        }
+        foreach (var menu in menus)
+        {
+            Screen.Show($"menu {menu.Text}: " + string.Join(", ", menu.OfType<IMenuFlyoutItem>().Select(item => item.IsEnabled ? item.Text : item.Text + " (disabled)")));
+        }
+    }
 
     protected override Microsoft.UI.Xaml.Window CreatePlatformElement() => new();
 

@@ -1,19 +1,25 @@
 // Stands in for Windows' user32.dll: its imports ("user32.dll" in any case, with or without the
 // extension) resolve to libuser32.so (user32.cpp), which shows on the Screen what it would change on one.
+// The host moves the pointer (MovePointer), as a hand on the mouse would.
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 
 namespace HostStandIns;
 
-internal static unsafe class User32
+public static unsafe class User32
 {
     private const string Library = "libuser32.so";
 
     [DllImport(Library)]
     private static extern void User32StandIn_setScreen(delegate* unmanaged<byte*, void> show);
 
-    public static void Install()
+    [DllImport(Library)]
+    private static extern int SetCursorPos(int x, int y);
+
+    public static void MovePointer(int x, int y) => SetCursorPos(x, y);
+
+    internal static void Install()
     {
         AssemblyLoadContext.Default.ResolvingUnmanagedDll += Resolve;
         User32StandIn_setScreen(&Show);

@@ -1,7 +1,8 @@
 // Stands in for the Windows App SDK's top-level window (Microsoft.UI.Xaml.Window), its AppWindow and
-// OverlappedPresenter (Microsoft.UI.Windowing), and the WinRT.Interop namespace, which are not served
-// here. There is no screen: the presenter keeps the window's state (minimized, maximized, restored;
-// border, title bar) for whoever asks, and shows each change of that state on the Screen.
+// OverlappedPresenter (Microsoft.UI.Windowing), Windows.Graphics.PointInt32 and the WinRT.Interop namespace,
+// which are not served here. There is no screen: the presenter keeps the window's state (minimized,
+// maximized, restored; border, title bar) and the AppWindow its position for whoever asks, and each
+// change of them shows on the Screen.
 namespace Microsoft.UI.Xaml
 {
     public class Window
@@ -19,6 +20,17 @@ namespace Microsoft.UI.Windowing
     public class AppWindow
     {
         public AppWindowPresenter Presenter { get; } = new OverlappedPresenter();
+
+        public Windows.Graphics.PointInt32 Position { get; private set; }
+
+        public void Move(Windows.Graphics.PointInt32 position)
+        {
+            if (!position.Equals(Position))
+            {
+                Position = position;
+                HostStandIns.Screen.Show($"window at {position.X}, {position.Y}");
+            }
+        }
     }
 
     public class AppWindowPresenter;
@@ -46,6 +58,11 @@ namespace Microsoft.UI.Windowing
             HasTitleBar = hasTitleBar;
         }
     }
+}
+
+namespace Windows.Graphics
+{
+    public record struct PointInt32(int X, int Y);
 }
 
 namespace WinRT.Interop

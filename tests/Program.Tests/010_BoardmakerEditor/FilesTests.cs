@@ -50,7 +50,7 @@ public class FilesTests
     }
 
     [Fact]
-    public async Task SaveDialogProposesTheActivitysNameInTheDocumentsFolderAndTheOpenDialogNeedsAScreen()
+    public async Task SaveDialogProposesTheActivitysNameInTheDocumentsFolderAndTheOpenDialogPicksIt()
     {
         using var editor = new StartTests.Editor();
         var page = new Page(editor);
@@ -70,10 +70,8 @@ public class FilesTests
         // An activity not yet saved (in the temp folder) proposes only its extension.
         Assert.Equal(Path.Combine(documents, ".bm3"), await Save(Path.Combine(editor.DataRoot, "tmp", "unsaved", "a.bm3")));
 
-        // MAUI's FilePicker has no implementation on plain net10.0 (no screen to pick on): the page gets the error.
-        var (picked, error) = await page.Send(new { type = "InvokeMethod", proxyKey = dialogs, methodName = "ShowFileOpenDialog", parameters = new object[] { new { Title = "Open", Filters = filters } } });
-        Assert.False(picked);
-        Assert.Equal("NotImplementedInReferenceAssemblyException", error.GetProperty("name").GetString());
+        // The open dialog gives the page the board picked in it.
+        Assert.Equal([saved], (await page.Call(dialogs, "ShowFileOpenDialog", new { Title = "Open", Filters = filters })).EnumerateArray().Select(f => f.GetString()));
         Assert.Equal(0, await editor.Exit());
     }
 }

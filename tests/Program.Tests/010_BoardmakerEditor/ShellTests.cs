@@ -3,8 +3,8 @@ using System.Text.Json;
 namespace Program.Tests.BoardmakerEditor;
 
 /// <summary>
-/// The shell services the page builds by name in the started editor (app menu, fonts, alerts, launcher,
-/// browser, message box) and its window messages. The host has no screen: what it would show is in the
+/// The shell services the page builds by name in the started editor (app menu, pointer, fonts, alerts,
+/// launcher, browser, message box) and its window messages. The host has no screen: what it would show is in the
 /// data folder's screen.log (stubs/host Screen).
 /// </summary>
 public class ShellTests
@@ -12,21 +12,22 @@ public class ShellTests
     private const string AppHost = "Boardmaker.AppHostServices";
 
     [Fact]
-    public async Task MenuFontsAlertAndLaunchersReachTheHost()
+    public async Task MenuPointerFontsAlertAndLaunchersReachTheHost()
     {
         using var editor = new StartTests.Editor();
         var page = new Page(editor);
         await editor.ReadUntil("window.symbolEditorUrl");
 
-        // The menu's items reach the one AppMenuState (where the platform menu listens), and a command
-        // chosen there reaches the page's appMenuCommand callback.
-        string state = await page.Create("Boardmaker.Editor", "Boardmaker.Editor.Services.AppMenu.AppMenuState");
-        string changed = (await page.Answer(new { type = "InvokeAddEvent", proxyKey = state, eventName = "ItemsChanged" })).GetString()!;
+        // The menu's items make the window's menu; the item chosen there reaches the page's appMenuCommand callback.
         await page.Call(await page.Create("Boardmaker.Editor", "Boardmaker.Editor.Services.AppMenu.AppMenuService"), "SetItems",
-            (object)new[] { new { Id = "open", Label = "Open", Enabled = true } });
-        Assert.Contains($"rubicon.RubiconService.invokeJsCallback(\"{changed}\", [[{{\"Enabled\":true,\"Id\":\"open\",\"Label\":\"Open\"}}]]);", editor.Lines);
-        await page.Call(state, "InvokeCommand", "open");
-        Assert.Contains("rubicon.RubiconService.invokeJsCallback(\"appMenuCommand\", \"open\");", editor.Lines);
+            (object)new[] { new { Id = "open", Label = "Open", Enabled = true }, new { Id = "export", Label = "Export", Enabled = false } });
+        editor.Post("menu Open");
+        Assert.Equal("rubicon.RubiconService.invokeJsCallback(\"appMenuCommand\", \"open\");", await editor.ReadUntil("appMenuCommand"));
+
+        // The page hides and shows the pointer.
+        string pointer = await page.Create(AppHost, $"{AppHost}.CursorService");
+        await page.Call(pointer, "HideCursor");
+        await page.Call(pointer, "ShowCursor");
 
         // The fonts in this machine's font folders (DejaVu, which .ci/run installs), by family.
         var fonts = (await page.Call(await page.Create(AppHost, $"{AppHost}.FontService"), "LoadSystemFonts")).EnumerateArray()
@@ -45,7 +46,8 @@ public class ShellTests
         for (int i = 0; i < 100 && !File.Exists(launched); i++)
             await Task.Delay(50);
         Assert.True(File.Exists(launched));
-        Assert.Equal(["alert \"Saved\": The board was saved. [OK]", "browser (SystemPreferred): https://example.org/help",
+        Assert.Equal(["menu Boardmaker.Editor: Open, Export (disabled)", "pointer hidden", "pointer shown",
+            "alert \"Saved\": The board was saved. [OK]", "browser (SystemPreferred): https://example.org/help",
             "browser (External): https://example.org/news"], File.ReadAllLines(Path.Combine(editor.DataRoot, "screen.log")));
         Assert.Equal(0, await editor.Exit());
     }
@@ -68,14 +70,15 @@ public class ShellTests
         string shown = editor.Lines.FirstOrDefault(line => line.Contains("(\"box\", ")) ?? await editor.ReadUntil("(\"box\", ");
         Assert.Equal("rubicon.RubiconService.setSuccess(\"box\", null);", shown);
 
-        // Window messages are carried out on the window and answer nothing; close ends the program.
+        // Window messages are carried out on the window and answer nothing; between startdrag and stopdrag the
+        // window follows the pointer; close ends the program.
         int printed = editor.Lines.Count;
-        foreach (string action in new[] { "startdrag", "stopdrag", "minimize", "maximize", "unmaximize" })
-            editor.Post($$"""{"type":"{{action}}"}""");
+        foreach (string action in new[] { "startdrag", "pointer 30 20", "stopdrag", "minimize", "maximize", "unmaximize" })
+            editor.Post(action.StartsWith("pointer") ? action : $$"""{"type":"{{action}}"}""");
         var (_, error) = await page.Send(new { type = "InvokeMethod", methodName = "HasNextPage" });
         Assert.Equal("ValidationException", error.GetProperty("name").GetString());
         Assert.Equal(printed + 1, editor.Lines.Count);
-        Assert.Equal(["window Minimized", "window Maximized", "window Restored"], File.ReadAllLines(Path.Combine(editor.DataRoot, "screen.log")));
+        Assert.Equal(["window at 30, 20", "window Minimized", "window Maximized", "window Restored"], File.ReadAllLines(Path.Combine(editor.DataRoot, "screen.log")));
         editor.Post("""{"type":"close"}""");
         await Assert.ThrowsAsync<EndOfStreamException>(() => editor.ReadUntil("rubicon."));
         Assert.Equal(0, await editor.Exit());

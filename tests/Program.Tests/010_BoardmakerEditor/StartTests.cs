@@ -54,6 +54,8 @@ public class StartTests
             // The user's documents folder (where save dialogs propose files) and temp folder lie in it too.
             start.Environment["XDG_DOCUMENTS_DIR"] = Path.Combine(_dataRoot, "Home", "Documents");
             start.Environment["TMPDIR"] = Directory.CreateDirectory(Path.Combine(_dataRoot, "tmp")).FullName;
+            // The open dialog picks the board that the save dialog proposes.
+            start.Environment["BM_EDITOR_PICKED_FILES"] = Path.Combine(_dataRoot, "Home", "Documents", "My board.bm3");
             _process = Process.Start(start)!;
         }
 
