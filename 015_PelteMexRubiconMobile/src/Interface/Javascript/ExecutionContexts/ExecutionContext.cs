@@ -47,7 +47,7 @@ public sealed class ExecutionContext : IExecutionContext, IDisposable
         return RunAsync<object?>(() =>
         {
             action();
-            return null;
+            return (object?)null;
         });
     }
 
