@@ -32,9 +32,9 @@ namespace PelteMex.Interfaces
 		ProjectTemplate = 0x008000,
 		Gadget          = 0x020000,
 		All             = 0xffffff,
-		// other names: the symbol searches, and all
+		// other names: the symbol searches, and the script editor's search of all actions
 		Symphony        = Symbol,
 		ClassicSearch   = Symbol,
-		all             = All,
+		all             = Actions,
 	}
 }

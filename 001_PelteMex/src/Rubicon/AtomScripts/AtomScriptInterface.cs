@@ -40,7 +40,7 @@ public class AtomScriptInterface
         _converters = converters;
         _renderDataGenerator = renderDataGenerator;
 
-        _searchHelper = new SearchHelper(SearchType.All);
+        _searchHelper = new SearchHelper(SearchType.all);
     }
     
     public ScriptEventType GetSupportedEventTypes(string[] atomIds)
