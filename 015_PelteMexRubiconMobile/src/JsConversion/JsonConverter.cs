@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using PelteMex.Rubicon.Interface.Javascript.ObjectProxies;
 using PelteMex.Rubicon.Mobile.JsConversion.JsonConverters;
 using PelteMex.Rubicon.Rubicon;
@@ -8,7 +9,8 @@ using PelteMex.Rubicon.Rubicon;
 namespace PelteMex.Rubicon.Mobile.JsConversion;
 
 /// <summary>
-/// JSON between .NET and the page (Newtonsoft, member names as declared). Writing and reading use
+/// JSON between .NET and the page (Newtonsoft). What goes to the page has camelCase member names, as
+/// the page's own converters read and write them (dictionary keys stay as they are). Writing and reading use
 /// separate converter sets: each converter is in the direction(s) it implements, so a converter
 /// that hands its own type back to the serializer is not called again.
 /// </summary>
@@ -22,6 +24,7 @@ public class JsonConverter : IRendererValueConverter
         var proxyConverter = new ObjectProxyJsonConverter(proxyTracker);
         _writeSettings = new JsonSerializerSettings
         {
+            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() },
             Converters =
             {
                 proxyConverter, new JsonRubiconCallbackConverter(proxyConverter), new JsonRubiconEventConverter(proxyConverter),

@@ -31,7 +31,7 @@ public class ShellTests
 
         // The fonts in this machine's font folders (DejaVu, which .ci/run installs), by family.
         var fonts = (await page.Call(await page.Create(AppHost, $"{AppHost}.FontService"), "LoadSystemFonts")).EnumerateArray()
-            .Select(f => (Family: f.GetProperty("FamilyName").GetString()!, Style: f.GetProperty("StyleName").GetString(), File: f.GetProperty("FilePath").GetString())).ToList();
+            .Select(f => (Family: f.GetProperty("familyName").GetString()!, Style: f.GetProperty("styleName").GetString(), File: f.GetProperty("filePath").GetString())).ToList();
         Assert.Contains(("DejaVu Sans", "Regular", "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf"), fonts);
         Assert.Equal(fonts.Select(f => f.Family).Order(StringComparer.OrdinalIgnoreCase), fonts.Select(f => f.Family));
 

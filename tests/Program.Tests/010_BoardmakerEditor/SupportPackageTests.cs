@@ -30,11 +30,11 @@ public class SupportPackageTests
 
         string diagnostics = await page.Create("Boardmaker.AppHostServices", "Boardmaker.AppHostServices.Diagnostics.DiagnosticsService");
         var package = await page.Call(diagnostics, "CreateSupportPackage");
-        string[] entries = [.. package.GetProperty("IncludedFiles").EnumerateArray().Select(f => f.GetProperty("Name").GetString()!)];
+        string[] entries = [.. package.GetProperty("includedFiles").EnumerateArray().Select(f => f.GetProperty("name").GetString()!)];
         // The current logs come first (what the start logged, and the page's js.log), then settings and activity lists.
         Assert.Contains("logs/js.log", entries);
         Assert.Equal(["settings/editorSettings/user/u1/settings.json", "activities/u1/activities.json"], entries.SkipWhile(e => e.StartsWith("logs/")));
-        string built = package.GetProperty("PackagePath").GetString()!;
+        string built = package.GetProperty("packagePath").GetString()!;
         Assert.Equal(Path.Combine(editor.DataRoot, "tmp"), Path.GetDirectoryName(built));
 
         string saved = (await page.Call(diagnostics, "SaveSupportPackage", built)).GetString()!;

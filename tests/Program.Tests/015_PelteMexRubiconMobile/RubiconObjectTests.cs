@@ -102,7 +102,7 @@ public sealed class RubiconObjectTests : IDisposable
         var translator = Key(Success(await Post("""{"type":"InvokeConstructor","assemblyName":"PelteMex.Rubicon.Mobile","typeName":"PelteMex.Rubicon.Mobile.Services.TranslationService","callbackId":"1"}"""), "1"));
         var hello = Post(Call(translator, "TranslateAsync", """[{"Key":"hello","DefaultValue":"Hello"}]""", "2"));
         var bye = Post(Call(translator, "TranslateAsync", """[{"Key":"bye","DefaultValue":"Bye"}]""", "3"));
-        async Task<string> Tracker(string key) => Key(Args(await WaitFor($"invokeJsCallbackAsync(\"translationService\", {{\"Key\":\"{key}\""), "invokeJsCallbackAsync", "translationService")[2]);
+        async Task<string> Tracker(string key) => Key(Args(await WaitFor($"invokeJsCallbackAsync(\"translationService\", {{\"key\":\"{key}\""), "invokeJsCallbackAsync", "translationService")[2]);
 
         await Post(Call(await Tracker("hello"), "SetResult", """["\"Hallo\""]""", "4"));
         await Post(Call(await Tracker("bye"), "SetError", """["no table"]""", "5"));
@@ -127,7 +127,7 @@ public sealed class RubiconObjectTests : IDisposable
         await Post(Call(progressEvent, "RegisterHandler", """["progress-1"]""", "3"));
         await Post(Call(tts, "VoiceInstallationProgress", """[{"Progress":0.5}]""", "4"));
         var progress = Args(await WaitFor("invokeJsCallback(\"progress-1\""), "invokeJsCallback", "progress-1")[1];
-        Assert.Equal(0.5, progress.GetProperty("Progress").GetDouble());
+        Assert.Equal(0.5, progress.GetProperty("progress").GetDouble());
     }
 
     private List<string> Scripts

@@ -97,9 +97,9 @@ public class AudioTests(EngineFixture engine)
             foreach (string call in calls)
             {
                 JsonElement request = JsonDocument.Parse("[" + call[(call.IndexOf('(') + 1)..^2] + "]").RootElement[1];
-                if (request.GetProperty("RequestType").GetInt32() != (int)AudioPlaybackRequestType.Play)
+                if (request.GetProperty("requestType").GetInt32() != (int)AudioPlaybackRequestType.Play)
                     continue;
-                var uri = new Uri(request.GetProperty("RequestUri").GetString()!);
+                var uri = new Uri(request.GetProperty("requestUri").GetString()!);
                 Assert.Equal("127.0.0.1", uri.Host);
                 using var http = new HttpClient();
                 return await http.GetByteArrayAsync(uri);

@@ -29,8 +29,8 @@ public class PrintTests(EngineFixture engine)
 
             JsonElement[] args = await WaitForCallback("pdfGeneratorService", print);
             var pages = args[1].GetProperty("pages").EnumerateArray().ToList();
-            Assert.Equal(["Home", "Two"], pages.Select(p => p.GetProperty("Name").GetString()));
-            Assert.All(pages, p => Assert.Contains(p.GetProperty("RenderData").EnumerateArray(), a => a.GetProperty("AtomType").GetString() == "Button"));
+            Assert.Equal(["Home", "Two"], pages.Select(p => p.GetProperty("name").GetString()));
+            Assert.All(pages, p => Assert.Contains(p.GetProperty("renderData").EnumerateArray(), a => a.GetProperty("atomType").GetString() == "Button"));
             byte[] pdf = "%PDF-1.4 board"u8.ToArray();
             await Send(new JsMessage { InvokeType = InvokeType.InvokeMethod, ProxyKey = Key(args[2]), MethodName = "SetResult", Parameters = [JsonSerializer.SerializeToElement(Convert.ToBase64String(pdf))] });
             await print;
@@ -53,7 +53,7 @@ public class PrintTests(EngineFixture engine)
         try
         {
             var tiles = (await Call(printManager, "GetPrintablePages", new PrintSize { Width = 816, Height = 1056 })).EnumerateArray()
-                .Select(t => (t.GetProperty("Name").GetString(), Offset(t.GetProperty("Offset"))));
+                .Select(t => (t.GetProperty("name").GetString(), Offset(t.GetProperty("offset"))));
             // Home holds one small button near its corner; Two is empty, so all of it counts.
             Assert.Equal([("Home", (0f, 0f)), ("Two", (0f, 0f)), ("Two", (-816f, 0f)), ("Two", (0f, -1056f)), ("Two", (-816f, -1056f))], tiles);
         }
@@ -99,7 +99,7 @@ public class PrintTests(EngineFixture engine)
 
     private static string Key(JsonElement proxy) => proxy.GetProperty(KeyName).GetString()!;
 
-    private static (float, float) Offset(JsonElement point) => (point.GetProperty("X").GetSingle(), point.GetProperty("Y").GetSingle());
+    private static (float, float) Offset(JsonElement point) => (point.GetProperty("x").GetSingle(), point.GetProperty("y").GetSingle());
 
     private Task<JsonElement> Call(string proxyKey, string method, params object[] parameters) => Send(new JsMessage
     {

@@ -64,10 +64,10 @@ public class SettingsTests(EngineFixture engine)
         if (!script.StartsWith(call))
             return null;
         var args = JsonDocument.Parse(script[call.Length..^2]).RootElement;
-        string name = args.GetProperty("Name").GetString()!;
-        if (args.GetProperty("Action").GetString() == "SetSetting")
+        string name = args.GetProperty("name").GetString()!;
+        if (args.GetProperty("action").GetString() == "SetSetting")
         {
-            _pageSettings[name] = args.GetProperty("Value").GetString();
+            _pageSettings[name] = args.GetProperty("value").GetString();
             return "null";
         }
         return JsonSerializer.Serialize(new { HasSetting = _pageSettings.TryGetValue(name, out var value), Value = value });
