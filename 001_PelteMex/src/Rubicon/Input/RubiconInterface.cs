@@ -53,7 +53,11 @@ namespace PelteMex.Rubicon.Input
     {
         None,
         Dwell,
-        Switch
+        Switch,
+        // The names the gaze host uses: looking at an item for the dwell time selects it; looking at it
+        // for the switch wait time makes a switch press select it.
+        GazeDwell = Dwell,
+        SwitchDwell = Switch
     }
 
     /// <summary>

@@ -24,6 +24,10 @@ namespace PelteMex.Rubicon.Drawing.Commands
         /// <summary>
         /// Show an invisible pending selection indicator.
         /// </summary>
-        Invisible
+        Invisible,
+        /// <summary>
+        /// Show the item highlighted while the selection is pending.
+        /// </summary>
+        Highlighted
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PelteMex.AtlasCore.NetStandard;
+using Platform = PelteMex.AtlasCore.NetStandard.Platform;
 using Microsoft.Extensions.Logging;
 
 namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Maui;
 using Briteza.EyeTracking.RegionInteraction.Standard;
 using Briteza.EyeTracking.RegionInteraction.Standard.Models.Regions;
+using Region = Briteza.EyeTracking.RegionInteraction.Standard.Models.Regions.Region;
 using Briteza.EyeTracking.RegionInteraction.Standard.Util.Logging;
 using ScreenDeviceProvider = Briteza.EyeTracking.RegionInteraction.Standard.Models.Devices.Screen.IScreenProvider;
 using Boardmaker.AppHostServices.Platforms.Windows.EyeTracking.SecureDesktop;

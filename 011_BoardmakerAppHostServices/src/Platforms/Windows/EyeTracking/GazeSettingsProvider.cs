@@ -108,12 +108,12 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
         /// </summary>
         public ActivationMethod GlobalActivationMethod
         {
-            get => _rubiconSettings.GetActivationMethod();
+            get => ToActivationMethod(_rubiconSettings.GetActivationMethod());
             set
             {
                 if (GlobalActivationMethod != value)
                 {
-                    _rubiconSettings.SetActivationMethod(value);
+                    _rubiconSettings.SetActivationMethod(ToEyeTrackingActivationMethod(value));
                     GlobalActivationMethodChanged?.Invoke(this, new SettingsChangedEventArgs<ActivationMethod>(value));
                 }
             }
@@ -162,6 +162,23 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
             }
         }
         #endregion ISettingsProvider interface
+
+        /// <summary>
+        /// The app's activation method as the region interaction names it, and back.
+        /// </summary>
+        private static ActivationMethod ToActivationMethod(EyeTrackingActivationMethod method) => method switch
+        {
+            EyeTrackingActivationMethod.GazeDwell => ActivationMethod.Dwell,
+            EyeTrackingActivationMethod.SwitchDwell => ActivationMethod.Switch,
+            _ => ActivationMethod.None,
+        };
+
+        private static EyeTrackingActivationMethod ToEyeTrackingActivationMethod(ActivationMethod method) => method switch
+        {
+            ActivationMethod.Dwell => EyeTrackingActivationMethod.GazeDwell,
+            ActivationMethod.Switch => EyeTrackingActivationMethod.SwitchDwell,
+            _ => EyeTrackingActivationMethod.None,
+        };
 
         /// <summary>
         /// Raises every change event with the current values, whether they changed or not, so

@@ -3,6 +3,7 @@ using PelteMex.LWData;
 using PelteMex.Rubicon.Drawing.Commands;
 using PelteMex.Rubicon.Input;
 using Briteza.EyeTracking.RegionInteraction.Standard.Models.Feedbacks;
+using Briteza.EyeTracking.RegionInteraction.Standard.Models.Devices.Screen;
 using Briteza.EyeTracking.RegionInteraction.Standard.Util.Logging;
 
 namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking

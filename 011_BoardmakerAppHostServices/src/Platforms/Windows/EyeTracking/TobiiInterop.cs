@@ -127,6 +127,8 @@ public enum tobii_capability_t : int
     TOBII_CAPABILITY_COMPOUND_STREAM_WEARABLE_INCREASE_EYE_RELIEF,
 }
 
+public static partial class StreamEngineInterop
+{
 /// <summary>
 /// The error codes follow native order from 0 for no error, and results are matched by number, not
 /// by name.
@@ -154,6 +156,7 @@ public enum tobii_error_t : int
     TOBII_ERROR_CONNECTION_FAILED_DRIVER,
     TOBII_ERROR_UNAUTHORIZED,
     TOBII_ERROR_FIRMWARE_UPGRADE_IN_PROGRESS,
+}
 }
 
 public enum tobii_feature_group_t : int
