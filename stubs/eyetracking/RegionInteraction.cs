@@ -1,7 +1,8 @@
 // Stands in for the region-interaction library's RegionInteraction (Briteza.EyeTracking.RegionInteraction,
-// not served): its host adds screen regions by key; each gaze point lands on the first region added under
-// it, which gets focus feedback; with the dwell method, looking at it for the dwell time activates it (one
-// activation a look unless continuous dwell is on), with the switch method the switch's Activated does.
+// not served): its host adds screen regions by key; each gaze point lands on the smallest region under it
+// (a button rather than the page it is on), which gets focus feedback; with the dwell method, looking at it
+// for the dwell time activates it (one activation a look unless continuous dwell is on), with the switch
+// method the switch's Activated does.
 // An activation shows its feedback, stops it and raises the key's activation callback. Gaze counts for
 // nothing while paused or while the secure desktop has the input.
 using System.Drawing;
@@ -155,7 +156,9 @@ namespace Briteza.EyeTracking.RegionInteraction.Standard
                 int now = Environment.TickCount;
                 if (_spent is { } spent && !(at is { } inSpent && spent.Contains(inSpent)))
                     _spent = null;
-                Region under = at is { } p && _spent == null ? _regions.FirstOrDefault(r => r.Bounds.Contains(p)) : null;
+                Region under = at is { } p && _spent == null
+                    ? _regions.Where(r => r.Bounds.Contains(p)).MinBy(r => (long)r.Bounds.Width * r.Bounds.Height)
+                    : null;
                 if (under != _focused)
                 {
                     stopped = _focused;

@@ -7,8 +7,8 @@
 //   tracker is mounted on. A subscribed device gives a gaze point each frame (30 a second): the one on
 //   the file's last line, where the eyes stay until the run adds another; a line that is not two
 //   numbers (such as "-"), an empty or missing file, is no gaze (the eyes are away).
-// - The screen is BM_EYE_TRACKER_SCREEN pixels ("WIDTHxHEIGHT"), 1920x1080 unless set; gaze points
-//   are reported as fractions of it, as the tracker reports them.
+// - The tracker is mounted on the host's one screen, 1920x1080 pixels (stubs/host/user32.cpp), and
+//   reports gaze points as fractions of it.
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -18,6 +18,8 @@
 
 #define EXPORT __attribute__((visibility("default")))
 #define DEVICE_URL "standin://eyetracker/0"
+#define SCREEN_WIDTH 1920
+#define SCREEN_HEIGHT 1080
 
 enum { NO_ERROR = 0, INTERNAL = 1, CONNECTION_FAILED = 5, TIMED_OUT = 6,
        INVALID_PARAMETER = 8, ALREADY_SUBSCRIBED = 11, NOT_SUBSCRIBED = 12 };
@@ -68,15 +70,11 @@ static int ReadGaze(float* x, float* y)
         if (strspn(line, " \t\r\n") < strlen(line))
             strcpy(last, line);
     fclose(file);
-    int width = 1920, height = 1080;
-    const char* screen = getenv("BM_EYE_TRACKER_SCREEN");
-    if (screen && (sscanf(screen, "%dx%d", &width, &height) != 2 || width <= 0 || height <= 0))
-        width = 1920, height = 1080;
     float px, py;
     if (sscanf(last, "%f %f", &px, &py) != 2)
         return 0;
-    *x = px / width;
-    *y = py / height;
+    *x = px / SCREEN_WIDTH;
+    *y = py / SCREEN_HEIGHT;
     return 1;
 }
 

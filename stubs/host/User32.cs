@@ -19,7 +19,7 @@ public static unsafe class User32
 
     public static void MovePointer(int x, int y) => SetCursorPos(x, y);
 
-    internal static void Install()
+    public static void Install()
     {
         AssemblyLoadContext.Default.ResolvingUnmanagedDll += Resolve;
         User32StandIn_setScreen(&Show);

@@ -87,6 +87,7 @@ public sealed class EngineFixture : IAsyncLifetime
         // The fonts the editor installs beside itself: one of this machine's (fonts-dejavu-core, which CI installs).
         File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", Path.Combine(Directory.CreateDirectory(Paths.FontsPath).FullName, "DejaVuSans.ttf"));
         HostStandIns.Essentials.Install(data);
+        HostStandIns.User32.Install();
 
         var services = new ServiceCollection();
         services.AddLogging(b => b.SetMinimumLevel(LogLevel.Trace));
