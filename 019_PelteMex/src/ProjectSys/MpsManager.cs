@@ -104,6 +104,8 @@ namespace ProjectSys
 				if (_mediaManager == null && RootFolder != null)
 				{
 					_mediaManager = RootFolder.OfType<MpsMediaCacheManager>().FirstOrDefault();
+					// Media still held from an earlier open was used by no saved page: the next commit drops it.
+					_mediaManager?.RemoveReferenceBranch(MpsMediaCacheManager.HeldRefId);
 					if (_mediaManager == null && _fileAccess != FileAccess.Read)
 					{
 						_mediaManager = new MpsMediaCacheManager();

@@ -48,6 +48,13 @@ namespace ProjectSys
 		private static readonly MediaKind Symbols = new MediaKind("SYM", "Symbols", FileType.Text, "");
 		private static readonly MediaKind[] _kinds = { Images, Sounds, Videos, Recordings, Data, Symbols };
 
+		/// <summary>
+		/// The reference that holds newly embedded media until content that uses it adds its own
+		/// (the page that uses it is saved); media still held at the next open is dropped by the
+		/// first commit, as the page that was to use it was not saved.
+		/// </summary>
+		internal const string HeldRefId = "\u25A0NEW";
+
 		private string _extractFolder;
 
 		public override int ObjectTypeID => (int)MpsObjectType.MediaCacheMngr;
@@ -186,6 +193,8 @@ namespace ProjectSys
 			}
 			if (!added)
 				LogWriter?.WriteLine("Missing media '{0}' referenced by '{1}'", refName, refId);
+			else
+				folder.RemoveReference(name, HeldRefId);
 			return added;
 		}
 
@@ -280,7 +289,7 @@ namespace ProjectSys
 			if (same != null && same.FirstParent == folder)
 				return ToRefName(kind, same.Name);
 
-			var record = new MediaDataRecord(folder.GenerateUniqueName(name), mediaName, fileName, kind.FileType, null);
+			var record = new MediaDataRecord(folder.GenerateUniqueName(name), mediaName, fileName, kind.FileType, HeldRefId);
 			record.ComputeCheckSum();
 			return AddEmbedded(folder, kind, record, () => record.SaveFile(fileName));
 		}
@@ -302,7 +311,7 @@ namespace ProjectSys
 			MpsMediaCacheFolder folder = GetCacheFolder(kind, true);
 			string mediaName = MediaDataRecord.CreateMediaNameForData(data);
 			name = string.IsNullOrEmpty(name) ? NewName(kind) : folder.GenerateUniqueName(name);
-			var record = new MediaDataRecord(name, mediaName, data, kind.FileType, null);
+			var record = new MediaDataRecord(name, mediaName, data, kind.FileType, HeldRefId);
 			return AddEmbedded(folder, kind, record, () => record.SaveBytes(data, 0, RecordCompressionEnum.None, null));
 		}
 
@@ -321,7 +330,7 @@ namespace ProjectSys
 				return null;
 			MpsMediaCacheFolder folder = GetCacheFolder(Images, true);
 			name = string.IsNullOrEmpty(name) ? NewName(Images) : folder.GenerateUniqueName(name);
-			var record = new MediaDataRecord(name, name, (string)null, Images.FileType, null);
+			var record = new MediaDataRecord(name, name, (string)null, Images.FileType, HeldRefId);
 			return AddEmbedded(folder, Images, record, () => record.SaveImage(image, 0));
 		}
 
@@ -471,14 +480,14 @@ namespace ProjectSys
 		#endregion
 
 		/// <summary>
-		/// Media embedded ahead of use (e.g. while a download runs): a reference of its own keeps it
-		/// until the link is disposed, unless Commit kept it with EmbeddingLinkCreateOptions.TempFile.
+		/// Media embedded ahead of use (e.g. while a download runs): its hold is dropped when the link
+		/// is disposed, unless Commit() kept the media or Commit kept it with
+		/// EmbeddingLinkCreateOptions.TempFile.
 		/// </summary>
 		private sealed class TempEmbeddingLink : ITempEmbeddingLink
 		{
 			private readonly MpsMediaCacheManager _manager;
 			private readonly FileType _fileType;
-			private readonly string _tempRefId;
 			private bool _keepTemp;
 			private bool _disposed;
 
@@ -487,8 +496,6 @@ namespace ProjectSys
 				_manager = manager;
 				_fileType = fileType;
 				TempIdentifier = tempIdentifier;
-				_tempRefId = "\u25A0TMP\\" + Guid.NewGuid().ToString("N");
-				_manager.AddReference(tempIdentifier, _tempRefId);
 			}
 
 			public MpsMediaCacheManager MediaCacheManager => _manager;
@@ -497,7 +504,7 @@ namespace ProjectSys
 
 			public string Commit()
 			{
-				DidCommit = true;
+				DidCommit = _keepTemp = true;
 				return TempIdentifier;
 			}
 
@@ -523,7 +530,7 @@ namespace ProjectSys
 					return;
 				_disposed = true;
 				if (!_keepTemp)
-					_manager.GetRecordByRefName(TempIdentifier, out _)?.RemoveReference(_tempRefId);
+					_manager.GetRecordByRefName(TempIdentifier, out _)?.RemoveReference(HeldRefId);
 			}
 		}
 	}

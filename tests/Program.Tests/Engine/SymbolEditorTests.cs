@@ -42,6 +42,11 @@ public class SymbolEditorTests(EngineFixture engine)
         Assert.True(d.Designer.Undo());
         Assert.Equal(green, ((Button)d.Atom(b.UniqueId)).SymbolRef.Identifier);
 
+        // A page saved first (AddPage saves the new one) leaves the images of this unsaved page in the file.
+        d.Activity.AddPage("Two", 800, 600);
+        using SKBitmap kept = Decode(editor.GetImage(green));
+        Assert.Equal(SKColors.Lime, kept.GetPixel(15, 15));
+
         Task Set(string atom, string symbol, AtomPropertyType type) =>
             d.Designer.SetAtomValues([new AtomValueChanges { AtomId = atom, Changes = [new AtomPropertyValue("SymbolRef", symbol, type)] }]);
     }
