@@ -55,6 +55,9 @@ public class ActivityPagesTests(EngineFixture engine)
             Assert.True(again.OpenPage(pages[1].Id));
             Assert.Equal(pages[1].Id, again.GetCurrentPageId());
             Assert.Equal("Renamed", service.GetActivityTree(file, false).Name);
+            // Another activity opened after it in the same manager (here the same file).
+            again.LoadActivity(file, ApplicationMode.Design);
+            Assert.Equal(["Copy", "Second", "Home"], Pages(again.GetActivityTree(false)).Select(p => p.Name));
         }
         finally
         {

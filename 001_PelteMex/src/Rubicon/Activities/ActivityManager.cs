@@ -225,7 +225,9 @@ namespace PelteMex.Rubicon.Activities
                     builder.RegisterInstance(modeHandler.Value).AsSelf().SingleInstance();
                 }
 
-                builder.RegisterInstance(_manager).AsSelf().SingleInstance();
+                // The manager is not disposed with the scope: it is reused by the next LoadActivity and
+                // disposed by Dispose.
+                builder.RegisterInstance(_manager).AsSelf().SingleInstance().ExternallyOwned();
                 // On release, StopAll is called on the context when the scope is disposed.
                 builder.RegisterInstance(_projectContext).AsSelf().SingleInstance().OnRelease(r => r.StopAll());
                 // Registered under three service types so that resolvers asking for the interface
