@@ -754,6 +754,8 @@ namespace PelteMex.TitanConverter {
                 if(CurrentAtlasPage.IsTarget&&SnapbackMethod==TitanSnapbackEnum.SnapbackOn)
                     ImportSimpleScript(CurrentAtlasPage,ScriptEventType.TargetAdd,"CancelDragDrop()\r\nRETURN");
                 _progress.ReportBoard("savingPage",0.92F);
+                // The converted atoms get their ids, by which the saved page's thumbnail nests them.
+                CurrentAtlasPage.RecursiveValidateUniqueId();
                 CurrentAtlasPage.Parent=LocalMainWindow;
                 // The page is saved, reset and saved again, each time with the main window as
                 // parent and the parent cleared afterwards. It is then closed, so every save

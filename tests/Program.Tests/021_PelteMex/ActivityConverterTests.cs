@@ -157,6 +157,8 @@ public class HeadlessActivityConverterTests(ConvertedBoard converted) : IClassFi
         SKColor button = thumbnail.GetPixel(256, 100), between = thumbnail.GetPixel(512, 256), below = thumbnail.GetPixel(256, 600);
         Assert.True(button.Blue > 200 && button.Red < 60 && button.Green < 60, button.ToString());
         Assert.All(new[] { between, below }, c => Assert.True(c.Red > 240 && c.Green > 240 && c.Blue > 240, c.ToString()));
+        // Each button's label is drawn in its button, so the second button holds dark text too.
+        Assert.Contains(Enumerable.Range(600, 340).SelectMany(x => Enumerable.Range(80, 340).Select(y => thumbnail.GetPixel(x, y))), c => c.Blue < 100);
     }
 
     [Fact]
