@@ -137,8 +137,33 @@ public sealed class EngineFixture : IAsyncLifetime
         string answer, prefix = $"rubicon.RubiconService.setSuccess(\"{id}\", ";
         lock (Scripts) answer = Scripts.Single(s => s.StartsWith("rubicon.RubiconService.set") && s.Contains($"(\"{id}\", "));
         Assert.StartsWith(prefix, answer);
-        string key = JsonDocument.Parse(answer[prefix.Length..^2]).RootElement.GetProperty("ProxyInstanceKey:BEEBF0A0-8C82-48B9-95C1-33E583CD9C9C").GetString()!;
-        return (T)Container.Resolve<IObjectProxyTracker>().GetProxy(key)!.Instance;
+        return (T)Container.Resolve<IObjectProxyTracker>().GetProxy(Key(JsonDocument.Parse(answer[prefix.Length..^2]).RootElement))!.Instance;
+    }
+
+    /// <summary>The key of the proxy that the page was handed.</summary>
+    public string Key(JsonElement proxy) => proxy.GetProperty("ProxyInstanceKey:BEEBF0A0-8C82-48B9-95C1-33E583CD9C9C").GetString()!;
+
+    public Task<JsonElement> Call(string proxyKey, string method, params object[] parameters) => Send(new JsMessage
+    {
+        InvokeType = InvokeType.InvokeMethod, ProxyKey = proxyKey, MethodName = method, Parameters = [.. parameters.Select(p => JsonSerializer.SerializeToElement(p))],
+    });
+
+    /// <summary>Posts the page's message; returns what the program answers, or throws the error it reports.</summary>
+    public async Task<JsonElement> Send(JsMessage message)
+    {
+        message.CallbackId = "page-" + Interlocked.Increment(ref _callbackId);
+        await Page.Invoke(message);
+        string success = $"rubicon.RubiconService.setSuccess(\"{message.CallbackId}\", ", error = $"rubicon.RubiconService.setError(\"{message.CallbackId}\", ";
+        for (var i = 0; i < 600; i++, await Task.Delay(50))
+        {
+            string? script;
+            lock (Scripts) script = Scripts.FirstOrDefault(s => s.StartsWith(success) || s.StartsWith(error));
+            if (script?.StartsWith(error) == true)
+                throw new InvalidOperationException(script);
+            if (script != null)
+                return JsonDocument.Parse(script[success.Length..^2]).RootElement.Clone();
+        }
+        throw new TimeoutException("No answer to " + message);
     }
 
     public async Task DisposeAsync()

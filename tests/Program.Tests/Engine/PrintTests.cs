@@ -14,8 +14,6 @@ namespace Program.Tests.Engine;
 [Collection(EngineCollection.Name)]
 public class PrintTests(EngineFixture engine)
 {
-    private const string KeyName = "ProxyInstanceKey:BEEBF0A0-8C82-48B9-95C1-33E583CD9C9C";
-    private static int _callbackId;
 
     [Fact]
     public async Task ThePageGetsThePrintDataOfEachPageAndThePdfItMakesIsWritten()
@@ -24,15 +22,15 @@ public class PrintTests(EngineFixture engine)
         var (activity, printManager) = await OpenForPrint("Print", 800, 600, buttonOnTwo: true);
         try
         {
-            string printer = Key(await Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(PdfAtomPrintService).FullName }));
-            Task<JsonElement> print = Call(printer, "PrintAsync", printManager, "Board.bm", PrintPageScaling.Fit, false);
+            string printer = engine.Key(await engine.Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(PdfAtomPrintService).FullName }));
+            Task<JsonElement> print = engine.Call(printer, "PrintAsync", printManager, "Board.bm", PrintPageScaling.Fit, false);
 
             JsonElement[] args = await WaitForCallback("pdfGeneratorService", print);
             var pages = args[1].GetProperty("pages").EnumerateArray().ToList();
             Assert.Equal(["Home", "Two"], pages.Select(p => p.GetProperty("name").GetString()));
             Assert.All(pages, p => Assert.Contains(p.GetProperty("renderData").EnumerateArray(), a => a.GetProperty("atomType").GetString() == "Button"));
             byte[] pdf = "%PDF-1.4 board"u8.ToArray();
-            await Send(new JsMessage { InvokeType = InvokeType.InvokeMethod, ProxyKey = Key(args[2]), MethodName = "SetResult", Parameters = [JsonSerializer.SerializeToElement(Convert.ToBase64String(pdf))] });
+            await engine.Send(new JsMessage { InvokeType = InvokeType.InvokeMethod, ProxyKey = engine.Key(args[2]), MethodName = "SetResult", Parameters = [JsonSerializer.SerializeToElement(Convert.ToBase64String(pdf))] });
             await print;
 
             string file = Assert.Single(Directory.GetFiles(Path.Combine(engine.Paths.UserDataPath, "pdf")));
@@ -52,7 +50,7 @@ public class PrintTests(EngineFixture engine)
         var (activity, printManager) = await OpenForPrint("Tiles", 1000, 1500, buttonOnTwo: false);
         try
         {
-            var tiles = (await Call(printManager, "GetPrintablePages", new PrintSize { Width = 816, Height = 1056 })).EnumerateArray()
+            var tiles = (await engine.Call(printManager, "GetPrintablePages", new PrintSize { Width = 816, Height = 1056 })).EnumerateArray()
                 .Select(t => (t.GetProperty("name").GetString(), Offset(t.GetProperty("offset"))));
             // Home holds one small button near its corner; Two is empty, so all of it counts.
             Assert.Equal([("Home", (0f, 0f)), ("Two", (0f, 0f)), ("Two", (-816f, 0f)), ("Two", (0f, -1056f)), ("Two", (-816f, -1056f))], tiles);
@@ -82,10 +80,10 @@ public class PrintTests(EngineFixture engine)
         string file = made.GetFileName();
         made.Dispose();
 
-        string manager = Key(await Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(ActivityManager).FullName }));
-        await Call(manager, "LoadActivity", file, ApplicationMode.Design);
+        string manager = engine.Key(await engine.Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(ActivityManager).FullName }));
+        await engine.Call(manager, "LoadActivity", file, ApplicationMode.Design);
         var activity = (ActivityManager)engine.Container.Resolve<IObjectProxyTracker>().GetProxy(manager)!.Instance;
-        return (activity, Key(await Call(Key(await Call(manager, "GetDesignerInterface")), "GetPrintManager")));
+        return (activity, engine.Key(await engine.Call(engine.Key(await engine.Call(manager, "GetDesignerInterface")), "GetPrintManager")));
     }
 
     /// <summary>Places a button on the current page as the page's mouse does with the button tool.</summary>
@@ -97,32 +95,7 @@ public class PrintTests(EngineFixture engine)
         input.MouseUp(new MouseEvent { Button = 0, X = 100, Y = 100 });
     }
 
-    private static string Key(JsonElement proxy) => proxy.GetProperty(KeyName).GetString()!;
-
     private static (float, float) Offset(JsonElement point) => (point.GetProperty("x").GetSingle(), point.GetProperty("y").GetSingle());
-
-    private Task<JsonElement> Call(string proxyKey, string method, params object[] parameters) => Send(new JsMessage
-    {
-        InvokeType = InvokeType.InvokeMethod, ProxyKey = proxyKey, MethodName = method, Parameters = [.. parameters.Select(p => JsonSerializer.SerializeToElement(p))],
-    });
-
-    /// <summary>Posts the page's message; returns what the program answers, or throws the error it reports.</summary>
-    private async Task<JsonElement> Send(JsMessage message)
-    {
-        message.CallbackId = "print-" + Interlocked.Increment(ref _callbackId);
-        await engine.Page.Invoke(message);
-        string success = $"rubicon.RubiconService.setSuccess(\"{message.CallbackId}\", ", error = $"rubicon.RubiconService.setError(\"{message.CallbackId}\", ";
-        for (var i = 0; i < 600; i++, await Task.Delay(50))
-        {
-            string? script;
-            lock (engine.Scripts) script = engine.Scripts.FirstOrDefault(s => s.StartsWith(success) || s.StartsWith(error));
-            if (script?.StartsWith(error) == true)
-                throw new InvalidOperationException(script);
-            if (script != null)
-                return JsonDocument.Parse(script[success.Length..^2]).RootElement.Clone();
-        }
-        throw new TimeoutException("No answer to " + message);
-    }
 
     /// <summary>The arguments of the program's call of the page's async callback <paramref name="key"/>.</summary>
     private async Task<JsonElement[]> WaitForCallback(string key, Task caller)

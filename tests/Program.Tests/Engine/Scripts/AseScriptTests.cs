@@ -22,7 +22,6 @@ namespace Program.Tests.Engine.Scripts;
 [Collection(EngineCollection.Name)]
 public class AseScriptTests(EngineFixture engine)
 {
-    private static int _callbackId;
     private const string Menu = "XmlNodeFromString(\"<menu><item id='1'>tea</item><item id='2'>cake</item></menu>\")";
 
     [Fact]
@@ -109,8 +108,8 @@ public class AseScriptTests(EngineFixture engine)
     {
         // The script editor's page: it searches the actions, fills in the SpeakText it found and saves it as the
         // page's PageOpen script, then saves back the blocks it is given.
-        string service = Key(await Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(ActivityService).FullName }));
-        string manager = Key(await Call(service, "CreateActivity", new
+        string service = engine.Key(await engine.Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(ActivityService).FullName }));
+        string manager = engine.Key(await engine.Call(service, "CreateActivity", new
         {
             tempFile = Path.Combine(engine.Paths.UserProjectsPath, Guid.NewGuid().ToString("N")), type = ProjectFileType.Project,
             size = new { width = 800, height = 600 }, createNewPage = true, newPageName = "Home",
@@ -118,18 +117,18 @@ public class AseScriptTests(EngineFixture engine)
         var activity = (ActivityManager)engine.Container.Resolve<IObjectProxyTracker>().GetProxy(manager)!.Instance;
         try
         {
-            string[] page = [(await Call(Key(await Call(manager, "GetDesignerInterface")), "GetSelectedAtoms"))[0].GetProperty("atomId").GetString()!];
-            string scripts = Key(await Call(manager, "GetAtomScriptInterface"));
-            var found = (await Call(scripts, "Search", "speak")).EnumerateArray().Select(b => JsonNode.Parse(b.GetRawText())!).ToList();
+            string[] page = [(await engine.Call(engine.Key(await engine.Call(manager, "GetDesignerInterface")), "GetSelectedAtoms"))[0].GetProperty("atomId").GetString()!];
+            string scripts = engine.Key(await engine.Call(manager, "GetAtomScriptInterface"));
+            var found = (await engine.Call(scripts, "Search", "speak")).EnumerateArray().Select(b => JsonNode.Parse(b.GetRawText())!).ToList();
             Assert.Contains(found, b => (string?)b["functionName"] == "Speak");
             JsonNode speak = found.First(b => (string?)b["functionName"] == "SpeakText" && b["params"]!.AsArray().Count == 1);
             speak["params"]![0]!["value"]!["value"] = "hello";
-            await Call(scripts, "SaveScript", page, ScriptEventType.PageOpen, new[] { speak });
+            await engine.Call(scripts, "SaveScript", page, ScriptEventType.PageOpen, new[] { speak });
 
-            JsonElement given = await Call(scripts, "GetScript", page, ScriptEventType.PageOpen);
+            JsonElement given = await engine.Call(scripts, "GetScript", page, ScriptEventType.PageOpen);
             Assert.Equal("SpeakText(\"hello\")", given.GetProperty("raw").GetString());
-            await Call(scripts, "SaveScript", page, ScriptEventType.PageOpen, given.GetProperty("scriptBlocks"));
-            Assert.Equal(given.GetRawText(), (await Call(scripts, "GetScript", page, ScriptEventType.PageOpen)).GetRawText());
+            await engine.Call(scripts, "SaveScript", page, ScriptEventType.PageOpen, given.GetProperty("scriptBlocks"));
+            Assert.Equal(given.GetRawText(), (await engine.Call(scripts, "GetScript", page, ScriptEventType.PageOpen)).GetRawText());
         }
         finally
         {
@@ -174,31 +173,6 @@ public class AseScriptTests(EngineFixture engine)
             Size = new(800, 600), CreateNewPage = true, NewPageName = "Home",
         });
         return (manager, manager.GetDesignerInterface().GetSelectedAtoms().Single().AtomId);
-    }
-
-    private static string Key(JsonElement proxy) => proxy.GetProperty("ProxyInstanceKey:BEEBF0A0-8C82-48B9-95C1-33E583CD9C9C").GetString()!;
-
-    private Task<JsonElement> Call(string proxyKey, string method, params object[] parameters) => Send(new JsMessage
-    {
-        InvokeType = InvokeType.InvokeMethod, ProxyKey = proxyKey, MethodName = method, Parameters = [.. parameters.Select(p => JsonSerializer.SerializeToElement(p))],
-    });
-
-    /// <summary>Posts the page's message; returns what the program answers, or throws the error it reports.</summary>
-    private async Task<JsonElement> Send(JsMessage message)
-    {
-        message.CallbackId = "script-" + Interlocked.Increment(ref _callbackId);
-        await engine.Page.Invoke(message);
-        string success = $"rubicon.RubiconService.setSuccess(\"{message.CallbackId}\", ", error = $"rubicon.RubiconService.setError(\"{message.CallbackId}\", ";
-        for (var i = 0; i < 600; i++, await Task.Delay(50))
-        {
-            string? script;
-            lock (engine.Scripts) script = engine.Scripts.FirstOrDefault(s => s.StartsWith(success) || s.StartsWith(error));
-            if (script?.StartsWith(error) == true)
-                throw new InvalidOperationException(script);
-            if (script != null)
-                return JsonDocument.Parse(script[success.Length..^2]).RootElement.Clone();
-        }
-        throw new TimeoutException("No answer to " + message);
     }
 
     private sealed class Listener : TraceListener
