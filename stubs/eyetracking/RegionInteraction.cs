@@ -46,7 +46,10 @@ namespace Briteza.EyeTracking.RegionInteraction.Standard
         private bool _paused, _continuous;
         private Region _focused;
         private int _focusBegun;
-        /// <summary>Where a dwell activated; nothing there is focused again until the gaze leaves it.</summary>
+        /// <summary>
+        /// The bounds of the region a dwell activated (a region rebuilt for the same item keeps them): that region is
+        /// not focused again until the gaze leaves it, while smaller regions inside it still are.
+        /// </summary>
         private Rectangle? _spent;
 
         public RegionInteraction(ILog log, IScreenProvider screenProvider, ISettingsProvider settingsProvider,
@@ -156,9 +159,11 @@ namespace Briteza.EyeTracking.RegionInteraction.Standard
                 int now = Environment.TickCount;
                 if (_spent is { } spent && !(at is { } inSpent && spent.Contains(inSpent)))
                     _spent = null;
-                Region under = at is { } p && _spent == null
+                Region under = at is { } p
                     ? _regions.Where(r => r.Bounds.Contains(p)).MinBy(r => (long)r.Bounds.Width * r.Bounds.Height)
                     : null;
+                if (under != null && under.Bounds == _spent)
+                    under = null;
                 if (under != _focused)
                 {
                     stopped = _focused;

@@ -31,14 +31,23 @@ public sealed class EyeGazeTests(EngineFixture engine) : IDisposable
         (await engine.Create<SettingChangeNotifier>()).RaiseSettingsChanged(new Dictionary<string, string> { ["InputMethod"] = "EyeTracking" });
         board.Play();
         var surface = board.Activity.GetDrawingSurfaceInterface();
-        surface.AppIdle(100);
-        // The "Hi" button, on the surface at the screen's origin.
-        File.AppendAllText(_gaze, "310 310\n");
-        for (var i = 0; i < 60 && board.MessageText() != "Hello there"; i++)
+        // Idle calls while the eyes are at a point, until the message window shows the button's text when asked to.
+        void Look(string at, int idleCalls, bool untilSelected = false)
         {
-            surface.AppIdle(100);
-            Thread.Sleep(50);
+            File.AppendAllText(_gaze, at + "\n");
+            for (var i = 0; i < idleCalls && !(untilSelected && board.MessageText() == "Hello there"); i++)
+            {
+                surface.AppIdle(100);
+                Thread.Sleep(50);
+            }
         }
+        surface.AppIdle(100);
+        // Empty space of the page for longer than the dwell time selects the page; then the "Hi" button, on the
+        // surface at the screen's origin, is selected once however long the eyes stay on it.
+        Look("100 600", 30);
+        Look("310 310", 60, untilSelected: true);
+        Assert.Equal("Hello there", board.MessageText());
+        Look("310 310", 30);
         Assert.Equal("Hello there", board.MessageText());
     }
 
