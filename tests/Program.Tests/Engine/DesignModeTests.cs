@@ -143,12 +143,15 @@ public class DesignModeTests(EngineFixture engine)
     }
 
     [Fact]
-    public async Task AMessageWindowPlacedWithOneClickTakesASizeFromItsTool()
+    public async Task AMessageWindowAndALinePlacedWithOneClickTakeASizeFromTheirTools()
     {
         using var d = await DesignSurface.Open(engine, "MessageWindowClick");
-        d.Designer.SetCurrentTool(DesignToolType.MessageWindow);
-        d.Click(new(100, 100));
-        Assert.True(Assert.Single(d.Mode.SelectionList).Atom.BoundingBox is { Width: > 0, Height: > 0 });
+        foreach (DesignToolType tool in new[] { DesignToolType.MessageWindow, DesignToolType.Line })
+        {
+            d.Designer.SetCurrentTool(tool);
+            d.Click(new(100, 100));
+            Assert.True(Assert.Single(d.Mode.SelectionList).Atom.BoundingBox is { Width: > 0, Height: > 0 });
+        }
     }
 
     [Fact]
