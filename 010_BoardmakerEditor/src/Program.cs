@@ -25,6 +25,8 @@ public static class Program
 
         var mauiApp = MauiProgram.CreateMauiApp();
         var app = mauiApp.Services.GetRequiredService<IApplication>();
+        // As the WinUI application does when it starts: it is the platform application, with the app's services.
+        IPlatformApplication.Current = new HostStandIns.WinUIApplication(mauiApp.Services, app);
         app.Handler = new HostStandIns.WinUIApplicationHandler();
         var window = (Window)app.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
         var windowHandler = new HostStandIns.WinUIWindowHandler(mauiApp.Services);

@@ -4,7 +4,7 @@ namespace Program.Tests.BoardmakerEditor;
 
 /// <summary>
 /// The shell services the page builds by name in the started editor (app menu, pointer, fonts, alerts,
-/// launcher, browser, message box) and its window messages. The host has no screen: what it would show is in the
+/// launcher, browser, folder launcher, message box) and its window messages. The host has no screen: what it would show is in the
 /// data folder's screen.log (stubs/host Screen).
 /// </summary>
 public class ShellTests
@@ -49,6 +49,24 @@ public class ShellTests
         Assert.Equal(["menu Boardmaker.Editor: Open, Export (disabled)", "pointer hidden", "pointer shown",
             "alert \"Saved\": The board was saved. [OK]", "browser (SystemPreferred): https://example.org/help",
             "browser (External): https://example.org/news"], File.ReadAllLines(Path.Combine(editor.DataRoot, "screen.log")));
+        Assert.Equal(0, await editor.Exit());
+    }
+
+    [Fact]
+    public async Task FolderOpensInTheFileManagerAndARelativePathIsRejected()
+    {
+        using var editor = new StartTests.Editor();
+        var page = new Page(editor);
+        await editor.ReadUntil("window.symbolEditorUrl");
+
+        // The editor runs in the checkout's root, where the relative "stubs" names a folder that is not opened.
+        string folders = await page.Create(AppHost, $"{AppHost}.Files.FolderLauncherService"), screen = Path.Combine(editor.DataRoot, "screen.log");
+        await page.Call(folders, "OpenFolder", "stubs");
+        await page.Call(folders, "OpenFolder", editor.DataRoot);
+        string[] shown = [];
+        for (int i = 0; i < 100 && shown.Length == 0; i++, await Task.Delay(50))
+            shown = File.Exists(screen) ? File.ReadAllLines(screen) : [];
+        Assert.Equal([$"file manager: {editor.DataRoot}"], shown);
         Assert.Equal(0, await editor.Exit());
     }
 
