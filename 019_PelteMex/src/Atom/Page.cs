@@ -309,13 +309,16 @@ namespace PelteMex.Atom
             }
         }
 
-        /// <summary>Reads the page from an XML document whose root is the page element.</summary>
+        /// <summary>
+        /// Reads the page from an XML document whose root is the page element. Line ends are read as Save wrote
+        /// them (the reader does not normalize them), so a script's "\r\n" lines come back whole.
+        /// </summary>
         public bool Load(Stream stream)
         {
             if (stream == null)
                 return false;
 
-            XPathNavigator root = new XPathDocument(XmlReader.Create(stream)).CreateNavigator();
+            XPathNavigator root = new XPathDocument(new XmlTextReader(stream) { Normalization = false, DtdProcessing = DtdProcessing.Prohibit }).CreateNavigator();
             if (!root.MoveToFirstChild())
                 return false;
             while (root.NodeType != XPathNodeType.Element && root.MoveToNext())
@@ -334,13 +337,16 @@ namespace PelteMex.Atom
             return Load(stream);
         }
 
-        /// <summary>Writes the page as an XML document whose root is the page element.</summary>
+        /// <summary>
+        /// Writes the page as an XML document whose root is the page element; line ends in text and CDATA (a
+        /// script's "\r\n") are written as they are, a "\r" in text as a character reference.
+        /// </summary>
         public bool Save(Stream stream)
         {
             if (stream == null)
                 return false;
 
-            XmlWriterSettings settings = new XmlWriterSettings { Indent = true, Encoding = new System.Text.UTF8Encoding(false), CloseOutput = false };
+            XmlWriterSettings settings = new XmlWriterSettings { Indent = true, Encoding = new System.Text.UTF8Encoding(false), CloseOutput = false, NewLineHandling = NewLineHandling.Entitize };
             using (XmlWriter writer = XmlWriter.Create(stream, settings))
             {
                 writer.WriteStartDocument();

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Autofac;
+using Newtonsoft.Json;
 using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Compiler;
 using PelteMex.AseCore.Engine;
@@ -136,6 +137,43 @@ public class AseScriptTests(EngineFixture engine)
         }
     }
 
+    [Fact]
+    public async Task AScriptOfSeveralLinesReadsBackSavesAndRunsAfterTheActivityIsReopened()
+    {
+        var (activity, page) = await CreateActivity();
+        string file = activity.GetFileName();
+        int root = activity.GetActivityTree(false).Id, pageId = activity.GetCurrentPageId();
+        string saved;
+        try
+        {
+            Assert.True(activity.GetProjectVariableInterface().SetProjectVariables("Project", root, [new ProjectVariable { Name = "side", Type = AseValueType.Number }]));
+            activity.GetAtomScriptInterface().SaveScript([page], ScriptEventType.PageOpen, [Line("n", "2 * 3"), Line("side", "n + 1")]);
+            saved = JsonConvert.SerializeObject(activity.GetAtomScriptInterface().GetScript([page], ScriptEventType.PageOpen));
+            activity.GetDesignerInterface().SaveOpenPages();
+        }
+        finally
+        {
+            activity.Dispose();
+        }
+
+        var again = await engine.Create<ActivityManager>();
+        try
+        {
+            again.LoadActivity(file, ApplicationMode.Design);
+            Assert.True(again.OpenPage(pageId));
+            AtomScriptInterface scripts = again.GetAtomScriptInterface();
+            RubiconScript read = scripts.GetScript([page], ScriptEventType.PageOpen);
+            Assert.Equal(saved, JsonConvert.SerializeObject(read));
+            scripts.SaveScript([page], ScriptEventType.PageOpen, read.ScriptBlocks!.ToArray());
+            again.GetDesignerInterface().SaveOpenPages();
+            Assert.Equal(7.0, Play(again, root)["side"]);
+        }
+        finally
+        {
+            again.Dispose();
+        }
+    }
+
     private async Task<Dictionary<string, object?>> Run(params (string Name, string Value)[] lines)
     {
         var (manager, page) = await CreateActivity();
@@ -147,16 +185,21 @@ public class AseScriptTests(EngineFixture engine)
                 [new ProjectVariable { Name = "dish", Type = AseValueType.Text }, new ProjectVariable { Name = "side", Type = AseValueType.Number }]));
             manager.GetAtomScriptInterface().SaveScript([page], ScriptEventType.PageOpen, lines.Select(l => Line(l.Name, l.Value)).ToArray());
             manager.GetDesignerInterface().SaveOpenPages();
-
-            manager.SetApplicationMode(ApplicationMode.Use, manager.GetCurrentPageId());
-            var surface = manager.GetDrawingSurfaceInterface();
-            for (int i = 0; i < 100 && surface.AppIdle(100); i++) { }
-            return manager.GetProjectVariableInterface().GetProjectVariables("Project", root).ToDictionary(v => v.Name, v => v.Value);
+            return Play(manager, root);
         }
         finally
         {
             manager.Dispose();
         }
+    }
+
+    /// <summary>Use mode on the current page and the page's idle calls; returns the project variables' values.</summary>
+    private static Dictionary<string, object?> Play(ActivityManager manager, int root)
+    {
+        manager.SetApplicationMode(ApplicationMode.Use, manager.GetCurrentPageId());
+        var surface = manager.GetDrawingSurfaceInterface();
+        for (int i = 0; i < 100 && surface.AppIdle(100); i++) { }
+        return manager.GetProjectVariableInterface().GetProjectVariables("Project", root).ToDictionary(v => v.Name, v => v.Value);
     }
 
     /// <summary>A script line as the script editor sends it: an assignment of an expression.</summary>
