@@ -2,7 +2,6 @@ using System.Text.Json;
 using PelteMex.AtlasUI;
 using PelteMex.Atom;
 using PelteMex.Rubicon.AtomScripts;
-using PelteMex.Rubicon.Mobile;
 using PelteMex.Rubicon.Rubicon;
 using Microsoft.Extensions.Logging.Abstractions;
 using ProjectSys;
@@ -121,47 +120,23 @@ public class AudioTests(EngineFixture engine)
         return stream.ToArray();
     }
 
-    /// <summary>The page's audioRecordingHandler: Start answers whether it can record, Stop answers the recording as base64.</summary>
-    private sealed class PageRecorder : IDisposable
+    /// <summary>
+    /// The page's audioRecordingHandler (alone: the board's own callbacks answer the rest): Start answers whether it
+    /// can record, Stop answers the recording as base64.
+    /// </summary>
+    private sealed class PageRecorder(EngineFixture engine) : PageCallbacks(engine)
     {
-        private const string Prefix = "rubicon.RubiconService.invokeJsCallbackAsync(\"audioRecordingHandler\"";
-        private readonly CancellationTokenSource _stop = new();
-        private readonly Task _loop;
         public readonly List<string> Requests = [];
         public byte[] Recording = [];
         public bool CanRecord = true;
 
-        public PageRecorder(EngineFixture engine)
+        protected override string? Answer(string handler, JsonElement request)
         {
-            int seen;
-            lock (engine.Scripts) seen = engine.Scripts.Count;
-            _loop = Task.Run(async () =>
-            {
-                while (!_stop.IsCancellationRequested)
-                {
-                    string[] scripts;
-                    lock (engine.Scripts) (scripts, seen) = (engine.Scripts.Skip(seen).ToArray(), engine.Scripts.Count);
-                    foreach (string script in scripts.Where(s => s.StartsWith(Prefix)))
-                    {
-                        JsonElement args = JsonDocument.Parse("[" + script[(script.IndexOf('(') + 1)..^2] + "]").RootElement;
-                        string type = args[1].GetProperty("type").GetString()!;
-                        lock (Requests) Requests.Add(type);
-                        await engine.Page.Invoke(new JsMessage
-                        {
-                            InvokeType = InvokeType.InvokeMethod, MethodName = "SetResult", CallbackId = "page",
-                            ProxyKey = args[2].GetProperty("ProxyInstanceKey:BEEBF0A0-8C82-48B9-95C1-33E583CD9C9C").GetString()!,
-                            Parameters = [JsonSerializer.SerializeToElement(type == "Start" ? CanRecord.ToString().ToLowerInvariant() : Convert.ToBase64String(Recording))],
-                        });
-                    }
-                    await Task.Delay(5);
-                }
-            });
-        }
-
-        public void Dispose()
-        {
-            _stop.Cancel();
-            _loop.Wait();
+            if (handler != "audioRecordingHandler")
+                return null;
+            string type = request.GetProperty("type").GetString()!;
+            lock (Requests) Requests.Add(type);
+            return type == "Start" ? CanRecord.ToString().ToLowerInvariant() : Convert.ToBase64String(Recording);
         }
     }
 }

@@ -150,17 +150,18 @@ internal sealed class Board : IDisposable
 /// <summary>
 /// The page's side of the callbacks that placing and drawing atoms wait for: textMeasurementService, measured with
 /// the engine's own HarfBuzz measurer on the fixture's font, and translationService, answered with the string's
-/// default text (the page's string tables are not in the repo).
+/// default text (the page's string tables are not in the repo). A subclass answers other callbacks instead.
 /// </summary>
-internal sealed class PageCallbacks : IDisposable
+internal class PageCallbacks : IDisposable
 {
     private const string Prefix = "rubicon.RubiconService.invokeJsCallbackAsync(\"";
     private readonly CancellationTokenSource _stop = new();
     private readonly Task _loop;
+    private readonly ITextMeasurementService _measurer;
 
     public PageCallbacks(EngineFixture engine)
     {
-        ITextMeasurementService measurer = engine.Container.Resolve<Lazy<ConverterRenderingBundle>>().Value.TextMeasurement;
+        _measurer = engine.Container.Resolve<Lazy<ConverterRenderingBundle>>().Value.TextMeasurement;
         int seen;
         lock (engine.Scripts) seen = engine.Scripts.Count;
         _loop = Task.Run(async () =>
@@ -172,29 +173,36 @@ internal sealed class PageCallbacks : IDisposable
                 foreach (string script in scripts.Where(s => s.StartsWith(Prefix)))
                 {
                     JsonElement args = JsonDocument.Parse("[" + script[(script.IndexOf('(') + 1)..^2] + "]").RootElement;
-                    T Request<T>() => JsonConvert.DeserializeObject<T>(args[1].GetProperty("request").GetRawText())!;
-                    object? answer = args[0].GetString() switch
-                    {
-                        "translationService" => JsonConvert.DeserializeObject<TranslatableString>(args[1].GetRawText())!.ToString(),
-                        "textMeasurementService" => args[1].GetProperty("method").GetString() switch
-                        {
-                            "measureText" => measurer.MeasureText(Request<TextMeasureRequest>()),
-                            "splitAt" => measurer.SplitAt(Request<TextSplitRequest>()),
-                            _ => measurer.SplitAtExact(Request<TextSplitRequest>()),
-                        },
-                        _ => null,
-                    };
+                    string? answer = Answer(args[0].GetString()!, args[1]);
                     if (answer != null)
                         await engine.Page.Invoke(new JsMessage
                         {
                             InvokeType = InvokeType.InvokeMethod, MethodName = "SetResult", CallbackId = "page",
                             ProxyKey = args[2].GetProperty("ProxyInstanceKey:BEEBF0A0-8C82-48B9-95C1-33E583CD9C9C").GetString()!,
-                            Parameters = [System.Text.Json.JsonSerializer.SerializeToElement(JsonConvert.SerializeObject(answer))],
+                            Parameters = [System.Text.Json.JsonSerializer.SerializeToElement(answer)],
                         });
                 }
                 await Task.Delay(5);
             }
         });
+    }
+
+    /// <summary>The text the page answers to a callback (handler name, request), or null for none.</summary>
+    protected virtual string? Answer(string handler, JsonElement request)
+    {
+        T Request<T>() => JsonConvert.DeserializeObject<T>(request.GetProperty("request").GetRawText())!;
+        object? answer = handler switch
+        {
+            "translationService" => JsonConvert.DeserializeObject<TranslatableString>(request.GetRawText())!.ToString(),
+            "textMeasurementService" => request.GetProperty("method").GetString() switch
+            {
+                "measureText" => _measurer.MeasureText(Request<TextMeasureRequest>()),
+                "splitAt" => _measurer.SplitAt(Request<TextSplitRequest>()),
+                _ => _measurer.SplitAtExact(Request<TextSplitRequest>()),
+            },
+            _ => null,
+        };
+        return answer == null ? null : JsonConvert.SerializeObject(answer);
     }
 
     public void Dispose()
