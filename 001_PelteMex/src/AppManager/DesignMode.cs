@@ -649,7 +649,7 @@ public class DesignMode: AppModeHandler
     private Atom.Atom? GetNextSelectedItem()
     {
         var atoms = GetSortedAtoms();
-        if (atoms == null)
+        if (atoms == null || atoms.Count == 0)
             return null;
         if (_selectionList.Count == 0)
             return atoms[0];
@@ -720,7 +720,7 @@ public class DesignMode: AppModeHandler
     private Atom.Atom? GetPrevSelectedItem()
     {
         var atoms = GetSortedAtoms();
-        if (atoms == null)
+        if (atoms == null || atoms.Count == 0)
             return null;
         var end = atoms.Count - 1;
 
@@ -2648,8 +2648,9 @@ public class DesignMode: AppModeHandler
                 var uiOp = newOp as UiOp;
                 if (uiOp != null)
                 {
-                    _currentUiOp = uiOp;
+                    _currentUiOp = null;
                     InternalChangeTool(DesignMngr.DefaultTool);
+                    _currentUiOp = uiOp;
                     return;
                 }
             }
