@@ -507,14 +507,13 @@ namespace PelteMex.AppManager
                 return;
             }
 
-            // The first call only creates the placeholder and does not insert it, even when a
-            // parent is given. It first appears in a parent on a later call.
+            // The first call creates the placeholder and then inserts it into the given parent.
             if (_placeholder == null)
             {
                 // Create the placeholder
                 _placeholder = new PlaceholderAtom(_atom.MainWindow);
                 _placeholder.GenerateUniqueId(false);
-                return;
+                _placeholder.BoundingBox = _atom.BoundingBox;
             }
             else if (parent == _placeholder.Parent)
             {
@@ -689,6 +688,7 @@ namespace PelteMex.AppManager
         }
         private void OnMenuCopy()
         {
+            _isCopy = true;
             DoDone();
             _owner.HandleOpResult(OpResult.FinishedNoUndo, null);
         }
