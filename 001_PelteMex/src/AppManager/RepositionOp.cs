@@ -457,8 +457,8 @@ namespace PelteMex.AppManager
 
             int selCount = _owner.SelectionList.Count;
             List<AlphaPosition> positions = new List<AlphaPosition>();
-            // index is sized to the whole selection. Slots of items without the capability keep
-            // the default 0.
+            // index is sized to the whole selection. Only the first positions.Count slots are used,
+            // one per item with the capability.
             int[] index = new int[selCount];
 
             Capability caps = (swapContents == true) ? _contentsCaps : _positionCaps;
@@ -467,20 +467,20 @@ namespace PelteMex.AppManager
             {
                 if (_owner.SelectionList[i].Atom.HasCapability(caps))
                 {
+                    index[positions.Count] = positions.Count;
                     positions.Add(new AlphaPosition(_owner.SelectionList[i].Atom));
-                    index[i] = i;
                 }
             }
 
             //shuffle the index
             Random r = new Random();
-            // Performs 10000 random pair swaps over the full index range. For example, with 3
-            // selected items each pass swaps two of indices 0 to 2, and a pair may be the same
+            // Performs 10000 random pair swaps over the used index range. For example, with 3
+            // capable items each pass swaps two of indices 0 to 2, and a pair may be the same
             // index.
             for (int first = 0; first < 10000; first++)
             {
-                int index1 = r.Next(selCount);
-                int index2 = r.Next(selCount);
+                int index1 = r.Next(positions.Count);
+                int index2 = r.Next(positions.Count);
                 int value = index[index1];
                 index[index1] = index[index2];
                 index[index2] = value;
@@ -490,16 +490,16 @@ namespace PelteMex.AppManager
             {
                 List<List<Atom.Atom>> lists = new List<List<Atom.Atom>>();
 
-                for (int i = 0; i < _owner.SelectionList.Count; i++)
-                {
-                    lists.Add(BuildChildList(_owner.SelectionList[i].Atom));
-                }
-
-                // The loop runs over positions.Count but indexes SelectionList by i. Each i is
-                // paired with the slot at index[i].
                 for (int i = 0; i < positions.Count; i++)
                 {
-                    Atom.Atom iItem = _owner.SelectionList[i].Atom;
+                    lists.Add(BuildChildList(positions[i].Atom));
+                }
+
+                // The loop runs over positions.Count and takes each item from positions by i.
+                // Each i is paired with the slot at index[i].
+                for (int i = 0; i < positions.Count; i++)
+                {
+                    Atom.Atom iItem = positions[i].Atom;
                     AlphaPosition iPos = positions[index[i]];
 
                     if (iItem is AtomOpen container)
@@ -513,7 +513,7 @@ namespace PelteMex.AppManager
             {
                 for (int i = 0; i < positions.Count; i++)
                 {
-                    Atom.Atom iItem = _owner.SelectionList[i].Atom;
+                    Atom.Atom iItem = positions[i].Atom;
                     AlphaPosition iPos = positions[index[i]];
 
                     iItem.BoundingBox = iPos.BoundingBox;
