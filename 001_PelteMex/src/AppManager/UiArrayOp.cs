@@ -502,8 +502,8 @@ namespace PelteMex.AppManager
                     if (i == 0)
                     {
                         Rectangle r = _atom.BoundingBox;
-                        r.X = newX - _parentOfs.X;
-                        r.Y = newY - _parentOfs.Y;
+                        r.X = rect.X - _parentOfs.X;
+                        r.Y = rect.Y - _parentOfs.Y;
                         _atom.BoundingBox = r;
                         continue;
                     }
