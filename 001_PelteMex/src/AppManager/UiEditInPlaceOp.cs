@@ -112,7 +112,7 @@ namespace PelteMex.AppManager
             if (!PointInEditor(e.Location))
             {
                 // Complete edit operation.
-                EndEdit();
+                Cancel(OpCancelReason.EditComplete);
 
                 // Let's se what new operation the user is starting.
                 OpResult result = base.OnMouseMove(e, ref newOp);
@@ -168,7 +168,7 @@ namespace PelteMex.AppManager
 
             if (_editor.KeyCompletesEditInPlace(e))
             {
-                EndEdit();
+                Cancel(OpCancelReason.EditComplete);
                 return OpResult.Done;
             }
 
@@ -189,7 +189,7 @@ namespace PelteMex.AppManager
         // Lost focus?  Finish edit in place and exit op.
         public override OpResult OnLostFocus(ref IOp newOp)
         {
-            EndEdit();
+            Cancel(OpCancelReason.EditComplete);
             return OpResult.Done;
         }
 
@@ -198,11 +198,12 @@ namespace PelteMex.AppManager
         {
             if (reason == OpCancelReason.EditComplete)
             {
-                // The undo point is set before EndEdit because EndEdit clears _atom.
-                if (DidEdit)
-                    _owner.SetUndoPoint(Name, _atom);
-
+                // The undo point is set after EndEdit, so it holds the finished text; EndEdit has
+                // already marked the atom dirty.
                 EndEdit();
+
+                if (DidEdit)
+                    _owner.SetUndoPoint(Name, null);
                 return;
             }
 
