@@ -161,7 +161,10 @@ namespace PelteMex.AppManager
                     DoInvalidate();
                     _verticies.Remove(_verticies.Length - 1);
                 }
-                return DoneCreatingFreefrom();
+                OpResult result = DoneCreatingFreefrom();
+                if (result == OpResult.Done)
+                    AtomAdded();
+                return result;
             }
 
             return OpResult.Accepted;
