@@ -57,18 +57,18 @@ namespace PelteMex.AppManager
 				// The +1 makes the rectangle include the pixel under the pointer, e.g. anchor 10
 				// and pointer 14 give width 5.
 				_marqueeRect = new Rectangle(_marqueeAnchor.X, _marqueeAnchor.Y, pt.X - _marqueeAnchor.X + 1, pt.Y - _marqueeAnchor.Y + 1);
-				// Dragging left or up gives a negative size, so the origin is moved and the size
+				// Dragging left or up gives a zero or negative size, so the origin is moved and the size
 				// flipped to keep it positive.
-				if (_marqueeRect.Width < 0)
+				if (_marqueeRect.Width <= 0)
 				{
-					_marqueeRect.X += _marqueeRect.Width;
-					_marqueeRect.Width = -_marqueeRect.Width;
+					_marqueeRect.X += _marqueeRect.Width - 1;
+					_marqueeRect.Width = -_marqueeRect.Width + 2;
 				}
 
-				if (_marqueeRect.Height < 0)
+				if (_marqueeRect.Height <= 0)
 				{
-					_marqueeRect.Y += _marqueeRect.Height;
-					_marqueeRect.Height = -_marqueeRect.Height;
+					_marqueeRect.Y += _marqueeRect.Height - 1;
+					_marqueeRect.Height = -_marqueeRect.Height + 2;
 				}
 
 				// In case of dropping on unprintable area, we need a sensable initial size.
