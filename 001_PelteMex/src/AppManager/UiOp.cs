@@ -321,7 +321,7 @@ namespace PelteMex.AppManager
                         // Snapping is done in page coordinates so the grid lines up across
                         // parents. The rect is converted parent client to screen to page, then
                         // back.
-                        if (_owner.DesignMngr.GridSnap)
+                        if (_owner.DesignMngr.GridSnap && item.Atom.Parent != null)
                         {
                             Rectangle pageRect = newRect;
                             ((Atom.Atom)item.Atom.Parent).ClientToScreen(ref pageRect);
@@ -332,11 +332,15 @@ namespace PelteMex.AppManager
                             // unchanged by the resize keeps its exact position.
                             if (newRect.X != itemRect.X)
                             {
+                                int right = pageRect.Right;
                                 pageRect.X = DesignSnap.SnapToGrid(pageRect.X, gridSize, DesignSnapType.Nearest);
+                                pageRect.Width = right - pageRect.X;
                             }
                             if (newRect.Y != itemRect.Y)
                             {
+                                int bottom = pageRect.Bottom;
                                 pageRect.Y = DesignSnap.SnapToGrid(pageRect.Y, gridSize, DesignSnapType.Nearest);
+                                pageRect.Height = bottom - pageRect.Y;
                             }
                             if (newRect.Right != itemRect.Right)
                             {
