@@ -211,6 +211,10 @@ namespace PelteMex.Rubicon.Activities
             _manager = manager;
             // The previous scope is disposed first. Its release hook calls StopAll on the old
             // project context.
+            if (_mainWindowHost != null)
+            {
+                _appMngr.AppUI.OpenWindows.Remove(_mainWindowHost);
+            }
             _currentActivityScope?.Dispose();
             _currentActivityScope = _rootScope.BeginLifetimeScope(builder =>
             {
