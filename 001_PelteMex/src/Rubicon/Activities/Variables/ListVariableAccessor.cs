@@ -26,10 +26,15 @@ namespace PelteMex.Rubicon.Activities.Variables
             var variable = base.ToMpsVariable(projectVariable, projectContext);
 
             // The list constraint comes from the first column of the initial-value table; an empty
-            // column list would make ElementAt(0) throw.
+            // column list leaves no constraint.
             if (variable.InitialValue != null)
             {
                 var table = _converter.ConvertTo<TableVariableAccessor.Table>(projectVariable.InitialValue);
+                if (table.Columns.Count == 0)
+                {
+                    variable.Constraint = null;
+                    return variable;
+                }
                 var targetType = table.Columns.ElementAt(0).Constraint;
                 variable.Constraint = new AseVarConstraint
                 {
