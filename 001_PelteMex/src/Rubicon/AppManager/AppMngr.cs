@@ -77,10 +77,10 @@ namespace PelteMex.Rubicon.AppManager
         public string ProjectDisplayName { get; set; }
 
         /// <summary>
-        /// Returns a new empty list on every access, so nothing added through SetHotKey stays
+        /// Returns the same list on every access, so hot keys added through SetHotKey stay
         /// visible on the next read.
         /// </summary>
-        public HotKeyList HotKeyList { get => new HotKeyList(); }
+        public HotKeyList HotKeyList { get; } = new HotKeyList();
 
         public IFileOperations FileOperations { get; }
 
