@@ -285,7 +285,7 @@ public abstract class MainWindowHostBase : IMainWindowHost, IDisposable
     {
         //limit scrolling
         Size sz = MainWindow.GetScrollSize();
-        Size scrollMax = new Size(-(sz.Width - Bounds.Width), -(sz.Height - Bounds.Height));
+        Size scrollMax = new Size(Math.Min(0, -(sz.Width - Bounds.Width)), Math.Min(0, -(sz.Height - Bounds.Height)));
         //constrain X
         if (sz.Width == 0 || scroll.X > 0)
         {
