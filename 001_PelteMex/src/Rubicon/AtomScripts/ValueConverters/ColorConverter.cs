@@ -56,7 +56,7 @@ namespace PelteMex.Rubicon.AtomScripts.ValueConverters
         {
             int value = int.Parse(hex, System.Globalization.NumberStyles.HexNumber);
 
-            return new AstNumber((value / 255.0 * 100.0).ToString());
+            return new AstNumber((value / 255.0 * 100.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }
