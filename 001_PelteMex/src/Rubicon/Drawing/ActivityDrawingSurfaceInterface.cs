@@ -483,8 +483,11 @@ namespace PelteMex.Rubicon.Drawing
 
             _redrawTypeNeeded = null;
             _mainWindowHost.MainWindow?.SuspendDrawing();
-            _mainWindowHost.MainWindow.PrePageChanged   -= MainWindow_PrePageChanged;
-            _mainWindowHost.MainWindow.PostPageChanged  -= MainWindow_PostPageChanged;
+            if (_mainWindowHost.MainWindow != null)
+            {
+                _mainWindowHost.MainWindow.PrePageChanged   -= MainWindow_PrePageChanged;
+                _mainWindowHost.MainWindow.PostPageChanged  -= MainWindow_PostPageChanged;
+            }
             _mainWindowHost.CursorChanged -= HandleCursorChanged;
             _mainWindowHost.RedrawNeeded  -= HandleRedrawNeeded;
             _mainWindowHost.RedrawNow -= RedrawNow;
