@@ -50,6 +50,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
             else
             {
                 DrawPlayMode(dc, renderData);
+                DrawMisspellings(dc, renderData);
             }
 
             CompleteDraw(dc, renderData);
