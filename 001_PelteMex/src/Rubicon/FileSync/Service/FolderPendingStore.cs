@@ -136,8 +136,14 @@ public class FolderPendingStore : IFolderPendingStore
 
         try
         {
-            // Persists the live dictionary rather than a snapshot.
-            await _userProvider.SaveFolderOperations(StorageServiceSaveKey, _items).ConfigureAwait(false);
+            // Persists a snapshot taken under the gate rather than the live dictionary.
+            UserPendingFolderOps snapshot;
+            lock (_gate)
+            {
+                snapshot = new UserPendingFolderOps(_items);
+            }
+
+            await _userProvider.SaveFolderOperations(StorageServiceSaveKey, snapshot).ConfigureAwait(false);
 
             _logger.LogDebug("SaveAsync: Saved {Count} pending folder op(s).", _items.Count);
         }
