@@ -153,9 +153,14 @@ namespace PelteMex.Rubicon.FileSync.Service
 
             // All destination keys are checked before any file moves, so a conflict on a later
             // item cannot leave the merge half done.
+            var seenKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var (item, newKey) in moves)
             {
                 _store.EnsureKeyIsFree(newKey, item);
+                if (!seenKeys.Add(newKey))
+                {
+                    throw new LocalPathConflictException($"MergeFoldersLocal: more than one tracked file would move to [{newKey}].");
+                }
             }
 
             foreach (var (item, newKey) in moves)
@@ -164,7 +169,7 @@ namespace PelteMex.Rubicon.FileSync.Service
                 // the target folder; for example "A/sub/x.txt" merged into "B" becomes "B/x.txt".
                 MoveActivityLocal(item, newKey);
                 // item.RelativePath is already the new key after MoveActivityLocal's rekey.
-                onMoved(item);
+                onMoved?.Invoke(item);
             }
 
             _logger.LogDebug("MergeFoldersLocal: moved {Count} tracked activity(ies). Source=[{Source}] Target=[{Target}]",
