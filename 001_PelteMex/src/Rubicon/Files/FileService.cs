@@ -43,8 +43,8 @@ namespace PelteMex.Rubicon.Files
         /// <summary>
         /// Reads the length on each call, so it can throw if the file does not exist.
         /// </summary>
-        public int GetFileSizeBytes(string filePath)
-            => (int) new FileInfo(filePath).Length;
+        public long GetFileSizeBytes(string filePath)
+            => new FileInfo(filePath).Length;
 
         public bool DoesFileExist(string filePath)
             => File.Exists(filePath);
