@@ -55,9 +55,9 @@ namespace PelteMex.Rubicon.Images
 			if (IsFileUrl(url))
 			{
 				var reference = new Uri(url);
-				// AbsolutePath is percent-encoded, so it is unescaped to get the real path, for
-				// example %20 becomes a space.
-				return System.IO.File.ReadAllBytes(Uri.UnescapeDataString(reference.AbsolutePath));
+				// LocalPath is already unescaped to the real path, for example %20 becomes a
+				// space, and it keeps drive letters and share hosts.
+				return System.IO.File.ReadAllBytes(reference.LocalPath);
 			}
 			else
 			{
