@@ -124,7 +124,7 @@ public sealed class InputInterface : IInputInterface, IDisposable
             return;
         
         _mouseStateTracker.Update(e);
-        _mainWindowHost?.InputHandler!.OnMouseUp(MouseEventConverter.ToEventArgs(e));
+        _mainWindowHost?.InputHandler?.OnMouseUp(MouseEventConverter.ToEventArgs(e));
     }
 
     public void MouseMove(MouseEvent e)
@@ -133,7 +133,7 @@ public sealed class InputInterface : IInputInterface, IDisposable
             return;
         
         _mouseStateTracker.Update(e);
-        _mainWindowHost?.InputHandler!.OnMouseMove(MouseEventConverter.ToEventArgs(e, false));
+        _mainWindowHost?.InputHandler?.OnMouseMove(MouseEventConverter.ToEventArgs(e, false));
     }
 
     public void SysButtonDown(SysButton e)
