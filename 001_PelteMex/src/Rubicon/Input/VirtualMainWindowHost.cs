@@ -24,6 +24,7 @@ namespace PelteMex.Rubicon.Input
 		/// SetActivityInputActive writes it under the lock.
 		/// </summary>
 		private volatile bool _activityOwnsInput;
+		private int _idleTickRunning;
 
 		public VirtualMainWindowHost(AppMngr appMngr)
 			: this(appMngr, InputMethod.Factory, startIdleTimer: true) { }
@@ -79,28 +80,31 @@ namespace PelteMex.Rubicon.Input
 
 			set
 			{
-				// Order matters: the new method is created, announced and targeted before the old
-				// one is disposed, so the handler never points at a disposed method.
-				var oldInputMethod = _inputMethod;
-				if (oldInputMethod != null)
+				lock (_ownershipLock)
 				{
-					_inputMethod.Reset();
-				}
-				_inputMethod = _inputMethodFactory(value, null, this.MainWindow);
-				InputMethodChanged?.Invoke(_inputMethod);
-				_inputHandler.SetTarget(_inputMethod, MainWindow);
-				_inputMethod?.Reset();
-				// With no previous method the old type stays at default, so the change
-				// notification fires unless the new type is also default.
-				InputMethodType oldInputMethodType = default;
-				if (oldInputMethod != null)
-				{
-					oldInputMethodType = oldInputMethod.Type;
-					oldInputMethod.Dispose();
-				}
-				if (oldInputMethodType != value)
-				{
-					MainWindow.OnInputMethodChanged(oldInputMethodType, value);
+					// Order matters: the new method is created, announced and targeted before the old
+					// one is disposed, so the handler never points at a disposed method.
+					var oldInputMethod = _inputMethod;
+					if (oldInputMethod != null)
+					{
+						_inputMethod.Reset();
+					}
+					_inputMethod = _inputMethodFactory(value, null, this.MainWindow);
+					InputMethodChanged?.Invoke(_inputMethod);
+					_inputHandler.SetTarget(_inputMethod, MainWindow);
+					_inputMethod?.Reset();
+					// With no previous method the old type stays at default, so the change
+					// notification fires unless the new type is also default.
+					InputMethodType oldInputMethodType = default;
+					if (oldInputMethod != null)
+					{
+						oldInputMethodType = oldInputMethod.Type;
+						oldInputMethod.Dispose();
+					}
+					if (oldInputMethodType != value)
+					{
+						MainWindow.OnInputMethodChanged(oldInputMethodType, value);
+					}
 				}
 			}
 		}
@@ -150,11 +154,14 @@ namespace PelteMex.Rubicon.Input
 		/// </summary>
 		internal void UpdateInputMethod()
 		{
-			// The flag is read without the lock; an Update already in progress can still finish
-			// after ownership changes.
-			if (!_activityOwnsInput)
+			// The flag and the method are read under the lock, so ownership changes and method
+			// swaps wait for an Update in progress.
+			lock (_ownershipLock)
 			{
-				_inputMethod?.Update();
+				if (!_activityOwnsInput)
+				{
+					_inputMethod?.Update();
+				}
 			}
 		}
 
@@ -169,7 +176,18 @@ namespace PelteMex.Rubicon.Input
 
 		private void IdleTimerTick(object sender, EventArgs e)
 		{
-			OnIdle();
+			if (Interlocked.CompareExchange(ref _idleTickRunning, 1, 0) != 0)
+			{
+				return;
+			}
+			try
+			{
+				OnIdle();
+			}
+			finally
+			{
+				Interlocked.Exchange(ref _idleTickRunning, 0);
+			}
 		}
 
 		#region Private classes
