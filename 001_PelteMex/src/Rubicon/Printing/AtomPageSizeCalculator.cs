@@ -118,7 +118,7 @@ namespace PelteMex.Rubicon.Printing
                     translation = new AtomPointF(((contentSize.Width - atomSize.Width) / 2),
                                             ((contentSize.Height - atomSize.Height) / 2));
                     
-                    overflowsBounds = translation.X < -(margins.Left+1) || translation.Y < -(margins.Top+1);
+                    overflowsBounds = translation.X < -(pageSizeInfo.Margins.Left+1) || translation.Y < -(pageSizeInfo.Margins.Top+1);
                     break;
                 case PrintPageScaling.Fit:
                     //vert.scale == hor.scale
@@ -135,8 +135,8 @@ namespace PelteMex.Rubicon.Printing
             //clip the content to the printable size
             pageSizeInfo.ContentSize = new AtomSizeF(Math.Min(atomSize.Width, contentSize.Width), Math.Min(atomSize.Height, contentSize.Height));;
             // Margins are scaled by the preview scale so the offset matches the scaled paper.
-            pageSizeInfo.Translation = new AtomPointF(translation.X + (margins.Left * previewScale),
-                translation.Y + (margins.Top * previewScale));
+            pageSizeInfo.Translation = new AtomPointF(translation.X + (pageSizeInfo.Margins.Left * previewScale),
+                translation.Y + (pageSizeInfo.Margins.Top * previewScale));
             pageSizeInfo.OverflowsBounds = overflowsBounds;
         }
 
