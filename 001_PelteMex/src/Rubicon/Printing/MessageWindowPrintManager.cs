@@ -76,7 +76,7 @@ public class MessageWindowPrintManager : IAtomPrintManager
         var printer = new MessageWindowPrintPagePrintDataGenerator(printData, options, _textMeasurementService);
         // Reads the cache after GetPrintData has refreshed it, so the pages match the data handed
         // to the generator.
-        return Task.FromResult(_cachedPrintData.Pages.Select(p => printer.PrintPage(p.ToString())).AsEnumerable());
+        return Task.FromResult(_cachedPrintData.Pages.Select(p => printer.PrintPage(p.Id)).AsEnumerable());
     }
 
     public Task<IEnumerable<PrintPageSizeInfo>> GetPageOutputSizes(IEnumerable<AtomSizeInfo> pages, PagePrintOptions options)
