@@ -286,8 +286,8 @@ namespace PelteMex.Rubicon.Printing
             var mainContext = TaskScheduler.FromCurrentSynchronizationContext();
             TaskFactory factory = new TaskFactory(mainContext);
 
-            // Tiles are worked out first, on the calling context. PrintPage below is given only
-            // the page id and a zero point, so every tile of a page renders from the page origin.
+            // Tiles are worked out first, on the calling context. PrintPage below is given the
+            // page id and the tile offset, so each tile renders its own region of the page.
             IEnumerable<PrintPageInfo> pages = await GetPrintablePages(options.PaperSize);
 
             return await _printAsyncTaskTracker.TrackTask(ct => Task.Run(async () =>
@@ -308,7 +308,7 @@ namespace PelteMex.Rubicon.Printing
                                 printer.PrintPage(
                                     _mainWindowHost.MainWindow,
                                     int.Parse(p.Id),
-                                    new Point())));
+                                    Point.Round(p.Offset))));
                     }
                 }
                 
