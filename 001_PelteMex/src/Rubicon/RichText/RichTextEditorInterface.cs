@@ -279,7 +279,7 @@ namespace PelteMex.Rubicon.RichText
             return new Disposer(() => _messageWindow!.CloseUndoFrame());
         }
         /// <summary>
-        /// Suspends drawing and drops the host, but leaves the editor scope alive; throws if
+        /// Suspends drawing, drops the host and disposes the editor scope; throws if
         /// LoadEditor never ran, since the drawing surface is then null.
         /// </summary>
         public void Dispose()
@@ -287,6 +287,8 @@ namespace PelteMex.Rubicon.RichText
             _atomWindowHost?.MainWindow?.SuspendDrawing();
             _atomWindowHost = null;
             _drawingSurfaceInterface!.Dispose();
+            _currentEditorScope?.Dispose();
+            _currentEditorScope = null;
             TextPropsChanged = null;
         }
 
