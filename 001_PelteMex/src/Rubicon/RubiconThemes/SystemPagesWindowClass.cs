@@ -180,10 +180,9 @@ public class SystemPagesWindowClass : ThemeWindowClass
 
                 // move down below the title and draw the rest of the window
                 Rectangle mainRect = rect;
-                // The title band's height is added to rect.Y's zero, not rect.Y, so this assumes
-                // the frame rect starts at the top of the drawing surface; the body begins right
-                // under the band only when rect.Y is 0.
-                mainRect.Y = titleHeight;
+                // The title band's height is added to rect.Y, so the body begins right under the
+                // band wherever the frame rect starts.
+                mainRect.Y = rect.Y + titleHeight;
                 mainRect.Height -= titleHeight;
                 // The body is widened by one pixel so its right border edge lines up with the
                 // title band above it.
