@@ -104,10 +104,11 @@ namespace PelteMex.Rubicon.RubiconThemes
 					int groupboxRadius = this.GroupboxRadius;
 					// With radius 6 and body border 3 this is Max(3, 3) = 3.
 					int num2 = System.Math.Max(groupboxRadius / 2, borderWidth);
+					int top = rect.Y;
 					rect.Y = this.GetTitleRect(rect, fontSize, borderWidth, groupboxRadius).Bottom + 1;
 					// Height is taken from rect.Y after it was moved to below the title, so the
 					// order of these two lines matters.
-					rect.Height = rect.Height - rect.Y - borderWidth;
+					rect.Height = rect.Height - (rect.Y - top) - borderWidth;
 					result = ThemeHelper.InsetRect(rect, num2, num2, num2, num2);
 				}
 				else
