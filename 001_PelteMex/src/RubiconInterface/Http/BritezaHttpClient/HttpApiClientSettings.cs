@@ -49,8 +49,8 @@ public class HttpApiClientSettings
 
     public virtual void SetProxyAddress(bool overrideSystemProxy, string? address, int? port)
     {
-        // A change to overrideSystemProxy alone, with the same address and port, is ignored.
-        if (address != ProxyAddress || port != ProxyPort)
+        // A change to overrideSystemProxy, address or port stores the new values and invalidates.
+        if (overrideSystemProxy != OverrideSystemProxy || address != ProxyAddress || port != ProxyPort)
         {
             OverrideSystemProxy = overrideSystemProxy;
             ProxyAddress = address;
