@@ -229,6 +229,10 @@ namespace RubiconInterface.Http.BritezaHttpClient
                     if (proxyCredentials != null)
                     {
                         socketsHandler.DefaultProxyCredentials = proxyCredentials;
+                        if (shouldOverrideSystemProxy)
+                        {
+                            mobileProxy.Credentials = proxyCredentials;
+                        }
                         // Also pass the credentials to the system proxy helper
                         HttpApiSystemProxyHelper.SetProxyCredentials(proxyCredentials.UserName, proxyCredentials.Password);
                     }
@@ -249,7 +253,7 @@ namespace RubiconInterface.Http.BritezaHttpClient
                 if (shouldOverrideSystemProxy)
                 {
                     clientHandler.UseProxy = true;
-                    clientHandler.Proxy = new WebProxy(_httpClientSettings.ProxyServerAddress);
+                    clientHandler.Proxy = new WebProxy(_httpClientSettings.ProxyServerAddress) { Credentials = proxyCredentials };
                     clientHandler.DefaultProxyCredentials = proxyCredentials;
                 }
                 else
