@@ -109,9 +109,15 @@ namespace RubiconInterface.Http
 
                 foreach (var key in nameValues.AllKeys)
                 {
-                    // Dictionary.Add throws if the same key is already in config.Params or appears
-                    // twice in the query.
-                    config.Params.Add(key, nameValues[key]);
+                    // A key already in config.Params is overwritten. An item with no '=' becomes
+                    // a key with an empty value.
+                    if (key == null)
+                    {
+                        foreach (var name in nameValues.GetValues(key))
+                            config.Params[name] = "";
+                        continue;
+                    }
+                    config.Params[key] = nameValues[key];
                 }
             }
 
@@ -145,7 +151,8 @@ namespace RubiconInterface.Http
             if (config?.Headers?.Any(h => h.Key == "Content-Type" && h.Value == "application/x-www-form-urlencoded") == true)
             {
                 return () => new FormUrlEncodedContent(
-                    HttpUtility.UrlDecode(data.Trim('"')).Split('&').ToDictionary(e => e.Split('=')[0], e => e.Split('=')[1]));
+                    data.Trim('"').Split('&').Select(e => e.Split('=', 2)).Select(p => new KeyValuePair<string, string>(
+                        HttpUtility.UrlDecode(p[0]), p.Length > 1 ? HttpUtility.UrlDecode(p[1]) : "")));
             }
             return () => new StringContent(data, Encoding.UTF8, "application/json");
         }
