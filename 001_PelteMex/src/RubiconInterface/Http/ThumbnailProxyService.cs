@@ -315,7 +315,7 @@ public class ThumbnailProxyService
         // Links must be resolved before the root test, or a link inside the root could point
         // anywhere.
         path = ResolveLinks(path);
-        if (!path.StartsWith(_localThumbnailRoot, PathComparison))
+        if (ResolveDeepestLink(path) is not null || !path.StartsWith(_localThumbnailRoot, PathComparison))
         {
             _logger.LogWarning("Refused local thumbnail outside the data root: {Path}", path);
             return null;
