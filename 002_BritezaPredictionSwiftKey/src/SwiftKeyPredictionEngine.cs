@@ -142,15 +142,18 @@ namespace Briteza.Prediction.SwiftKey
         private bool disposedValue = false;
 
         /// <summary>
-        /// Runs the same way from Dispose and the finalizer; disposedValue stops a second release
-        /// per instance.
+        /// Releases the shared SDK only when called from Dispose, not from the finalizer;
+        /// disposedValue stops a second release per instance.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!disposedValue)
             {
-                _swiftKeySdk?.Dispose();
-                _swiftKeySdk = null;
+                if (disposing)
+                {
+                    _swiftKeySdk?.Dispose();
+                    _swiftKeySdk = null;
+                }
 
                 disposedValue = true;
             }
