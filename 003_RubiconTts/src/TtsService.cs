@@ -232,7 +232,7 @@ namespace Rubicon.Tts
         {
             get
             {
-                return _audioCueVoiceInfo.VoiceKey;
+                return _audioCueVoiceInfo?.VoiceKey;
             }
 
             set
@@ -279,7 +279,7 @@ namespace Rubicon.Tts
         {
             get
             {
-                return _textToSpeechVoiceInfo.VoiceKey;
+                return _textToSpeechVoiceInfo?.VoiceKey;
             }
             set
             {
