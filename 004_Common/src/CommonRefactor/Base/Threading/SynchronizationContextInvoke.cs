@@ -27,7 +27,7 @@ namespace CommonRefactor.Base.Threading
             // returned.
             if (!_timer.Enabled)
             {
-                return Task.CompletedTask;
+                return Task.FromResult<object>(null);
             }
 
             var tcs = new TaskCompletionSource<object>();
