@@ -194,9 +194,7 @@ namespace PelteMex.Atom
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("ptSz");
-			// Unlike GetMarkup, this ToString uses the current culture, so a fractional size may
-			// be written with a comma.
-			writer.WriteAttributeString("value", FontDescr.PtSize.ToString());
+			writer.WriteAttributeString("value", FontDescr.PtSize.ToString(CultureInfo.InvariantCulture));
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("style");

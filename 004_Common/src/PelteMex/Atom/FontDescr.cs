@@ -76,7 +76,7 @@ public class FontDescr : IEquatable<FontDescr>
     {
     }
 
-    public override string ToString() => _name + ";" + _ptSize + ";" + _style;
+    public override string ToString() => _name + ";" + _ptSize.ToString(CultureInfo.InvariantCulture) + ";" + _style;
 
     /// <summary>
     /// Parses "name;size;style1,style2". A size that is missing, unparsable or below 2 becomes 10.
