@@ -348,11 +348,11 @@ namespace PelteMex.Core
 			_startTic = ticNow;
 
 			// Deceleration limit -- don't let velocity change signs.
-			if (!_xEnabled || (_velocity.X > 0 && _velocity.X + velDecX < 0) || (_velocity.X < 0 && _velocity.X + velDecX > 0))
+			if (!_xEnabled || _velocity.X == 0 || (_velocity.X > 0 && _velocity.X + velDecX < 0) || (_velocity.X < 0 && _velocity.X + velDecX > 0))
 				_velocity.X = 0;
 			else
 				_velocity.X += velDecX;
-			if (!_yEnabled || (_velocity.Y > 0 && _velocity.Y + velDecY < 0) || (_velocity.Y < 0 && _velocity.Y + velDecY > 0))
+			if (!_yEnabled || _velocity.Y == 0 || (_velocity.Y > 0 && _velocity.Y + velDecY < 0) || (_velocity.Y < 0 && _velocity.Y + velDecY > 0))
 				_velocity.Y = 0;
 			else
 				_velocity.Y += velDecY;
