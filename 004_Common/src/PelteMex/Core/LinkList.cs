@@ -25,7 +25,9 @@ namespace PelteMex.Core
 
         public virtual THISTYPE Clone()
         {
-            THISTYPE dstNode = (THISTYPE)new LinkListNode<THISTYPE>();
+            THISTYPE dstNode = (THISTYPE)this.MemberwiseClone();
+            dstNode._prev = null;
+            dstNode._next = null;
             return dstNode;
         }
 

@@ -163,14 +163,14 @@ namespace PelteMex.Core
         }
 
         /// <summary>
-        /// Creates a plain TreeListNode, so derived fields are not copied unless a subclass
-        /// overrides this method.
+        /// Copies the node without its links or parent; DoClone copies the children.
         /// </summary>
         public override THISTYPE Clone()
         {
-            TreeListNode<THISTYPE> destNode = new TreeListNode<THISTYPE>();
+            THISTYPE destNode = base.Clone();
+            destNode._parent = null;
             this.DoClone(destNode);
-            return (THISTYPE)destNode;
+            return destNode;
         }
 
         protected virtual void OnChildAdded(THISTYPE childNode)
