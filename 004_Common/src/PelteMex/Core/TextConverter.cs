@@ -163,11 +163,10 @@ namespace PelteMex.Core
             if (t == T_StringList) return ToString((List<string>)val);
             if (t == T_Bool) return ((bool)val).ToString();
             if (t == T_Int) return ((int)val).ToString();
-            if (t == T_Float) return ((float)val).ToString();
-            if (t == T_Double) return ((double)val).ToString();
-            // GetName returns null for a value that is not a named member, for example a
-            // combination of flags.
-            if (t == T_Enum || t.IsSubclassOf(T_Enum)) return System.Enum.GetName(t, val);
+            if (t == T_Float) return ((float)val).ToString(CultureInfo.InvariantCulture);
+            if (t == T_Double) return ((double)val).ToString(CultureInfo.InvariantCulture);
+            // A combination of flags is written as its comma-separated member names.
+            if (t == T_Enum || t.IsSubclassOf(T_Enum)) return val.ToString();
 
             return "";
         }
@@ -204,8 +203,8 @@ namespace PelteMex.Core
         {
             float res;
             // Float and Double read with the invariant culture, so "1.5" parses the same way on
-            // every machine. NumberStyles.Number does not accept exponent notation.
-            if (!float.TryParse(val, NumberStyles.Number, CultureInfo.InvariantCulture, out res))
+            // every machine. Exponent notation is accepted as well.
+            if (!float.TryParse(val, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out res))
                 res = defaultValue;
 
             return res;
@@ -215,7 +214,7 @@ namespace PelteMex.Core
         public static double Double(string val, double defaultValue)
         {
             double res;
-            if (!double.TryParse(val, NumberStyles.Number, CultureInfo.InvariantCulture, out res))
+            if (!double.TryParse(val, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out res))
                 res = defaultValue;
 
             return res;

@@ -192,7 +192,7 @@ namespace PelteMex.AseCore.Ast
 				if (type.IsSubclassOf(typeof(AseType)))
 					((AseType)_value).Save(writer, out valueStr, ref fromClass);
 				else
-					valueStr = _value == null ? String.Empty : _value.ToString();
+					valueStr = _value == null ? String.Empty : Convert.ToString(_value, System.Globalization.CultureInfo.InvariantCulture);
 				writer.WriteAttributeString(AseSingleVar.XmlAttr_ClassName, fromClass);
 				// An empty value writes no attribute, and Load skips such an element, so an empty
 				// string comes back as null.
