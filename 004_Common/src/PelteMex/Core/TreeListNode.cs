@@ -100,15 +100,12 @@ namespace PelteMex.Core
             {
                 return false;
             }
-            // When a node already has a parent, afterNode is honoured; a node without one is
-            // always appended at the end.
             if (node.Parent != null)
             {
                 return node.Parent.Children.ToListAt((THISTYPE)node, this.Children, (THISTYPE)afterNode);
             }
 
-            this.Children.Add((THISTYPE)node);
-            return true;
+            return this.Children.Insert((THISTYPE)node, (THISTYPE)afterNode) != null;
         }
 
         public bool InsertAtEnd(TreeListNode<THISTYPE> node)
