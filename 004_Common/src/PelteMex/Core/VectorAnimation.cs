@@ -217,10 +217,9 @@ public class VectorAnimation
         {
             if (!okayToLoop && HasFlag(AnimFlag.Spring) && !_springing)
             {
-                // Operator precedence divides only the start component: goal.X - (start.X /
-                // (totalTics*1000)).
-                _velocity.X = _goal.X - _start.X / (_totalTics * 1000);
-                _velocity.Y = _goal.Y - _start.Y / (_totalTics * 1000);
+                // Start velocity is the average speed of the move, in units per second.
+                _velocity.X = (_goal.X - _start.X) / (_totalTics / 1000f);
+                _velocity.Y = (_goal.Y - _start.Y) / (_totalTics / 1000f);
                 _startTic = Environment.TickCount;
                 // Pushes the end a million ticks ahead so the spring branch runs until the
                 // acceleration check ends it.
