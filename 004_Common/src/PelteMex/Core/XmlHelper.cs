@@ -153,7 +153,7 @@ namespace PelteMex.Core
                 // These bytes are a UTF-8 byte order mark followed by "<?xml". A file that starts
                 // differently is treated as compressed.
                 byte[] gzipSignature = { 0xef, 0xbb, 0xbf, 0x3c, 0x3f, 0x78, 0x6d, 0x6c };
-                fileStream = new FileStream(fileName, FileMode.Open);
+                fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                 // Check the first bytes and see if they differ from a plain XML file header
                 if (fileStream.Length > gzipSignature.Length)
                 {
