@@ -1189,6 +1189,7 @@ namespace Briteza.Tts.Nuance
                     {
                         ((IDisposable)_audioStreamer)?.Dispose();
                     }
+                    _audioStreamer = null;
 
                     _audioStreamer = streamer ?? await CreateStreamerAsync(_playbackDeviceId);
                     _audioStreamerOwnership = (streamer == null);
