@@ -64,6 +64,11 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
             }
 
             var dc = (AtomDC)GetParentDC(out var prevState);
+            if (dc == null)
+            {
+                return DrawResult.NotDrawn;
+            }
+
             var result = Draw(dc);
             dc.SetState(prevState);
             return result;
