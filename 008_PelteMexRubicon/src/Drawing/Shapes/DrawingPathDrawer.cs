@@ -135,8 +135,9 @@ internal static class DrawingPathDrawer
  
     private static RectangleF GetPathBounds(IEnumerable<IPathPart> parts)
     {
-        // Parts with no bounds are skipped. Starting the union from an empty rectangle always
-        // brings in the origin.
-        return parts.Select(p => p.GetBounds()).Where(b => b != null).Aggregate(RectangleF.Empty, (bounds, bound) => RectangleF.Union(bounds, bound!.Value));
+        // Parts with no bounds are skipped. The union starts from the first bound, so the origin
+        // is only included when a part covers it.
+        List<RectangleF> allBounds = parts.Select(p => p.GetBounds()).Where(b => b != null).Select(b => b!.Value).ToList();
+        return allBounds.Count == 0 ? RectangleF.Empty : allBounds.Aggregate((bounds, bound) => RectangleF.Union(bounds, bound));
     }
 }

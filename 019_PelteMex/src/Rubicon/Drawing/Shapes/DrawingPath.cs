@@ -170,9 +170,10 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <returns></returns>
 		public RectangleF GetBounds()
 		{
-			// The fold starts from RectangleF.Empty, so the union always includes the origin.
-			// Bounds at 10,10,5,5 come back as 0,0,15,15. With no sized parts the result is Empty.
-			return Parts.Select(p => p.GetBounds()).Where(b => b.HasValue).Aggregate(RectangleF.Empty, (bounds, bound) => RectangleF.Union(bounds, bound.Value));
+			// The union starts from the first sized part, so bounds at 10,10,5,5 come back as they
+			// are. With no sized parts the result is Empty.
+			var allBounds = Parts.Select(p => p.GetBounds()).Where(b => b.HasValue).Select(b => b.Value).ToList();
+			return allBounds.Count == 0 ? RectangleF.Empty : allBounds.Aggregate(RectangleF.Union);
 		}
 
 		/// <summary>
