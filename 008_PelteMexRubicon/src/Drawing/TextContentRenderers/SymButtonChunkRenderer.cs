@@ -272,9 +272,8 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
         public override int IndexFromX(float x)
         {
-            // XFromIndex adds both offsets; this mapping does not exactly reverse it, since the
-            // centring offset is added here too.
-            var fancyX = x - SymbolOverhang() + CenteringOffset();
+            // XFromIndex adds both offsets; this mapping reverses it by subtracting both.
+            var fancyX = x - SymbolOverhang() - CenteringOffset();
             return base.IndexFromX(fancyX);
         }
 
