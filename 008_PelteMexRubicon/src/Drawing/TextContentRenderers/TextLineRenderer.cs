@@ -60,10 +60,10 @@ internal static class TextLineRenderer
             new Shapes.LineDrawShape(topLeft, topRight, clr),
             new Shapes.LineDrawShape(bottomLeft, bottomRight, clr)
         };
-        // A previous SpeechStyleChunk starts a new run, but a next one does not end the run.
+        // A previous SpeechStyleChunk starts a new run, and a next one ends the run.
         if (prevChunk == null || prevChunk.TheSpeechStyle != chunk.TheSpeechStyle || prevChunk is SpeechStyleChunk)
             shapeData.Add(new Shapes.LineDrawShape(topLeft, bottomLeft, clr));
-        if (nextChunk == null || nextChunk.TheSpeechStyle != chunk.TheSpeechStyle)
+        if (nextChunk == null || nextChunk.TheSpeechStyle != chunk.TheSpeechStyle || nextChunk is SpeechStyleChunk)
             shapeData.Add(new Shapes.LineDrawShape(topRight, bottomRight, clr));
  
         return shapeData;
