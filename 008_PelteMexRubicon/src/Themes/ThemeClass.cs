@@ -14,6 +14,7 @@ public class ThemeClassWithStyleSet : ThemeClass
   public ThemeClassWithStyleSet(Theme theme, Type objectType, string name)
     : base(theme, objectType, name)
   {
+    _supportsStyleSet = true;
   }
 }
 
