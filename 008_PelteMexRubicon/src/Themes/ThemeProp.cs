@@ -383,7 +383,7 @@ public abstract class Theme : ITheme
 
     /// <summary>
     /// This returns the first class whose ObjectType equals the type or derives from it, so the
-    /// order of the array decides which class wins. A null slot would throw here.
+    /// order of the array decides which class wins. Null slots are skipped.
     /// </summary>
     public ThemeClass this[Type type]
     {
@@ -391,7 +391,7 @@ public abstract class Theme : ITheme
       {
         foreach (ThemeClass themeClass in _owner._classArray)
         {
-          if ((themeClass.ObjectType == type) || themeClass.ObjectType.IsSubclassOf(type))
+          if ((themeClass != null) && ((themeClass.ObjectType == type) || themeClass.ObjectType.IsSubclassOf(type)))
           {
             return themeClass;
           }
