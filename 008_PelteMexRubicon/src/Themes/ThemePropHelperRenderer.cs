@@ -29,12 +29,12 @@ namespace PelteMex.Rubicon.Themes {
         }
         /// <summary>
         /// Lookup order: the subclass part, then the class part at the same index, then a
-        /// placeholder shape. The first check indexes SubClass without a null test, so it needs a
-        /// subclass and a valid partIdx.
+        /// placeholder shape. The first check is skipped when there is no subclass; partIdx must
+        /// be valid.
         /// </summary>
         public static List<IDrawShape> DrawPart( this ThemePropHelper helper, int partIdx, Rectangle rect, ControlState state ) {
             ShapeDrawer drawer = new ShapeDrawer();
-            if( helper.SubClassId.SubClass.Parts[partIdx] != null ) {
+            if( helper.SubClassId.SubClass != null && helper.SubClassId.SubClass.Parts[partIdx] != null ) {
                 ( (ThemeSubClass)helper.SubClassId.SubClass ).DrawPart( drawer, partIdx, rect, helper, state );
             } else if( helper.Theme.Classes[helper.SubClassId.ClassType].Parts[partIdx] != null ) {
                 ( (ThemePart)helper.Theme.Classes[helper.SubClassId.ClassType].Parts[partIdx] ).Draw( drawer, rect, helper, state );
