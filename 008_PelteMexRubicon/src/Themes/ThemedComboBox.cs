@@ -50,7 +50,7 @@ public abstract class ThemedComboBox : ThemeSubClass
     /// </summary>
     public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
     {
-        _partList[1].Draw(drawer, rect, state);
+        _partList[1].Draw(drawer, rect, props, state);
     }
 
     public override Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props)
