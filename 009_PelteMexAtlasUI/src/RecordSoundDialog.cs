@@ -120,6 +120,7 @@ namespace PelteMex.AtlasUI
                 // Progress is reset and drawn empty before the timer starts so a reused dialog
                 // does not show stale progress.
                 _elapsedMillisecs = 0;
+                _completeingRecording = false;
                 SetProgress();
                 _timer.Start();
 
