@@ -131,6 +131,17 @@ namespace PelteMex.AtlasUI
 			int choiceBtnX = 10;
 			int choiceBtnY = 40;
 			
+			if ( _stringList != null )
+			{
+				RemoveChild(_stringList);
+			}
+			if ( _scrollBar != null )
+			{
+				_scrollBar.ValueChanged -= _scrollBar_ValueChanged;
+				RemoveChild(_scrollBar);
+				_scrollBar = null;
+			}
+			
 			_stringList = new Button(_mainWindow) {
 				ButtonType = ButtonType.Group,
 					LayoutType = AtomLayoutType.Grid,
