@@ -30,6 +30,7 @@ namespace PelteMex.AtlasUI
 		PelteMex.Atom.Label _label;
 
 		bool _numeric;
+		string _defaultPermittedCharacters;
 		
 		public StringPicker(MainWindow mainWindow, bool display)
 			: base(mainWindow)
@@ -70,6 +71,10 @@ namespace PelteMex.AtlasUI
 				// can still be entered.
 				_textBox.PermittedCharacters = ".-1234567890";
 			}
+			else
+			{
+				_textBox.PermittedCharacters = _defaultPermittedCharacters;
+			}
 		}
 
 		protected override void OnShowDlg()
@@ -99,6 +104,7 @@ namespace PelteMex.AtlasUI
 			// These ids must match the embedded template; a missing or mistyped element leaves the
 			// field null or makes the cast throw.
 			_textBox = (PelteMex.Atom.TextBox)FindUniqueId("5030471e-7c6d-46d0-ab90-06b2c0333e0d");
+			_defaultPermittedCharacters = _textBox.PermittedCharacters;
 			_okBtn = (PelteMex.Atom.Button)FindUniqueId("f1ef29bd-13a9-48b3-8f97-b93a4a4fca74");
 			_unknown = (PelteMex.Atom.SmartSym)FindUniqueId("00f912de-7a17-42a5-a2ea-e48146b3ce40");
 			_btnLabelOK = (PelteMex.Atom.Label)FindUniqueId("ae138d95-f0b6-4242-b67e-213d41c93d63");
