@@ -130,6 +130,7 @@ namespace PelteMex.AtlasUI
                 _videoBox?.Dispose();
                 _videoBox = null;
             }
+            base.Dispose(disposing);
         }
         
         private void Initialize(bool display)
