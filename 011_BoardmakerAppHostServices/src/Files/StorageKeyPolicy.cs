@@ -28,10 +28,10 @@ internal static class StorageKeyPolicy
         }
 
         var root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(storageRoot));
-        // ChangeExtension replaces any extension on the key. For example, "tokens.txt" becomes
-        // "tokens.json", and the alias check below still catches it.
-        var path = Path.GetFullPath(Path.ChangeExtension(
-            Path.Combine([root, .. subKeys, key]), ".json"));
+        // ".json" is appended after any extension on the key. For example, "tokens.txt" becomes
+        // "tokens.txt.json", and the alias check below still catches a bare "tokens".
+        var path = Path.GetFullPath(
+            Path.Combine([root, .. subKeys, key + ".json"]));
         // The separator is added so a sibling folder such as "root2" does not pass a prefix test
         // against "root".
         if (!path.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
