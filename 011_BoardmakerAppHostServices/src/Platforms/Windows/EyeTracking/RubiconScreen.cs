@@ -54,9 +54,8 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
                 ww,
                 wh
             );
-            // szDevice is a fixed char buffer; the string is built from the whole array, trailing
-            // null characters included.
-            return Factory(new string(primaryMonitor.szDevice), workingArea, monitorBounds);
+            // szDevice is a fixed char buffer; the trailing null padding is trimmed from the string.
+            return Factory(new string(primaryMonitor.szDevice).TrimEnd('\0'), workingArea, monitorBounds);
         }
 
         /// <summary>
@@ -91,7 +90,7 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
                 ww,
                 wh
             );
-            return Factory(new string(monitor.szDevice), workingArea, monitorBounds);
+            return Factory(new string(monitor.szDevice).TrimEnd('\0'), workingArea, monitorBounds);
         }
 
         internal static RubiconScreen Factory(nint appHandle)
@@ -111,7 +110,7 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
                 ww,
                 wh
             );
-            return Factory(new string(monitor.szDevice), workingArea, monitorBounds);
+            return Factory(new string(monitor.szDevice).TrimEnd('\0'), workingArea, monitorBounds);
         }
 
         #region Public properties
