@@ -77,10 +77,20 @@ public sealed partial class PipeAudioStreamDelegate : ITtsAudioStreamDelegate, I
 		// Writes after disposal or cancellation are dropped quietly rather than thrown.
 		if (_disposed || _cancellationToken.IsCancellationRequested) return;
 
-		_pipe.Writer.Write(audioData);
-		_pipe.Writer.Flush(_cancellationToken);
-		// Set only after the flush, so readers never see an empty pipe as having started.
-		_writingStartedEvent.Set();
+		try
+		{
+			_pipe.Writer.Write(audioData);
+			_pipe.Writer.Flush(_cancellationToken);
+			// Set only after the flush, so readers never see an empty pipe as having started.
+			_writingStartedEvent.Set();
+		}
+		catch (Exception ex) when (ex is InvalidOperationException or OperationCanceledException)
+		{
+			lock (_disposeLock)
+			{
+				if (!_disposed && !_cancellationToken.IsCancellationRequested) throw;
+			}
+		}
 	}
 
 	public void CompleteWriting()
