@@ -39,10 +39,10 @@ public sealed class SingleTaskQueue : IDisposable
 	}
 
 	/// <summary>
-	/// Async void: the worker thread ends at the first await that does not finish synchronously,
-	/// and the rest of the work goes on on the pool.
+	/// Runs on the worker thread and waits for each item in turn,
+	/// so the thread stays alive until the queue is drained.
 	/// </summary>
-	private async void Consume()
+	private void Consume()
 	{
 		try
 		{
@@ -51,7 +51,7 @@ public sealed class SingleTaskQueue : IDisposable
 				try
 				{
 					// Errors from one item are logged and the loop goes on with the next item.
-					await work().ConfigureAwait(false);
+					work().GetAwaiter().GetResult();
 				}
 				catch (OperationCanceledException)
 				{
