@@ -234,9 +234,12 @@ public class TtsMngr : ITtsMngr
 		{
 			try
 			{
-				// A null Language throws ArgumentNullException here, which this catch does not
-				// handle.
+				// A null Language throws ArgumentNullException here, which falls back to an empty
+				// code.
 				return new CultureInfo(voiceInfo.Language).TwoLetterISOLanguageName;
+			}
+			catch (ArgumentNullException)
+			{
 			}
 			catch (CultureNotFoundException)
 			{
