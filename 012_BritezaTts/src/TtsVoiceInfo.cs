@@ -169,9 +169,9 @@ public class TtsVoiceInfo
 
 	public override int GetHashCode()
 	{
-		// Hashes only the serialized fields; voices that are Equal give equal strings, so the hash
-		// stays consistent.
-		return ToString().GetHashCode();
+		// Hashes only the serialized fields, ignoring case; voices that are Equal give strings that
+		// match ignoring case, so the hash stays consistent.
+		return StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
 	}
 
 	private void DeserializeOriginal(string[] splits)
