@@ -1739,7 +1739,7 @@ public class Affix
       {
          returnPos = 5;
       }
-      else if (lower.StartsWith("achter"))
+      else if (lower.StartsWith("achter") && !lower.StartsWith("achterna") && !lower.StartsWith("achteraan"))
       {
          returnPos = 6;
       }
@@ -1830,14 +1830,14 @@ public class Affix
    
    /// <summary>
    /// Returns the index of "ge" to remove from a Dutch participle, or -1. A plain leading "ge" is
-   /// tested first, so a word starting with "ge" always gets 0 even when a longer entry below would
-   /// also match.
+   /// tested first, so a word starting with "ge" gets 0 unless it begins with the particle "gelijk"
+   /// or "gereed" followed by "ge".
    /// </summary>
    private static int DutchGetGeRemovalVBRD_VB(string wordString)
    {
       int returnPos = -1;
       string lower = wordString.ToLower();
-      if (lower.StartsWith("ge"))
+      if (lower.StartsWith("ge") && !lower.StartsWith("gelijkge") && !lower.StartsWith("gereedge"))
       {
          returnPos = 0;
       }
