@@ -389,7 +389,7 @@ namespace Brevity
 
               // Sets capacity before appending to avoid regrowth. Entries already in the list are
               // kept and the new records are appended after them.
-              AudioList.Capacity=AuCount;
+              AudioList.Capacity=AudioList.Count+AuCount;
 
               for(i=0;i<AuCount;i++)
                   {
