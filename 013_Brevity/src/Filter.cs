@@ -179,6 +179,8 @@ public class Filter : FilterRule
                 case FilterTypeEnum.FamilyTag:
                 case FilterTypeEnum.MembershipTag:
                 case FilterTypeEnum.ValueTag:
+                case FilterTypeEnum.ExactRelationTag:
+                case FilterTypeEnum.FamilyRelationTag:
                     // Tag rules with no tag core are skipped here and can never match.
                     if (filterRule.TagCore != null && filterRule.PassesRule(token.Tags))
                         return !IsNegated;
@@ -196,8 +198,7 @@ public class Filter : FilterRule
                 case FilterTypeEnum.Irregular:
                 case FilterTypeEnum.POS:
                 case FilterTypeEnum.Alphacard:
-                // Relation tag types have no case here, so a non-simple filter never matches them
-                // on this path.
+                // Relation tag types are checked with the tag rules above, as on the simple path.
                 case FilterTypeEnum.Custom:
                     if (filterRule.PassesRule(token, true))
                         return !IsNegated;
