@@ -603,6 +603,9 @@ public class FilterRule
                     break;
                 
                 case "Value":
+                    if (filterRule == null && IsCorelessType(filterType))
+                        filterRule = new FilterRule(filterType);
+
                     if (filterRule == null)
                         break;
                     
@@ -624,6 +627,9 @@ public class FilterRule
                     break;
                 
                 case "POS":
+                    if (filterRule == null && IsCorelessType(filterType))
+                        filterRule = new FilterRule(filterType);
+
                     if (filterRule != null)
                     {
                         filterRule.POS = (PartOfSpeech) Enum.Parse(typeof(PartOfSpeech), xr.Value);
@@ -632,11 +638,10 @@ public class FilterRule
             }
         }
 
-        // IsCanonical has no tag core, so it is created after all attributes are read. For other
-        // types that lack a TagCore, such as Irregular, POS, Alphacard and Custom, this returns
-        // null.
-        if (filterType == FilterTypeEnum.IsCanonical)
-            filterRule = new FilterRule(FilterTypeEnum.IsCanonical);
+        // IsCanonical, Irregular, POS, Alphacard and Custom have no tag core, so if no Value or POS
+        // attribute created the rule, it is created after all attributes are read.
+        if (filterRule == null && IsCorelessType(filterType))
+            filterRule = new FilterRule(filterType);
                 
         if (filterRule != null)
         {
@@ -645,6 +650,13 @@ public class FilterRule
         }
                     
         return filterRule;
+    }
+
+    private static bool IsCorelessType(FilterTypeEnum filterType)
+    {
+        return filterType == FilterTypeEnum.IsCanonical || filterType == FilterTypeEnum.Irregular ||
+               filterType == FilterTypeEnum.POS || filterType == FilterTypeEnum.Alphacard ||
+               filterType == FilterTypeEnum.Custom;
     }
 
 }
