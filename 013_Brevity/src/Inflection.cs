@@ -224,14 +224,13 @@ namespace Brevity {
         }
         lastInflection = InflectionList[InflectionList.Count - 1];
       }
-      // The last level is applied to the original word, not to baseWord, so the stripping above
-      // only serves as a guard that a root can be produced.
+      // The last level is applied to baseWord, the form left after the stripping above.
       foreach (Affix affix in lastInflection.AffixList) {
         if (IsInflection == true) {
-          rootText = affix.ApplyReverseTransform(word, false);
+          rootText = affix.ApplyReverseTransform(baseWord, false);
         }
         else {
-          rootText = affix.ApplyTransform(word, false);
+          rootText = affix.ApplyTransform(baseWord, false);
         }
         if (rootText != null) {
           Parteme parteme = lemmaBoss.GetExactParteme(rootText, rootPOS);
