@@ -177,12 +177,9 @@ namespace Brevity {
       if (compareValue != 0) {
         return compareValue;
       }
-      // The hash code tie-break keeps the sort from reporting equal items; for truly identical
+      // The hash code tie-break orders otherwise equal items; for truly identical
       // entries the order is not fixed between runs.
-      if (irregular1.GetHashCode() < irregular2.GetHashCode()) {
-        return -1;
-      }
-      return 1;
+      return irregular1.GetHashCode().CompareTo(irregular2.GetHashCode());
     }
   }
 }
