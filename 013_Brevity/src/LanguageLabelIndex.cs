@@ -38,9 +38,10 @@ internal sealed class LanguageLabelIndex
 	public RentedCompositeLabelBuffer GetCompositeLabelsByLanguage(Tag[] tags)
 	{
 		// The pool can return an array longer than _languageCount, and it may hold entries from an
-		// earlier renter unless they were cleared on return, so slots for languages with no
-		// matching tag are not guaranteed to be null.
+		// earlier renter unless they were cleared on return, so the slots in use are cleared
+		// before filling.
 		var array = ArrayPool<string>.Shared.Rent(_languageCount);
+		Array.Clear(array, 0, _languageCount);
 
 		if (tags != null)
 		{
