@@ -272,8 +272,8 @@ public class LanguageModel
 
     public void SaveToBinary(System.IO.BinaryWriter bw, int version, SerializationContext context)
     {
-        // The header is an int version and then the timestamp as a string, because
-        // LoadTimestampFromBinary reads only these two fields.
+        // The header is an int version and then the timestamp as a string, which
+        // LoadTimestampFromBinary reads before the ticks further on.
         bw.Write(version);
         // Saving resets Timestamp to the current time, truncated to whole seconds.
         this.SetTimestamp(DateTime.Now);
@@ -447,11 +447,19 @@ public class LanguageModel
     {
         using var fileStream = File.OpenRead(languagePath);
         using var br = new BinaryReader(fileStream);
-        br.ReadInt32();
+        int version = br.ReadInt32();
         string timstamp = br.ReadString();
+        // The ticks follow the string directly when no tag definitions were written, and they
+        // do not depend on culture.
+        if (version >= 9 && (version < 12 || !br.ReadBoolean()))
+        {
+            long ticks = br.ReadInt64();
+            br.Close();
+            return new DateTime(ticks);
+        }
         br.Close();
-        // The timestamp was written with DateTime.ToString under the current culture, so parsing
-        // it under a different culture can fail or give a different date.
+        // Otherwise the timestamp string, written with DateTime.ToString under the current culture,
+        // is parsed, and parsing it under a different culture can fail or give a different date.
         return Convert.ToDateTime(timstamp);
     }
 
