@@ -2042,9 +2042,9 @@ public class LemmaBoss : TokenBoss
 				{
 					if (partOfSpeech != null)
 					{
-						List<string> vieups = GetInflectedWordList(parteme, partOfSpeech, phonology.InflectionType)!;
+						List<string>? vieups = GetInflectedWordList(parteme, partOfSpeech, phonology.InflectionType);
 
-						foreach ( string vieup in vieups )
+						foreach ( string vieup in vieups ?? new List<string>() )
 						{
 							if ( vieup == word  )
 							{
@@ -3090,7 +3090,12 @@ public class LemmaBoss : TokenBoss
 
 	public List<Morph> GetCasualRootInflectionList(string word)
 	{
-		// This requires an Inflector. Unlike the other callers, it has no HasInflector guard.
+		// Without an Inflector no roots can be found, so the list is empty.
+		if (!HasInflector)
+		{
+			return new List<Morph>();
+		}
+
 		return Inflector!.GetMatchingInflectionList(word, VerifyInflectionRootCasually, GetIrregularRoot)!;
 	}
 
@@ -3503,7 +3508,7 @@ public class LemmaBoss : TokenBoss
 
 		UnindexWord(parteme.Lemma, parteme);
 		UnindexPartemeIrregulars(parteme, false);
-		UnindexPartemePhonologies(parteme, false);
+		UnindexPartemePhonologies(parteme, true);
 	}
 
 	public void UnindexPartemeIrregulars(Parteme parteme, bool checkRootMatch)
@@ -3537,8 +3542,8 @@ public class LemmaBoss : TokenBoss
 
 		foreach (Phonology phonology in parteme.Phonologies!)
 		{
-			// With checkRootMatch false, as UnindexParteme passes it, only pronunciations without
-			// an inflection type are removed. Inflected ones stay indexed.
+			// With checkRootMatch false, only pronunciations without an inflection type are
+			// removed. Inflected ones stay indexed.
 			if (checkRootMatch || !phonology.HasInflectionType)
 			{
 				UnindexPhonology(phonology, parteme);
