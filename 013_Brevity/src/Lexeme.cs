@@ -502,14 +502,15 @@ namespace Brevity
 				//SORT BY SENSE ID
 				if (sense1.ID < sense2.ID)
 					return -1;
-				else
+				if (sense1.ID > sense2.ID)
 					return +1;
 			}
 			//SORT BY LEXEME ID
 			if (lexeme1.ID < lexeme2.ID)
 				return -1;
-			else
+			if (lexeme1.ID > lexeme2.ID)
 				return +1;
+			return 0;
 		}
 	}
 }
