@@ -162,8 +162,8 @@ public class MediaFilter
 	}
 
 	/// <summary>
-	/// Leaves the ID lists untouched. Unlike ResetIDFilters it forces every PassAll flag to true,
-	/// even though a surviving ID list would make ResetPassAllFlags clear it.
+	/// Clears the ID lists as well. Unlike ResetIDFilters it forces every PassAll flag to true
+	/// directly rather than recomputing them.
 	/// </summary>
 	public void ClearAll()
 	{
@@ -182,6 +182,13 @@ public class MediaFilter
 
 		LowAudioID = HighAudioID = 0;
 		LowVideoID = HighVideoID = 0;
+
+		SenseIDList = null;
+		SymbolIDList = null;
+		PartemeIDList = null;
+		LexemeIDList = null;
+		AudioIDList = null;
+		VideoIDList = null;
 
 		PassAllSymbols = true;
 		PassAllSenses = true;
