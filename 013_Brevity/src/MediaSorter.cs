@@ -2773,7 +2773,7 @@ public class MediaSorter
 
 		// Final tie-break when no rule decides. Results without a symbol come first, ordered among
 		// themselves by hash code difference. Results with symbols follow in ascending symbol ID,
-		// and equal IDs return 1.
+		// and equal IDs tie.
 		if (symbol1 == null)
 		{
 			if (symbol2 == null)
@@ -2791,8 +2791,12 @@ public class MediaSorter
 		{
 			return -1;
 		}
+		if (symbol1.ID > symbol2.ID)
+		{
+			return 1;
+		}
 
-		return 1;
+		return 0;
 	}
 
 	/// <summary>
