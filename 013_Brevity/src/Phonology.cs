@@ -187,7 +187,7 @@ namespace Brevity
             int index1 = phonology.Emphasis.Length - 1;
 
             // Check the Emphasis values going backwards
-            for (int i = 0; i < chars; i++)
+            for (int i = 0; (i < chars) && (index0 >= 0) && (index1 >= 0); i++)
             {
                 // If mapping different emphases to one another
                 if (Emphasis[index0--] != phonology.Emphasis[index1--])
