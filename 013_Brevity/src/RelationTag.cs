@@ -55,14 +55,15 @@ public class RelationTag : Tag
         // rejected here, while None and Unknown are still accepted as wildcards.
         if (tagRelationClass == TagRelationClassEnum.Categorical)
         {
-            // Unlike the Sense list, SymbolOf is absent, so a SymbolOf link passes for Sense
-            // tokens but not for the Categorical class.
+            // As in the Sense list, SymbolOf is present, so a SymbolOf link passes for Sense
+            // tokens and for the Categorical class.
             return tagRelation switch
             {
                 // Ontological relationships
                 TagRelationEnum.None or
                 TagRelationEnum.Unknown or
                 TagRelationEnum.KindOf or
+                TagRelationEnum.SymbolOf or
                 TagRelationEnum.PartOf or
                 TagRelationEnum.InstanceOf or
                 TagRelationEnum.MemberOf or
