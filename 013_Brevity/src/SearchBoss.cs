@@ -2794,6 +2794,11 @@ namespace Brevity
           if(symbol != null)
             SymbolToResultDictionary[symbol.ID] = srch;
         }
+        else if(tokenType == TokenTypeEnum.Sense)
+        {
+          if(sense != null)
+            SenseToResultDictionary[sense.ID] = srch;
+        }
         else if(tokenType == TokenTypeEnum.Parteme)
         {
           if(parteme != null)
