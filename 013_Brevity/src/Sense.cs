@@ -127,10 +127,10 @@ namespace Brevity
       {
       get
         {
-        // Only null is guarded here. An empty array for the active language would throw on [0],
-        // unlike GetDefaultLexeme, which also checks Length.
+        // Both null and an empty array for the active language return null, as in
+        // GetDefaultLexeme.
         Lexeme[] lexemes = ActiveLexemes;
-        if (lexemes == null) { return null; }
+        if (lexemes == null || lexemes.Length == 0) { return null; }
         else { return lexemes[0]; }
         }
       }
@@ -1262,7 +1262,7 @@ namespace Brevity
             if (linkSense.GetTagFromExactTag(reciprocalTag) != null)
               {
               //There is an existing link already, let this one simply die out.
-              linkSense.RemoveExactTag(reciprocalTag);
+              linkSense.RemoveExactTag(resetTag);
               }
             else
               { resetTag.LinkID = proxySense.ID; }
@@ -2132,12 +2132,18 @@ namespace Brevity
     public void SetLexemes(Lexeme[] lexemes, Language language)
       {
       // The outer array is allocated lazily, sized to the number of sense languages at that
-      // moment. A language added later would have an index past its end.
+      // moment. It grows below when a language added later has an index past its end.
       if (LexemesInLanguages == null) { LexemesInLanguages = new Lexeme[ParentModel.CultureBoss.SenseLanguageList.Count][]; }
 
       // The slot comes from CultureBoss.GetSenseLanguageIndex, while GetLexemes reads
       // language.SenseIndex. Both must give the same index for a language.
       int index = ParentModel.CultureBoss.GetSenseLanguageIndex(language);
+      if (index >= LexemesInLanguages.Length)
+        {
+        Lexeme[][] grown = new Lexeme[Math.Max(index + 1, ParentModel.CultureBoss.SenseLanguageList.Count)][];
+        Array.Copy(LexemesInLanguages, 0, grown, 0, LexemesInLanguages.Length);
+        LexemesInLanguages = grown;
+        }
       LexemesInLanguages[index] = lexemes;
       }
 
@@ -2167,6 +2173,9 @@ namespace Brevity
 
       // A language with a negative SenseIndex keeps no per-Sense Lexemes and always gets null.
       if (language.SenseIndex < 0) { return null; }
+
+      // A slot past the end of the stored array holds nothing yet.
+      if (language.SenseIndex >= LexemesInLanguages.Length) { return null; }
 
       return LexemesInLanguages[language.SenseIndex];
       }
