@@ -353,7 +353,8 @@ public class Symbol : Token, IComparable<Symbol>
             else
             {
                 List<Tag> tagList = new List<Tag>(Tags);
-                tagList.AddRange(libTags);
+                if (libTags != null)
+                    tagList.AddRange(libTags);
                 Tags = tagList.ToArray();
             }
         }
