@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Xml;
 
@@ -1097,7 +1098,7 @@ public class TagBoss
           }
           else if (tag is MembershipTag)
           {
-            components.Add(tag.TagCore.Index + "|" + tag.Membership);
+            components.Add(tag.TagCore.Index + "|" + tag.Membership.ToString(CultureInfo.InvariantCulture));
           }
           else if (tag is ValueTag)
           {
@@ -1472,7 +1473,7 @@ public class TagBoss
     }
     else if (tagCore.TagClass.SupportsMembership)
     {
-      var membership = Convert.ToSingle(partSet[1]);
+      var membership = Convert.ToSingle(partSet[1], CultureInfo.InvariantCulture);
       return new MembershipTag(tagCore, membership);
     }
 
