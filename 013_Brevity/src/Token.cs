@@ -1114,6 +1114,10 @@ namespace Brevity
 		/// </summary>
 		public void DiscardFromXML( XmlTextReader xr )
 		{
+			// An empty element has no end tag of its own to read up to.
+			if( xr.IsEmptyElement )
+				return;
+
 			// Load the XML
 			while( xr.Read() )
 			{
