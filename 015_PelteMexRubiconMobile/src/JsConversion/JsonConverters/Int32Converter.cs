@@ -28,7 +28,8 @@ namespace PelteMex.Rubicon.Mobile.JsConversion.JsonConverters
             }
             else if (reader.TokenType == JsonToken.Integer)
             {
-                return Convert.ToInt32(reader.Value);
+                long value = Convert.ToInt64(reader.Value);
+                return value >= int.MinValue && value <= int.MaxValue ? (object)(int)value : value;
             }
             // Any other token for an object target goes through the normal deserializer.
             return serializer.Deserialize(reader);
