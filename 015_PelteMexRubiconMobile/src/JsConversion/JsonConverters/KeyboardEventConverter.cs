@@ -10,10 +10,11 @@ namespace PelteMex.Rubicon.Mobile.JsConversion.JsonConverters
     /// </summary>
     class KeyboardEventConverter : JsonConverter<KeyboardEvent>
     {
+        public override bool CanWrite => false;
         public override void WriteJson(JsonWriter writer, KeyboardEvent? value, JsonSerializer serializer)
         {
-            // Serializing with this converter still registered may call it again, so the write
-            // path depends on how the serializer is set up.
+            // Not called while CanWrite is false; the serializer writes the event with its
+            // default contract instead.
             serializer.Serialize(writer, value, typeof(KeyboardEvent));
         }
 
