@@ -10,8 +10,11 @@ namespace PelteMex.Rubicon.Mobile.JsConversion.JsonConverters
     /// </summary>
     class MouseEventConverter : JsonConverter<MouseEvent>
     {
+        public override bool CanWrite => false;
         public override void WriteJson(JsonWriter writer, MouseEvent value, JsonSerializer serializer)
         {
+            // Not called while CanWrite is false; the serializer writes the event with its
+            // default contract instead.
             serializer.Serialize(writer, value, typeof(MouseEvent));
         }
 
