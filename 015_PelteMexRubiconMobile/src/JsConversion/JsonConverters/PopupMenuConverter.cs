@@ -23,10 +23,12 @@ namespace PelteMex.Rubicon.Mobile.JsConversion.JsonConverters
             writer.WriteEndObject();
         }
 
+        public override bool CanRead => false;
+
         public override PopupMenu ReadJson(JsonReader reader, Type objectType, PopupMenu existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
-            // Calling the same serializer for PopupMenu can come back to this converter if it is
-            // still registered.
+            // Not called while CanRead is false; the serializer reads the menu with its default
+            // contract instead.
             return serializer.Deserialize<PopupMenu>(reader);
         }
 
