@@ -170,7 +170,7 @@ namespace PelteMex.Rubicon.Mobile
 
         private static object[] ToObjectArray(JsonElement[] parameters)
         {
-            if (parameters.Length == 0)
+            if (parameters is null || parameters.Length == 0)
                 return Array.Empty<object>();
 
             var converted = new object[parameters.Length];
