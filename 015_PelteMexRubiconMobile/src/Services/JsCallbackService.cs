@@ -26,9 +26,8 @@ public class JsCallbackService : IJsCallbackService
 
     public Task<string> RunAsyncCallback(string callKey, object? parameters)
     {
-        // Goes through the generic overload, so the result string is JSON-deserialized instead of
-        // returned raw.
-        return JsCallbackContext.RunAsyncCallback<string>(callKey, parameters)!;
+        // Goes through the non-generic overload, so the result string is returned raw.
+        return JsCallbackContext.RunAsyncCallback(callKey, parameters);
     }
 
     public static Task RemoveCallback(string callKey)
