@@ -39,10 +39,19 @@ public class SettingsService : ISettingsService
         }
 
         // Installs a plain SynchronizationContext on the calling thread before blocking on the
-        // reply, and it stays installed after the call.
+        // reply, and restores the previous one after the call.
+        var previousContext = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-        var jsArgs = new UserSettingsServiceCallArgs { Action = "TryGetSetting", Name = name };
-        var result = JsCallbackContext.RunCallback<TryGetSettingResult>("settingsService", jsArgs).GetAwaiter().GetResult();
+        TryGetSettingResult result;
+        try
+        {
+            var jsArgs = new UserSettingsServiceCallArgs { Action = "TryGetSetting", Name = name };
+            result = JsCallbackContext.RunCallback<TryGetSettingResult>("settingsService", jsArgs).GetAwaiter().GetResult();
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previousContext);
+        }
         value = result?.Value;
         // A null reply counts as a missing setting.
         return result?.HasSetting ?? false;
