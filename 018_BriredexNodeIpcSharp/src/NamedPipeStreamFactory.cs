@@ -71,7 +71,11 @@ namespace Briredex.NodeIpcSharp
                 pipeSecurity.SetAccessRule(new PipeAccessRule(
                     account,
                     // Good enuff - https://msdn.microsoft.com/en-us/library/system.io.pipes.pipeaccessrights.aspx
-                    PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance,
+                    PipeAccessRights.ReadWrite,
+                    System.Security.AccessControl.AccessControlType.Allow));
+                pipeSecurity.AddAccessRule(new PipeAccessRule(
+                    WindowsIdentity.GetCurrent().User!,
+                    PipeAccessRights.FullControl,
                     System.Security.AccessControl.AccessControlType.Allow));
             }
 
