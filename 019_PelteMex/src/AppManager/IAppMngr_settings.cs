@@ -130,10 +130,16 @@ namespace PelteMex.AppManager
 									else
 									{
 										var sValue = settings.GetString(setting.SettingName, string.Empty);
-										// Unlike the field branch, the empty string is passed on
-										// here and there is no inner catch; a failure is logged
-										// and the property keeps its value.
-										property.SetValue(this, TextConverter.Parse(sValue, defaultType, setting.DefaultValue), null);
+										// As in the field branch, an empty stored string is passed
+										// as null and unparsable text leaves the default value.
+										try
+										{
+											property.SetValue(this, TextConverter.Parse((sValue != string.Empty) ? sValue : null, defaultType, setting.DefaultValue), null);
+										}
+										catch
+										{
+											property.SetValue(this, setting.DefaultValue, null);
+										}
 									}
 								}
 								break;
