@@ -31,6 +31,7 @@ namespace PelteMex.AseActions
         protected Dictionary<String, List<String>> _categoryGroups;
         protected TagManager _categoryMngr;
         protected List<AseSnippet> _snippets;
+        private bool _snippetsLoadFailed;
 
         const string RootActionFolder = "298464FA-B3A4-4b89-8F9B-025BB7D0853A";
 
@@ -843,7 +844,7 @@ namespace PelteMex.AseActions
                 }
                 return;
             }
-            catch { }
+            catch { _snippetsLoadFailed = true; }
             finally
             {
                 if (stream != null) stream.Dispose();
@@ -851,11 +852,13 @@ namespace PelteMex.AseActions
         }
         /// <summary>
         /// Overwrites the snippets file under a root "snippets" element; each snippet writes its
-        /// own element.
+        /// own element. The file is left untouched if it could not be read at load.
         /// </summary>
         private void SaveSnippets()
         {
             string filename = Path.Combine(LWDataManager.DesignUserPath, SnippetsFileName);
+            if (_snippetsLoadFailed)
+                return;
 
             XmlWriterSettings xmlSettings = new XmlWriterSettings();
             xmlSettings.Indent = true;
