@@ -506,7 +506,7 @@ namespace PelteMex.AseAtom
 		private AtomCore.FontDescr _descr ;
 		public AtomCore.FontDescr FontDescriptor { get { return _descr; } }
 		public AseFont(AtomCore.FontDescr descr) { _descr = descr; }
-		override public AseScriptingImpl.AseType Clone() { return new AseFont(_descr); }
+		override public AseScriptingImpl.AseType Clone() { return new AseFont(new AtomCore.FontDescr(_descr.Name, _descr.PtSize, _descr.Style)); }
 		override public bool Load(XPathNavigator node, string valStr) { _descr = AtomCore.FontDescr.SafelyParse(valStr, "Veranda"); return true; }
 		override public bool Save(XmlWriter writer, out string valStr, ref string className) { valStr = _descr.ToString(); return true; }
 
@@ -629,7 +629,7 @@ namespace PelteMex.AseAtom
 		public static AseSpeechStyle NewSpeechStyle([AseActionDescription.ActionParam("NewSpeechStyle1_style_desc")]AseSpeechStyle style)
 		{
             if (!AseScriptingImpl.AseType.IsActionSupported(null, "NewSpeechStyle")) return null;
-			return new AseSpeechStyle(style._style);
+			return new AseSpeechStyle(new PelteMex.Core.SpeechStyle(style._style));
 		}
 
 		public bool DoVoice 
