@@ -307,10 +307,10 @@ namespace PelteMex.AseAtom
 				MessageWindow messageWindow = MsgWin(context);
 				if (messageWindow != null)
 				{
-					// The slider passes seconds in 0 to 10000 steps of 100 per its attribute, and
-					// the window takes whole milliseconds; 1.5 gives 1500, and the cast truncates
-					// toward zero, so 0.0007 gives 0.
-					messageWindow.InsertPause((int)(pauseLen * 1000.0));
+					// The slider passes milliseconds in 0 to 10000 steps of 100 per its attribute,
+					// and the window takes whole milliseconds; the cast truncates toward zero, so
+					// 1.5 gives 1.
+					messageWindow.InsertPause((int)pauseLen);
 				}
 			}
 		}
