@@ -153,9 +153,9 @@ namespace PelteMex.AseAtom
                     // if we have a full pair, write the attribute, otherwise wait for more
                     if ((iPair == 1) && (!string.IsNullOrEmpty(pair[0]) && !string.IsNullOrEmpty(pair[1])))
                     {
-                        // Names and values are inserted without escaping, so quotes or '<' in them
-                        // produce malformed XML.
-                        eventXml.AppendFormat(" {0}=\"{1}\"", pair[0], pair[1]);
+                        // Names are inserted without escaping; values are escaped for use inside
+                        // the quoted attribute.
+                        eventXml.AppendFormat(" {0}=\"{1}\"", pair[0], System.Security.SecurityElement.Escape(pair[1]));
                     }
 
                     // flip the indexes
