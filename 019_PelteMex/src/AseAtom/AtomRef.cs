@@ -2173,6 +2173,12 @@ namespace PelteMex.AseAtom
 			// The main window's box is swapped for the current page's client rect and refitted, so
 			// the print captures just the page. The saved box is restored and refitted only after
 			// the print task completes.
+			if (mainWnd.CurrentPage == null)
+			{
+				await Print(mainWnd.AppMngr, mainWnd, printType, landscape);
+				return;
+			}
+
 			Rectangle saveRect = mainWnd.BoundingBox;
 			// Each step here relies on the window having been resized before it is refitted.
 			mainWnd.BoundingBox = mainWnd.CurrentPage.ClientRect;
