@@ -289,11 +289,11 @@ namespace PelteMex.AseCore.Ast
         #region Rows
 
         /// <summary>
-        /// Appends after the last row in _rows, which may be a padding row beyond _maxUsed.
+        /// Places the row right after the last used row, ahead of any padding rows beyond _maxUsed.
         /// </summary>
         public void AddRow(string name, IEnumerable values)
         {
-            _rows.Add(new AseTableRow(name, new AseListVar(values)));
+            _rows.Insert(_maxUsed, new AseTableRow(name, new AseListVar(values)));
             _maxUsed++; // the row could be sparse, so don't use the count!
         }
 
