@@ -113,10 +113,10 @@ public class AstAddAssign : AstSelfAssign
 
 	protected override object DoIncrement(AseVariable var, object value)
 	{
-		// A null variable is not assigned; the converted value is only returned.
+		// A null variable is assigned the converted value, which is also returned.
 		if (var.Value == null)
 		{
-			return ToDouble(value);
+			return var.Value = ToDouble(value);
 		}
 		// Numeric targets add numerically; every other target type is concatenated as text, so "a"
 		// += 1 gives "a1".
