@@ -73,7 +73,10 @@ public class AseColor : AseType, IComparable
         if (_color.GetHue() < col._color.GetHue())
             return -1;
 
-        return 1;
+        if (_color.GetHue() > col._color.GetHue())
+            return 1;
+
+        return _color.ToArgb().CompareTo(col._color.ToArgb());
     }
 
     [ActionAttr(true)]
