@@ -143,7 +143,7 @@ namespace PelteMex.AseCore.Engine
             public void PopFrame(VarStackItem bottomStack, VarStackItem topStack)
             {
                 // Removes every item above the saved top. If the saved top is null (the caller had
-                // no locals), nothing is removed here and the callee's items stay in the list.
+                // no locals), the callee's items are removed down through the callee's bottom.
                 PopFrameTo(topStack);
                 _bottomFrame = bottomStack;
                 _topFrame = topStack;
@@ -152,7 +152,11 @@ namespace PelteMex.AseCore.Engine
             private void PopFrameTo(VarStackItem newTop)
             {
                 if (newTop == null)
-                    return;
+                {
+                    if (_bottomFrame == null)
+                        return;
+                    newTop = _bottomFrame.Prev;
+                }
                 VarStackItem curItem = Last;
                 while (curItem != null)
                 {
