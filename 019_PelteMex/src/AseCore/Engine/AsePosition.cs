@@ -72,7 +72,10 @@ public class AsePosition : AseSizePosType, IComparable
         if (_x < sp._x)
             return -1;
 
-        return 1;
+        if (_x > sp._x)
+            return 1;
+
+        return _y < sp._y ? -1 : 1;
     }
 
     [ActionAttr(true)]
