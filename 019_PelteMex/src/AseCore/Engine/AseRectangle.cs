@@ -58,10 +58,11 @@ public class AseRectangle : AseSizePosType, IComparable
         if (_x == rect._x && _y == rect._y && _width == rect._width && _height == rect._height)
             return 0;
 
-        if (_width < rect._width)
-            return -1;
-
-        return 1;
+        int c = _width.CompareTo(rect._width);
+        if (c == 0) c = _height.CompareTo(rect._height);
+        if (c == 0) c = _x.CompareTo(rect._x);
+        if (c == 0) c = _y.CompareTo(rect._y);
+        return c;
     }
 
     [ActionAttr(true)]
