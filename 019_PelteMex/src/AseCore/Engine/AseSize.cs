@@ -72,6 +72,9 @@ public class AseSize : AseSizePosType, IComparable
         if (_width < size._width)
             return -1;
 
+        if (_width == size._width && _height < size._height)
+            return -1;
+
         return 1;
     }
 
