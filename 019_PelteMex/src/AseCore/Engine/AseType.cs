@@ -79,14 +79,14 @@ public class AseType
 
         // we can convert ints -> floats/doubles; floats->doubles/ints; and doubles->floats/ints
         if ( (srcType == typeof(int) && destType == typeof(double))
-             || (destType == typeof(float) || destType == typeof(int) || destType == typeof(bool))
+             || (srcType == typeof(int) && (destType == typeof(float) || destType == typeof(int) || destType == typeof(bool)))
            )
         {
             return true;
         }
 
         if ( (srcType == typeof(float) && destType == typeof(double))
-             || (destType == typeof(float) || destType == typeof(int) || destType == typeof(bool))
+             || (srcType == typeof(float) && (destType == typeof(float) || destType == typeof(int) || destType == typeof(bool)))
            )
         {
             return true;
