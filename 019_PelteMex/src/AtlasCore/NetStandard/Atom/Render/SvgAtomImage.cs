@@ -133,18 +133,24 @@ public class SvgAtomImage : IImage, IDisposable
 	}
 
 	/// <summary>
-	/// A -1 dimension copies the other one, giving a square; the SVG text is shared and only the
-	/// reported size changes, so flags and fill have no effect.
+	/// A -1 dimension follows the other one at the image's aspect ratio, and both -1 keep the current
+	/// size; the SVG text is shared and only the reported size changes, so flags and fill have no
+	/// effect.
 	/// </summary>
 	public IImage ResizeImage(int width, int height, ImgSizeFlags flags, object backgroundFill)
 	{
-		if (width == -1)
+		if (width == -1 && height == -1)
 		{
-			width = height;
+			width = this.Width;
+			height = this.Height;
 		}
-		if (height == -1)
+		else if (width == -1)
 		{
-			height = width;
+			width = ((this.Height > 0) ? ((int)Math.Round((double)height * this.Width / this.Height)) : height);
+		}
+		else if (height == -1)
+		{
+			height = ((this.Width > 0) ? ((int)Math.Round((double)width * this.Height / this.Width)) : width);
 		}
 		return new SvgAtomImage(this._image, width, height);
 	}
