@@ -18,9 +18,9 @@ public class FileSystemLanguageFileProvider : ILanguageFileProvider
 
 	public Stream OpenWrite(string name)
 	{
-		// File.OpenWrite does not truncate, so writing shorter content leaves old bytes at the
-		// end.
-		return File.OpenWrite(Path.Combine(this._path, name));
+		// FileMode.Create truncates an existing file, so shorter content leaves no old bytes at
+		// the end.
+		return new FileStream(Path.Combine(this._path, name), FileMode.Create, FileAccess.Write, FileShare.None);
 	}
 
 	public bool Exists(string name)
