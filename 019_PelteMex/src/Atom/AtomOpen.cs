@@ -617,10 +617,12 @@ namespace PelteMex.Atom
             // and tries to rollback changes by removing child again.
             _childRemoveInProcess = true;
 
-            // This early return leaves _childRemoveInProcess set and LayoutEnabled off. Later
-            // RemoveChild and RemoveChildrenExcept calls on this atom then return immediately.
+            // This early return clears _childRemoveInProcess and restores LayoutEnabled, so later
+            // RemoveChild and RemoveChildrenExcept calls on this atom still work.
             if (!OnBeforeRemoveChild(childToRemove)) // Check to see if the parent is willing to let go of the child.
             {
+                _childRemoveInProcess = false;
+                LayoutEnabled = wasLayoutEnabled;
                 return false;
             }
 
@@ -2524,13 +2526,13 @@ namespace PelteMex.Atom
                         free = false;
                         break;
                     }
-                    if (pos.X > maxCols)
+                    if (pos.X + 1 > maxCols)
                     {
-                        maxCols = pos.X;
+                        maxCols = pos.X + 1;
                     }
-                    if (pos.Y > maxRows)
+                    if (pos.Y + 1 > maxRows)
                     {
-                        maxRows = pos.Y;
+                        maxRows = pos.Y + 1;
                     }
                 }
             }
@@ -2657,6 +2659,7 @@ namespace PelteMex.Atom
                     {
                         _scrollType = (AtomScrollType)TextConverter.Enum(typeof(AtomScrollType),
                                                                 sVal, AtomScrollType.None);
+                        EnableScrollbars(ClientRect);
                     }
                 }
             }
