@@ -1585,6 +1585,10 @@ namespace PelteMex.Atom
 					_mainWindow.InsertMsgWndText( theText, phoneticText);
 					msgWnd.SmartAddSpace();
 				}
+				else
+				{
+					InsertLabel();
+				}
 
 			}
 		}
