@@ -194,7 +194,7 @@ namespace PelteMex.Atom
             // Runs the value back through SetValue with bSetPos true, so the value is clamped
             // again and every rectangle is recomputed from the current client size; nothing is
             // drawn and no ValueChanged is raised.
-            SetValue(null, MouseEvent.None, _curVal - 1, true, false, false);
+            SetValue(null, MouseEvent.None, _curVal, true, false, false);
         }
 
         #endregion
@@ -417,7 +417,9 @@ namespace PelteMex.Atom
             _progressFillRect.X = _trackRect.X;
             _progressFillRect.Y = _trackRect.Y;
             _progressFillRect.Height = _trackRect.Height;
-            if (!HasStyle(ScrollStyle.TrackBar))
+            if (nRange - _pageSize <= 0)
+                _progressFillRect.Width = 0;
+            else if (!HasStyle(ScrollStyle.TrackBar))
             {
                 // The fill grows with the value over the full track. Track styles subtract half
                 // the thumb so the fill ends near the thumb centre.
@@ -441,7 +443,9 @@ namespace PelteMex.Atom
             _progressFillRect.X = _trackRect.X;
             _progressFillRect.Y = _trackRect.Y;
             _progressFillRect.Width = _trackRect.Width;
-            if (!HasStyle(ScrollStyle.TrackBar))
+            if (nRange - _pageSize <= 0)
+                _progressFillRect.Height = 0;
+            else if (!HasStyle(ScrollStyle.TrackBar))
             {
                 _progressFillRect.Height = (_curVal - _minVal) * _trackRect.Height / (nRange - _pageSize);
             }
