@@ -141,8 +141,7 @@ namespace PelteMex.Atom
                     outputWriter.WriteStartElement("vertex");
 					outputWriter.WriteAttributeString("X", _vertexArray[i].X.ToString(CultureInfo.InvariantCulture));
 					outputWriter.WriteAttributeString("Y", _vertexArray[i].Y.ToString(CultureInfo.InvariantCulture));
-					// The point type is written, but LoadVertexList ignores it and always restores
-					// Line.
+					// The point type is written so LoadVertexList can restore it.
 					outputWriter.WriteAttributeString(XmlAttr_Type, _vertexArray.TypeAt(i).ToString());
                     outputWriter.WriteEndElement();
                 }
@@ -232,7 +231,10 @@ namespace PelteMex.Atom
 					// Unparsable coordinates become 0 rather than failing the load.
 					x = TextConverter.Float(iter.Current.GetAttribute("X", String.Empty), 0);
 					y = TextConverter.Float(iter.Current.GetAttribute("Y", String.Empty), 0);
-					type = AtomPathPointType.Line;
+					if (!Enum.TryParse(iter.Current.GetAttribute(XmlAttr_Type, String.Empty), out type))
+					{
+						type = AtomPathPointType.Line;
+					}
 					list.Add(new VertexArrayItem(x, y, type));
 				}
 
@@ -570,9 +572,8 @@ namespace PelteMex.Atom
 				return;
 			}
 
-			// With index == Length the copy loop below would read past the end. Only index >
-			// Length is sent to Add.
-			if ((Length == 0) || (index > Length))
+			// An index at or past the end is sent to Add, which appends.
+			if ((Length == 0) || (index >= Length))
 			{
 				Add(point, type);
 				return;
