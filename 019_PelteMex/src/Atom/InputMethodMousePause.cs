@@ -141,7 +141,8 @@ namespace PelteMex.Atom
                 {
                     // This uses the last pointer position, so it needs a mouse move to have
                     // happened first.
-                    DoSelection(_curItem, new AtlasCore.Base.Input.MouseEventArgs(AtlasCore.Base.RubiconRefactorInterfaces.MouseButtons.Left, 0, _mouseArgs.X, _mouseArgs.Y, 0));
+                    if (_mouseArgs != null)
+                        DoSelection(_curItem, new AtlasCore.Base.Input.MouseEventArgs(AtlasCore.Base.RubiconRefactorInterfaces.MouseButtons.Left, 0, _mouseArgs.X, _mouseArgs.Y, 0));
                     return;
                 }
             }
