@@ -79,7 +79,10 @@ namespace PelteMex.Atom
       if (_curItem != null)
         HighlightItem(_curItem, true, true);
       if (_holdTime > 0)
+      {
+        _okToSelect = false;
         _clickStart = Environment.TickCount;
+      }
       else
         _okToSelect = true;
     }
