@@ -303,11 +303,11 @@ namespace PelteMex.Atom
         public override bool ContainsLocalPoint(Point point)
         {
             // For a box at most 2 wide, the hit area is widened by 2 on the left and 3 on the
-            // right. The slender checks use the bounding box as is and come before the base test.
+            // right. The slender checks use the local rectangle as is and come before the base test.
             if (_boundingBox.Width <= 2.5f)
             {
                 // Slender vertical line.  Hit test with a coarse slop factor on X and a fine slop factor on Y
-                Rectangle hitRect = _boundingBox;
+                Rectangle hitRect = LocalRect;
                 hitRect.X -= 2;
                 hitRect.Width += 5;
                 return hitRect.Contains(point);
@@ -316,7 +316,7 @@ namespace PelteMex.Atom
             else if (_boundingBox.Height <= 2.5f)
             {
                 // Slender horizontal line.  Hit test with a coarse slop factor on Y and a fine slop factor on X
-                Rectangle hitRect = _boundingBox;
+                Rectangle hitRect = LocalRect;
                 hitRect.Y -= 2;
                 hitRect.Height += 5;
                 return hitRect.Contains(point);
