@@ -91,6 +91,8 @@ namespace PelteMex.Atom
         /// </summary>
         public void CloseFrame()
         {
+            if (_isUndoing)
+                return;
             // Every CloseFrame must pair with an earlier OpenFrame; an unbalanced close throws
             // rather than letting the depth go negative.
             if (_undoLevel == 0)
@@ -133,12 +135,17 @@ namespace PelteMex.Atom
             if (_isUndoing || _stkPtr < 0) return;
             _isUndoing = true;
 
-            // The frame is replayed first and the pointer lowered after, so the undone frame stays
-            // in the list as the first redo entry.
-            CurrentStackFrame().Undo(_mw);
-            --_stkPtr;
-
-            _isUndoing = false;
+            try
+            {
+                // The frame is replayed first and the pointer lowered after, so the undone frame stays
+                // in the list as the first redo entry.
+                CurrentStackFrame().Undo(_mw);
+                --_stkPtr;
+            }
+            finally
+            {
+                _isUndoing = false;
+            }
         }
         /// <summary>
         /// Redo the most recently undone edit
@@ -148,12 +155,17 @@ namespace PelteMex.Atom
             if (_isUndoing || !CanRedo()) return;
             _isUndoing = true;
 
-            // Redo moves the pointer up before replaying, the mirror of Undo, so after each call
-            // StackPtr again names the last applied frame.
-            ++_stkPtr;
-            CurrentStackFrame().Redo(_mw);
-
-            _isUndoing = false;
+            try
+            {
+                // Redo moves the pointer up before replaying, the mirror of Undo, so after each call
+                // StackPtr again names the last applied frame.
+                ++_stkPtr;
+                CurrentStackFrame().Redo(_mw);
+            }
+            finally
+            {
+                _isUndoing = false;
+            }
         }
         /// <summary>
         /// Flush the undo stack
@@ -535,6 +547,9 @@ namespace PelteMex.Atom
 
         public override void Undo(MessageWindow mw)
         {
+            TextPosition start = _p1.TextPositionOf(mw);
+            if (start != null)
+                mw.MoveTo(start);
             mw.InsertText(DeletedText);
             // After a forward delete, the caret returns to the start. After a backspace, it is
             // left where the reinsertion put it.
@@ -670,7 +685,7 @@ namespace PelteMex.Atom
             TextPosition p2 = mw.TextContent.NextPosition(_p2.TextPositionOf(mw));
             // The current markup is read before it is overwritten. It is swapped into Content
             // afterwards, so a later Redo reinserts the state that this Undo replaced.
-            string oldContent = p1.Content.GetText(p1, p2, GetTextType.DocumentMarkup, true, true, true);
+            string oldContent = (p1 != null && p2 != null) ? p1.Content.GetText(p1, p2, GetTextType.DocumentMarkup, true, true, true) : Content;
 
             // If either position no longer resolves, the whole text is replaced instead.
             if (p1 != null && p2 != null)
@@ -688,6 +703,7 @@ namespace PelteMex.Atom
         {
             TextPosition p1 = _p1.TextPositionOf(mw);
             TextPosition p2 = mw.TextContent.NextPosition(_p2.TextPositionOf(mw));
+            string oldContent = (p1 != null && p2 != null) ? p1.Content.GetText(p1, p2, GetTextType.DocumentMarkup, true, true, true) : Content;
             if (p1 != null && p2 != null)
             {
                 mw.Select(p1, p2);
@@ -697,6 +713,7 @@ namespace PelteMex.Atom
                 mw.SelectAll();
             }
             mw.InsertText(Content);
+            Content = oldContent;
         }
         public override MWUndoAction CreateCopy()
         {
