@@ -1594,7 +1594,10 @@ namespace PelteMex.Atom
 						result = page != null;
 					}
 
-					page.IsDirty = false;
+					if (page != null)
+					{
+						page.IsDirty = false;
+					}
 
 					if (result)
 					{
@@ -2345,7 +2348,7 @@ namespace PelteMex.Atom
 
 			msgWnd.CloseUndoFrame();
 
-			ThePredictor.ResumePrediction();
+			ThePredictor?.ResumePrediction();
 			msgWnd.UpdatePredictors();
 		}
 
