@@ -310,9 +310,8 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 					SymbolReference symbolRef = (SymbolReference)data.GetData(typeof(SymbolReference));
 					MoveToXY(e.X, e.Y);
 					InsertImage(symbolRef);
-					return;
 				}
-				if (data.HasText())
+				else if (data.HasText())
 				{
 					string textContent = data.GetTextContent();
 					if (!string.IsNullOrEmpty(textContent))
@@ -320,7 +319,6 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 						MoveToXY(e.X, e.Y);
 						InsertText(TextContent.ConvertRawText(textContent));
 					}
-					return;
 				}
 				else if (data.HasSound())
 				{
@@ -863,7 +861,6 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 				RestoreSpelling();
 				return;
 			}
-			MWUndoPosition start = new MWUndoPosition(CurrentPosition);
 			// The pending clear only empties the window when ClearAfterSpeech and autoprocessing
 			// are both on, but the flag is always reset so it fires at most once.
 			if (ClearNext)
@@ -874,6 +871,7 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
 				}
 				ClearNext = false;
 			}
+			MWUndoPosition start = new MWUndoPosition(CurrentPosition);
 			if (Autocapitalize && _capitalizeNext && Autoprocessing)
 			{
 				_capitalizeNext = false;
