@@ -706,8 +706,8 @@ namespace PelteMex.Atom
 			_symbolateLocation = origAtom.SymbolateLoc;
 			_symbolateSameWidth = origAtom.SymbolateAllSameWidth;
 			_symbolateSymHt = origAtom.SymbolateHgt;
-			_symbolateWhat = SymbolateWhat;
-			_symbolateWordList = SymbolateProperties.CopySymbolateWords(SymbolateWords);
+			_symbolateWhat = origAtom.SymbolateWhat;
+			_symbolateWordList = SymbolateProperties.CopySymbolateWords(origAtom.SymbolateWords);
 			_editMode = origAtom.EditMode;
 			_spellMode = origAtom._spellMode;
 			KeyboardIntent = origAtom.KeyboardIntent;
