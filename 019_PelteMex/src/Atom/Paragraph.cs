@@ -616,8 +616,9 @@ namespace PelteMex.Atom
 			// The format and style at the split point are read before the split, so the end marker
 			// added to the first half matches the text there.
 			TextFormatting format = TextFormatAt(pos); // save format
+			SpeechStyle style = SpeechStyleAt(pos);
 			TextLine newLine = line.SplitAt(pos);
-			line.AppendEndOfPara(format, SpeechStyleAt(pos));
+			line.AppendEndOfPara(format, style);
 			// Create new paragraph that starts with newLine.
 			Paragraph newPara = new Paragraph(this, newLine);
 			// Transfer the remaining lines from old paragraph
