@@ -24,7 +24,7 @@ public class SlotButtonChunk : SymButtonChunk
     }
     
     public override ContentChunk DeepCopyOf()
-        => new SlotButtonChunk(_parentTextLine, new TextFormatting(_format), SpeechStyle.Copy(_speechStyle), UnicodeText.Text, _symbolRef.Clone(), _slot, _filler);
+        => new SlotButtonChunk(_parentTextLine, new TextFormatting(_format), SpeechStyle.Copy(_speechStyle), UnicodeText.Text, _symbolRef?.Clone(), _slot, _filler);
 
     /// <summary>
     /// Builds the slotButton tag without an instance. It drops the symbol and sense when the
