@@ -486,7 +486,7 @@ namespace PelteMex.Atom
                     SetImage(new SymbolReference(value, _mainWindow.MediaManager), null);
                 }
                 else
-                    _symbolRef = null;
+                    SetImage(null, null);
                 UpdateProp();
             }
         }
@@ -815,7 +815,7 @@ namespace PelteMex.Atom
             else
             {
                 for (int i = 0; i < _labels.Length; i++)
-                    if (_labels[i] != null && _labels[i].Visible && _labels[i].ContainsLocalPoint(point))
+                    if (_labels[i] != null && _labels[i].Visible && _labels[i].ContainsLocalPoint(new Point(point.X - _labels[i].BoundingBox.X, point.Y - _labels[i].BoundingBox.Y)))
                         return true;
             }
             return false;
