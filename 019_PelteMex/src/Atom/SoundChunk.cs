@@ -36,7 +36,7 @@ public class SoundChunk : ContentChunk
         :
         base (line, format, style)
     {
-        _soundId = soundId;
+        SoundId = soundId;
     }
 
     public override ContentChunk DeepCopyOf()
