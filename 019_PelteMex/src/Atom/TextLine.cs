@@ -174,7 +174,7 @@ namespace PelteMex.Atom
                     chunkNew = new TextChunk(this, format, style, plainText);
 				// Inserting in the middle of a splittable chunk first cuts it in two, so the new
 				// chunk goes between the halves.
-				if (chunk.CanSplit() && pos.InChunkIdx != 0)
+				if (chunk != null && chunk.CanSplit() && pos.InChunkIdx != 0)
 				{
 					ContentChunk newChunk = chunk.SplitAt(pos);
 					pos.ChunkIdx++;
