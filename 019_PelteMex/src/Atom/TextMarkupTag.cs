@@ -281,7 +281,13 @@ namespace PelteMex.Atom
 						newTag = ParseHelper(str, ref afterTagIdx);
 					}
 					catch{
-						break;
+						if (tagType != TextMarkupTagType.BadTag)
+							break;
+						temp = str.Substring(0, beginIdx);
+						str = str.Substring(beginIdx);
+						if (escapedBrace && unquoteBraces)
+							temp = temp.Replace("{{", "{");
+						return temp;
 					}
 
 					// done if we found specific tag type or any tag
@@ -1196,6 +1202,7 @@ namespace PelteMex.Atom
 					return new SpeechStyleChunk(line, format, style);
 				case TextMarkupTagType.SpeechEffect:
 					return new SpeechEffectChunk(line, format, style, _stringValue);
+				case TextMarkupTagType.Image:
 				case TextMarkupTagType.ImageRef:
 					return new ImageChunk(line, format, style, _stringValue, ImageWidthValue, ImageHeightValue);
 				case TextMarkupTagType.KeyboardKey:
