@@ -49,7 +49,7 @@ namespace PelteMex.Atom
 
         public override AtomImage BackgroundAtomImage
         {
-            get { return _previewImage; }
+            get { return PreviewImage; }
         }
 
         public AtomImage PreviewImage
