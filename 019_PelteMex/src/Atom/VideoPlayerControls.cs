@@ -391,8 +391,8 @@ namespace PelteMex.Atom
         }
 
         /// <summary>
-        /// Only the buttons are removed here; the timeline, sliders and labels stay as children.
-        /// _controlsShown is never reset, so ShowControls will not rebuild after this.
+        /// Removes the buttons, the timeline, sliders and labels, and resets _controlsShown so
+        /// ShowControls can rebuild them.
         /// </summary>
         public void HideControls()
         {
@@ -414,6 +414,15 @@ namespace PelteMex.Atom
             RepeatBtn = null;
             _videoBox.RemoveChild(MuteBtn);
             MuteBtn = null;
+            _videoBox.RemoveChild(TimeLine);
+            TimeLine = null;
+            _videoBox.RemoveChild(VolSlider);
+            VolSlider = null;
+            _videoBox.RemoveChild(RepeatLabel);
+            RepeatLabel = null;
+            _videoBox.RemoveChild(ProgressLabel);
+            ProgressLabel = null;
+            _controlsShown = false;
         }
 
         /// <summary>
@@ -615,6 +624,7 @@ namespace PelteMex.Atom
             // Update Repeat Status
             if (RepeatBtn != null)
             {
+                RepeatBtn.Image?.Dispose();
                 RepeatBtn.Image = ImageFactory.LoadFromResource(status.Repeat ? "RepeatOn" : "Repeat");
                 if (RepeatLabel != null)
                 {
@@ -630,6 +640,7 @@ namespace PelteMex.Atom
             // Update Mute
             if (MuteBtn != null)
             {
+                MuteBtn.Image?.Dispose();
                 if (status.Muted)
                 {
                     MuteBtn.Image = ImageFactory.LoadFromResource("Mute");
