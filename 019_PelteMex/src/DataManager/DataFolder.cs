@@ -412,7 +412,7 @@ namespace DataManager
                             ++off;
                     }
                 }
-                if (pieces.Length == 0)
+                if (off >= pieces.Length)
                     return through;
             }
 
