@@ -700,7 +700,7 @@ public abstract class DataManager : IDisposable
 
         // get ready for copying of data
         int recHdrLen = 50;
-        int recLen = vfatRec._recordSize;
+        int recLen = vfatRec._dataSize + recHdrLen;
         bool newRecord = false;
         // set up new alt stream record
         if (!MaybeAllocRec(toManager, vfatNew, recLen - recHdrLen, out newRecord))
@@ -779,7 +779,10 @@ public abstract class DataManager : IDisposable
                                     if (record.RecordType == DataRecordType.RootFolder)
                                         throw new FileReadException($"ERROR: LoadFile(3) reading RootFolder record {vfatRec._recordUID} at {vfatRec._recordLoc}");
                                     if (validateLoad)
+                                        {
                                         NewAndWriteFreeRecord(vfatRec._recordLoc, vfatRec._recordSize);
+                                        continue;
+                                        }
                                     }
                                 else
                                     {
