@@ -1403,10 +1403,10 @@ namespace DataManager
 			DataManager destMngr = folder.DataManager;
 			DataManager srcMngr = DataManager;
 
-			// The condition requires destMngr to be both null and non-null, so it is never true
-			// and this early return never runs.
+			// A stored record with ALT streams cannot be moved into a memory-only folder,
+			// since its ALT stream data would not survive the move.
 			if (srcMngr != null && destMngr == null &&
-				destMngr != null && RecursiveHasAltStreams())
+				task == AddTask.Move && RecursiveHasAltStreams())
 			{
 					return null;
 			}
@@ -1563,13 +1563,13 @@ namespace DataManager
 					addRemCopyMove = true;
 			}
 
-			// On failure the record gives back the folder reference it added and returns itself.
-			// Callers such as AddTo therefore get this record back, not null.
+			// On failure the record gives back the folder reference it added and returns null.
+			// Callers such as AddTo therefore get null back.
 			if (addRemCopyMove)
 			{
 				if (addOnly || !baddCopy)
 					RemoveRefFromFolder(folder);
-				newRec = this;
+				newRec = null;
 			}
 			else if (folderMngr != null)
 			{
