@@ -132,23 +132,26 @@ namespace DataManager
 
         protected override void OnRemove(DataRecord record)
         {
-            // A null name makes Dictionary.Remove throw; records added here with an empty name
-            // were never indexed, so removing them changes nothing in the index.
-            _nameHash.Remove(record.Name);
+            // Records with a null or empty name were never indexed, and a name's entry is dropped
+            // only while it points to this record, so another child of that name stays indexed.
+            DataRecord indexed;
+            if (!String.IsNullOrEmpty(record.Name) && _nameHash.TryGetValue(record.Name, out indexed) && Object.ReferenceEquals(indexed, record))
+                _nameHash.Remove(record.Name);
             base.OnRemove(record);
         }
 
 
         /// <summary>
-        /// Keeps the index in step after a child is renamed; the old key is dropped before the new
-        /// one is added.
+        /// Keeps the index in step after a child is renamed; the old key, if it points to this
+        /// record, is dropped before the new one is added.
         /// </summary>
         protected override bool InternalOnRenameChildRecord(DataRecord record, string oldName)
         {
             // record's name has already been modified to be its new name,
             // so the oldName is a nice thing to get from the caller.
 
-            if (!String.IsNullOrEmpty(oldName))
+            DataRecord indexed;
+            if (!String.IsNullOrEmpty(oldName) && _nameHash.TryGetValue(oldName, out indexed) && Object.ReferenceEquals(indexed, record))
                 _nameHash.Remove(oldName);
             if (!String.IsNullOrEmpty(record.Name))
                 _nameHash[record.Name] = record;
