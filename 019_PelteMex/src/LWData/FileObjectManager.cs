@@ -258,6 +258,14 @@ namespace PelteMex.LWData
 				byte recType = _br.ReadByte();
 				int recSize = _br.ReadInt32();
 
+				if( recSize < RecordOverhead)
+				{
+					ShowErrorPrompt("Error in data file record size", curPos);
+					wasError = true;
+					curPos = RecoverFromError( curPos); // Bump past possible object
+					continue;
+				}
+
 				if( recType == RecordFree)
 				{
 					// The record size includes the 7-byte header, so curPos + recSize lands on the
@@ -332,6 +340,10 @@ namespace PelteMex.LWData
 
 					// The record must fit in the file.
 					if( (sp+recsSz) > _br.BaseStream.Length)
+						continue;
+
+					// The skipped span must hold a whole free record header.
+					if( (sp-pos) < RecordOverhead)
 						continue;
 
 					// Best match so far, what about free record
