@@ -271,10 +271,11 @@ namespace PelteMex.LWData
 	        await _languageBossSemaphore.WaitAsync().ConfigureAwait(continueOnCapturedContext: false);
 	        try
 			{
-				// The old model is closed before the new one finishes loading, so readers may find
-				// a closed model until the assignment below.
-				_languageBoss?.Close();
+				// The old model is closed only after the new one has loaded and been assigned, and
+				// stays in place if the new load throws.
+				var oldLanguageBoss = _languageBoss;
 		        _languageBoss = await LoadLanguageModel(startupProgress).ConfigureAwait(continueOnCapturedContext: false);
+				oldLanguageBoss?.Close();
 	        }
 			finally
 			{
