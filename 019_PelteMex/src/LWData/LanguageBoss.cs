@@ -1009,6 +1009,7 @@ public class LanguageBoss : ISearchable
 
         if (tc == null)
         {
+            LocalSearchBoss.DynamicMediaFilter.ClearAll();
             return null;
         }
         LocalSearchBoss.DoTokenBrowse(tc, TokenTypeEnum.Symbol, true, false, true);
