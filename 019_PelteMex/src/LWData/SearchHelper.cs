@@ -192,11 +192,20 @@ namespace PelteMex.LWData
 			{
 				return list;
 			}
-			foreach (SearchProvider searchProvider in this._searchProviderList)
+			SearchType localSearchType = this._localSearchType;
+			try
 			{
-				// Every provider appends to the same list, so results from different providers are
-				// mixed before sorting.
-				this.GetSearchMatches(searchProvider.Manager, list, searchEntry, IsSearchMatch, ScoreText, CompareResults);
+				foreach (SearchProvider searchProvider in this._searchProviderList)
+				{
+					// Every provider appends to the same list, so results from different providers are
+					// mixed before sorting.
+					this._localSearchType = searchProvider.SearchType;
+					this.GetSearchMatches(searchProvider.Manager, list, searchEntry, IsSearchMatch, ScoreText, CompareResults);
+				}
+			}
+			finally
+			{
+				this._localSearchType = localSearchType;
 			}
 			// Only the first provider is checked, so the order the language manager returns is
 			// kept only when that provider comes first.
@@ -340,15 +349,15 @@ namespace PelteMex.LWData
 		private void GetSearchMatches(ISearchable search, List<SearchResult> resultList, SearchEntry searchEntry, IsSearchMatchDelegate IsSearchMatch, ScoreTextDelegate ScoreText, Comparison<SearchResult> CompareResults)
 		{
 			// The language manager handles only Symbol and Vocabulary searches, and the check uses
-			// the instance's search type rather than the narrowed one. Any other type throws.
+			// the search type of the provider being searched. Any other type throws.
 			if (search == LWDataManager.LanguageManager)
 			{
-				if (this._searchType == SearchType.Symbol)
+				if (this._localSearchType == SearchType.Symbol)
 				{
 					search.GetMatches(resultList, searchEntry, IsSearchMatch, ScoreText, CompareResults);
 					return;
 				}
-				if (this._searchType == SearchType.Vocabulary)
+				if (this._localSearchType == SearchType.Vocabulary)
 				{
 					LWDataManager.LanguageManager.GetPartemeMatches(resultList, searchEntry);
 					return;
