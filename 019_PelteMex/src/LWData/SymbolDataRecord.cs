@@ -11,7 +11,7 @@ namespace PelteMex.LWData;
 /// </summary>
 public class SymbolDataRecord : DataRecord
 {
-    private const byte _currentVersion = 2;
+    private const byte _currentVersion = 3;
 
     public override int ObjectTypeID => 2035;
 
@@ -97,7 +97,7 @@ public class SymbolDataRecord : DataRecord
         {
             return false;
         }
-        bw.Write((byte)2);
+        bw.Write(_currentVersion);
         bw.Write((byte)SymbolType);
         bw.Write(Width);
         bw.Write(Height);
