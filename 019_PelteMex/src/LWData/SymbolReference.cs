@@ -711,8 +711,12 @@ namespace PelteMex.LWData
             }
 
             RefCountedImageProxy refCountedImageProxy = new RefCountedImageProxy(bitmap);
-            Snapshot previous = _current;
-            _current = new Snapshot(refCountedImageProxy, imgIdx, imgSubIdx, width, height, flags, bkgBrush);
+            Snapshot previous;
+            lock (_nativeImagesSync)
+            {
+                previous = _current;
+                _current = new Snapshot(refCountedImageProxy, imgIdx, imgSubIdx, width, height, flags, bkgBrush);
+            }
             // The old bitmap is not disposed when GetBitmap handed back the same object for reuse.
             if (previous.Bitmap != null && previous.Bitmap != bitmap)
             {
@@ -747,7 +751,7 @@ namespace PelteMex.LWData
                     return _current.Bitmap;
                 }
 
-                if (LWDataManager.ImageCache != null)
+                if (LWDataManager.ImageCache != null && flags == ImgSizeFlags.Default && bkgBrush == null)
                 {
                     IImage image3 = LWDataManager.ImageCache.GetImage(_imageId, imgIdx, imgSubIdx, width, height);
                     if (image3 != null)
@@ -821,9 +825,12 @@ namespace PelteMex.LWData
                     image4 = image.ResizeImage(width, height, flags, bkgBrush);
                 }
 
-                // Every produced image, resized or wrapped, is stored in the shared cache under
+                // Images produced with no flags or brush are stored in the shared cache under
                 // id, image and frame.
-                LWDataManager.ImageCache?.SetImage(_imageId, imgIdx, imgSubIdx, image4);
+                if (flags == ImgSizeFlags.Default && bkgBrush == null)
+                {
+                    LWDataManager.ImageCache?.SetImage(_imageId, imgIdx, imgSubIdx, image4);
+                }
                 return image4;
             }
         }
