@@ -110,10 +110,12 @@ namespace PelteMex.LWData
             StreamWriter writer = null;
             try
             {
-                // This requires a file name with a directory part. A null or rooted-only path
-                // leaves dir null, and Directory.Exists then returns false for it.
+                // With no file name there is nowhere to save. A bare or rooted-only path leaves
+                // dir empty or null, and no directory is created for it.
+                if (filename == null)
+                    return false;
                 string dir = Path.GetDirectoryName(filename);
-                if (!Directory.Exists(dir))
+                if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
                 // The file is written as UTF-16. The reader detects this from the byte-order mark,
                 // because it is opened with detection enabled.
