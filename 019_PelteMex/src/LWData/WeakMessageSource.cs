@@ -46,10 +46,10 @@ namespace PelteMex.LWData
             // would throw.
             var deadReferences = new List<WeakReference<IWeakMessageHandler<TMessage>>>();
 
-            foreach (var weakRef in _listeners)
+            foreach (var weakRef in _listeners.ToList())
             {
-                // A handler that subscribes or unsubscribes during Handle changes the list
-                // mid-enumeration and makes this loop throw.
+                // A snapshot is enumerated, so a handler may subscribe or unsubscribe during
+                // Handle without disturbing this loop.
                 if (weakRef.TryGetTarget(out var handler))
                 {
                     // The subscriber is still alive; pass the message along
