@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using PelteMex.Atom;
 using Microsoft.Extensions.Logging;
@@ -140,9 +141,9 @@ namespace PelteMex.Prediction
                     {
                         // Frequency from the second column if present, positional fallback otherwise
                         double freq = 1.0 - starters.Count * 0.05;
-                        // This parse uses the current culture, unlike the context pattern loader,
-                        // so decimal separators depend on the machine.
-                        if (parts.Length >= 2 && double.TryParse(parts[1], out double col2))
+                        // This parse uses the invariant culture, so decimal separators do not
+                        // depend on the machine.
+                        if (parts.Length >= 2 && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double col2))
                             freq = col2;
 
                         starters.Add(new ScoredWord(word, freq > 0 ? freq : 0.01, "sentence-starter"));
