@@ -146,9 +146,11 @@ namespace ProjectSys {
       var fileInfo = new FileInfo(fileName);
       using (MD5 md5 = MD5.Create())
       {
-        // Maps only the hashed prefix; an empty file makes a zero-length view.
-        using (var mmf = MemoryMappedFile.CreateFromFile(fileName, FileMode.Open))
-        using (var viewStream = mmf.CreateViewStream(0, Math.Min(MEDIA_NAME_HASH_MAX_LENGTH, fileInfo.Length)))
+        // Maps only the hashed prefix; an empty file is hashed as empty data.
+        if (fileInfo.Length == 0)
+          return CreateMediaNameForData(new byte[0]);
+        using (var mmf = MemoryMappedFile.CreateFromFile(fileName, FileMode.Open, null, 0, MemoryMappedFileAccess.Read))
+        using (var viewStream = mmf.CreateViewStream(0, Math.Min(MEDIA_NAME_HASH_MAX_LENGTH, fileInfo.Length), MemoryMappedFileAccess.Read))
         {
           var hash = md5.ComputeHash(viewStream);
           string result = Convert.ToBase64String(hash);
@@ -562,13 +564,13 @@ namespace ProjectSys {
       _fileName  = mediaRecord._fileName;
       _fileType  = mediaRecord._fileType;
       _checkSum  = mediaRecord._checkSum;
-      // References are copied only for a copy, and the copied list shares the same MediaRef
-      // objects as the source.
+      // References are copied only for a copy, and each MediaRef is duplicated so the copies
+      // change independently.
       if (bCopy)
       {
         // Stream content and the raw byte array are not copied here.
         if (mediaRecord._refIdList != null)
-          _refIdList = new List<MediaRef>(mediaRecord._refIdList);
+          _refIdList = mediaRecord._refIdList.Select(r => new MediaRef(r.Id) { Type = r.Type }).ToList();
       }
 
       return true;
