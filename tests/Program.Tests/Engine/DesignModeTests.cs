@@ -110,6 +110,26 @@ public class DesignModeTests(EngineFixture engine)
     }
 
     [Fact]
+    public async Task AnEditInPlaceEndedByAClickElsewhereIsUndoneAndRedoneAsOneStep()
+    {
+        using var d = await DesignSurface.Open(engine, "EditUndo");
+        Atom b1 = d.Place(100, 100);
+        d.Place(300, 100);
+        d.Click(d.Band(b1));
+        IInputInterface input = d.Activity.GetInputInterface();
+        foreach (char c in "Hi")
+        {
+            input.KeyDown(new KeyboardEvent { Key = c.ToString(), Code = "Key" + char.ToUpperInvariant(c) });
+            input.KeyUp(new KeyboardEvent { Key = c.ToString(), Code = "Key" + char.ToUpperInvariant(c) });
+        }
+        d.Click(new(600, 500));
+        Assert.True(d.Designer.Undo());
+        Assert.Equal(["", ""], d.Page.Children.Select(a => d.Designer.GetAtomTextPlain(a.UniqueId)));
+        Assert.True(d.Designer.Redo());
+        Assert.Equal("Hi", d.Designer.GetAtomTextPlain(b1.UniqueId));
+    }
+
+    [Fact]
     public async Task EachPasteIsANewAtomWithANewIdOneCascadeStepFurther()
     {
         using var d = await DesignSurface.Open(engine, "Paste");
