@@ -130,6 +130,19 @@ public class DesignModeTests(EngineFixture engine)
     }
 
     [Fact]
+    public async Task NextAndPreviousKeepTheSelectionOnAPageWithOnlyAnEmptyTabView()
+    {
+        using var d = await DesignSurface.Open(engine, "TabViewOnly");
+        d.Designer.SetCurrentTool(DesignToolType.TabView);
+        d.Click(new(200, 200));
+        Atom tabView = Assert.Single(d.Mode.SelectionList).Atom;
+        IInputInterface input = d.Activity.GetInputInterface();
+        input.SysButtonDown(SysButton.SelectNext);
+        input.SysButtonDown(SysButton.SelectPrevious);
+        Assert.Same(tabView, Assert.Single(d.Mode.SelectionList).Atom);
+    }
+
+    [Fact]
     public async Task EachPasteIsANewAtomWithANewIdOneCascadeStepFurther()
     {
         using var d = await DesignSurface.Open(engine, "Paste");
