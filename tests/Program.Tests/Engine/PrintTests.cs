@@ -61,18 +61,40 @@ public class PrintTests(EngineFixture engine)
         }
     }
 
+    [Fact]
+    public async Task EachTileOfAPageWiderThanThePaperPrintsItsOwnPartOfThePage()
+    {
+        using var page = new PageCallbacks(engine);
+        var (activity, printManager) = await OpenForPrint("TilePrint", 1000, 600, buttonOnTwo: false, x: 900);
+        try
+        {
+            string printer = engine.Key(await engine.Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(PdfAtomPrintService).FullName }));
+            Task<JsonElement> print = engine.Call(printer, "PrintAsync", printManager, "Board.bm", PrintPageScaling.Actual, false);
+
+            JsonElement[] args = await WaitForCallback("pdfGeneratorService", print);
+            // Home's button at x 900 lies across the cut at 816: the second tile shows it 816 further left.
+            var home = args[1].GetProperty("pages").EnumerateArray().Where(p => p.GetProperty("name").GetString() == "Home");
+            Assert.Equal([900, 84], home.Select(p => p.GetProperty("renderData").EnumerateArray()
+                .Single(a => a.GetProperty("atomType").GetString() == "Button").GetProperty("rect").GetProperty("x").GetInt32()));
+        }
+        finally
+        {
+            activity.Dispose();
+        }
+    }
+
     /// <summary>
-    /// Saves an activity of two pages of the size given ("Home" with a button, "Two"); the page opens it and
+    /// Saves an activity of two pages of the size given ("Home" with a button at (x,100), "Two"); the page opens it and
     /// asks its designer for the print manager. Returns the open activity and the print manager's proxy key.
     /// </summary>
-    private async Task<(ActivityManager, string)> OpenForPrint(string name, int width, int height, bool buttonOnTwo)
+    private async Task<(ActivityManager, string)> OpenForPrint(string name, int width, int height, bool buttonOnTwo, int x = 100)
     {
         var service = await engine.Create<ActivityService>();
         ActivityManager made = service.CreateActivity(new CreateActivityInfo
         {
             TempFile = Path.Combine(engine.Paths.UserProjectsPath, name), Type = ProjectFileType.Project, Size = new(width, height), CreateNewPage = true, NewPageName = "Home",
         });
-        PlaceButton(made);
+        PlaceButton(made, x);
         Assert.True(made.OpenPage(made.AddPage("Two", width, height)!.Value));
         if (buttonOnTwo)
             PlaceButton(made);
@@ -86,18 +108,21 @@ public class PrintTests(EngineFixture engine)
         return (activity, engine.Key(await engine.Call(engine.Key(await engine.Call(manager, "GetDesignerInterface")), "GetPrintManager")));
     }
 
-    /// <summary>Places a button on the current page as the page's mouse does with the button tool.</summary>
-    private static void PlaceButton(ActivityManager activity)
+    /// <summary>Places a button at (x,100) on the current page as the page's mouse does with the button tool.</summary>
+    private static void PlaceButton(ActivityManager activity, int x = 100)
     {
         activity.GetDesignerInterface().SetCurrentTool(DesignToolType.Button);
         var input = activity.GetInputInterface();
-        input.MouseDown(new MouseEvent { Button = 0, Buttons = 1, X = 100, Y = 100 });
-        input.MouseUp(new MouseEvent { Button = 0, X = 100, Y = 100 });
+        input.MouseDown(new MouseEvent { Button = 0, Buttons = 1, X = x, Y = 100 });
+        input.MouseUp(new MouseEvent { Button = 0, X = x, Y = 100 });
     }
 
     private static (float, float) Offset(JsonElement point) => (point.GetProperty("x").GetSingle(), point.GetProperty("y").GetSingle());
 
-    /// <summary>The arguments of the program's call of the page's async callback <paramref name="key"/>.</summary>
+    /// <summary>How many scripts the program had run in the page when the test began.</summary>
+    private readonly int _seen = engine.Scripts.Count;
+
+    /// <summary>The arguments of the program's call of the page's async callback <paramref name="key"/> during this test.</summary>
     private async Task<JsonElement[]> WaitForCallback(string key, Task caller)
     {
         string prefix = $"rubicon.RubiconService.invokeJsCallbackAsync(\"{key}\", ";
@@ -106,7 +131,7 @@ public class PrintTests(EngineFixture engine)
             if (caller.IsCompleted)
                 await caller;
             string? script;
-            lock (engine.Scripts) script = engine.Scripts.LastOrDefault(s => s.StartsWith(prefix));
+            lock (engine.Scripts) script = engine.Scripts.Skip(_seen).LastOrDefault(s => s.StartsWith(prefix));
             if (script != null)
                 return [.. JsonDocument.Parse("[" + script[(script.IndexOf('(') + 1)..^2] + "]").RootElement.Clone().EnumerateArray()];
         }
