@@ -3,6 +3,7 @@ using Autofac;
 using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.Rubicon.Activities;
+using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Input;
 using PelteMex.Rubicon.Interface.Javascript.ObjectProxies;
 using PelteMex.Rubicon.Mobile;
@@ -81,6 +82,24 @@ public class PrintTests(EngineFixture engine)
         {
             activity.Dispose();
         }
+    }
+
+    [Fact]
+    public async Task AMessageWindowsPrintActionPrintsItsText()
+    {
+        using var board = await Board.Build(engine, "PrintMessage");
+        board.Play();
+        board.Click(325, 325);
+        var window = (MessageWindow)((MainWindowHost)engine.AppMngr.AppUI.CurrentWindow).MainWindow.CurrentPage.Children.Single(a => a.UniqueId == board.MessageWindow);
+
+        // The action asks the page to print the window's print manager; the page has it made into a PDF.
+        JsonElement[] asked = await WaitForCallback("atomPrintService", window.Print());
+        string printer = engine.Key(await engine.Send(new JsMessage { InvokeType = InvokeType.InvokeConstructor, AssemblyName = "PelteMex.Rubicon", TypeName = typeof(PdfAtomPrintService).FullName }));
+        Task<JsonElement> print = engine.Call(printer, "PrintAsync", engine.Key(asked[1].GetProperty("printManager")), "Message", PrintPageScaling.Actual, false);
+
+        JsonElement[] args = await WaitForCallback("pdfGeneratorService", print);
+        var text = Assert.Single(args[1].GetProperty("pages").EnumerateArray()).GetProperty("renderData")[0].GetProperty("text");
+        Assert.Contains(text.EnumerateArray(), t => t.TryGetProperty("text", out var shown) && shown.GetString() == "Hello there");
     }
 
     /// <summary>
