@@ -114,6 +114,33 @@ public class OnlineServicesTests
     }
 
     [Fact]
+    public async Task MergingAFolderWhoseBoardsShareAName_IsRefusedBeforeAnyBoardMoves()
+    {
+        await using var h = await OnlineHarness.Start();
+        string folder = await h.StartSync();
+        string[] boards = ["A/Board.bpf", "A/Sub/Board.bpf", "B/Other.bpf"];
+        foreach (string board in boards)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, board))!);
+            await File.WriteAllTextAsync(Path.Combine(folder, board), board);
+        }
+        h.Container.Resolve<ISyncEngine>().RequestSync("saved");
+        var store = h.Container.Resolve<PelteMex.Rubicon.Activities.Service.IActivityStateStore>();
+        var map = h.Container.Resolve<IFileSyncBmoMapProvider>();
+        // Uploaded, and the folders known online: the root, A, A/Sub and B.
+        await OnlineHarness.Eventually(() => Task.FromResult(
+            store.Values.Count(i => i.SyncContentRevision != null) == 3 && map.CurrentBmoFolderPathsById.Count == 4 ? "" : null));
+        int Id(string path) => map.CurrentBmoFolderPathsById.Single(f => f.Value == path).Key;
+
+        // Both boards of A would land on B/Board.bpf.
+        var result = await h.Container.Resolve<IFileIntentService>().SubmitIntent(
+            new FileIntent { Kind = FileIntentKind.MergeFolders, FolderId = Id("A"), TargetFolderId = Id("B") });
+        Assert.Equal(FileIntentStatus.Conflict, result.Status);
+        Assert.All(boards, board => Assert.True(File.Exists(Path.Combine(folder, board))));
+        Assert.False(File.Exists(Path.Combine(folder, "B", "Board.bpf")));
+    }
+
+    [Fact]
     public async Task TrackedEvent_ReachesTheTelemetryEndpoint()
     {
         await using var h = await OnlineHarness.Start();
