@@ -44,4 +44,15 @@ public sealed class StorageServiceTests : IDisposable
         Assert.Equal(TokenStoreFailure.InvalidTokenData, read.Category);
         Assert.Equal(TokenStoreFailure.InvalidTokenData, write.Category);
     }
+
+    [Fact]
+    public async Task KeysThatDifferAfterADot_KeepTheirOwnValues()
+    {
+        var storage = new StorageService(_paths);
+        await storage.Set("board.colors", ["user@example.org"], "red");
+        await storage.Set("board.fonts", ["user@example.org"], "Arial");
+
+        Assert.Equal("red", await storage.Get("board.colors", ["user@example.org"]));
+        Assert.Equal("Arial", await storage.Get("board.fonts", ["user@example.org"]));
+    }
 }
