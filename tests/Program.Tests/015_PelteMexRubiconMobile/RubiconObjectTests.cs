@@ -112,6 +112,13 @@ public sealed class RubiconObjectTests : IDisposable
     }
 
     [Fact]
+    public async Task AMethodCallWithNullParametersIsAnswered()
+    {
+        var factory = Key(Success(await Post("""{"type":"InvokeConstructor","assemblyName":"PelteMex.Rubicon","typeName":"PelteMex.Rubicon.Input.InputManagerFactory","callbackId":"1"}"""), "1"));
+        Assert.Contains("AddInjectedScreenModelItem", Success(await Post(Call(factory, "Factory", "null", "2")), "2").GetProperty("methods").EnumerateArray().Select(m => m.GetString()));
+    }
+
+    [Fact]
     public async Task AFailingConstructorReportsItsOwnException()
     {
         var error = Error(await Post("""{"type":"InvokeConstructor","assemblyName":"PelteMex.Rubicon","typeName":"PelteMex.Rubicon.Input.InputManagerFactory","parameters":[1],"callbackId":"1"}"""), "1");
