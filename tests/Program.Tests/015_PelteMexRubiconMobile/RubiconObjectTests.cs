@@ -112,6 +112,16 @@ public sealed class RubiconObjectTests : IDisposable
     }
 
     [Fact]
+    public async Task APageErrorCodePastInt32ReachesTheWaitingCall()
+    {
+        var translator = Key(Success(await Post("""{"type":"InvokeConstructor","assemblyName":"PelteMex.Rubicon.Mobile","typeName":"PelteMex.Rubicon.Mobile.Services.TranslationService","callbackId":"1"}"""), "1"));
+        var hello = Post(Call(translator, "TranslateAsync", """[{"Key":"hello","DefaultValue":"Hello"}]""", "2"));
+        var tracker = Key(Args(await WaitFor("invokeJsCallbackAsync(\"translationService\""), "invokeJsCallbackAsync", "translationService")[2]);
+        Assert.Equal(JsonValueKind.Null, Success(await Post(Call(tracker, "SetError", "[2147942402]", "3")), "3").ValueKind);
+        Assert.Equal("JsCallbackTracker: Error from RunAsyncCallback invokation: $2147942402", Error(await hello, "2").GetProperty("message").GetString());
+    }
+
+    [Fact]
     public async Task AMethodCallWithNullParametersIsAnswered()
     {
         var factory = Key(Success(await Post("""{"type":"InvokeConstructor","assemblyName":"PelteMex.Rubicon","typeName":"PelteMex.Rubicon.Input.InputManagerFactory","callbackId":"1"}"""), "1"));
