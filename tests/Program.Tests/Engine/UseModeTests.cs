@@ -3,6 +3,7 @@ using Autofac;
 using Common.NetStandard.RubiconInterface;
 using Newtonsoft.Json;
 using PelteMex.AppManager;
+using PelteMex.AseCore.Ast;
 using PelteMex.Atom;
 using PelteMex.Rubicon.Activities;
 using PelteMex.Rubicon.ActivityConverter;
@@ -44,6 +45,23 @@ public class UseModeTests(EngineFixture engine)
         Assert.Equal("", board.MessageText());
         Assert.Equal(board.Home, board.Activity.GetCurrentPageId());
     }
+
+    [Fact]
+    public async Task APauseThatAButtonInsertsLastsTheMillisecondsOfItsSlider()
+    {
+        // InsertPause comes from activity files (the editor offers no block for it); its slider gives 0 to 10000 ms.
+        using var board = await Board.Build(engine, "Pause");
+        int root = board.Activity.GetActivityTree(false).Id;
+        Assert.True(board.Activity.GetProjectVariableInterface().SetProjectVariables("Project", root, [new ProjectVariable { Name = "spoken", Type = AseValueType.Text }]));
+        board.Activity.GetAtomScriptInterface().SaveScript([board.Hello], ScriptEventType.Selected,
+            [Line("pause", "InsertPause(1500)"), Line("spoken", "GetText(GetScreenObject(\"Message Window\"), \"SpeechText\")")]);
+        board.Play();
+        board.Click(325, 325);
+        Assert.Equal("{:silence=1500} ", board.Activity.GetProjectVariableInterface().GetProjectVariables("Project", root).Single(v => v.Name == "spoken").Value);
+    }
+
+    private static ScriptBlock Line(string name, string expression) =>
+        new AssignmentBlock { AssignmentVariable = name, Value = new LiteralBlock { ValueType = RubiconValueType.Expression, Value = expression } };
 }
 
 /// <summary>
