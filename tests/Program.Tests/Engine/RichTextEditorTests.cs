@@ -63,4 +63,26 @@ public class RichTextEditorTests(EngineFixture engine)
         Task Set(string markup) => d.Designer.SetAtomValues([new AtomValueChanges { AtomId = label, Changes = [
             new AtomPropertyValue("RichTextEditorMarkedUpText", markup, AtomPropertyType.RichText)] }]);
     }
+
+    [Fact]
+    public async Task AStyleUndoneRedoneAndUndoneAgainIsGone()
+    {
+        using var d = await DesignSurface.Open(engine, "RichTextRedo");
+        using RichTextEditorInterface editor = d.Activity.GetRichTextEditorInterface();
+        editor.LoadEditor("Hello", "");
+        editor.GetDrawingSurfaceInterface().SizeChanged(400, 60);
+        for (var i = 0; i < 5; i++)
+            editor.GetInputInterface().KeyDown(new KeyboardEvent { Key = "ArrowLeft", Code = "ArrowLeft", ShiftKey = true });
+        string plain = editor.GetMarkedUpText()!;
+        editor.ToggleBold();
+        string bold = editor.GetMarkedUpText()!;
+        Assert.NotEqual(plain, bold);
+
+        editor.Undo();
+        Assert.Equal(plain, editor.GetMarkedUpText());
+        editor.Redo();
+        Assert.Equal(bold, editor.GetMarkedUpText());
+        editor.Undo();
+        Assert.Equal(plain, editor.GetMarkedUpText());
+    }
 }
