@@ -85,4 +85,19 @@ public class RichTextEditorTests(EngineFixture engine)
         editor.Undo();
         Assert.Equal(plain, editor.GetMarkedUpText());
     }
+
+    [Fact]
+    public async Task ADeletedLetterIsUndoneWhereItWasAfterTheCaretMoved()
+    {
+        using var d = await DesignSurface.Open(engine, "RichTextDelete");
+        using RichTextEditorInterface editor = d.Activity.GetRichTextEditorInterface();
+        editor.LoadEditor("Hello", "");
+        editor.GetDrawingSurfaceInterface().SizeChanged(400, 60);
+        editor.GetInputInterface().KeyDown(new KeyboardEvent { Key = "Backspace", Code = "Backspace" });
+        editor.GetInputInterface().KeyDown(new KeyboardEvent { Key = "Home", Code = "Home" });
+        Assert.Equal("Hell", editor.GetReadableText());
+
+        editor.Undo();
+        Assert.Equal("Hello", editor.GetReadableText());
+    }
 }
