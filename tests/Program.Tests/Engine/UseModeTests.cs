@@ -62,6 +62,18 @@ public class UseModeTests(EngineFixture engine)
 
     private static ScriptBlock Line(string name, string expression) =>
         new AssignmentBlock { AssignmentVariable = name, Value = new LiteralBlock { ValueType = RubiconValueType.Expression, Value = expression } };
+
+    [Fact]
+    public async Task InsertSymbolOnAButtonWithoutASymbolInsertsItsLabel()
+    {
+        using var board = await Board.Build(engine, "InsertSymbol");
+        AtomScriptInterface scripts = board.Activity.GetAtomScriptInterface();
+        ActionBlock insert = scripts.GetActions().Values.SelectMany(a => a).OfType<ActionBlock>().First(a => a.FunctionName == "InsertSymbol" && a.Params!.Count == 0);
+        scripts.SaveScript([board.Hello], ScriptEventType.Selected, [insert]);
+        board.Play();
+        board.Click(325, 325);
+        Assert.Equal("Hi ", board.MessageText());
+    }
 }
 
 /// <summary>
