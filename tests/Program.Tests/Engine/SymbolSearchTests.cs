@@ -9,7 +9,8 @@ namespace Program.Tests.Engine;
 
 /// <summary>
 /// A small symbol library, written as the program ships its libraries: the symbols and their labels in the language
-/// model (Brevity.Data), their images in a .library file; the page has the program reload them.
+/// model (Brevity.Data), their images in a .library file; the page has the program reload them. A second library, Pies,
+/// holds no symbols and takes only the tag "Library:Off".
 /// </summary>
 [Collection(EngineCollection.Name)]
 public class SymbolSearchTests(EngineFixture engine)
@@ -44,14 +45,26 @@ public class SymbolSearchTests(EngineFixture engine)
         });
     }
 
+    [Fact]
+    public async Task ATagLookupInALibraryThatFindsNoTagLeavesLaterSearchesUnrestricted()
+    {
+        await WithLibrary(async () =>
+        {
+            Assert.Null(LWDataManager.LanguageManager.GetSymbolListFromTag("Category:Vegetables", "Pies"));
+            var search = await engine.Create<SymbolSearchService>();
+            Assert.Equal("1", Assert.Single(search.Search("apple", null)).Id);
+        });
+    }
+
     /// <summary>
-    /// Runs <paramref name="test"/> with the engine's language model and libraries replaced by the small library;
+    /// Runs <paramref name="test"/> with the engine's language model and libraries replaced by the small libraries;
     /// puts the fixture's back afterwards.
     /// </summary>
     private async Task WithLibrary(Func<Task> test)
     {
         string model = Path.Combine(engine.Paths.LanguagesDataPath, BrevityBase.ModelFileName);
         string library = Path.Combine(engine.Paths.SymbolLibraryFolderPath, "Fruit.library");
+        string pies = Path.Combine(engine.Paths.SymbolLibraryFolderPath, "Pies.library");
         byte[] shipped = File.ReadAllBytes(model);
         WriteModel(model, (1, "red apple", @"Library:PCS\Core"), (2, "banana", @"Library:PCS\Core"), (3, "apple pie", "Library:Off"));
         using (var file = new LibraryFile())
@@ -62,6 +75,11 @@ public class SymbolSearchTests(EngineFixture engine)
             foreach (var id in new[] { "1", "2", "3" })
                 folder.Add(new SymbolDataRecord(id) { MonoFrameCount = (byte)(id == "2" ? 1 : 0) });
         }
+        using (var file = new LibraryFile())
+        {
+            file.Open(pies);
+            file.RootFolder!.Add(new SymbolDataFolder("Pies", false) { LibraryName = "Pies", FamilyName = "Pies", IsReadOnly = true, CompositeNameList = ["Library:Off"] });
+        }
         try
         {
             await (await engine.Create<SymbolLibraryService>()).RefreshSymbolLibraryFiles();
@@ -70,6 +88,7 @@ public class SymbolSearchTests(EngineFixture engine)
         finally
         {
             File.Delete(library);
+            File.Delete(pies);
             File.WriteAllBytes(model, shipped);
             await LWDataManager.LoadLibraryFiles(Common.NetStandard.Diagnostics.StartupProgress.NoProgress());
         }
