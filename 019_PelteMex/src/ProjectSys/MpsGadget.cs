@@ -38,9 +38,9 @@ namespace ProjectSys
 
 		public override bool CopyOrClone(DataRecord srcRecord, bool bCopy)
 		{
-			// Only accepts a source of type MpsPage; any other source fails before the base copy
+			// Only accepts a source of type MpsGadget; any other source fails before the base copy
 			// runs.
-			if (!(srcRecord is MpsPage))
+			if (!(srcRecord is MpsGadget))
 				return false;
 
 			if (!base.CopyOrClone(srcRecord, bCopy))
