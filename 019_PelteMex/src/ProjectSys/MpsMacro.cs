@@ -63,6 +63,12 @@ namespace ProjectSys
 				_macro = info._macro;
 			}
 
+			public MpsFunctionInfo(MpsFunctionInfo info, MpsMacro macro)
+				: base(info)
+			{
+				_macro = macro;
+			}
+
 			public override string Name
 			{
 				// Always follows the owning macro's current name, so renames are reflected without
@@ -216,7 +222,7 @@ namespace ProjectSys
 
 			// Copy members
 			_script = macro._script;
-			_functionInfo = macro._functionInfo.Clone();
+			_functionInfo = new MpsFunctionInfo(macro._functionInfo, this);
 
 			// The compiled tree is not shared; the copy compiles its own on demand.
 			_didCompile = false;
