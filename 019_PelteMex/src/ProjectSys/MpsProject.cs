@@ -391,9 +391,8 @@ namespace ProjectSys
                             string importName = GenerateUniqueName(String.IsNullOrEmpty(preferredName) ? Path.GetFileNameWithoutExtension(path.Name)
                                                                                                        : preferredName);
                             MpsProject proj = new MpsProject(importName);
-                            // Events are cloned with this project as owner, not the new
-                            // subproject.
-                            proj._events = path._events.Clone(this);
+                            // Events are cloned with the new subproject as owner.
+                            proj._events = path._events.Clone(proj);
                             this.Add(proj);
                             newRec = proj;
                             foreach (DataRecord dataRec in path)
