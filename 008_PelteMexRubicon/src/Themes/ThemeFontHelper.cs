@@ -37,8 +37,7 @@ public static class ThemeFontHelper
 	/// </summary>
 	public static int PointsToPixels(int value)
 	{
-		// 1.333 is about 96/72, pixels per point; 12 pt gives floor(15.996) = 15, not 16, because
-		// the factor is slightly low.
-		return (int)System.Math.Floor(value * 1.333f);
+		// 4/3 is 96/72, pixels per point; 12 pt gives 16.
+		return (int)System.Math.Floor(value * 4f / 3f);
 	}
 }

@@ -47,7 +47,7 @@ internal class ThemePropConverter
 
     public static AtomFont BuildAtomFont(ThemeProp themeProp) =>new AtomFont(
             Convert(themeProp.FontFamily),
-            Convert(themeProp.FontSize) * 1.3333f,  // Convert from pointSize to css font.size in points.
+            Convert(themeProp.FontSize) * 4f / 3f,  // Convert from pointSize to css font.size in points.
             Convert(themeProp.FontStyle)
         );
 }

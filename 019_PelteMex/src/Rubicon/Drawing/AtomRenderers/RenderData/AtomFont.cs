@@ -77,7 +77,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.RenderData
 		/// Construct a font from a Font Descriptor Font
 		/// </summary>
 		/// <param name="fontDescr"></param>
-		public AtomFont(FontDescr fontDescr) : this(fontDescr.Name, (float)((decimal)fontDescr.PtSize * 1.3333m), fontDescr.Style) { }
+		public AtomFont(FontDescr fontDescr) : this(fontDescr.Name, (float)((decimal)fontDescr.PtSize * 4m / 3m), fontDescr.Style) { }
 
 		/// <summary>
 		/// Construct a copy of the font.
@@ -164,8 +164,8 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.RenderData
 		/// <param name="atomFont"></param>
 		public static implicit operator FontDescr(AtomFont atomFont)
 		{
-			// The point size converts to pixels at 1.3333 each. For example, 12pt gives 15.9996,
-			// which floors to 15.
+			// The size passes unchanged: the fonts converted this way (font properties and font
+			// variables) carry the point size they were handed out with.
 			return new FontDescr(atomFont.Family, atomFont.Size, atomFont.Style);
 		}
 
@@ -175,8 +175,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.RenderData
 		/// <param name="fontDesc"></param>
 		public static implicit operator AtomFont(FontDescr fontDesc)
 		{
-			// Converting back passes the pixel size where FontDescr expects points, so a round
-			// trip multiplies the size by 1.3333 again.
+			// The point size converts to pixels at 4/3 each. For example, 12pt gives 16.
 			return new AtomFont(fontDesc);
 		}
 	}
