@@ -47,9 +47,8 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <inheritdoc/>
 		public void Dispose()
 		{
-			// This disposes the proxy but leaves ImageSrc set, so the reference this shape added
-			// is not removed here.
-			ImageSrc?.Dispose();
+			// Releases the reference taken in the setter.
+			ImageSrc = null;
 		}
 
 		/// <summary>

@@ -166,8 +166,8 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.RenderData
 
         public void Dispose()
         {
-            // Disposes the proxy itself rather than releasing the reference taken in the setter.
-            ImageSrc?.Dispose();
+            // Releases the reference taken in the setter.
+            ImageSrc = null;
         }
     }
 
