@@ -106,13 +106,18 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 					// Width=100 gives cx=50.
 					var cx = arc.X + arc.Width / 2;
 					var cy = arc.Y + arc.Height / 2;
-					// The point at StartAngle is written as the arc's end, and the point at
-					// StartAngle+SweepAngle as its start. The arc is therefore drawn backwards, in
-					// keeping with the reversed part order.
+					// For a clockwise source the point at StartAngle is written as the arc's end, and
+					// the point at StartAngle+SweepAngle as its start, so the arc is drawn backwards,
+					// in keeping with the reversed part order. Otherwise it is drawn forwards.
 					var ex = cx + arc.Width / 2 * Math.Cos(arc.StartAngle * Math.PI / 180);
 					var ey = cy + arc.Height / 2 * Math.Sin(arc.StartAngle * Math.PI / 180);
 					var sx = cx + arc.Width / 2 * Math.Cos((arc.StartAngle + arc.SweepAngle) * Math.PI / 180);
 					var sy = cy + arc.Height / 2 * Math.Sin((arc.StartAngle + arc.SweepAngle) * Math.PI / 180);
+					if (!IsSourcePathClockwise)
+					{
+						(sx, ex) = (ex, sx);
+						(sy, ey) = (ey, sy);
+					}
 
 					// The first segment starts the figure with a move. Every later segment draws a
 					// line to its start point instead.
@@ -123,14 +128,14 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 					pathBuilder.Append(" ");
 					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", sy);
 					// Radii are half the box. Rotation is 0, the large-arc flag is set only for
-					// sweeps over 180, and the sweep-direction flag is always 0.
+					// sweeps over 180, and the sweep-direction flag follows the drawing direction.
 					pathBuilder.Append(" A");
 					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", arc.Width / 2);
 					pathBuilder.Append(" ");
 					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", arc.Height / 2);
 					pathBuilder.Append(" 0 ");
 					pathBuilder.Append(arc.SweepAngle > 180 ? "1" : "0");
-					pathBuilder.Append(" 0 ");
+					pathBuilder.Append(IsSourcePathClockwise ? " 0 " : " 1 ");
 					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", ex);
 					pathBuilder.Append(" ");
 					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", ey);
@@ -140,18 +145,20 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 				}
 				else if (part is LinePathPart line)
 				{
-					// Lines are written End first, then Start, which again traverses each segment
-					// backwards.
+					// For a clockwise source lines are written End first, then Start, which again
+					// traverses each segment backwards. Otherwise Start comes first.
+					var p1 = IsSourcePathClockwise ? line.End : line.Start;
+					var p2 = IsSourcePathClockwise ? line.Start : line.End;
 					pathBuilder.Append(pathBuilder.Length == 1 ? "M" : "L");
 					pathBuilder.Append(" ");
 #pragma warning disable RS1035 // API facade should not contain any analyzer suggestions
-					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", line.End.X);
+					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", p1.X);
 					pathBuilder.Append(" ");
-					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", line.End.Y);
+					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", p1.Y);
 					pathBuilder.Append(" ");
-					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", line.Start.X);
+					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", p2.X);
 					pathBuilder.Append(" ");
-					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", line.Start.Y);
+					pathBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", p2.Y);
 					pathBuilder.Append(" ");
 #pragma warning restore RS1035 // API facade should not contain any analyzer suggestions
 				}
