@@ -28,13 +28,13 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <inheritdoc/>
 		public RectangleF? GetBounds()
 		{
-			// Width and height are signed differences. A line going left or up yields a negative
-			// size, and RectangleF does not normalize it.
+			// Width and height are absolute differences measured from the smaller coordinates,
+			// so a line going left or up still yields a non-negative size.
 			return new RectangleF(
-					Start.X,
-					Start.Y,
-					End.X - Start.X,
-					End.Y - Start.Y);
+					Math.Min(Start.X, End.X),
+					Math.Min(Start.Y, End.Y),
+					Math.Abs(End.X - Start.X),
+					Math.Abs(End.Y - Start.Y));
 		}
 
 		/// <inheritdoc/>
