@@ -791,7 +791,7 @@ namespace PelteMex.Themes
         /// </summary>
         public void Reset()
         {
-            // The font colour, background colour, family and size references are not reset here.
+            // Every value reference is reset here, including the font references.
             _Shape.Reset();
             _BgColor.Reset();
             _BgGradient.Reset();
@@ -799,6 +799,10 @@ namespace PelteMex.Themes
             _BorderColor.Reset();
             _BorderWidth.Reset();
             _BorderStyle.Reset();
+            _fontColor.Reset();
+            _fontBgColor.Reset();
+            _fontFamily.Reset();
+            _fontSize.Reset();
             _fontStyle.Reset();
         }
 

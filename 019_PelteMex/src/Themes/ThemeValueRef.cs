@@ -339,6 +339,15 @@ namespace PelteMex.Themes
 		#region Exported Functions
 
 		/// <summary>
+		/// Reset this theme string reference to the default state.
+		/// </summary>
+		public void Reset()
+		{
+			SetVal = null;
+			_curVal = _dfltVal;
+		}
+
+		/// <summary>
 		/// Make a complete clone of this structure.
 		/// </summary>
 		/// <returns>New clone and as an object.</returns>
