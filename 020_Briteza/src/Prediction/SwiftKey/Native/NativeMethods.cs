@@ -60,11 +60,11 @@ namespace Briteza.Prediction.SwiftKey.Native
         public IntPtr ModelSetDynamicWithFile(string filePath, int ngramOrder, string[] tags, int nTags, int modelType) => ModelSet_dynamicWithFile(filePath, ngramOrder, MarshallStringArray(tags), nTags, modelType);
 
         /// <summary>
-        /// filePath has no custom marshaler here, so it uses the default string marshaling rather
-        /// than UTF-8.
+        /// filePath uses the same UTF-8 custom marshaler as the other string parameters.
         /// </summary>
         [DllImport("swiftkey-c", CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr ModelSet_dynamicWithFile(
+            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Briteza.Marshalling.LPUTF8Str")]
             string filePath,
             int ngramOrder,
             IntPtr[] tags,
