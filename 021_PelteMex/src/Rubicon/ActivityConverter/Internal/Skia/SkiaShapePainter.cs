@@ -299,6 +299,12 @@ internal sealed class SkiaShapePainter
         var intervals = DashPattern(pen.LineStyle, pen.Width);
         if (intervals is not null)
             paint.PathEffect = SKPathEffect.CreateDash(intervals, 0f);
+        // The near-zero dot intervals only show with caps, which draw each dot as a pen-wide disc
+        // for the round styles and a pen-wide square for the square ones.
+        if (intervals is not null && pen.LineStyle is ThemeLineStyle.RoundDot or ThemeLineStyle.RoundDashDot)
+            paint.StrokeCap = SKStrokeCap.Round;
+        else if (intervals is not null && pen.LineStyle is ThemeLineStyle.SquareDot or ThemeLineStyle.SquareDashDot)
+            paint.StrokeCap = SKStrokeCap.Square;
         return paint;
     }
 
@@ -316,7 +322,7 @@ internal sealed class SkiaShapePainter
         float dash = width * 2f;
         return lineStyle switch
         {
-            ThemeLineStyle.RoundDot or ThemeLineStyle.SquareDot => new[] { 0.001f, dash },          // Dotted: round dots
+            ThemeLineStyle.RoundDot or ThemeLineStyle.SquareDot => new[] { 0.001f, dash },          // Dotted: the caps draw the dots
             ThemeLineStyle.RoundDash or ThemeLineStyle.SquareDash => new[] { dash, dash },          // Dashed
             ThemeLineStyle.RoundDashDot or ThemeLineStyle.SquareDashDot => new[] { dash, dash, 0.001f, dash },
             _ => null
