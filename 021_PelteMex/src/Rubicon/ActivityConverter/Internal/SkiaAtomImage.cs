@@ -167,7 +167,7 @@ internal sealed class SkiaAtomImage : IImage, IDisposable
     public bool UsesTransparency(uint rawArgb)
     {
         // Probe a coarse grid of pixels.
-        var step = Math.Max(1, (int)(_bitmap!.Width * (long)_bitmap.Height / 25_000));
+        var step = Math.Max(1, (int)Math.Sqrt(_bitmap!.Width * (long)_bitmap.Height / 25_000.0));
         var pixels = _bitmap.GetPixelSpan();
         var rowBytes = _bitmap.RowBytes;
         for (var y = 0; y < _bitmap.Height; y += step)
