@@ -85,5 +85,5 @@ internal enum ClassicMetafileRecordType
     Polyline = 805,
     TextOut = 1313,
     StretchBlt = 2851,
-    StretchDib = 244,
+    StretchDib = 3907,
 }
