@@ -30,7 +30,7 @@ public class MetafileHelper {
   public static extern int DeleteEnhMetaFile(int hmf);
 
   public static void SaveMemoryStream(MemoryStream ms, string fileName) {
-    FileStream outStream = File.OpenWrite(fileName);
+    FileStream outStream = File.Create(fileName);
 
     ms.WriteTo(outStream);
     outStream.Flush();
@@ -407,7 +407,7 @@ public class MetafileHelper {
       iParam += 4;
       int nSize = (int) BitConverter.ToUInt32(data, iParam);
 
-      iParam += 4;
+      iParam += nSize - 4;
 
       if (nIndex == 70 /* EMR_GDICOMMENT - The only thing we're interested in */) {
         return true;
