@@ -18,7 +18,7 @@ internal struct MyPlaceableMetaHeader {
   [FieldOffset(0x0A)]
   public short sRight;
   [FieldOffset(0x0C)]
-  public int sBottom;
+  public short sBottom;
   [FieldOffset(0x0E)]
   public ushort wInch;
   [FieldOffset(0x10)]
