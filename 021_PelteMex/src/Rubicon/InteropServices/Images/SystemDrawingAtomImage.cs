@@ -51,7 +51,7 @@ public class SystemDrawingAtomImage : IImage, IDisposable
     {
         try
         {
-            using (var stream = new MemoryStream())
+            var stream = new MemoryStream();
             {
                 // Copies from the reader's current position to the end, so the reader must be
                 // positioned at the start of the image data.
@@ -62,6 +62,8 @@ public class SystemDrawingAtomImage : IImage, IDisposable
 
                 // The copy left the position at the end; decoding must start from the beginning.
                 stream.Seek(0, SeekOrigin.Begin);
+                _resourceStream?.Dispose();
+                _resourceStream = stream;
                 _image = System.Drawing.Image.FromStream(stream);
             }
         }
@@ -80,8 +82,10 @@ public class SystemDrawingAtomImage : IImage, IDisposable
             if (data == null || data.Length == 0)
                 return false;
             _imageData = data;
-            // The stream is disposed as soon as decoding returns.
-            using var stream = new MemoryStream(data);
+            // The stream is kept open for the image's lifetime.
+            var stream = new MemoryStream(data);
+            _resourceStream?.Dispose();
+            _resourceStream = stream;
             _image = System.Drawing.Image.FromStream(stream);
         }
         catch (Exception x)
@@ -300,7 +304,7 @@ public class SystemDrawingAtomImage : IImage, IDisposable
     public bool UsesTransparency(uint rawArgb)
     {
         // Copies the image into a bitmap so pixels can be read whatever the source format.
-        var tempBmp = new Bitmap(_image);
+        using var tempBmp = new Bitmap(_image);
         // Forces full alpha so only the RGB part of the colour is compared; e.g. 0x00FF0000
         // becomes opaque red.
         var compareColor = Color.FromArgb((int)rawArgb | unchecked((int)0xFF000000u));
