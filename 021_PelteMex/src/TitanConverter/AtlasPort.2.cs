@@ -390,19 +390,20 @@ namespace PelteMex.TitanConverter {
                     build.AppendFormat(" + {0}",variable);
             }
             
-            // Text after the last variable is always appended with " + ". An empty build is
-            // impossible here because the no-brace case returned early.
+            // Text after the last variable is appended with " + " when something precedes it. The
+            // build can be empty here when the first '{' has no matching '}'.
             if(embeddedText.Length>prevEndPos) {
                 textPart=embeddedText.Substring(prevEndPos);
+                string joiner=build.Length>0?" + ":"";
                 if(useEmbedded)
                     build.Append(textPart);
                 else if(IsNumber(textPart))
-                    build.AppendFormat(" + {0}",textPart);
+                    build.AppendFormat("{0}{1}",joiner,textPart);
                 else {
                     if(isVariable)
-                        build.AppendFormat(" + \"{0}\"",CleanVariableName(textPart));
+                        build.AppendFormat("{0}\"{1}\"",joiner,CleanVariableName(textPart));
                     else
-                        build.AppendFormat(" + \"{0}\"",textPart);
+                        build.AppendFormat("{0}\"{1}\"",joiner,textPart);
                 }
             }
             return build.ToString();
