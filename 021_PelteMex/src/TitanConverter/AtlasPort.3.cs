@@ -33,8 +33,7 @@ namespace PelteMex.TitanConverter {
 				if (childList.Count > 0) { if (childList[0].InCustomSequence) { CurrentAtlasParent.GroupScanType = GroupScanType.Custom; } }
 
 				// Cancellation is checked once per child. OperationCanceledException is rethrown,
-				// while any other exception ends this group silently and leaves the export
-				// partial.
+				// and any other exception is passed on to the caller as well.
 				foreach (TitanButton childButton in childList) {
 
 					if (_worker != null) {
@@ -73,7 +72,6 @@ namespace PelteMex.TitanConverter {
 				}
 			}
 			catch (OperationCanceledException) { throw; }
-			catch (Exception) { }
 		}
 
 		public AtomFontStyle GetFontStyle(TitanFont titanFont) {
