@@ -147,7 +147,7 @@ namespace PelteMex.TitanConverter
                                 resultAction = string.Format("SetPosition({0}, {1})", object1, object2);
                         }
                     }
-                    else
+                    else if (xy.Length >= 2)
                     {
                         // Only the first two tokens are used. Any further tokens are ignored.
                         string x = ConvertEmbeddedToExpression(xy[0], titanButton, titanBoard);
