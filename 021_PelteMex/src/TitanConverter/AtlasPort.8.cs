@@ -891,21 +891,21 @@ namespace PelteMex.TitanConverter
 				case TitanActionEnum.RetractLeftWord:
 					resultList.Add("BeginSelection()");
 					resultList.Add("MoveCursor(\"SelectionStart\")");
-					resultList.Add("MoveCursor(\"WordBackward\")");
+					resultList.Add("MoveCursor(\"WordForward\")");
 					resultList.Add("EndSelection()");
 					break;
 
 				case TitanActionEnum.RetractLeftSentence:
 					resultList.Add("BeginSelection()");
 					resultList.Add("MoveCursor(\"SelectionStart\")");
-					resultList.Add("MoveCursor(\"SentenceBackward\")");
+					resultList.Add("MoveCursor(\"SentenceForward\")");
 					resultList.Add("EndSelection()");
 					break;
 
 				case TitanActionEnum.RetractLeftReturn:
 					resultList.Add("BeginSelection()");
 					resultList.Add("MoveCursor(\"SelectionStart\")");
-					resultList.Add("MoveCursor(\"ParagraphBackward\")");
+					resultList.Add("MoveCursor(\"ParagraphForward\")");
 					resultList.Add("EndSelection()");
 					break;
 
