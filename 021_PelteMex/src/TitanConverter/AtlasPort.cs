@@ -543,7 +543,14 @@ namespace PelteMex.TitanConverter
                 {
                     // Temporary files are removed only after the pages have been built from them.
                     _progress.Report(1f, "removingTemporaryFiles");
-                    Directory.Delete(tempPath, true);
+                    try
+                    {
+                        Directory.Delete(tempPath, true);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        _logger?.LogWarning(ex, "Could not remove temporary files at {TempPath}.", tempPath);
+                    }
                 }
             }
             catch
