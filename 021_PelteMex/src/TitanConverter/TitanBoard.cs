@@ -486,7 +486,7 @@ namespace PelteMex.TitanConverter
 
         public void SaveBoard(string boardPath, Int16 version)
         {
-            var fs = IO.File.OpenWrite(boardPath);
+            var fs = IO.File.Create(boardPath);
             var bw = new IO.BinaryWriter(fs);
 
             bw.Write((Int16)version);
