@@ -669,7 +669,7 @@ namespace PelteMex.TitanConverter
                 bw.Write((int)VertexCount);
             }
 
-            bw.Write((int)UsageCount);
+            bw.Write((int)(version == 106 ? VertexCount : UsageCount));
 
             if (version >= 118)
             {
