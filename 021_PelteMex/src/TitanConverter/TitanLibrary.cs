@@ -213,7 +213,7 @@ namespace PelteMex.TitanConverter
       SetLanguage("fi", "Finnish", TitanLanguageEnum.Finnish, 1252);
       SetLanguage("hmn", "Hmong", TitanLanguageEnum.Hmong, 1252);
       SetLanguage("en-AU", "English (AUS)", TitanLanguageEnum.English_Australia, 1252);
-      SetLanguage("hu", "Hungarian", TitanLanguageEnum.Hungarian, 1252);
+      SetLanguage("hu", "Hungarian", TitanLanguageEnum.Hungarian, 1250);
       SetLanguage("pl", "Polish", TitanLanguageEnum.Polish, 1250);
       SetLanguage("ru", "Russian", TitanLanguageEnum.Russian, 1251);
       SetLanguage("tr", "Turkish", TitanLanguageEnum.Turkish, 1254);
