@@ -88,6 +88,10 @@ namespace PelteMex.TitanConverter
                                                     baseFolderName = Path.Combine(baseFolderName, baseList[i]);
                                                 }
                                             }
+                                            else
+                                            {
+                                                break;
+                                            }
                                         }
                                     }
                                 }
@@ -606,7 +610,7 @@ namespace PelteMex.TitanConverter
                                 {
                                     Directory.CreateDirectory(outputFolder);
                                 }
-                                FileStream os = File.OpenWrite(outputPath);
+                                FileStream os = File.Create(outputPath);
                                 if (remain < 0)
                                 {
                                     // zip file has no size...
