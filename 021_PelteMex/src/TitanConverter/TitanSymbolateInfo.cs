@@ -83,9 +83,7 @@ namespace PelteMex.TitanConverter
         /// </summary>
         public void Read(BinaryReader br, short version)
         {
-            // Before version 110 the block is empty and nothing is read, yet Write always emits
-            // every field. Writing an older version therefore produces bytes that Read for that
-            // version will not consume.
+            // Before version 110 the block is empty and nothing is read or written.
             if (version >= 110)
             {
                 UseFixedWidth = br.ReadByte() != 0;
@@ -138,6 +136,11 @@ namespace PelteMex.TitanConverter
         /// </summary>
         public void Write(BinaryWriter bw, short version)
         {
+            if (version < 110)
+            {
+                return;
+            }
+
             TitanHelper.WriteBoolean(bw, UseFixedWidth);
             TitanHelper.WriteBoolean(bw, TextOnBottom);
 
