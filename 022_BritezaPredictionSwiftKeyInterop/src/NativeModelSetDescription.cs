@@ -12,8 +12,8 @@ namespace Briteza.Prediction.SwiftKey.Interop
         public NativeModelSetDescription(INativeMethods nativeMethods, string filePath, int ngramOrder, string[] tags = null, DynamicModelType modelType = DynamicModelType.Cluster)
         {
             _nativeMethods = nativeMethods ?? throw new ArgumentNullException("Native Methods cannot be null, is this platform supported?");
-            // tags.Length is read directly, so tags must not be null here even though the
-            // parameter defaults to null.
+            // A null tags argument is treated as an empty tag list.
+            tags = tags ?? new string[0];
             Impl = _nativeMethods.ModelSetDynamicWithFile(filePath, ngramOrder, tags, tags.Length, (int)modelType);
         }
 

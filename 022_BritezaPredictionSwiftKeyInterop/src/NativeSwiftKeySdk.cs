@@ -29,8 +29,7 @@ namespace Briteza.Prediction.SwiftKey.Interop
 
         public Task<IModelSetDescription> CreateDynamicModelSetDescription(string filePath, int ngramOrder, string[] tags = null, DynamicModelType modelType = DynamicModelType.Cluster)
         {
-            // A null tags argument becomes a single empty tag, because the description reads
-            // tags.Length.
+            // A null tags argument becomes a single empty tag.
             tags = tags ?? new[] { "" };
             return Task.FromResult((IModelSetDescription)new NativeModelSetDescription(_nativeMethods, filePath, ngramOrder, tags, modelType));
         }
