@@ -1,4 +1,5 @@
 using Color = System.Drawing.Color;
+using Common.Base.DataTypes;
 using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
@@ -44,6 +45,18 @@ public class RenderDataTests(EngineFixture engine)
         Assert.True(data[board.Hello].Visible);
         board.Activity.SetApplicationMode(ApplicationMode.Design, board.Activity.GetCurrentPageId());
         Assert.True(board.Render()[board.Next] is { Hidden: true, Visible: true });
+    }
+
+    [Fact]
+    public async Task AButtonFontOf12PointsDrawsAt16PixelsAndReadsBackAs12()
+    {
+        using var board = await Board.Build(engine, "RenderFont");
+        await board.Set(board.Hello, "Font", new AtomFont("DejaVu Sans", 12, AtomFontStyle.Regular), AtomPropertyType.Font);
+        Dictionary<string, AtomRenderData> data = board.Render();
+        string symbol = data.Values.Single(d => d.ParentAtomId == board.Hello).AtomId;
+        var label = Assert.IsType<LabelRenderData>(data.Values.Single(d => d.ParentAtomId == symbol));
+        Assert.Equal(16, label.Shapes.Cast<TextDrawShape>().Single().Font.Size);
+        Assert.Equal(12, ((AtomFont)board.Activity.GetDesignerInterface().GetAtom(board.Hello).PropertyValues.First(p => p.Name == "Font").Value).Size);
     }
 
     /// <summary>The text shapes of the label inside a button's symbol area: text and colour.</summary>
