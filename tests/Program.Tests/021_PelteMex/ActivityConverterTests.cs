@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 using Brevity;
 using Microsoft.Extensions.Logging.Abstractions;
+using PelteMex.Atom.Render;
 using PelteMex.AtlasCore.NetStandard.BrevitySearch;
 using PelteMex.LWData;
 using PelteMex.Rubicon.ActivityConverter;
@@ -171,6 +172,19 @@ public class HeadlessActivityConverterTests(ConvertedBoard converted) : IClassFi
 
         Assert.True(result.Succeeded, string.Join(",", result.Warnings));
         Assert.Equal(1, result.PageCount);
+    }
+
+    [Fact]
+    public void KeyColourFillingASmallSquareOfALargeBitmapIsFoundForTransparency()
+    {
+        // The converter's statics (the fixture) make ImageFactory load Skia images, as for bitmap art.
+        using var bitmap = new SKBitmap(1000, 1000);
+        bitmap.Erase(SKColors.White);
+        bitmap.Erase(SKColors.Red, new SKRectI(45, 45, 75, 75));
+
+        using var image = ImageFactory.LoadFromData(bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+
+        Assert.True(image.UsesTransparency(0xFFFF0000));
     }
 
     [Theory]
