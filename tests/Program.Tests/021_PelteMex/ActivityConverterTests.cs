@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO.Compression;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Linq;
 using Brevity;
@@ -8,6 +9,7 @@ using PelteMex.Atom.Render;
 using PelteMex.AtlasCore.NetStandard.BrevitySearch;
 using PelteMex.LWData;
 using PelteMex.Rubicon.ActivityConverter;
+using PelteMex.Rubicon.InteropServices.Images;
 using PelteMex.TitanConverter;
 using ProjectSys;
 using SkiaSharp;
@@ -200,5 +202,19 @@ public class HeadlessActivityConverterTests(ConvertedBoard converted) : IClassFi
         Assert.Equal(["InvalidPackage"], result.Warnings);
         Assert.False(File.Exists(output));
         Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Boardmaker Studio", "escaped-021.bm2")));
+    }
+}
+
+public class MetafileHelperTests
+{
+    [Fact]
+    public void EnhancedMetafileCommentAfterAnotherRecordIsFound()
+    {
+        // Header (108 bytes, 4 records), SETMAPMODE, GDICOMMENT, EOF: the walk must step by each record's size.
+        uint[] header = new uint[27];
+        (header[0], header[1], header[10], header[11], header[12], header[13]) = (1, 108, MetafileHelper.EnhancedSignature, 0x10000, 156, 4);
+        byte[] emf = MemoryMarshal.AsBytes<uint>([.. header, 17, 12, 1, 70, 16, 4, 0, 14, 20, 0, 16, 20]).ToArray();
+
+        Assert.True(MetafileHelper.EnhancedHasComments(emf));
     }
 }
