@@ -150,6 +150,23 @@ public class HeadlessActivityConverterTests(ConvertedBoard converted) : IClassFi
     }
 
     [Fact]
+    public void ASetPositionActionWithNoCoordinatesStillConvertsEveryButtonOfTheBoard()
+    {
+        string dir = Directory.CreateTempSubdirectory("conv021-").FullName;
+        TitanBoard board = LegacyBoards.Build("DejaVu Sans", "Hello", "World");
+        board.ButtonList[0].ActionList = [new TitanAction(TitanActionEnum.SetPosition) { Data = "@\0\0"u8.ToArray() }];
+        board.SaveBoard(Path.Combine(dir, "Test.bm2"), TitanBoard.MaxBoardVersion);
+
+        HeadlessConversionResult result = converted.Converter.Convert(Path.Combine(dir, "Test.bm2"), Path.Combine(dir, "out.bpf"));
+
+        Assert.True(result.Succeeded, string.Join(",", result.Warnings));
+        using MpsManager activity = Open(result.OutputPath);
+        XDocument xml = null;
+        Assert.True(activity.FindFirstPage(true).GetAltStream(MpsPage.PAGE_STREAM_INDEX).Load((r, _) => (xml = XDocument.Load(r.BaseStream)) != null, null));
+        Assert.Equal(2, xml.Descendants("button").Count());
+    }
+
+    [Fact]
     public void ThumbnailGeneratorRendersTheSavedPageAtThumbnailSizeWithTheButtonsPainted()
     {
         using MpsManager activity = Open(converted.Result.OutputPath);
