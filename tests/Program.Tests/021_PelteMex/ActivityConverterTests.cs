@@ -207,6 +207,25 @@ public class HeadlessActivityConverterTests(ConvertedBoard converted) : IClassFi
     }
 
     [Theory]
+    [InlineData(106)] // freeform outlines start here, their vertex count in the slot later versions use for the usage count
+    [InlineData(109)] // symbolate buttons start here, with no symbolate settings stored before 110
+    public void BoardSavedAsOlderVersionWithFreeformOrSymbolateButtonConverts(short version)
+    {
+        string dir = Directory.CreateTempSubdirectory("conv021-").FullName, path = Path.Combine(dir, "Test.bm2");
+        TitanBoard board = LegacyBoards.Build("DejaVu Sans", "Hello", "World");
+        if (version == 106)
+            (board.ButtonList[0].VertexCount, board.ButtonList[0].Vertices) = (3, [new(50000, 50000), new(350000, 50000), new(50000, 350000)]);
+        else
+            (board.ButtonList[0].ButtonType, board.ButtonList[0].Status.SymbolateInfo) = (TitanButtonType.Symbolate, new TitanSymbolateInfo());
+        board.SaveBoard(path, version);
+
+        HeadlessConversionResult result = converted.Converter.Convert(path, Path.Combine(dir, "out.bpf"));
+
+        Assert.True(result.Succeeded, string.Join(",", result.Warnings));
+        Assert.Equal(1, result.PageCount);
+    }
+
+    [Theory]
     [InlineData("Test.bm2", 1)]
     [InlineData("../escaped-021.bm2", 0)]
     public void PackageWithTruncatedPayloadOrParentPathIsRefusedAsInvalid(string entryName, int cut)
