@@ -261,7 +261,6 @@ namespace PelteMex.AppManager
             {
                 // Remove the child so dynamic layout doesn't check it while doing
                 // the RemoveEmptySpace thing.
-                // BUG 7834
                 if (_curParent == _origParent || _curParent == dropAtom.Parent)
                 {
                     // IndexOf is taken before removal because the index is needed to shift the
@@ -270,7 +269,7 @@ namespace PelteMex.AppManager
                     if (index >= 0)
                     {
                         _curParent.RemoveChild(dropAtom);
-                        // Need to adjust for where we were removed (BUG 9578)
+                        // Need to adjust for where we were removed
                         if (index < pos.Z && pos.Z != 100000)
                         {
                             pos.Z--;
@@ -487,7 +486,7 @@ namespace PelteMex.AppManager
             }
 
             // Show a placeholder if dynamic because dynamic removes atoms from 
-            // layout (BUG 7294), but not for computer assisted.
+            // layout, but not for computer assisted.
             // It should only show the placeholder if we
             // are dynamic dynamic, not using the remove empty space trick
             if (parent.IsOptionVisible(parent.DynamicInsert))

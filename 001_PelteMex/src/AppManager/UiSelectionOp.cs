@@ -176,7 +176,7 @@ public class UiSelectionOp : UiMarqueeOp
                         FinishNudge();
 
                         // return Commit because we don't select the atom in NonDynamic mode
-                        // Issue 100458 - note that Commit here means that I'm not supposed to 
+                        // Note that Commit here means that I'm not supposed to 
                         // adjust my selection at all, and should just allow the newOp to proceed
                         return OpResult.Commit;
                     }

@@ -211,7 +211,7 @@ namespace PelteMex.AppManager {
 
       if (type == MouseActionType.SelectDown) {
         if (_dragState == DragState.None) {
-          //Bug 13966 - Changed to the point the mouse was pressed before changed to hidden mode on target press
+          //Changed to the point the mouse was pressed before changed to hidden mode on target press
           Point p;
           // Press-and-select starts from the centre of the pressed atom's screen rectangle, e.g.
           // (10,20,40,60) gives (30,50); with no atom it starts at (0,0).
