@@ -1960,7 +1960,7 @@ public class DesignMode: AppModeHandler
         {
             // The insert position is in the client coordinates of the destination page, computed
             // from the bounding box of the source page plus the offset.
-            var insertPos = new AtomInsertPos(new Point(pageBB.X + offsetX, pageBB.Y + offsetY), 100000);
+            var insertPos = new AtomInsertPos(new Point(pageBB.X + offsetX, pageBB.Y + offsetY), AtomOpen.LastZOrderInsertValue);
             // parentHint is null so InsertAtPos will HitTest at the insert position on the
             // destination page to find the correct parent.  Passing the source parent (which
             // isn't in the destination page's tree) would cause addIfNoHit to be skipped.

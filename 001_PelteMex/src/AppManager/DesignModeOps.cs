@@ -270,7 +270,7 @@ namespace PelteMex.AppManager
                     {
                         _curParent.RemoveChild(dropAtom);
                         // Need to adjust for where we were removed
-                        if (index < pos.Z && pos.Z != 100000)
+                        if (index < pos.Z && pos.Z != AtomOpen.LastZOrderInsertValue)
                         {
                             pos.Z--;
                         }
