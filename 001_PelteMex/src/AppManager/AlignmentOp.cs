@@ -87,12 +87,12 @@ namespace PelteMex.AppManager
 			}
 			else if ( _type == AlignmentType.Right )
 			{
-				rectAlign.X = ( ( Atom.Atom )atom.Parent ).ClientRect.Width - rectAlign.Width;
+				rectAlign.X = atom.Parent.ClientRect.Width - rectAlign.Width;
 			}
 			else if ( _type == AlignmentType.HCenter )
 			{
 				// Centring uses integer division: a 100 px parent and a 31 px child give X = 34.
-				rectAlign.X = ( ( ( Atom.Atom )atom.Parent ).ClientRect.Width - rectAlign.Width ) / 2;
+				rectAlign.X = ( atom.Parent.ClientRect.Width - rectAlign.Width ) / 2;
 			}
 			else if ( _type == AlignmentType.Top )
 			{
@@ -100,16 +100,16 @@ namespace PelteMex.AppManager
 			}
 			else if ( _type == AlignmentType.Bottom )
 			{
-				rectAlign.Y = ( ( Atom.Atom )atom.Parent ).ClientRect.Height - rectAlign.Height;
+				rectAlign.Y = atom.Parent.ClientRect.Height - rectAlign.Height;
 			}
 			else if ( _type == AlignmentType.VCenter )
 			{
-				rectAlign.Y = ( ( ( Atom.Atom )atom.Parent ).ClientRect.Height - rectAlign.Height ) / 2;
+				rectAlign.Y = ( atom.Parent.ClientRect.Height - rectAlign.Height ) / 2;
 			}
 			else if ( _type == AlignmentType.Center )
 			{
-				rectAlign.X = ( ( ( Atom.Atom )atom.Parent ).ClientRect.Width - rectAlign.Width ) / 2;
-				rectAlign.Y = ( ( ( Atom.Atom )atom.Parent ).ClientRect.Height - rectAlign.Height ) / 2;
+				rectAlign.X = ( atom.Parent.ClientRect.Width - rectAlign.Width ) / 2;
+				rectAlign.Y = ( atom.Parent.ClientRect.Height - rectAlign.Height ) / 2;
 			}
 
 			atom.BoundingBox = rectAlign;
@@ -206,7 +206,7 @@ namespace PelteMex.AppManager
 					Rectangle	rect = atom.ScreenRect;
 					// Container bounds are read before conversion so the moved rectangle can be
 					// clamped to the parent.
-					Rectangle	rectContainer = ( ( Atom.Atom )atom.Parent ).ClientRect;
+					Rectangle	rectContainer = atom.Parent.ClientRect;
 
 					// Now move it to it's proper client alignment...
 
@@ -242,7 +242,7 @@ namespace PelteMex.AppManager
 
 					// Convert to relative, and be sure all is okay...
 
-					( ( Atom.Atom )atom.Parent ).ScreenToClient( ref rect );
+					atom.Parent.ScreenToClient( ref rect );
 					Atom.Atom.ValidateBoundingBox( ref rect, rectContainer );
 
 					// Now put it into the atom...

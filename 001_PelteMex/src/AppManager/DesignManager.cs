@@ -93,7 +93,7 @@ namespace PelteMex.AppManager
             }
             foreach (IMainWindowHost w in _appMngr.AppUI.OpenWindows)
             {
-                ((PelteMex.Atom.Atom)w.MainWindow).Invalidate();
+                w.MainWindow.Invalidate();
             }
         }
 

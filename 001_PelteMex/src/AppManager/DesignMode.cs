@@ -1429,12 +1429,12 @@ public class DesignMode: AppModeHandler
             // the removal, so exactly one frame carries the first style.
             if (_selectionList.Count > 1 && selection == _selectionList[0])
             {
-                ((SelectionFrame)_selectionList[1]).Set(GetSelectionStyle(_selectionList[1].Atom, 0));
+                _selectionList[1].Set(GetSelectionStyle(_selectionList[1].Atom, 0));
                 SelectionInvalidate(_selectionList[1]);
             }
         }
 
-        ((List<DesignSelection>)_selectionList).Remove(selection);
+        _selectionList.Remove(selection);
         SetLabelTextSelection(true);
         SelectionChangeNotify(bNotify);
         return true;
@@ -1491,16 +1491,16 @@ public class DesignMode: AppModeHandler
             return true;
         }
 
-        ((SelectionFrame)_selectionList[0]).Set(GetSelectionStyle(_selectionList[0].Atom, 1));
+        _selectionList[0].Set(GetSelectionStyle(_selectionList[0].Atom, 1));
         if (bDraw)
         {
             SelectionInvalidate(_selectionList[0]);
         }
 
-        ((List<DesignSelection>)_selectionList).Remove(selection);
+        _selectionList.Remove(selection);
         _selectionList.Insert(0, selection);
 
-        ((SelectionFrame)_selectionList[0]).Set(GetSelectionStyle(_selectionList[0].Atom, 0));
+        _selectionList[0].Set(GetSelectionStyle(_selectionList[0].Atom, 0));
         if (bDraw)
         {
             SelectionInvalidate(_selectionList[0]);
@@ -1947,7 +1947,7 @@ public class DesignMode: AppModeHandler
             // coordinates because AtomAdd expects a screen point and converts back itself.
             var sourceLocalPos = page.ClientToLocal(new Point(pageBB.X + offsetX, pageBB.Y + offsetY));
             var screenPos = PageToScreen(sourceLocalPos);
-            AtomAdd(clone, screenPos, page as AtomOpen, true, true, false);
+            AtomAdd(clone, screenPos, page, true, true, false);
             clone.ValidateName();
             MakeDirty(clone);
         }
@@ -3886,7 +3886,7 @@ public class DesignMode: AppModeHandler
 
     public void ScalePageToScreen(ref PointF pt)
     {
-        var cloned = ((Atom.Atom)Owner.MainWindow.CurrentPage).ScreenMatrix.Clone();
+        var cloned = Owner.MainWindow.CurrentPage.ScreenMatrix.Clone();
         // Translation is removed, so only scale and rotation are applied. This is right for
         // offsets and sizes, not for positions.
         cloned.ResetTranslation();
@@ -3895,7 +3895,7 @@ public class DesignMode: AppModeHandler
 
     public void ScaleScreenToPage(ref PointF pt)
     {
-        var cloned = ((Atom.Atom)Owner.MainWindow.CurrentPage).ScreenMatrix.Clone();
+        var cloned = Owner.MainWindow.CurrentPage.ScreenMatrix.Clone();
         cloned.ResetTranslation();
         cloned.Invert();
         cloned.TransformPoint(ref pt);

@@ -343,7 +343,7 @@ namespace PelteMex.AppManager
                     // it is turned back on only in that case.
                     _origParent.LayoutEnabled = true;
                 }
-                (_origParent as Atom).Invalidate();
+                _origParent.Invalidate();
             }
 
             // Let the dropAtom know about the move
@@ -403,7 +403,7 @@ namespace PelteMex.AppManager
                 {
                     _origParent.LayoutEnabled = true;
                 }
-                (_origParent as Atom).Invalidate();
+                _origParent.Invalidate();
             }
             else
             {

@@ -83,16 +83,16 @@ namespace PelteMex.AppManager
 
             // Scroll follows the pointer by the screen delta since the last move, and is then
             // clamped to the allowed range.
-            Point newScroll = new Point(((Atom.Atom)_appWin.MainWindow).Scroll.X + xDiff,
-                                        ((Atom.Atom)_appWin.MainWindow).Scroll.Y + yDiff);
+            Point newScroll = new Point(_appWin.MainWindow.Scroll.X + xDiff,
+                                        _appWin.MainWindow.Scroll.Y + yDiff);
             _appWin.ValidateScrollBounds(ref newScroll);
 
-            ((Atom.Atom)_appWin.MainWindow).Scroll = newScroll;
+            _appWin.MainWindow.Scroll = newScroll;
             // The origin is reset each move, so deltas are incremental rather than measured from
             // the press.
             _mouseStart = mousePos;
 
-            ((Atom.Atom)_appWin.MainWindow).Invalidate();
+            _appWin.MainWindow.Invalidate();
             // Redraws at once so the page tracks the pointer during the drag.
             _appWin.Update();
 
@@ -101,7 +101,7 @@ namespace PelteMex.AppManager
 
         public override OpResult OnKeyDown(KeyEventArgs e, ref IOp newOp)
         {
-            Point oldScroll = ((Atom.Atom)_appWin.MainWindow).Scroll;
+            Point oldScroll = _appWin.MainWindow.Scroll;
             Point newScroll = oldScroll;
 
             switch (e.KeyCode)
@@ -126,8 +126,8 @@ namespace PelteMex.AppManager
             if (newScroll != oldScroll)
             {
                 _appWin.ValidateScrollBounds(ref newScroll);
-                ((Atom.Atom)_appWin.MainWindow).Scroll = newScroll;
-                ((Atom.Atom)_appWin.MainWindow).Invalidate();
+                _appWin.MainWindow.Scroll = newScroll;
+                _appWin.MainWindow.Invalidate();
                 _appWin.Update();
             }
 

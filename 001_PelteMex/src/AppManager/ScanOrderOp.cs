@@ -115,7 +115,7 @@ namespace PelteMex.AppManager
       _owner.SetStatusText("Click a group to set the scan order.  Right click for more options.", StatusTextType.Normal);
 
       // The top page is the starting active group, so its items show indicators before any click.
-      SetActiveGroup((AtomOpen)_mainWnd.TopPage);
+      SetActiveGroup(_mainWnd.TopPage);
       _owner.AtomCommander.SendCommandAsync(new ScanToolCommand(_scanableChildren, _activeGroup, _hotGroup, _overlayWidth, _overlayHeight));
     }
     #endregion
@@ -169,7 +169,7 @@ namespace PelteMex.AppManager
       _owner.CursorSet(AtomCore.AtomCursors.Default);
 
       // See if it matches the existing atom.
-      Drawing.Point mousePoint = new Drawing.Point((int)pt.X, (int)pt.Y);
+      Drawing.Point mousePoint = new Drawing.Point(pt.X, pt.Y);
       AtomOpen activeAtom = this.ActiveGroupAtom;
       AtomOpen hotAtom = this.HotGroupAtom;
       Atom groupAtom = _mainWnd.ScanGroupHitTest(mousePoint);

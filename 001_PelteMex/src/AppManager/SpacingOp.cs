@@ -186,7 +186,7 @@ public class SpacingOp : Op
 			Rectangle newRect = atom.BoundingBox;
 			newRect.X = targetX;
 			newRect.Y = targetY;
-			Atom.Atom.ValidateBoundingBox(ref newRect, ((Atom.Atom)atom.Parent).ClientRect);
+			Atom.Atom.ValidateBoundingBox(ref newRect, atom.Parent.ClientRect);
 			atom.BoundingBox = newRect;
 		}
 	}

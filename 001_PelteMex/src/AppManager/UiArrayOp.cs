@@ -341,7 +341,7 @@ namespace PelteMex.AppManager
                 // Screen position of the parent's client origin, used to turn a ring slot's screen
                 // position back into the original's parent-relative bounding box.
                 Point ofs = _atom.Parent.ClientRect.Location;
-                PelteMex.Atom.Atom.MapPoint((Atom.Atom)_atom.Parent, false, null, false, ref ofs);
+                PelteMex.Atom.Atom.MapPoint(_atom.Parent, false, null, false, ref ofs);
                 _parentOfs = ofs;
             }
 
@@ -351,7 +351,7 @@ namespace PelteMex.AppManager
                 // Screen offset of the grandparent's client area; candidate rectangles are shifted
                 // by it before hit testing against the parent.
                 Point ofs = _atom.Parent.Parent.ClientRect.Location;
-                PelteMex.Atom.Atom.MapPoint((Atom.Atom)_atom.Parent.Parent, false, null, false, ref ofs);
+                PelteMex.Atom.Atom.MapPoint(_atom.Parent.Parent, false, null, false, ref ofs);
                 _intersectOfs = ofs;
             }
         }
@@ -383,7 +383,7 @@ namespace PelteMex.AppManager
                 _owner.AtomAdd(newAtom, (Point)_items[i].Point, _atom.Parent, true, true, false);
             }
 
-            ((Atom.Atom)_atom.Parent).Invalidate();
+            _atom.Parent.Invalidate();
             _owner.MakeDirty(_atom);
             _owner.SelectionsUpdate();
             _owner.SelectionChangeNotify();

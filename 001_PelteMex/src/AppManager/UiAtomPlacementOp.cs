@@ -136,7 +136,7 @@ namespace PelteMex.AppManager
                 Rectangle atomRect = atom.BoundingBox;
                 // Converts the rectangle to the parent's local space before it is mapped to screen
                 // for the insert position.
-                atomRect.Location = ((Atom.Atom)atom.Parent).ClientToLocal(atomRect.Location);
+                atomRect.Location = atom.Parent.ClientToLocal(atomRect.Location);
                 Point point = new Point(atom.ScreenRect.X, atom.ScreenRect.Y);
 
                 // The new parent is searched under the atom's top-left, skipping the placed atoms
@@ -411,10 +411,10 @@ namespace PelteMex.AppManager
                 rect.Y = startPoint.Y + toolItem.AtomOffset.Y - offsetPoint.Y;
                 _owner.SnapAndSizeToGrid(ref rect);
 
-                toolItem.TargetAtom.Parent = (AtomOpen)_owner.Owner.MainWindow.CurrentPage;
+                toolItem.TargetAtom.Parent = _owner.Owner.MainWindow.CurrentPage;
                 // The location is converted from page-local into the page client space before
                 // being stored as the bounding box.
-                rect.Location = ((Atom.Atom)_owner.Owner.MainWindow.CurrentPage).LocalToClient(rect.Location);
+                rect.Location = _owner.Owner.MainWindow.CurrentPage.LocalToClient(rect.Location);
             
                 toolItem.TargetAtom.BoundingBox = rect;
             }

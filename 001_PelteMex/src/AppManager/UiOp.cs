@@ -324,7 +324,7 @@ namespace PelteMex.AppManager
                         if (_owner.DesignMngr.GridSnap && item.Atom.Parent != null)
                         {
                             Rectangle pageRect = newRect;
-                            ((Atom.Atom)item.Atom.Parent).ClientToScreen(ref pageRect);
+                            item.Atom.Parent.ClientToScreen(ref pageRect);
                             pageRect = _owner.ScreenToPage(pageRect);
 
                             int gridSize = _owner.DesignMngr.GridSize;
@@ -353,7 +353,7 @@ namespace PelteMex.AppManager
                                 pageRect.Height = DesignSnap.SnapToGrid(pageRect.Bottom, gridSize, DesignSnapType.Nearest) - pageRect.Y;
                             }
                             pageRect = _owner.PageToScreen(pageRect);
-                            ((Atom.Atom)item.Atom.Parent).ScreenToClient(ref pageRect);
+                            item.Atom.Parent.ScreenToClient(ref pageRect);
                             newRect = pageRect;
                         }
 
@@ -387,7 +387,7 @@ namespace PelteMex.AppManager
             {
                 // A child's rect is kept within its parent's client area before it is applied.
                 // Top-level atoms are not constrained.
-                Atom.Atom.ValidateBoundingBox(ref rect, ((Atom.Atom)sel.Atom.Parent).ClientRect);
+                Atom.Atom.ValidateBoundingBox(ref rect, sel.Atom.Parent.ClientRect);
             }
 
             sel.Atom.ResizeBoundingBox(rect);

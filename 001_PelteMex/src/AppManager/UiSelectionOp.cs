@@ -625,7 +625,7 @@ public class UiSelectionOp : UiMarqueeOp
                 // Atoms with a parent are clamped to the parent's client area. Atoms without a
                 // parent are not clamped.
                 if (atom.Parent != null)
-                    Atom.Atom.ValidateBoundingBox(ref bb, ((Atom.Atom)atom.Parent).ClientRect);
+                    Atom.Atom.ValidateBoundingBox(ref bb, atom.Parent.ClientRect);
 
                 atom.BoundingBox = bb;
                 _owner.MakeDirty(atom);
