@@ -71,7 +71,7 @@ namespace PelteMex.Rubicon.Images
                 // then cached next to the other thumbnails so later calls skip this step.
                 using var mpsManager = new MpsManager(_logger);
                 mpsManager.OpenForProjectPropertiesReadOnly(templateFullPath);
-                byte[] rawThumbnail = ((MpsFolder)mpsManager.RootProject).LoadFallbackThumbnailRaw();
+                byte[] rawThumbnail = mpsManager.RootProject.LoadFallbackThumbnailRaw();
 
                 Directory.CreateDirectory(Directory.GetParent(thumbnailFullPath).FullName);
                 File.WriteAllBytes(thumbnailFullPath, rawThumbnail);

@@ -141,7 +141,7 @@ namespace PelteMex.Rubicon.Input
 				// gesture from before the claim carries over.
 				if (!active && _inputMethod != null)
 				{
-					_inputMethod.SetTarget((IInputHandler)null, MainWindow);
+					_inputMethod.SetTarget(null, MainWindow);
 					_inputMethod.Reset();
 				}
 

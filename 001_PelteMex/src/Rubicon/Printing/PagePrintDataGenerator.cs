@@ -37,7 +37,7 @@ public class PagePrintDataGenerator : IPagePrintDataGenerator
         var dc = new AtomDC(textMeasurementService);
         // A hidden main window with its own script context, so printing does not disturb the
         // visible window.
-        _printWindow = new MainWindow(appMngr, new MpsContext(manager, (AseEngine)appMngr.ScriptEngine, null),
+        _printWindow = new MainWindow(appMngr, new MpsContext(manager, appMngr.ScriptEngine, null),
             new PrintMainWndHost(mode), dc);
     }
 
@@ -86,7 +86,7 @@ public class PagePrintDataGenerator : IPagePrintDataGenerator
         // Content extent is measured from the origin and clipped to the page, for example children
         // reaching 900x400 on an 800x600 page give 800x400.
         if (width <= 0 || height <= 0) return Size.Empty;
-        return new Size(Math.Min(width, (int)size.Width), Math.Min(height, (int)size.Height));
+        return new Size(Math.Min(width, size.Width), Math.Min(height, size.Height));
     }
 
     public Size GetPageSizeLive(string pageId)

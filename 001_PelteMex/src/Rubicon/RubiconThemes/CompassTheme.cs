@@ -287,14 +287,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             props[x].FontSize = 14;
             // Index [0] takes the first shade of the palette's Black entry.
             props[x].FontColor = Colors[(int)AtlasThemeColor.Black][0];
-            ((ThemeProp)props[x]).FontBgColor = Color.Transparent;
-            ((ThemeProp)props[x]).FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Regular);
+            props[x].FontBgColor = Color.Transparent;
+            props[x].FontStyle = new ThemeEnumRef<Common.Base.DataTypes.AtomFontStyle>(null, Common.Base.DataTypes.AtomFontStyle.Regular);
          }
 
          props[0].Name = "Default";
          props[0].BgColor = new ThemeColorRef(null, 0, 1);
          props[0].BgGradient = ThemeGradient.None;
-         ((ThemeProp)props[0]).BgGradientColor = new ThemeColorRef(null, 0, 3);
+         props[0].BgGradientColor = new ThemeColorRef(null, 0, 3);
          props[0].BorderColor = Color.Black;
          props[0].BorderWidth = 1;
          // The Default style sets Shape after the shared loop value, so it is drawn as a rounded
@@ -304,7 +304,7 @@ namespace PelteMex.Rubicon.RubiconThemes
          props[1].Name = "Colored Fill";
          props[1].BgColor = new ThemeColorRef(null, 0, 0);
          props[1].BgGradient = ThemeGradient.None;
-         ((ThemeProp)props[1]).BgGradientColor = new ThemeColorRef(null, 0, 4);
+         props[1].BgGradientColor = new ThemeColorRef(null, 0, 4);
          props[1].BorderColor = new ThemeColorRef(null, 0, 7);
          props[1].BorderWidth = 1;
          props[1].Shape = ShapeType.Rectangle;
@@ -312,22 +312,22 @@ namespace PelteMex.Rubicon.RubiconThemes
          props[1].FontColor = Colors[3][5];
 
          props[2].Name = "White Face";
-         ((ThemeProp)props[2]).BgColor = Color.White;
-         ((ThemeProp)props[2]).BgGradient = ThemeGradient.None;
-         ((ThemeProp)props[2]).BgGradientColor = Colors[0][0];
-         ((ThemeProp)props[2]).BorderColor = new ThemeColorRef(null, 0, 0);
-         ((ThemeProp)props[2]).BorderWidth = 2;
-         ((ThemeProp)props[2]).Shape = ShapeType.RoundedRect1;
-         ((ThemeProp)props[2]).FontColor = Color.Black;
+         props[2].BgColor = Color.White;
+         props[2].BgGradient = ThemeGradient.None;
+         props[2].BgGradientColor = Colors[0][0];
+         props[2].BorderColor = new ThemeColorRef(null, 0, 0);
+         props[2].BorderWidth = 2;
+         props[2].Shape = ShapeType.RoundedRect1;
+         props[2].FontColor = Color.Black;
 
          props[3].Name = "Round";
-         ((ThemeProp)props[3]).BgColor = Color.White;
-         ((ThemeProp)props[3]).BgGradient = ThemeGradient.None;
-         ((ThemeProp)props[3]).BgGradientColor = Colors[0][0];
-         ((ThemeProp)props[3]).BorderColor = new ThemeColorRef(null, 0, 0);
-         ((ThemeProp)props[3]).BorderWidth = 2;
-         ((ThemeProp)props[3]).Shape = ShapeType.Circle;
-         ((ThemeProp)props[2]).FontColor = Color.Black;
+         props[3].BgColor = Color.White;
+         props[3].BgGradient = ThemeGradient.None;
+         props[3].BgGradientColor = Colors[0][0];
+         props[3].BorderColor = new ThemeColorRef(null, 0, 0);
+         props[3].BorderWidth = 2;
+         props[3].Shape = ShapeType.Circle;
+         props[2].FontColor = Color.Black;
 
          return props;
       }

@@ -68,7 +68,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 0;
 				// The font colour has no fixed colour here, only the reference numbers 1 and 0.
-				_prop.FontColor = new ThemeColorRef(null as Color?, 1, 0);
+				_prop.FontColor = new ThemeColorRef(null, 1, 0);
 				_prop.Shape = ShapeType.Rectangle;
 			}
 		}
@@ -80,7 +80,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgColor = new ThemeColorRef(Color.FromArgb(255, 204, 51), 0, 0);
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 0;
-				_prop.FontColor = new ThemeColorRef(null as Color?, 1, 0);
+				_prop.FontColor = new ThemeColorRef(null, 1, 0);
 				_prop.Shape = ShapeType.Rectangle;
 			}
 		}
@@ -93,7 +93,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 0;
 				// Unlike the other buttons, the font colour uses reference number 3 rather than 1.
-				_prop.FontColor = new ThemeColorRef(null as Color?, 3, 0);
+				_prop.FontColor = new ThemeColorRef(null, 3, 0);
 				_prop.Shape = ShapeType.Rectangle;
 			}
 		}
@@ -119,7 +119,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 				_prop.BgColor = new ThemeColorRef(Color.Transparent, 0, 0);
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 0;
-				_prop.FontColor = new ThemeColorRef(null as Color?, 1, 0);
+				_prop.FontColor = new ThemeColorRef(null, 1, 0);
 				_prop.Shape = ShapeType.Rectangle;
 			}
 		}
@@ -142,10 +142,10 @@ namespace PelteMex.Rubicon.RubiconThemes
 			{
 				// The only button whose background also has no fixed colour, using reference
 				// number 2.
-				_prop.BgColor = new ThemeColorRef(null as Color?, 2, 0);
+				_prop.BgColor = new ThemeColorRef(null, 2, 0);
 				_prop.BorderColor = new ThemeColorRef(Color.Black, 0, 0);
 				_prop.BorderWidth = 0;
-				_prop.FontColor = new ThemeColorRef(null as Color?, 1, 0);
+				_prop.FontColor = new ThemeColorRef(null, 1, 0);
 				_prop.Shape = ShapeType.Rectangle;
 			}
 		}

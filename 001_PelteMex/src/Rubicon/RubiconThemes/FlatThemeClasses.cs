@@ -168,7 +168,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                         // The selected props are cloned before BgColor is overwritten, so the
                         // shared theme props keep their own colour.
                         props2 = (ThemeProp)((FlatTheme)_theme).TabSelectProps.Clone();
-                        ((ThemeProp)props2).BgColor = BgColor;
+                        props2.BgColor = BgColor;
                     }
                     else
                         props2 = (ThemeProp)((FlatTheme)_theme).TabProps.Clone();

@@ -49,7 +49,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 			this._uniqueID = this.GetThemeGuid();
 			// The style set is built before anything reads this.Colors, since SetTabProps and
 			// GetThemePropSetup both index into it.
-			PelteMex.Rubicon.Themes.ThemeStyleSet themeStyleSet = new PelteMex.Rubicon.Themes.ThemeStyleSet((PelteMex.Rubicon.Themes.Theme)this, "Default", this.GetThemeColors());
+			PelteMex.Rubicon.Themes.ThemeStyleSet themeStyleSet = new PelteMex.Rubicon.Themes.ThemeStyleSet(this, "Default", this.GetThemeColors());
 			this._styleSetList.Add(themeStyleSet);
 			// Indices 4 to 9 are the slots the four prop setups are generated into, passed with
 			// them to GeneratePropertySet.
@@ -66,12 +66,12 @@ namespace PelteMex.Rubicon.RubiconThemes
 			this.FinalizeSubClasses();
 			// Style set 0 is the Default set added above and the only one added here.
 			this.CurStyleSet = 0;
-			this.FancyTabProps = new ThemeProp((PelteMex.Themes.ITheme)this);
+			this.FancyTabProps = new ThemeProp(this);
 			this.SetTabProps();
-			this.CheckFrameProps = new ThemeProp((PelteMex.Themes.ITheme)this);
-			this.CheckCheckProps = new ThemeProp((PelteMex.Themes.ITheme)this);
-			this.RadioFrameProps = new ThemeProp((PelteMex.Themes.ITheme)this);
-			this.RadioCheckProps = new ThemeProp((PelteMex.Themes.ITheme)this);
+			this.CheckFrameProps = new ThemeProp(this);
+			this.CheckCheckProps = new ThemeProp(this);
+			this.RadioFrameProps = new ThemeProp(this);
+			this.RadioCheckProps = new ThemeProp(this);
 			this.SetStateCtrlProps();
 			// Each class goes to a fixed slot in _classArray, so the slot index matters, not the
 			// order of these calls.
@@ -234,51 +234,51 @@ namespace PelteMex.Rubicon.RubiconThemes
 		{
 			PelteMex.Rubicon.Themes.ThemePropSetup[] array = new PelteMex.Rubicon.Themes.ThemePropSetup[]
 			{
-				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this),
-				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this),
-				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this),
-				new PelteMex.Rubicon.Themes.ThemePropSetup((PelteMex.Rubicon.Themes.Theme)this)
+				new PelteMex.Rubicon.Themes.ThemePropSetup(this),
+				new PelteMex.Rubicon.Themes.ThemePropSetup(this),
+				new PelteMex.Rubicon.Themes.ThemePropSetup(this),
+				new PelteMex.Rubicon.Themes.ThemePropSetup(this)
 			};
 			// Settings shared by all four fill styles; each style below then overrides the fields
 			// it needs, including Shape.
 			for (int i = 0; i < array.Length; i++)
 			{
-				((ThemeProp)array[i]).Shape = ShapeType.RoundedRect1;
-				((ThemeProp)array[i]).BorderStyle = ThemeLineStyle.Solid;
-				((ThemeProp)array[i]).FontSize = 14;
-				((ThemeProp)array[i]).FontColor = this.Colors[1][0];
-				((ThemeProp)array[i]).FontBgColor = Color.Transparent;
-				((ThemeProp)array[i]).FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
+				array[i].Shape = ShapeType.RoundedRect1;
+				array[i].BorderStyle = ThemeLineStyle.Solid;
+				array[i].FontSize = 14;
+				array[i].FontColor = this.Colors[1][0];
+				array[i].FontBgColor = Color.Transparent;
+				array[i].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 			}
 			array[0].Name = "Gradient Fill";
-			((ThemeProp)array[0]).BgColor = this.Colors[0][0];
-			((ThemeProp)array[0]).BgGradient = ThemeGradient.Rectangle2;
-			((ThemeProp)array[0]).BgGradientColor = new ThemeColorRef(null, 0, 1);
-			((ThemeProp)array[0]).BorderColor = new ThemeColorRef(null, 0, 0);
-			((ThemeProp)array[0]).BorderWidth = 3;
-			((ThemeProp)array[0]).Shape = ShapeType.Rectangle;
+			array[0].BgColor = this.Colors[0][0];
+			array[0].BgGradient = ThemeGradient.Rectangle2;
+			array[0].BgGradientColor = new ThemeColorRef(null, 0, 1);
+			array[0].BorderColor = new ThemeColorRef(null, 0, 0);
+			array[0].BorderWidth = 3;
+			array[0].Shape = ShapeType.Rectangle;
 			array[1].Name = "Colored Fill";
-			((ThemeProp)array[1]).BgColor = new ThemeColorRef(null, 0, 0);
-			((ThemeProp)array[1]).BgGradient = ThemeGradient.Rectangle2;
-			((ThemeProp)array[1]).BgGradientColor = new ThemeColorRef(null, 0, 4);
-			((ThemeProp)array[1]).BorderColor = new ThemeColorRef(null, 0, 7);
-			((ThemeProp)array[1]).BorderWidth = 1;
-			((ThemeProp)array[1]).Shape = ShapeType.Rectangle;
-			((ThemeProp)array[1]).FontColor = this.Colors[0][0];
+			array[1].BgColor = new ThemeColorRef(null, 0, 0);
+			array[1].BgGradient = ThemeGradient.Rectangle2;
+			array[1].BgGradientColor = new ThemeColorRef(null, 0, 4);
+			array[1].BorderColor = new ThemeColorRef(null, 0, 7);
+			array[1].BorderWidth = 1;
+			array[1].Shape = ShapeType.Rectangle;
+			array[1].FontColor = this.Colors[0][0];
 			array[2].Name = "White Face";
-			((ThemeProp)array[2]).BgColor = this.Colors[0][0];
-			((ThemeProp)array[2]).BgGradient = ThemeGradient.None;
-			((ThemeProp)array[2]).BgGradientColor = this.Colors[0][0];
-			((ThemeProp)array[2]).BorderColor = new ThemeColorRef(null, 0, 0);
-			((ThemeProp)array[2]).BorderWidth = 3;
-			((ThemeProp)array[2]).Shape = ShapeType.Rectangle;
+			array[2].BgColor = this.Colors[0][0];
+			array[2].BgGradient = ThemeGradient.None;
+			array[2].BgGradientColor = this.Colors[0][0];
+			array[2].BorderColor = new ThemeColorRef(null, 0, 0);
+			array[2].BorderWidth = 3;
+			array[2].Shape = ShapeType.Rectangle;
 			array[3].Name = "Round";
-			((ThemeProp)array[3]).BgColor = this.Colors[0][0];
-			((ThemeProp)array[3]).BgGradient = ThemeGradient.None;
-			((ThemeProp)array[3]).BgGradientColor = this.Colors[0][0];
-			((ThemeProp)array[3]).BorderColor = new ThemeColorRef(null, 0, 0);
-			((ThemeProp)array[3]).BorderWidth = 3;
-			((ThemeProp)array[3]).Shape = ShapeType.RoundedRect2;
+			array[3].BgColor = this.Colors[0][0];
+			array[3].BgGradient = ThemeGradient.None;
+			array[3].BgGradientColor = this.Colors[0][0];
+			array[3].BorderColor = new ThemeColorRef(null, 0, 0);
+			array[3].BorderWidth = 3;
+			array[3].Shape = ShapeType.RoundedRect2;
 			return array;
 		}
 

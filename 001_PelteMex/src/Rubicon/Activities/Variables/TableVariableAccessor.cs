@@ -48,7 +48,7 @@ namespace PelteMex.Rubicon.Activities.Variables
                 if (!string.IsNullOrEmpty(col.Constraint.EnumName))
                 {
                     // Assumes the root project is an MpsFolder; the cast throws otherwise.
-                    var enumType = ((ProjectSys.MpsFolder)projectContext.RootProject).GetEnum(column.Constraint.EnumName);
+                    var enumType = projectContext.RootProject.GetEnum(column.Constraint.EnumName);
                     col.Constraint.Enum = enumType.Select(x => x.ValueText).ToArray();
                 }
 

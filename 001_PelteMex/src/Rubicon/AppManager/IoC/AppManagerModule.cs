@@ -22,7 +22,7 @@ namespace PelteMex.Rubicon.AppManager.IoC
             builder.Register(ctx => ctx.Resolve<AppMngr>().TemplateCache).AsSelf().SingleInstance();
             // The cast assumes ScriptEngine is an AseEngine; any other engine type throws
             // InvalidCastException when the function table is first resolved.
-            builder.Register(ctx => ((AseEngine)ctx.Resolve<AppMngr>().ScriptEngine).FunctionTable).AsSelf().As<IAseFunctionInfoStore>().SingleInstance();
+            builder.Register(ctx => ctx.Resolve<AppMngr>().ScriptEngine.FunctionTable).AsSelf().As<IAseFunctionInfoStore>().SingleInstance();
             builder.RegisterType<ContentUpdateUIProxyNotifier>().AsSelf().SingleInstance();
             builder.RegisterType<Infrastructure.SymbolDownloadService>().AsSelf().SingleInstance();
 

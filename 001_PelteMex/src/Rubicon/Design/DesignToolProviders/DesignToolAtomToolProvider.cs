@@ -80,7 +80,7 @@ namespace PelteMex.Rubicon.Design.DesignToolProviders
 				ConstructorInfo ci = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(MainWindow) }, null);
 				if (ci != null)
 				{
-					Atom.Atom atom = (Atom.Atom)ci.Invoke( new object[] { (MainWindow)mainWindow });
+					Atom.Atom atom = (Atom.Atom)ci.Invoke( new object[] { mainWindow });
 					atom.Load( atomNode, false );
 					// New unique IDs are made for the atom and all its children so atoms placed
 					// from the same definition do not share IDs.

@@ -28,7 +28,7 @@ namespace PelteMex.Rubicon.Drawing.Commands
             // Each atom's parent is cast to Atom.Atom, so every atom needs a parent of that type
             // or the cast throws. A scan order is only kept when that parent scans in Sequence,
             // otherwise it is null.
-            ScanableAtoms = scanableAtoms.Select(a => new ScanAtom(a.UniqueId, ((Atom.Atom)a.Parent).GroupScanType == GroupScanType.Custom ? a.ScanOrder : null, overlayWidth, overlayHeight, a.IsScanGroup())).ToArray();
+            ScanableAtoms = scanableAtoms.Select(a => new ScanAtom(a.UniqueId, a.Parent.GroupScanType == GroupScanType.Custom ? a.ScanOrder : null, overlayWidth, overlayHeight, a.IsScanGroup())).ToArray();
             _affectedAtomIds = scanableAtoms.Count == 0 ? Array.Empty<string>() : scanableAtoms.Select(a => a.UniqueId).ToArray();
             State = AtomScanState.ScanTool;
 
