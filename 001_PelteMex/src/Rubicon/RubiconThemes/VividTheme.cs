@@ -75,15 +75,15 @@ namespace PelteMex.Rubicon.RubiconThemes
 			this.SetStateCtrlProps();
 			// Each class goes to a fixed slot in _classArray, so the slot index matters, not the
 			// order of these calls.
-			this._classArray[0] = this.AddThemeClass(ThemeClassType.Window);
-			this._classArray[1] = this.AddThemeClass(ThemeClassType.Button);
-			this._classArray[6] = this.AddThemeClass(ThemeClassType.Edit);
-			this._classArray[7] = this.AddThemeClass(ThemeClassType.Groupbox);
-			this._classArray[8] = this.AddThemeClass(ThemeClassType.Line);
-			this._classArray[5] = this.AddThemeClass(ThemeClassType.TabControl);
-			this._classArray[2] = this.AddThemeClass(ThemeClassType.StateControl);
-			this._classArray[9] = this.AddThemeClass(ThemeClassType.ComboBox);
-			this._classArray[3] = this.AddThemeClass(ThemeClassType.ScrollBar);
+			this._classArray[(int)ThemeClassType.Window] = this.AddThemeClass(ThemeClassType.Window);
+			this._classArray[(int)ThemeClassType.Button] = this.AddThemeClass(ThemeClassType.Button);
+			this._classArray[(int)ThemeClassType.Edit] = this.AddThemeClass(ThemeClassType.Edit);
+			this._classArray[(int)ThemeClassType.Groupbox] = this.AddThemeClass(ThemeClassType.Groupbox);
+			this._classArray[(int)ThemeClassType.Line] = this.AddThemeClass(ThemeClassType.Line);
+			this._classArray[(int)ThemeClassType.TabControl] = this.AddThemeClass(ThemeClassType.TabControl);
+			this._classArray[(int)ThemeClassType.StateControl] = this.AddThemeClass(ThemeClassType.StateControl);
+			this._classArray[(int)ThemeClassType.ComboBox] = this.AddThemeClass(ThemeClassType.ComboBox);
+			this._classArray[(int)ThemeClassType.ScrollBar] = this.AddThemeClass(ThemeClassType.ScrollBar);
 		}
 
 		/// <summary>
