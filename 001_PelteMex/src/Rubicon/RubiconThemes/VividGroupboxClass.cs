@@ -95,9 +95,8 @@ namespace PelteMex.Rubicon.RubiconThemes
 			/// </summary>
 			public override System.Drawing.Rectangle GetRect(ThemeRect rectType, System.Drawing.Rectangle rect, ThemeProp props)
 			{
-				bool flag = rectType == ThemeRect.Client;
 				System.Drawing.Rectangle result;
-				if (flag)
+				if (rectType == ThemeRect.Client)
 				{
 					int fontSize = this._titleProp.GetFontSize(props);
 					int borderWidth = this._prop.GetBorderWidth(props);
@@ -162,9 +161,8 @@ namespace PelteMex.Rubicon.RubiconThemes
 
 			public override System.Drawing.Rectangle GetRect(ThemeRect rectType, System.Drawing.Rectangle rect, ThemeProp props)
 			{
-				bool flag = rectType == ThemeRect.Client;
 				System.Drawing.Rectangle result;
-				if (flag)
+				if (rectType == ThemeRect.Client)
 				{
 					int borderWidth = this._prop.GetBorderWidth(props);
 					// With radius 3 and border 3 the inset is Max(1, 3) = 3 on each side.

@@ -92,65 +92,56 @@ namespace PelteMex.Rubicon.RubiconThemes
 		/// </summary>
 		protected virtual PelteMex.Rubicon.Themes.ThemeClass AddThemeClass(ThemeClassType type)
 		{
-			bool flag = type == ThemeClassType.Window;
 			PelteMex.Rubicon.Themes.ThemeClass result;
-			if (flag)
+			if (type == ThemeClassType.Window)
 			{
 				result = new VividWindowClass(this);
 			}
 			else
 			{
-				bool flag2 = type == ThemeClassType.Button;
-				if (flag2)
+				if (type == ThemeClassType.Button)
 				{
 					result = new VividButtonClass(this);
 				}
 				else
 				{
-					bool flag3 = type == ThemeClassType.Edit;
-					if (flag3)
+					if (type == ThemeClassType.Edit)
 					{
 						result = new VividEditClass(this);
 					}
 					else
 					{
-						bool flag4 = type == ThemeClassType.Groupbox;
-						if (flag4)
+						if (type == ThemeClassType.Groupbox)
 						{
 							result = new VividGroupboxClass(this);
 						}
 						else
 						{
-							bool flag5 = type == ThemeClassType.Line;
-							if (flag5)
+							if (type == ThemeClassType.Line)
 							{
 								result = new VividLineClass(this);
 							}
 							else
 							{
-								bool flag6 = type == ThemeClassType.TabControl;
-								if (flag6)
+								if (type == ThemeClassType.TabControl)
 								{
 									result = new VividTabControlClass(this);
 								}
 								else
 								{
-									bool flag7 = type == ThemeClassType.StateControl;
-									if (flag7)
+									if (type == ThemeClassType.StateControl)
 									{
 										result = new VividStateControlClass(this);
 									}
 									else
 									{
-										bool flag8 = type == ThemeClassType.ComboBox;
-										if (flag8)
+										if (type == ThemeClassType.ComboBox)
 										{
 											result = new VividComboBoxClass(this);
 										}
 										else
 										{
-											bool flag9 = type == ThemeClassType.ScrollBar;
-											if (flag9)
+											if (type == ThemeClassType.ScrollBar)
 											{
 												result = new VividScrollBarClass(this);
 											}
