@@ -79,12 +79,12 @@ namespace PelteMex.Rubicon.RubiconThemes
 			/// </summary>
 			private System.Drawing.Rectangle GetTitleRect(System.Drawing.Rectangle rect, int txtSize, int borderWidth, int borderRadius)
 			{
-				int num = txtSize * 5 / 2;
+				int titleHeight = txtSize * 5 / 2;
 				System.Drawing.Rectangle result = rect;
 				result.X -= borderWidth / 2;
 				result.Width += borderWidth;
 				result.Y -= borderWidth / 2;
-				result.Height = num;
+				result.Height = titleHeight;
 				return result;
 			}
 
@@ -102,13 +102,13 @@ namespace PelteMex.Rubicon.RubiconThemes
 					int borderWidth = this._prop.GetBorderWidth(props);
 					int groupboxRadius = this.GroupboxRadius;
 					// With radius 6 and body border 3 this is Max(3, 3) = 3.
-					int num2 = System.Math.Max(groupboxRadius / 2, borderWidth);
+					int inset = System.Math.Max(groupboxRadius / 2, borderWidth);
 					int top = rect.Y;
 					rect.Y = this.GetTitleRect(rect, fontSize, borderWidth, groupboxRadius).Bottom + 1;
 					// Height is taken from rect.Y after it was moved to below the title, so the
 					// order of these two lines matters.
 					rect.Height = rect.Height - (rect.Y - top) - borderWidth;
-					result = ThemeHelper.InsetRect(rect, num2, num2, num2, num2);
+					result = ThemeHelper.InsetRect(rect, inset, inset, inset, inset);
 				}
 				else
 				{
@@ -166,8 +166,8 @@ namespace PelteMex.Rubicon.RubiconThemes
 				{
 					int borderWidth = this._prop.GetBorderWidth(props);
 					// With radius 3 and border 3 the inset is Max(1, 3) = 3 on each side.
-					int num = System.Math.Max(this.GroupboxRadius / 2, borderWidth);
-					result = ThemeHelper.InsetRect(rect, num, num, num, num);
+					int inset = System.Math.Max(this.GroupboxRadius / 2, borderWidth);
+					result = ThemeHelper.InsetRect(rect, inset, inset, inset, inset);
 				}
 				else
 				{

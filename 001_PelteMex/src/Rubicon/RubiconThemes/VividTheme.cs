@@ -223,7 +223,7 @@ namespace PelteMex.Rubicon.RubiconThemes
 
 		protected virtual PelteMex.Rubicon.Themes.ThemePropSetup[] GetThemePropSetup()
 		{
-			PelteMex.Rubicon.Themes.ThemePropSetup[] array = new PelteMex.Rubicon.Themes.ThemePropSetup[]
+			PelteMex.Rubicon.Themes.ThemePropSetup[] propSetups = new PelteMex.Rubicon.Themes.ThemePropSetup[]
 			{
 				new PelteMex.Rubicon.Themes.ThemePropSetup(this),
 				new PelteMex.Rubicon.Themes.ThemePropSetup(this),
@@ -232,45 +232,45 @@ namespace PelteMex.Rubicon.RubiconThemes
 			};
 			// Settings shared by all four fill styles; each style below then overrides the fields
 			// it needs, including Shape.
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < propSetups.Length; i++)
 			{
-				array[i].Shape = ShapeType.RoundedRect1;
-				array[i].BorderStyle = ThemeLineStyle.Solid;
-				array[i].FontSize = 14;
-				array[i].FontColor = this.Colors[1][0];
-				array[i].FontBgColor = Color.Transparent;
-				array[i].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
+				propSetups[i].Shape = ShapeType.RoundedRect1;
+				propSetups[i].BorderStyle = ThemeLineStyle.Solid;
+				propSetups[i].FontSize = 14;
+				propSetups[i].FontColor = this.Colors[1][0];
+				propSetups[i].FontBgColor = Color.Transparent;
+				propSetups[i].FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
 			}
-			array[0].Name = "Gradient Fill";
-			array[0].BgColor = this.Colors[0][0];
-			array[0].BgGradient = ThemeGradient.Rectangle2;
-			array[0].BgGradientColor = new ThemeColorRef(null, 0, 1);
-			array[0].BorderColor = new ThemeColorRef(null, 0, 0);
-			array[0].BorderWidth = 3;
-			array[0].Shape = ShapeType.Rectangle;
-			array[1].Name = "Colored Fill";
-			array[1].BgColor = new ThemeColorRef(null, 0, 0);
-			array[1].BgGradient = ThemeGradient.Rectangle2;
-			array[1].BgGradientColor = new ThemeColorRef(null, 0, 4);
-			array[1].BorderColor = new ThemeColorRef(null, 0, 7);
-			array[1].BorderWidth = 1;
-			array[1].Shape = ShapeType.Rectangle;
-			array[1].FontColor = this.Colors[0][0];
-			array[2].Name = "White Face";
-			array[2].BgColor = this.Colors[0][0];
-			array[2].BgGradient = ThemeGradient.None;
-			array[2].BgGradientColor = this.Colors[0][0];
-			array[2].BorderColor = new ThemeColorRef(null, 0, 0);
-			array[2].BorderWidth = 3;
-			array[2].Shape = ShapeType.Rectangle;
-			array[3].Name = "Round";
-			array[3].BgColor = this.Colors[0][0];
-			array[3].BgGradient = ThemeGradient.None;
-			array[3].BgGradientColor = this.Colors[0][0];
-			array[3].BorderColor = new ThemeColorRef(null, 0, 0);
-			array[3].BorderWidth = 3;
-			array[3].Shape = ShapeType.RoundedRect2;
-			return array;
+			propSetups[0].Name = "Gradient Fill";
+			propSetups[0].BgColor = this.Colors[0][0];
+			propSetups[0].BgGradient = ThemeGradient.Rectangle2;
+			propSetups[0].BgGradientColor = new ThemeColorRef(null, 0, 1);
+			propSetups[0].BorderColor = new ThemeColorRef(null, 0, 0);
+			propSetups[0].BorderWidth = 3;
+			propSetups[0].Shape = ShapeType.Rectangle;
+			propSetups[1].Name = "Colored Fill";
+			propSetups[1].BgColor = new ThemeColorRef(null, 0, 0);
+			propSetups[1].BgGradient = ThemeGradient.Rectangle2;
+			propSetups[1].BgGradientColor = new ThemeColorRef(null, 0, 4);
+			propSetups[1].BorderColor = new ThemeColorRef(null, 0, 7);
+			propSetups[1].BorderWidth = 1;
+			propSetups[1].Shape = ShapeType.Rectangle;
+			propSetups[1].FontColor = this.Colors[0][0];
+			propSetups[2].Name = "White Face";
+			propSetups[2].BgColor = this.Colors[0][0];
+			propSetups[2].BgGradient = ThemeGradient.None;
+			propSetups[2].BgGradientColor = this.Colors[0][0];
+			propSetups[2].BorderColor = new ThemeColorRef(null, 0, 0);
+			propSetups[2].BorderWidth = 3;
+			propSetups[2].Shape = ShapeType.Rectangle;
+			propSetups[3].Name = "Round";
+			propSetups[3].BgColor = this.Colors[0][0];
+			propSetups[3].BgGradient = ThemeGradient.None;
+			propSetups[3].BgGradientColor = this.Colors[0][0];
+			propSetups[3].BorderColor = new ThemeColorRef(null, 0, 0);
+			propSetups[3].BorderWidth = 3;
+			propSetups[3].Shape = ShapeType.RoundedRect2;
+			return propSetups;
 		}
 
 		public ThemeProp FancyTabProps;
