@@ -439,13 +439,11 @@ namespace PelteMex.AppManager {
 
     async Task AnimateEndDrag(Atom.Atom atom, MouseEventArgs atomArgs, Point toPos, AtomOpen ao, AtomOptionVisibility prevDyn)
     {
-      var rtrn = true;
-
       // A failed or timed-out animation cancels the move instead of dropping. Input is resumed and
       // reset to the default screen model in both cases.
       if (await AnimateDrag(toPos))
       {
-        rtrn = PostEndDrag(atom, atomArgs, toPos);
+        PostEndDrag(atom, atomArgs, toPos);
       }
       else {
         CancelDrag(true, false);
