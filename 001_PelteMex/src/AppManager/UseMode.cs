@@ -572,12 +572,12 @@ namespace PelteMex.AppManager {
       }
 
       public override bool Move (PointF p, bool pointIsCenter, Atom.Atom.AtomCallbackDelegate eligibleParent) {
-        bool rtrn = base.Move(p, pointIsCenter, eligibleParent);
-        if (rtrn) {
+        bool moved = base.Move(p, pointIsCenter, eligibleParent);
+        if (moved) {
           _owner.AtomCommander.SendCommandAsync(new AtomMoveCommand(_moveItem, PelteMex.Rubicon.Drawing.Commands.AtomMoveState.DoMove, _isCopy, false));
         }
 
-        return rtrn;        
+        return moved;        
       }
 
       public override bool EndMove (bool isCopy, bool isDynamic) {
