@@ -48,7 +48,7 @@ namespace PelteMex.AppManager {
 		  // 0.25 (down with Ctrl), e.g. 1.0 becomes 1.25.
 		  const int EPSILON = 5;
 		  if (_marqueeRect.Width < EPSILON || _marqueeRect.Height < EPSILON) {
-			  float deltaScale = ((global::AtlasCore.Base.RubiconRefactorInterfaces.KeyState.ModifierKeys & Keys.Control) == 0) ? 0.25f : -0.25f;
+			  float deltaScale = ((global::AtlasCore.Base.RubiconRefactorInterfaces.KeyState.ModifierKeys & Keys.Control) == 0) ? DesignMode.SCALE_INC : -DesignMode.SCALE_INC;
         var scale = _appWin.MainWindow.CurrentPage.Scale;
 			  _appWin.MainWindow.ScaleCurrentPage(new System.Drawing.PointF(scale.X + deltaScale, scale.Y + deltaScale));
 		  } else {

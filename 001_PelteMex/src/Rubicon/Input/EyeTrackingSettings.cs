@@ -64,8 +64,8 @@ public class EyeTrackingSettings {
 	/// stored settings.
 	/// </summary>
 	private EyeTrackingActivationMethod _local_ActivationMethod = EyeTrackingActivationMethod.Dwell;
-	private int _local_DwellTime = 1000;
-	private int _local_SwitchTime = 100;																							
+	private int _local_DwellTime = DEFAULT_DWELLTIME;
+	private int _local_SwitchTime = DEFAULT_SWITCHWAITTIME;																							
 	private EyeTrackingFeedbackDotSize _local_Dotsize = EyeTrackingFeedbackDotSize.Medium;
 	private string _local_FeedbackColor = "#FF0000";
 	private string _local_SwitchKey = "37";
