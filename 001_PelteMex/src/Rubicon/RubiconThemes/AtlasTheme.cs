@@ -88,15 +88,15 @@ namespace PelteMex.Rubicon.RubiconThemes
 			CurStyleSet = 0;
 
 			// Slots are filled by fixed index, not in index order; slot 4 is never filled here.
-			_classArray[ 0] = new AtlasWindowClass( this );
-			_classArray[ 1] = new AtlasButtonClass( this );
-			_classArray[ 6] = new AtlasEditClass( this );
-			_classArray[ 7] = new AtlasGroupboxClass( this );
-			_classArray[ 8] = new AtlasLineClass( this );
-			_classArray[ 5] = new AtlasTabControlClass( this );
-			_classArray[ 2] = new AtlasStateControlClass( this );
-			_classArray[ 9] = new AtlasComboBoxClass( this );
-			_classArray[ 3] = new AtlasScrollBarClass( this );
+			_classArray[(int)ThemeClassType.Window] = new AtlasWindowClass( this );
+			_classArray[(int)ThemeClassType.Button] = new AtlasButtonClass( this );
+			_classArray[(int)ThemeClassType.Edit] = new AtlasEditClass( this );
+			_classArray[(int)ThemeClassType.Groupbox] = new AtlasGroupboxClass( this );
+			_classArray[(int)ThemeClassType.Line] = new AtlasLineClass( this );
+			_classArray[(int)ThemeClassType.TabControl] = new AtlasTabControlClass( this );
+			_classArray[(int)ThemeClassType.StateControl] = new AtlasStateControlClass( this );
+			_classArray[(int)ThemeClassType.ComboBox] = new AtlasComboBoxClass( this );
+			_classArray[(int)ThemeClassType.ScrollBar] = new AtlasScrollBarClass( this );
 		}
 	}
 }
