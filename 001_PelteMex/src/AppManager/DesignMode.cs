@@ -2066,13 +2066,13 @@ public class DesignMode: AppModeHandler
     // reads the default page size from the activity's design mode file (prefer activity over page)
     private Size? GetActivityDefaultPageSize()
     {
-        var tdr = _owner.MainWindow.ProjectContext.RootProject?.Properties[ContentPropertyList.Type.DefaultPageSize];
-        if (string.IsNullOrEmpty(tdr))
+        var defaultPageSize = _owner.MainWindow.ProjectContext.RootProject?.Properties[ContentPropertyList.Type.DefaultPageSize];
+        if (string.IsNullOrEmpty(defaultPageSize))
             return null;
 
         // The property has the form "WxH", for example "800x600" gives 800 by 600. Anything that
         // does not split into exactly two integers gives null.
-        var parts = tdr.Split('x');
+        var parts = defaultPageSize.Split('x');
         if (parts.Length == 2 && int.TryParse(parts[0], out var w) && int.TryParse(parts[1], out var h))
             return new Size(w, h);
 
