@@ -11,7 +11,7 @@ namespace Briteza.Prediction.SwiftKey.Interop
         private ITrainer _trainer;
         private ITokenizer _tokenizer;
         private IPredictor _predictor;
-        private IPunctuator _puntuator;
+        private IPunctuator _punctuator;
         private ISentenceSegmenter _sentenceSegmenter;
         private INativeMethods _nativeMethods;
 
@@ -31,7 +31,7 @@ namespace Briteza.Prediction.SwiftKey.Interop
 
         public IPredictor Predictor => _predictor ?? (_predictor = new NativePredictor(_nativeMethods, this));
 
-        public IPunctuator Punctuator => _puntuator ?? (_puntuator = new NativePunctuator(_nativeMethods, this));
+        public IPunctuator Punctuator => _punctuator ?? (_punctuator = new NativePunctuator(_nativeMethods, this));
 
         public ISentenceSegmenter SentenceSegmenter => _sentenceSegmenter ?? (_sentenceSegmenter = new NativeSentenceSegmenter(_nativeMethods, this));
 
