@@ -23,13 +23,13 @@ namespace Briteza.Tts.Nuance.Interop
 				T[] array = new T[arrayLength];
 				// Elements are read at fixed steps of the marshalled size; for a size of 12,
 				// element 3 starts at ptr + 36.
-				int num = Marshal.SizeOf(typeof(T));
-				long num2 = ptr.ToInt64();
+				int elementSize = Marshal.SizeOf(typeof(T));
+				long baseAddress = ptr.ToInt64();
 				for (int i = 0; i < arrayLength; i++)
 				{
 					// Offset is computed in 64-bit to avoid int overflow on large arrays.
-					nint ptr2 = new System.IntPtr(num2 + (long)num * (long)i);
-					array[i] = PtrToStructure<T>(ptr2);
+					nint elementPtr = new System.IntPtr(baseAddress + (long)elementSize * (long)i);
+					array[i] = PtrToStructure<T>(elementPtr);
 				}
 				return array;
 			}
