@@ -895,7 +895,7 @@ namespace Briteza.Tts.Nuance
 
                 if (_audioStreamerOwnership)
                 {
-                    ((IDisposable)_audioStreamer)?.Dispose();
+                    _audioStreamer?.Dispose();
                 }
                 _audioStreamer = null;
 
@@ -1045,10 +1045,10 @@ namespace Briteza.Tts.Nuance
                     // The engine writes into the two buffers allocated once in the constructor.
                     // The lengths given here must match those allocations, PcmDataSize and
                     // MrkDataSize, or the engine could write past them.
-                    outData.cntPcmBufLen = (UIntPtr)(UInt32)PcmDataSize;
+                    outData.cntPcmBufLen = (UIntPtr)PcmDataSize;
                     outData.pOutPcmBuf = _nuancePcmData;
 
-                    outData.cntMrkListLen = (UIntPtr)(UInt32)MrkDataSize;
+                    outData.cntMrkListLen = (UIntPtr)MrkDataSize;
                     outData.pMrkList = _nuanceMrkData;
 
                     Marshal.StructureToPtr(outData, message.pParam, true);
@@ -1072,8 +1072,8 @@ namespace Briteza.Tts.Nuance
                     // queued frames.
                     if ((uint)resData.cntPcmBufLen != 0u)
                     {
-                        byte[] audioData = new byte[(int)(uint)resData.cntPcmBufLen];
-                        Marshal.Copy(resData.pOutPcmBuf, audioData, 0, (int)(uint)resData.cntPcmBufLen);
+                        byte[] audioData = new byte[(int)resData.cntPcmBufLen];
+                        Marshal.Copy(resData.pOutPcmBuf, audioData, 0, (int)resData.cntPcmBufLen);
                         _audioSamples.TryAdd(audioData);
                     }
 
@@ -1081,7 +1081,7 @@ namespace Briteza.Tts.Nuance
                     {
                         // The count passed here is the cntMrkListLen value exactly as the engine
                         // returns it, and it is treated as a number of VE_MARKINFO entries.
-                        VE_MARKINFO[] markInfos = MarshalHelper.PtrToStructures<VE_MARKINFO>(resData.pMrkList, (int)(uint)resData.cntMrkListLen);
+                        VE_MARKINFO[] markInfos = MarshalHelper.PtrToStructures<VE_MARKINFO>(resData.pMrkList, (int)resData.cntMrkListLen);
 
                         foreach (VE_MARKINFO mark in markInfos)
                         {
@@ -1090,11 +1090,11 @@ namespace Briteza.Tts.Nuance
                                 // cntDestPos is a sample position in the output. For example,
                                 // 22050 at a 22050 Hz sample rate gives 1000 ms, so the word event
                                 // fires when the streamer reaches that point in playback.
-                                TimeSpan ts = TimeSpan.FromMilliseconds(((float)(ulong)mark.cntDestPos / AudioFormat.SampleRate) * 1000f);
+                                TimeSpan ts = TimeSpan.FromMilliseconds(((float)mark.cntDestPos / AudioFormat.SampleRate) * 1000f);
                                 var markData = new NuanceMarkData()
                                 {
-                                    TextOffset = (int)(uint)mark.cntSrcPos / sizeof(System.Char),
-                                    TextLength = (int)(uint)mark.cntSrcTextLen / sizeof(System.Char),
+                                    TextOffset = (int)mark.cntSrcPos / sizeof(System.Char),
+                                    TextLength = (int)mark.cntSrcTextLen / sizeof(System.Char),
                                 };
 
                                 // Markers are scheduled on the streamer's timeline, so word events
@@ -1187,7 +1187,7 @@ namespace Briteza.Tts.Nuance
                     // caller is left to the caller.
                     if (_audioStreamerOwnership)
                     {
-                        ((IDisposable)_audioStreamer)?.Dispose();
+                        _audioStreamer?.Dispose();
                     }
                     _audioStreamer = null;
 

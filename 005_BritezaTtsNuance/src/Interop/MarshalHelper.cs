@@ -28,7 +28,7 @@ namespace Briteza.Tts.Nuance.Interop
 				for (int i = 0; i < arrayLength; i++)
 				{
 					// Offset is computed in 64-bit to avoid int overflow on large arrays.
-					nint elementPtr = new System.IntPtr(baseAddress + (long)elementSize * (long)i);
+					nint elementPtr = new System.IntPtr(baseAddress + (long)elementSize * i);
 					array[i] = PtrToStructure<T>(elementPtr);
 				}
 				return array;
