@@ -134,19 +134,19 @@ namespace Briteza.Tts.Nuance
             }
 
             // Determine how many languages are supported.
-            ushort count = 0;
+            ushort languageCount = 0;
             VE_LANGUAGE[] languages = null;
 
             // Each list call is made twice: first with a null buffer to get the count, then with a
             // buffer of that size to fill it. The count may be updated by the second call.
-            rc = _nativeMethods.GetLanguageList(instance, IntPtr.Zero, ref count);
+            rc = _nativeMethods.GetLanguageList(instance, IntPtr.Zero, ref languageCount);
 
-            if (rc == NUAN_OK && count > 0)
+            if (rc == NUAN_OK && languageCount > 0)
             {
-                IntPtr langPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_LANGUAGE)) * count);
+                IntPtr langPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_LANGUAGE)) * languageCount);
 
-                rc = _nativeMethods.GetLanguageList(instance, langPtr, ref count);
-                languages = MarshalHelper.PtrToStructures<VE_LANGUAGE>(langPtr, count);
+                rc = _nativeMethods.GetLanguageList(instance, langPtr, ref languageCount);
+                languages = MarshalHelper.PtrToStructures<VE_LANGUAGE>(langPtr, languageCount);
 
                 Marshal.FreeHGlobal(langPtr);
             }
@@ -157,16 +157,16 @@ namespace Briteza.Tts.Nuance
                 // There can be more than one voice per language.
                 foreach (VE_LANGUAGE lang in languages)
                 {
-                    ushort count2 = 0;
+                    ushort voiceCount = 0;
                     VE_VOICEINFO[] voices = null;
 
-                    rc = _nativeMethods.GetVoiceList(instance, lang.szLanguage, IntPtr.Zero, ref count2);
+                    rc = _nativeMethods.GetVoiceList(instance, lang.szLanguage, IntPtr.Zero, ref voiceCount);
 
-                    if (rc == NUAN_OK && count2 > 0)
+                    if (rc == NUAN_OK && voiceCount > 0)
                     {
-                        IntPtr voicePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_VOICEINFO)) * count2);
-                        rc = _nativeMethods.GetVoiceList(instance, lang.szLanguage, voicePtr, ref count2);
-                        voices = MarshalHelper.PtrToStructures<VE_VOICEINFO>(voicePtr, count2);
+                        IntPtr voicePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_VOICEINFO)) * voiceCount);
+                        rc = _nativeMethods.GetVoiceList(instance, lang.szLanguage, voicePtr, ref voiceCount);
+                        voices = MarshalHelper.PtrToStructures<VE_VOICEINFO>(voicePtr, voiceCount);
                         Marshal.FreeHGlobal(voicePtr);
                     }
 
@@ -180,16 +180,16 @@ namespace Briteza.Tts.Nuance
                     // For each voice, determine what data is available for the voice.
                     foreach (VE_VOICEINFO vox in voices)
                     {
-                        ushort count3 = 0;
+                        ushort speechDbCount = 0;
                         VE_SPEECHDBINFO[] dbs = null;
 
-                        rc = _nativeMethods.GetSpeechDBList(instance, lang.szLanguage, vox.szVoiceName, IntPtr.Zero, ref count3);
+                        rc = _nativeMethods.GetSpeechDBList(instance, lang.szLanguage, vox.szVoiceName, IntPtr.Zero, ref speechDbCount);
 
-                        if (rc == NUAN_OK && count3 > 0)
+                        if (rc == NUAN_OK && speechDbCount > 0)
                         {
-                            IntPtr dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_SPEECHDBINFO)) * count3);
-                            rc = _nativeMethods.GetSpeechDBList(instance, lang.szLanguage, vox.szVoiceName, dataPtr, ref count3);
-                            dbs = MarshalHelper.PtrToStructures<VE_SPEECHDBINFO>(dataPtr, count3);
+                            IntPtr dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_SPEECHDBINFO)) * speechDbCount);
+                            rc = _nativeMethods.GetSpeechDBList(instance, lang.szLanguage, vox.szVoiceName, dataPtr, ref speechDbCount);
+                            dbs = MarshalHelper.PtrToStructures<VE_SPEECHDBINFO>(dataPtr, speechDbCount);
                             Marshal.FreeHGlobal(dataPtr);
                         }
 
@@ -575,8 +575,8 @@ namespace Briteza.Tts.Nuance
             private readonly SemaphoreSlim _asyncLock;
             private readonly CancellationTokenSource _asyncLockCts;
 
-            private IntPtr _eimpl;
-            private IntPtr _vimpl;
+            private IntPtr _engineHandle;
+            private IntPtr _voiceHandle;
 
             private float _externalRate;
             private float _externalPitch;
@@ -697,7 +697,7 @@ namespace Briteza.Tts.Nuance
 
                 string[] voiceDataPaths = GetWorkingDataCandidates().Where(p => p != null).Distinct().ToArray();
 
-                _eimpl = _nativeMethods.Initialize(voiceDataPaths, voiceDataPaths.Length, funcLog(), ref ec);
+                _engineHandle = _nativeMethods.Initialize(voiceDataPaths, voiceDataPaths.Length, funcLog(), ref ec);
 
                 if (ec != NUAN_OK)
                 {
@@ -706,7 +706,7 @@ namespace Briteza.Tts.Nuance
 
                 // Open needs the instance created above, and Dispose closes it before
                 // uninitializing that instance, in reverse order.
-                _vimpl = owner._nativeMethods.Open(_eimpl, ref ec);
+                _voiceHandle = owner._nativeMethods.Open(_engineHandle, ref ec);
 
                 if (ec != NUAN_OK)
                 {
@@ -716,7 +716,7 @@ namespace Briteza.Tts.Nuance
                 VE_PARAM_STRING strVal = default(VE_PARAM_STRING);
                 strVal.eID = VE_PARAMID.VE_PARAM_VOICE;
                 strVal.uValue.szStringValue = Info.DisplayName;
-                ec = _nativeMethods.SetParam(_vimpl, strVal);
+                ec = _nativeMethods.SetParam(_voiceHandle, strVal);
 
                 if (ec != NUAN_OK)
                 {
@@ -728,14 +728,14 @@ namespace Briteza.Tts.Nuance
                 // only logged, and speech then goes ahead without word events.
                 shtVal.eID = VE_PARAMID.VE_PARAM_MARKER_MODE;
                 shtVal.uValue.usValue = VE_MARKERMODE.VE_MRK_ON;
-                ec = _nativeMethods.SetParam(_vimpl, shtVal);
+                ec = _nativeMethods.SetParam(_voiceHandle, shtVal);
 
                 if (ec != NUAN_OK)
                 {
                     Log($"nuance_SetParam(VE_PARAM_MARKER_MODE, VE_MRK_ON) failed -- {ec}({(uint)ec})");
                 }
 
-                ec = _nativeMethods.SetOutDevice(_vimpl, IntPtr.Zero, _fnOutNotify);
+                ec = _nativeMethods.SetOutDevice(_voiceHandle, IntPtr.Zero, _fnOutNotify);
 
                 if (ec != NUAN_OK)
                 {
@@ -747,7 +747,7 @@ namespace Briteza.Tts.Nuance
 
                 // The synthesis thread owns the blocking engine calls, so Speak and Halt can
                 // return while audio is being produced.
-                _synthesisThread = new NuanceSynthesisThread(_vimpl, _nativeMethods);
+                _synthesisThread = new NuanceSynthesisThread(_voiceHandle, _nativeMethods);
                 _callbackThread = new NuanceCallbackThread();
 
                 _audioSamples = new NuanceSampleData();
@@ -799,7 +799,7 @@ namespace Briteza.Tts.Nuance
                         VE_PARAM_SHORT shtVal = default(VE_PARAM_SHORT);
                         shtVal.eID = VE_PARAMID.VE_PARAM_SPEECHRATE;
                         shtVal.uValue.usValue = (ushort)nativeRate;
-                        NUAN_ERROR ec = _nativeMethods.SetParam(_vimpl, shtVal);
+                        NUAN_ERROR ec = _nativeMethods.SetParam(_voiceHandle, shtVal);
                     }
                 }
             }
@@ -831,7 +831,7 @@ namespace Briteza.Tts.Nuance
                         VE_PARAM_SHORT shtVal = default(VE_PARAM_SHORT);
                         shtVal.eID = VE_PARAMID.VE_PARAM_PITCH;
                         shtVal.uValue.usValue = (ushort)nativePitch;
-                        NUAN_ERROR ec = _nativeMethods.SetParam(_vimpl, shtVal);
+                        NUAN_ERROR ec = _nativeMethods.SetParam(_voiceHandle, shtVal);
                     }
                 }
             }
@@ -917,16 +917,16 @@ namespace Briteza.Tts.Nuance
                 _audioSamples?.Dispose();
                 _audioSamples = null;
 
-                if (_vimpl != IntPtr.Zero)
+                if (_voiceHandle != IntPtr.Zero)
                 {
-                    _nativeMethods.Close(_vimpl);
-                    _vimpl = IntPtr.Zero;
+                    _nativeMethods.Close(_voiceHandle);
+                    _voiceHandle = IntPtr.Zero;
                 }
 
-                if (_eimpl != IntPtr.Zero)
+                if (_engineHandle != IntPtr.Zero)
                 {
-                    _nativeMethods.Uninitialize(_eimpl);
-                    _eimpl = IntPtr.Zero;
+                    _nativeMethods.Uninitialize(_engineHandle);
+                    _engineHandle = IntPtr.Zero;
                 }
             }
 
@@ -1164,7 +1164,7 @@ namespace Briteza.Tts.Nuance
                 // Stop makes the native synthesis call return early. The sample queue is
                 // force-finished so the streamer stops, and the wait then lasts until the streamer
                 // reports completion, which leads to End.
-                _nativeMethods.Stop(_vimpl);
+                _nativeMethods.Stop(_voiceHandle);
                 _audioSamples.Finish(processAllSamples: false);
 
                 await _callbackThread.IdleTask;
