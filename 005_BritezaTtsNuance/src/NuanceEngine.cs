@@ -799,7 +799,7 @@ namespace Briteza.Tts.Nuance
                         VE_PARAM_SHORT shtVal = default(VE_PARAM_SHORT);
                         shtVal.eID = VE_PARAMID.VE_PARAM_SPEECHRATE;
                         shtVal.uValue.usValue = (ushort)nativeRate;
-                        NUAN_ERROR ec = _nativeMethods.SetParam(_voiceHandle, shtVal);
+                        _nativeMethods.SetParam(_voiceHandle, shtVal);
                     }
                 }
             }
@@ -831,7 +831,7 @@ namespace Briteza.Tts.Nuance
                         VE_PARAM_SHORT shtVal = default(VE_PARAM_SHORT);
                         shtVal.eID = VE_PARAMID.VE_PARAM_PITCH;
                         shtVal.uValue.usValue = (ushort)nativePitch;
-                        NUAN_ERROR ec = _nativeMethods.SetParam(_voiceHandle, shtVal);
+                        _nativeMethods.SetParam(_voiceHandle, shtVal);
                     }
                 }
             }
