@@ -189,7 +189,7 @@ public class Affix
    /// </summary>
    public int GetSyllableCount(string entry)
    {
-      bool flag;
+      bool isVowel;
       int syllableCount = 1;
       string s = entry.ToLower();
       bool prevIsVowel;
@@ -228,17 +228,17 @@ public class Affix
          {
             if (i == s.Length - 1 && !IsVowel(s[i - 1]))
             {
-               flag = true;
+               isVowel = true;
             }
             else
             {
                if (IsVowel(s[i - 1]) || IsVowel(s[i + 1]))
                {
-                  flag = false;
+                  isVowel = false;
                }
                else
                {
-                  flag = true;
+                  isVowel = true;
                }
             }
          }
@@ -248,28 +248,28 @@ public class Affix
             {
                if (i > 2 && s[i - 1] == 'l' && !IsVowel(s[i - 2]))
                {
-                  flag = true;
+                  isVowel = true;
                }
                else
                {
-                  flag = false;
+                  isVowel = false;
                }
             }
             else
             {
-               flag = true;
+               isVowel = true;
             }
          }
          else
          {
-            flag = IsVowel(s[i]);
+            isVowel = IsVowel(s[i]);
          }
          // This is a state machine over prevIsCon and prevIsVowel. A syllable is added only when
          // the state goes from vowel to consonant and back to vowel, so the opening vowel group
          // never adds a count.
          if (prevIsCon)
          {
-            if (flag)
+            if (isVowel)
             {
                prevIsCon = false;
                prevIsVowel = true;
@@ -283,7 +283,7 @@ public class Affix
          {
             if (prevIsVowel)
             {
-               if (!flag)
+               if (!isVowel)
                {
                   prevIsVowel = false;
                }
@@ -294,7 +294,7 @@ public class Affix
             }
             else
             {
-               if (flag)
+               if (isVowel)
                {
                   prevIsVowel = true;
                   syllableCount = syllableCount + 1;
