@@ -2150,8 +2150,7 @@ public class Affix
 		   }
 		   else
 		   {
-            string returnValue = this.GenerateSpecifiedForm(wordString, false, isInflection);
-            return returnValue;			
+            return this.GenerateSpecifiedForm(wordString, false, isInflection);
          }
       }
       catch
@@ -2168,8 +2167,7 @@ public class Affix
    {
       try
       {
-         string returnValue = this.GenerateSpecifiedForm(wordString, true, isInflection);
-         return returnValue;			
+         return this.GenerateSpecifiedForm(wordString, true, isInflection);
       }
       catch
       {

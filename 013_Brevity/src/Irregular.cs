@@ -83,8 +83,7 @@ namespace Brevity {
       return true;
     }
     public Irregular MakeCopy() {
-      Irregular irregular = new Irregular(InflectionType, InflectedWord);
-      return irregular;
+      return new Irregular(InflectionType, InflectedWord);
     }
 
     public Boolean MatchesInflectionType(String targetInflectionType) {

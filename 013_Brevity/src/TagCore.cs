@@ -1201,8 +1201,7 @@ public class TagCore : Tag, IComparable<TagCore>
         if (ReferenceCount == 0)
             return null;
 
-        var objectArray = ReferenceList.ToArray();
-        return objectArray;
+        return ReferenceList.ToArray();
     }
     public object[] GetTaggedObjectsOfType(TagReferenceType referenceType)
     {
