@@ -234,7 +234,7 @@ public class TagClass : TagCore
 
         // The core is created as Generic. A "Type" attribute, if present, overwrites that value
         // afterwards.
-        var tagCore = (TagClass)(object)tagBoss.CreateTagCore(CompositeName, Brevity.TagTypeEnum.Generic);
+        var tagCore = (TagClass)tagBoss.CreateTagCore(CompositeName, Brevity.TagTypeEnum.Generic);
 
         foreach (System.Xml.XmlAttribute xa in node.Attributes)
         {

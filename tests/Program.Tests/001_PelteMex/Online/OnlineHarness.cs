@@ -69,7 +69,7 @@ public sealed class OnlineHarness : IAsyncDisposable
         builder.RegisterModule<global::Boardmaker.InteropServices.Telemetry.IoC.TelemetryModule>();
         // EditorModule's registrations that the online services use.
         var paths = DispatchProxy.Create<IPathConfig, RootedPaths>();
-        ((RootedPaths)(object)paths).Root = Path.Combine(h.Dir, "data");
+        ((RootedPaths)paths).Root = Path.Combine(h.Dir, "data");
         builder.RegisterInstance(paths).As<IPathConfig>().As<IUserPathConfig>();
         builder.RegisterType<StorageService>().As<IStorageService>().AsSelf();
         builder.RegisterType<FileOperations>().As<IFileOperations>().SingleInstance();
