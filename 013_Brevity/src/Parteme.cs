@@ -685,7 +685,7 @@ namespace Brevity
                             // Frequency is always the fourth field, so flags and sense fields are
                             // written even when empty. For example "5||3|2" is lexeme 5, no sense,
                             // flags 3 and frequency 2.
-                            if (lexeme.Frequency != 1)
+                            if (lexeme.Frequency != Lexeme.DefaultFrequency)
                                 lexemeStrings.Add(lexeme.ID + "|" + (lexeme.Sense != null ? lexeme.Sense.ID.ToString() : "") + "|" + (lexeme.ImmutableFlags == 0 ? "" : lexeme.ImmutableFlags.ToString()) + "|" + lexeme.Frequency);
                             else if (lexeme.ImmutableFlags != 0)
                                 lexemeStrings.Add(lexeme.ID + "|" + (lexeme.Sense != null ? lexeme.Sense.ID.ToString() : "") + "|" + lexeme.ImmutableFlags);
