@@ -633,7 +633,7 @@ namespace Brevity
             // "continue" here moves on to the next attribute of the while loop, not the next
             // switch case.
             if (xr.Value == null) { continue; }
-            string[] lexCombined2 = xr.Value.Split('*');
+            string[] languageEntries = xr.Value.Split('*');
 
             // This reads the first character of the whole attribute to tell the two writer forms
             // apart. A leading '*' means an empty first positional slot, and a digit 1–9 means a
@@ -647,9 +647,9 @@ namespace Brevity
             string[] thisArr;
             Lexeme[] newLexArr;
 
-            for (int i = 0; i < lexCombined2.Length; i++)
+            for (int i = 0; i < languageEntries.Length; i++)
               {
-              string raw222 = lexCombined2[i];
+              string languageEntry = languageEntries[i];
 
               // In positional form, index i picks the language from SenseLanguageList. The list
               // must therefore be in the same order, and at least as long, as when the file was
@@ -658,22 +658,21 @@ namespace Brevity
                 {
                 // Empty positional entries are the placeholders written for unfilled languages,
                 // and they leave that slot null.
-                if (string.IsNullOrEmpty(raw222)) { continue; }
+                if (string.IsNullOrEmpty(languageEntry)) { continue; }
                 tempLanguage = model.CultureBoss.SenseLanguageList[i];
                 }
               else
                 {
-                // The separator here is '|', despite the variable name. An entry without it gives
-                // IndexOf -1, and Substring then throws.
-                int asteriskPos = raw222.IndexOf('|');
-                string isoName = raw222.Substring(0, asteriskPos);
+                // The separator here is '|'. An entry without it gives IndexOf -1, and Substring then throws.
+                int separatorPos = languageEntry.IndexOf('|');
+                string isoName = languageEntry.Substring(0, separatorPos);
                 // Passing false to the ISO lookup affects only how an unknown name is resolved. If
                 // it resolves to null, SetLexemes below receives a null language.
                 tempLanguage = model.CultureBoss.GetLanguageFromISOLanguageName(isoName, false);
-                raw222 = raw222.Substring(asteriskPos + 1);
+                languageEntry = languageEntry.Substring(separatorPos + 1);
                 }
 
-              thisArr = raw222.Split(',');
+              thisArr = languageEntry.Split(',');
               newLexArr = new Lexeme[thisArr.Length];
               for (int j = 0; j < thisArr.Length; j++)
                 {
