@@ -136,11 +136,11 @@ namespace Brevity
                     case "Ts":
                         // Composite tags sit comma-separated in one attribute, for example "a,b"
                         // gives two tags, each parsed on its own.
-                        var tagsattrallist = xr.Value.Split(',');
-                        foreach (var attritem in tagsattrallist)
+                        var compositeTags = xr.Value.Split(',');
+                        foreach (var compositeTag in compositeTags)
                             {
-                            var tagm = model.TagBoss.LoadTagFromXMLAttributeComposite(attritem, TagTypeEnum.Generic, context);
-                            tagList.Add(tagm);
+                            var tag = model.TagBoss.LoadTagFromXMLAttributeComposite(compositeTag, TagTypeEnum.Generic, context);
+                            tagList.Add(tag);
                             }
                         break;
 

@@ -448,7 +448,7 @@ public class LanguageModel
         using var fileStream = File.OpenRead(languagePath);
         using var br = new BinaryReader(fileStream);
         int version = br.ReadInt32();
-        string timstamp = br.ReadString();
+        string timestamp = br.ReadString();
         // The ticks follow the string directly when no tag definitions were written, and they
         // do not depend on culture.
         if (version >= 9 && (version < 12 || !br.ReadBoolean()))
@@ -460,7 +460,7 @@ public class LanguageModel
         br.Close();
         // Otherwise the timestamp string, written with DateTime.ToString under the current culture,
         // is parsed, and parsing it under a different culture can fail or give a different date.
-        return Convert.ToDateTime(timstamp);
+        return Convert.ToDateTime(timestamp);
     }
 
     public void SetTimestamp()

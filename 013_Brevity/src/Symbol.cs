@@ -97,11 +97,11 @@ public class Symbol : Token, IComparable<Symbol>
         }
         else
         {
-            var repTemp = Senses;
+            var oldSenses = Senses;
             // The array grows by one per add, so adding n senses copies about n squared over two
             // elements.
             Senses = new Sense[Senses.Length + 1];
-            Array.Copy(repTemp, Senses, repTemp.Length);
+            Array.Copy(oldSenses, Senses, oldSenses.Length);
         }
         Senses[Senses.Length - 1] = sense;
     }
