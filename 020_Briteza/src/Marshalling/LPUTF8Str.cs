@@ -32,7 +32,6 @@ namespace Briteza.Marshalling
         {
             int idx = 0;
 
-            idx = 0;
             // Counts bytes up to the terminating zero, so the result excludes the terminator.
             while (Marshal.ReadByte(ptr, idx) > 0)
             {
