@@ -188,8 +188,7 @@ namespace PelteMex.Rubicon.Mobile
                 (t, state) =>
                 {
                     var (message, proxy) = ((JsMessage Message, IObjectProxy? Proxy))state!;
-                    var jsMessage = message;
-                    var callbackId = jsMessage.CallbackId
+                    var callbackId = message.CallbackId
                         ?? throw new InvalidOperationException("Can't set result/error without a CallbackId");
 
                     switch (t.Status)
@@ -200,7 +199,7 @@ namespace PelteMex.Rubicon.Mobile
                             break;
 
                         case TaskStatus.Faulted:
-                            var faultedCall = JsCallDescription.Create(jsMessage, proxy);
+                            var faultedCall = JsCallDescription.Create(message, proxy);
                             _logger.LogError(t.Exception?.Unwrap(),
                                 "HandleTaskResult: {CallVerb} {TypeName}.{MemberName} #{CallbackId} @{ProxyKeyPrefix} faulted",
                                 faultedCall.Verb, faultedCall.TypeName, faultedCall.MemberName, callbackId, faultedCall.ProxyKeyPrefix);
@@ -208,7 +207,7 @@ namespace PelteMex.Rubicon.Mobile
                             break;
 
                         case TaskStatus.Canceled:
-                            var canceledCall = JsCallDescription.Create(jsMessage, proxy);
+                            var canceledCall = JsCallDescription.Create(message, proxy);
                             _logger.LogWarning(
                                 "HandleTaskResult: {CallVerb} {TypeName}.{MemberName} #{CallbackId} @{ProxyKeyPrefix} canceled",
                                 canceledCall.Verb, canceledCall.TypeName, canceledCall.MemberName, callbackId, canceledCall.ProxyKeyPrefix);
