@@ -671,8 +671,7 @@ namespace Rubicon.Tts
             if (rate < -10) rate = -10;
             // Negative rate / 10  --> rate slows down
             // Positive rate / 10  --> rate speeds up
-            var f = (float)rate / 10;
-            return f;
+            return (float)rate / 10;
 
         }
 
@@ -683,8 +682,7 @@ namespace Rubicon.Tts
         {
             if (volume > 100) volume = 100;
             if (volume < 0) volume = 0;
-            var f = (float)volume / 100;
-            return f;
+            return (float)volume / 100;
         }
 
         /// <summary>
