@@ -482,7 +482,7 @@ namespace Rubicon.Tts
 
             // Haul out any existing preview once the new one is speaking
             //
-            var previousVoice = _previewVoice as IDisposable;
+            var previousVoice = _previewVoice;
             _previewVoice = _ttsMngr.FactoryVoice(voice.InternalVoiceInfo);
             _previewVoice.Rate = GetEngineRate(rate);
             _previewVoice.Volume = GetEngineVolume(volume);
