@@ -78,8 +78,8 @@ public sealed class PipeClient : IDisposable
             IpcConstants.SetWindowsValues();
         }
 
-        var is_darwin = OperatingSystem.IsMacCatalyst() || OperatingSystem.IsMacOS() || OperatingSystem.IsLinux();
-        _messageStream = new NodeIpcPipeClientStream(pipeName, logger, is_darwin);
+        var usesUnixSocket = OperatingSystem.IsMacCatalyst() || OperatingSystem.IsMacOS() || OperatingSystem.IsLinux();
+        _messageStream = new NodeIpcPipeClientStream(pipeName, logger, usesUnixSocket);
     }
 
     /// <summary>
@@ -319,11 +319,11 @@ public sealed class PipeClient : IDisposable
     public async Task<bool> RequestPing(string clientId)
     {
         _logger.LogDebug("PipeClient: Request to Ping");
-        var fistBumpResponseData = new
+        var pingData = new
         {
             machineUserIdentifier = _userIdentifier
         };
-        await SendMessage(NodeIpcEventName.Ping, fistBumpResponseData, clientId).ConfigureAwait(false);
+        await SendMessage(NodeIpcEventName.Ping, pingData, clientId).ConfigureAwait(false);
         return true;
     }
 
