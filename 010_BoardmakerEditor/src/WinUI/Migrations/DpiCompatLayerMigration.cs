@@ -186,14 +186,14 @@ internal sealed partial class DpiCompatLayerMigration : IStartupMigration
                 {
                     // Non-string values are left alone because token stripping applies only to
                     // REG_SZ text.
-                    if (layers.GetValue(valueName) is not string layers0)
+                    if (layers.GetValue(valueName) is not string layersValue)
                     {
                         Log.Write($"{name}: \"{valueName}\" is not a string value; leaving it alone.");
                         continue;
                     }
 
-                    Log.Write($"{name}: found Layers value \"{valueName}\" = \"{layers0}\".");
-                    (bool anyDpi, string? cleaned) = StripDpiTokens(layers0);
+                    Log.Write($"{name}: found Layers value \"{valueName}\" = \"{layersValue}\".");
+                    (bool anyDpi, string? cleaned) = StripDpiTokens(layersValue);
 
                     if (!anyDpi)
                     {
@@ -493,9 +493,9 @@ internal sealed partial class DpiCompatLayerMigration : IStartupMigration
             using RegistryKey? env = Registry.LocalMachine.OpenSubKey(
                 @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment");
             // Only read and logged; the HKLM environment is never modified here.
-            if (env?.GetValue(CompatLayerVariable) is string user)
+            if (env?.GetValue(CompatLayerVariable) is string machineValue)
             {
-                Log.Write($"HKLM system Environment: persistent {CompatLayerVariable}=\"{user}\" (machine-wide; requires elevation to remove).");
+                Log.Write($"HKLM system Environment: persistent {CompatLayerVariable}=\"{machineValue}\" (machine-wide; requires elevation to remove).");
             }
         }
         catch (Exception ex)
