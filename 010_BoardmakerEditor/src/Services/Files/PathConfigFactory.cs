@@ -111,9 +111,7 @@ namespace Boardmaker.Editor.Services.Files
             // share one folder.
             if (OperatingSystem.IsWindows())
             {
-                var appDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppDataEditorFolder);
-
-                return appDataFolder;
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppDataEditorFolder);
             }
 
             return GetLocalUserDataPath();
