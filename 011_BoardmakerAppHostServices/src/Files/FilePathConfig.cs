@@ -31,14 +31,12 @@ public class FilePathConfig
 
         // Only string properties are exported; a null value throws, and two properties with the
         // same name would make ToDictionary throw.
-        var config = properties
+        return properties
             .Where(pt => pt.PropertyType == typeof(string))
             .ToDictionary(
                 pt => ToCamelCase(pt.Name),
                 pt => pt.GetValue(_pathConfig) as string
                     ?? throw new ConfigurationException($"Missing {nameof(IPathConfig)}.{pt.Name} value."));
-
-        return config;
     }
 
     private static string ToCamelCase(string s)

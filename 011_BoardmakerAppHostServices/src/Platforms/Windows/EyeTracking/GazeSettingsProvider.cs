@@ -158,7 +158,6 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
             get => false;
             set
             {
-                bool _pauseOnRegionChanged = PauseOnRegionUpdate;
             }
         }
         #endregion ISettingsProvider interface
