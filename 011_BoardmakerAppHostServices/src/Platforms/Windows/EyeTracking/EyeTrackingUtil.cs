@@ -47,13 +47,13 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
                 _apiContext = apiContext;
             }
 
-            var res2 =
+            var enumerateResult =
                 StreamEngineInterop.tobii_enumerate_local_device_urls(_apiContext,
                     out List<string>
                         urls); // send a local device enumeration request to retrieve eye trackers connected to the computer
-            if (res2 != StreamEngineInterop.tobii_error_t.TOBII_ERROR_NO_ERROR)
+            if (enumerateResult != StreamEngineInterop.tobii_error_t.TOBII_ERROR_NO_ERROR)
             {
-                logger?.LogDebug("EyeTrackingUtil: failed to enumerate local devices with result={Result}", res2);
+                logger?.LogDebug("EyeTrackingUtil: failed to enumerate local devices with result={Result}", enumerateResult);
                 return false;
             }
 
@@ -87,12 +87,12 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
                 try
                 {
                     // get device info
-                    var res1 = StreamEngineInterop.tobii_get_device_info(device,
+                    var deviceInfoResult = StreamEngineInterop.tobii_get_device_info(device,
                         out tobii_device_info_t deviceInfo);
-                    if (res1 != StreamEngineInterop.tobii_error_t.TOBII_ERROR_NO_ERROR)
+                    if (deviceInfoResult != StreamEngineInterop.tobii_error_t.TOBII_ERROR_NO_ERROR)
                     {
                         logger?.LogDebug("EyeTrackingUtil: failed to get device info with result={Result} for url '{Url}'",
-                            res1, deviceUrl);
+                            deviceInfoResult, deviceUrl);
                         continue;
                     }
 

@@ -275,8 +275,8 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
 
             // Mapping runs outside the lock. The feedback object is also built there, and it is
             // dropped without being disposed if no region manager exists.
-            var r = MapItemToScreen(item); // convert to screen coordinates
-            _log?.Debug($"GazeInteractionHelper::AddRegionForItem(): adding region {r} for item '{item.AudioCue}'");
+            var screenRect = MapItemToScreen(item); // convert to screen coordinates
+            _log?.Debug($"GazeInteractionHelper::AddRegionForItem(): adding region {screenRect} for item '{item.AudioCue}'");
 
             var feedback = new ScreenItemGazeFeedback(_inputMethod, item, _log);
             lock (_mapLock)
@@ -298,7 +298,7 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
                     _itemFeedbackMap[item].Dispose();
                 }
 
-                var region = _regionInteractionManager.Add(item, r, feedback);
+                var region = _regionInteractionManager.Add(item, screenRect, feedback);
                 // The item is captured as the sender, and the region's own arguments are thrown
                 // away.
                 _regionInteractionManager.AddActivationCallback(item, (s, e) => HandleActivation(item, s, EventArgs.Empty));

@@ -117,9 +117,9 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
 
                 // Initial percentage reflects time already spent, e.g. seek 300 ms of a 1200 ms
                 // dwell gives 25; a zero duration starts at 0 to avoid dividing by zero.
-                int new_value = duration > 0 ? seek * 100 / duration : 0;
-                _parentItem.PendingSelectionPercentage = new_value;
-                _lastPendingSelectionPercentage = new_value;
+                int initialPercentage = duration > 0 ? seek * 100 / duration : 0;
+                _parentItem.PendingSelectionPercentage = initialPercentage;
+                _lastPendingSelectionPercentage = initialPercentage;
 
                 // secondly, visualize the feedback start based on the gaze activation feedback style chosen
                 switch (mode?.Method)
@@ -204,41 +204,41 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
                 return;
             }
 
-            int pendingSelectionAngle = 0;
+            int pendingSelectionPercentage = 0;
             // Elapsed milliseconds since focus began, as float so the division below keeps its
             // fraction; TickCount wraps, so subtracting ints keeps the difference right across the
             // wrap.
-            float end = _getTickCount() - _focusBegunTick;
-            if (end <= 0)
+            float elapsed = _getTickCount() - _focusBegunTick;
+            if (elapsed <= 0)
             {
-                pendingSelectionAngle = 0;
+                pendingSelectionPercentage = 0;
             }
-            else if (end <= _focusDuration)
+            else if (elapsed <= _focusDuration)
             {
-                // Example: 450 ms elapsed of a 1500 ms dwell gives 30. When duration is 0, end is
+                // Example: 450 ms elapsed of a 1500 ms dwell gives 30. When duration is 0, elapsed is
                 // positive and exceeds it, so this branch is skipped and the result is 100.
-                pendingSelectionAngle = (int)((end / _focusDuration) * 100);
+                pendingSelectionPercentage = (int)((elapsed / _focusDuration) * 100);
             }
-            else // end > _focusDuration
+            else // elapsed > _focusDuration
             {
-                pendingSelectionAngle = 100;
+                pendingSelectionPercentage = 100;
             }
 
             // NOTE: All visual updates to the screen item itself MUST be performed on the GUI thread (main thread) by the caller of this method!
 
             // try to produce a somewhat smooth animation - skip updates for too small deltas
-            if (Math.Abs(_lastPendingSelectionPercentage - pendingSelectionAngle) > 5)
+            if (Math.Abs(_lastPendingSelectionPercentage - pendingSelectionPercentage) > 5)
             {
                 // re-apply the feedback color, in case it was changed after StartFocusFeedback() was called
                 _parentItem.HighlightColor = _getFeedbackColor();
 
                 // draw
-                _parentItem.PendingSelectionPercentage = pendingSelectionAngle;
-                _lastPendingSelectionPercentage = pendingSelectionAngle;
+                _parentItem.PendingSelectionPercentage = pendingSelectionPercentage;
+                _lastPendingSelectionPercentage = pendingSelectionPercentage;
             }
 
             // while the dwell is in progress, the item is not shown highlighted unless the feedback mode keeps the highlight
-            if (!_keepsHighlight && 0 < pendingSelectionAngle && pendingSelectionAngle < 100 && _parentItem.Highlighted)
+            if (!_keepsHighlight && 0 < pendingSelectionPercentage && pendingSelectionPercentage < 100 && _parentItem.Highlighted)
             {
                 _parentItem.Highlighted = false;
             }
