@@ -15,7 +15,7 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
         /// These are flag values for MonitorFromWindow's dwFlags, choosing which monitor is
         /// returned when the window is on none.
         /// </summary>
-        public static uint MONITOR_DEFAULTTNULL = 0x00000000;
+        public static uint MONITOR_DEFAULTTONULL = 0x00000000;
         public static uint MONITOR_DEFAULTTOPRIMARY = 0x00000001;
         public static uint MONITOR_DEFAULTTONEAREST = 0x00000002;
 
