@@ -40,7 +40,7 @@ namespace Boardmaker.AppHostServices.Platforms.Windows.EyeTracking
             var primaryMonitor = new MONITORINFOEX();
             // The return value is ignored; if the call fails the zeroed structure yields zero
             // sizes and the overload above throws.
-            var _ = NativeMethods.GetMonitorInfo(NativeMethods.MonitorFromPoint(new POINTSTRUCT(1, 1), 0), primaryMonitor); // Upperleft corner should be on primary monitor
+            var _ = NativeMethods.GetMonitorInfo(NativeMethods.MonitorFromPoint(new POINTSTRUCT(1, 1), (int)NativeMethods.MONITOR_DEFAULTTONULL), primaryMonitor); // Upperleft corner should be on primary monitor
             // Win32 RECT holds edges, not size, so width and height come from right minus left and
             // bottom minus top.
             int bw = primaryMonitor.rcMonitor.right - primaryMonitor.rcMonitor.left;
