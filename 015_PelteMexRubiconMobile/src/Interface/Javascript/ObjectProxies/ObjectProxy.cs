@@ -53,7 +53,7 @@ public class ObjectProxy<T> : IObjectProxy
     private readonly ConcurrentDictionary<string, (EventInfo Event, Delegate Handler)> _handlers = new();
 
     public ObjectProxy(IObjectProxyServices services, T instance, IExecutionContext? executionContext)
-        : this(services, (object)instance!, executionContext, false)
+        : this(services, instance!, executionContext, false)
     {
     }
 
