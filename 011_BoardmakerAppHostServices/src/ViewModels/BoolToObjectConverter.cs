@@ -13,6 +13,6 @@ public partial class BoolToObjectConverter<T> : IValueConverter
     {
         // Null and any non-bool value cast to null and give FalseObject; a non-bool value would
         // make the cast throw.
-        return (bool?)value == true ? (object)TrueObject : FalseObject;
+        return (bool?)value == true ? TrueObject : FalseObject;
     }
 } // class
