@@ -381,7 +381,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 	/// <param name="isUserText">Is this text typed by the user (and thus able to contain literal curly braces)?</param>
 	/// <param name="symbolateType">Should the auto-symbolate be ignored for this text?</param>
 	public override void SetText(string text, bool isUserText, SymbolateType symbolateType) {
-		// TFS 5587: Markup could be generated for this text, i.e. "%n" gets get set to the PCname; hence
+		// Markup could be generated for this text, i.e. "%n" gets get set to the PCname; hence
 		// markup will change if we don't convert and then re-generate the markup for the new text.
 		if (isUserText)
 			SetMarkupText(TextContent.ConvertRawText(text), symbolateType);
@@ -420,7 +420,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 			// flatten the content to plain text and rebuild it.
 			if (!TextContent.ContainsButton(text))
 				forceSymbolate = true;
-		} else if (symbolateType == SymbolateType.Never) // work-around for TFS 8046
+		} else if (symbolateType == SymbolateType.Never)
 			_textContent.AlwaysSymbolate = false;
 		// Text is inserted first and SymbolateAll runs afterwards, because SymbolateAll reads the
 		// inserted text back as plain text and replaces it with symbol buttons.
@@ -858,15 +858,14 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 			// Any leftover editor is removed before a new one is created, so at most one editor is
 			// ever attached.
 			DisposeEditor(); // just in case.
-			// <79.7 OT BP #2 Editing a text label doesn't highlight the text label itself>
+			// Without the following line, editing a text label doesn't highlight the text label itself.
 			// The following line was somehow lost in the past merges. The following line
 			// is required to highlight the text is reentered.
 			_editor = new LabelEditor(_mainWindow, this);
-			// </79.7 OT BP #2>
 			float wd, hgt;
 			ContentChunk chunk;
 			// Use parent space coordinates for weirdly placed labels within labels (e.g. new layout... chart-related).
-			TextPosition pos = _editor.XYToPosition(p.X, p.Y, true, out chunk, out wd, out hgt); // Bug 13229
+			TextPosition pos = _editor.XYToPosition(p.X, p.Y, true, out chunk, out wd, out hgt);
 			_editor.MoveTo(pos);
 			// Get notified if the number of lines changes to that we can update the button size too
 			if (_symbolateButton != null) {
@@ -1139,7 +1138,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 				}
 
 				case TTSHighlightType.Symbols: {
-					// Bug 10425: Get symbol image to highlight.
+					// Get symbol image to highlight.
 					var tmpChunk = _textContent.ChunkFromPosition(_currentWordPos) as SymButtonChunk;
 					// Only one symbol is highlighted at a time. The previous one is switched off
 					// when the word changes.
@@ -1286,16 +1285,14 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 					// Symbolate: Make sure line spacing is big enough for symbolation
 					int leading = SymbolateLeading;
 					_textContent.SetLineLeading(null, null, leading);
-					// <bug 8171>  Preserve leading between paragraphs when label is symbolated </bug>
+					// Preserve leading between paragraphs when label is symbolated
 					_textContent.SetParaLeading(null, null, leading);
-					// </bug 8171>
 					SymbolateAll();
 				} else {
 					// De-symbolate: Switch back to 120% line spacing
 					_textContent.SetLineLeading(null, null, 1);
-					// <bug 8171>  Preserve leading between paragraphs when label is symbolated </bug>
+					// Preserve leading between paragraphs when label is symbolated
 					_textContent.SetParaLeading(null, null, 1);
-					// </bug 8171>
 					DesymbolateAll();
 				}
 			}

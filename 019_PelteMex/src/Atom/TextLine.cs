@@ -759,7 +759,7 @@ namespace PelteMex.Atom
 					}
 				}
 			}
-			// bug 2803: in very special circumstances, you can get here without being able to split
+			// In very special circumstances, you can get here without being able to split
 			// say you type _this , break the line and then in another line type This ?{comma}e or something to that effect
 			// the end result is a line with a chunk that has "This' in it which cannot be split
 			// in order to accomodate the comma after he on the previous line
@@ -1309,7 +1309,7 @@ namespace PelteMex.Atom
 				// this means the split will occur in the middle of a text chunk!
 				ContentChunk splitChunk = chunk.SplitAt(needWd);
 				if (splitChunk == null)
-				// bug 18934: this happens when a very long textchunk is sandwiched within less than one char in the same line.  See bug for repro
+				// This happens when a very long textchunk is sandwiched within less than one char in the same line.
 					break;
 				
 				if (newLine == null)

@@ -4,7 +4,6 @@ namespace PelteMex.Prediction
 {
 	/// <summary>
 	/// Layer 3: Scores a candidate word given the preceding context.
-	/// In Phase 1 this returns 0. In Phase 2 this will use trained SMS data.
 	/// </summary>
 	public interface IContextPatternScorer
 	{

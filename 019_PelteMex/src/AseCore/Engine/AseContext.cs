@@ -664,7 +664,7 @@ namespace PelteMex.AseCore.Engine
                 return AstExecResult.Ok;
             }
 
-            // [DVA-5420] Allow for macro calls.
+            // Allow for macro calls.
             if (ExecuteMacro(funcNode, call.Name, call.Params))
                 return AstExecResult.PushRecurse;
 
@@ -996,7 +996,7 @@ namespace PelteMex.AseCore.Engine
                     AstNode pushNode = PopStackLevel();
                     // A return from a macro that was called as a param goes back into param
                     // evaluation and stores the result there instead of in _curEvalValue.
-                    if (pushNode != null && _curParam != null && _curParam.ValueNode == pushNode)		// [DVA-5484]
+                    if (pushNode != null && _curParam != null && _curParam.ValueNode == pushNode)
                     {
                         // The function we just returned from was a param, so got back to that param and continue.
                         _curParam.Value = rtrnValue;
