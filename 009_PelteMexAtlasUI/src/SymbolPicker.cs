@@ -231,7 +231,7 @@ namespace PelteMex.AtlasUI
         {
             // Only buttons with a result in their Tag are checked, because buttons on unused grid
             // cells have a null Tag.
-            var selectedButton = ((IEnumerable<Atom.Atom>)_itemList.Children).Cast<Button>().Where(b => b.Tag != null).FirstOrDefault(b => ((SearchResult)b.Tag).ID == SelectedSymbolId);
+            var selectedButton = _itemList.Children.Cast<Button>().Where(b => b.Tag != null).FirstOrDefault(b => ((SearchResult)b.Tag).ID == SelectedSymbolId);
 
             if (selectedButton != null)
             {

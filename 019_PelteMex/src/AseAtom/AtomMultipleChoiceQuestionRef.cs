@@ -213,7 +213,7 @@ namespace PelteMex.AseAtom
             }
 
             // The cast picks the non-generic enumerable overload of the list constructor.
-            return new AseListVar((IEnumerable)availList);
+            return new AseListVar(availList);
         }
 
         #endregion

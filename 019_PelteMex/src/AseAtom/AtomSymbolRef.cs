@@ -51,7 +51,7 @@ public class AtomSymbolRef : AtomRef
 	public static AtomSymbolRef NewSymbol(AtomContext context, [ActionParam("NewSymbol_name_desc")] string name, [ActionParam("NewSymbol_rect_desc")] AseRectangle rect, [ActionParam(ActionParamType.Symbol, "NewSymbol_id_desc")] string id)
 	{
 		// The new symbol has no label and uses the symbol-only layout.
-		SmartSym smartSym = new SmartSym(context.MainWindow, (Rectangle)rect, AtomSymbolRef.GetSymbolRef(context.MainWindow.MediaManager, id), (Label)null, SmartSymLayout.SymbolOnly);
+		SmartSym smartSym = new SmartSym(context.MainWindow, (Rectangle)rect, AtomSymbolRef.GetSymbolRef(context.MainWindow.MediaManager, id), null, SmartSymLayout.SymbolOnly);
 		smartSym.Name = name;
 		AddAtomToCurrentPage(context, smartSym);
 		return new AtomSymbolRef(smartSym);

@@ -43,7 +43,7 @@ public static class AudioVideoActions
         if (wait) context.StartWait();
         // The finish callback is attached only when waiting. With no wait, nothing ends a wait,
         // and the call returns while the sound plays.
-        context.MainWindow.SoundManager.PlaySound(context.MainWindow.ProjectContext.MediaManager, soundId, queue, wait ? context.EndWait : (SoundFinishedCallback)null);
+        context.MainWindow.SoundManager.PlaySound(context.MainWindow.ProjectContext.MediaManager, soundId, queue, wait ? context.EndWait : null);
     }
 
     [ActionAttr("RecordSound1_DescriptionKey", ActionFlags.Rubicon)]

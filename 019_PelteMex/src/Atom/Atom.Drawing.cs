@@ -579,7 +579,7 @@ namespace PelteMex.Atom
 
 			if (style.ThemeProp != null && _propHelper != null)
 			{
-				((ThemeProp)_propHelper).Copy(style.ThemeProp);
+				_propHelper.Copy(style.ThemeProp);
 				_propHelper.UpdateCurVal();
 			}
 		}

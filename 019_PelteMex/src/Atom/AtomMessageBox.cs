@@ -254,7 +254,7 @@ namespace PelteMex.Atom
                     nBtns++;
                 }
             }
-            int wdToUse = (int)(MaxDialogWd - (10 + (nBtns - 1) * ButtonSepX)) / nBtns;
+            int wdToUse = (MaxDialogWd - (10 + (nBtns - 1) * ButtonSepX)) / nBtns;
             // Unlike the other captions, the first one is measured without ConvertRawText.
             TextContent.GetTextExtent(this, btn1, format, wdToUse, false, out btn1Wd, out btnTextHgt);
             btn1Wd += LabelLeeway;

@@ -1209,7 +1209,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 		// The media manager is passed only in Build mode. Other modes look symbols up without one.
 		SymbolReference symbol = (Mode == ApplicationMode.Design)
 			? LWDataManager.GetBestSymbolRef(text, SymbolateWhat, SymbolateWords, MainWindow.MediaManager)
-			: LWDataManager.GetBestSymbolRef(text, SymbolateWhat, SymbolateWords, (MpsMediaCacheManager)null);
+			: LWDataManager.GetBestSymbolRef(text, SymbolateWhat, SymbolateWords, null);
 		// If the whole text matches one symbol, the result is a single button. Otherwise each
 		// chunk gets its own button.
 		if (symbol != null)
@@ -1227,7 +1227,7 @@ public class Label : AtomClosed, IAtomSymbolatable, IWeakMessageHandler<UserSett
 				} else {
 					symbol = (Mode == ApplicationMode.Design)
 						? LWDataManager.GetBestSymbolRef(chunk, SymbolateWhat, SymbolateWords, MainWindow.MediaManager)
-						: LWDataManager.GetBestSymbolRef(chunk, SymbolateWhat, SymbolateWords, (MpsMediaCacheManager)null);
+						: LWDataManager.GetBestSymbolRef(chunk, SymbolateWhat, SymbolateWords, null);
 					_textContent.InsertSymButton(chunk, symbol, SymbolateHgt, _textContent.EndPositionOf(), null, null);
 				}
 			}

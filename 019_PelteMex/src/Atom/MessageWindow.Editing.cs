@@ -1199,7 +1199,7 @@ namespace PelteMex.Atom
                 if (Mode == ApplicationMode.Use)
                     symbolRef = LWDataManager.GetBestSymbolRef(label, SymbolateWhat, null, this.MainWindow.MediaManager);
                 else
-                    symbolRef = LWDataManager.GetBestSymbolRef(label, SymbolateWhat, null, (MpsMediaCacheManager) null);
+                    symbolRef = LWDataManager.GetBestSymbolRef(label, SymbolateWhat, null, null);
                 return;
             }
             // Step one - find contiguous chunk of words
@@ -1246,7 +1246,7 @@ namespace PelteMex.Atom
                 if (Mode == ApplicationMode.Use)
                    symbolRef = LWDataManager.GetBestSymbolRef(labelToTest, SymbolateWhat, SymbolateWords, this.MainWindow.MediaManager);
                 else
-                   symbolRef = LWDataManager.GetBestSymbolRef(labelToTest, SymbolateWhat, SymbolateWords, (MpsMediaCacheManager)null);
+                   symbolRef = LWDataManager.GetBestSymbolRef(labelToTest, SymbolateWhat, SymbolateWords, null);
                 if (symbolRef != null)
                 {
                     idx = n + 1;

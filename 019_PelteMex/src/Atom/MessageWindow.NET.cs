@@ -449,7 +449,7 @@ namespace PelteMex.Atom
             }
             else
             {
-                symbolRef = LWDataManager.GetBestSymbolRef(text, (MpsMediaCacheManager)null);
+                symbolRef = LWDataManager.GetBestSymbolRef(text, null);
             }
 
             if (symbolRef == null)

@@ -1130,7 +1130,7 @@ namespace PelteMex.Atom
 		{ 
 			get 
 			{ 
-				return new PelteMex.Interfaces.SymbolateProperties(this as PelteMex.Interfaces.IAtomSymbolatable);
+				return new PelteMex.Interfaces.SymbolateProperties(this);
 			} 
 			set 
 			{

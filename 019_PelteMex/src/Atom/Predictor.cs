@@ -411,7 +411,7 @@ namespace PelteMex.Atom
 							SymbolReference symRef = null;
 							if (DoSymbolPrediction)
 							{
-								symRef = LWDataManager.GetBestSymbolRef(word, (MpsMediaCacheManager)null);
+								symRef = LWDataManager.GetBestSymbolRef(word, null);
 							}
 							_predictionButtonList[i].SetContent(symRef, word);
 						}

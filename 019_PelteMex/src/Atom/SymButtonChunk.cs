@@ -228,7 +228,7 @@ public class SymButtonChunk : TextChunk
             if (OwningTextContent.Owner.Mode == ApplicationMode.Use)
                 _symbolRef = LWDataManager.GetBestSymbolRef(UnicodeText.Text, parent.SymbolateWhat, parent.SymbolateWords, OwningTextContent.Owner.MainWindow.MediaManager);
             else
-                _symbolRef = LWDataManager.GetBestSymbolRef(UnicodeText.Text, parent.SymbolateWhat, parent.SymbolateWords, (MpsMediaCacheManager)null);
+                _symbolRef = LWDataManager.GetBestSymbolRef(UnicodeText.Text, parent.SymbolateWhat, parent.SymbolateWords, null);
         }
         ChunkRenderer.InvalidateCache();
 

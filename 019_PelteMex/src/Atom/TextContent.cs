@@ -533,7 +533,7 @@ namespace PelteMex.Atom
                 TextLine line = para.Lines[0];
                 ContentChunk chunk;
                 if (AlwaysSymbolate) {
-                    chunk = new SymButtonChunk(line, textForm, null, text, (SymbolReference)null, -1);
+                    chunk = new SymButtonChunk(line, textForm, null, text, null, -1);
                 }
                 else if (quickTextSuccess) {
                     // A successfully parsed quick text is displayed with qtf, not with the format
@@ -669,11 +669,11 @@ namespace PelteMex.Atom
             text = fields[QTTextField];
             // The justification names were already validated, so the fallback values here are not
             // reached for accepted input.
-            vJust = (VerticalJust) (object) TextConverter.Enum(typeof(VerticalJust),
-                            fields[QTVertJustField], (object) VerticalJust.Top);
+            vJust = (VerticalJust) TextConverter.Enum(typeof(VerticalJust),
+                            fields[QTVertJustField], VerticalJust.Top);
             paraForm = new ParaFormatting(1, 1, 
-                            (HorizontalJust) (object) TextConverter.Enum(typeof(HorizontalJust),
-                                    fields[QTHorzJustField], (object) HorizontalJust.Left), 0);
+                            (HorizontalJust) TextConverter.Enum(typeof(HorizontalJust),
+                                    fields[QTHorzJustField], HorizontalJust.Left), 0);
             if (fields.Length == QTTextFormatFields) {
                 textForm = new TextFormatting(
                         new FontDescr(fields[QTFontNameField], TextConverter.Float(fields[QTPtSizeField], 0), fontStyle), 

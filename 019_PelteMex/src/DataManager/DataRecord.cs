@@ -1893,7 +1893,7 @@ namespace DataManager
 			// leaves NextRecordUID unchanged. If the write itself throws, the in-memory value is
 			// already one ahead of the file.
 			_nextRecordUID++;
-			writer.Write((int)_nextRecordUID);
+			writer.Write(_nextRecordUID);
 
 			return true;
 		}

@@ -190,7 +190,7 @@ namespace DataManager
 					return false;
 
 				uint8 Version = reader.ReadByte();
-				if (Version != (uint8)CurrentVersion)
+				if (Version != CurrentVersion)
 					return false;
 
 				_type = (VFatBlockType)reader.ReadByte();

@@ -179,7 +179,7 @@ namespace PelteMex.LWData
             // bytes.
             if (tags != null)
                 for( int i = 0; i < tags.Length; ++i)
-				    len += FileObject.GetStringSize( (string)tags[i]); // Add each string's size
+				    len += FileObject.GetStringSize( tags[i]); // Add each string's size
 			return len;
 		}
 	}

@@ -456,7 +456,7 @@ namespace PelteMex.LWData
 						int newPos = (pos + nBytes);
 						int newSize = (nItem - nBytes);
 						_bw.BaseStream.Seek(newPos, SeekOrigin.Begin);
-						_bw.Write( (short)CurrentVersionNumber);
+						_bw.Write( CurrentVersionNumber);
 						_bw.Write( RecordFree);
 						_bw.Write( newSize);
 						AddFreeRecord( newPos, newSize);
@@ -470,7 +470,7 @@ namespace PelteMex.LWData
 			// The file grows by the payload plus the 7-byte header.
 			_file.SetLength( loc + nBytes);
 			_bw.BaseStream.Seek( loc, SeekOrigin.Begin);
-			_bw.Write( (short)CurrentVersionNumber);
+			_bw.Write( CurrentVersionNumber);
 			_bw.Write( RecordInUse);
 			_bw.Write( nBytes);
 			Flush();
@@ -595,7 +595,7 @@ namespace PelteMex.LWData
 			
 			// Create a new free record with this size:
 			_bw.BaseStream.Seek( location , SeekOrigin.Begin);
-			_bw.Write( (short)CurrentVersionNumber);
+			_bw.Write( CurrentVersionNumber);
 			_bw.Write( RecordFree);
 			_bw.Write( newSz );
 			Flush();

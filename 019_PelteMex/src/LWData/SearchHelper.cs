@@ -339,7 +339,7 @@ namespace PelteMex.LWData
 			this._searchProviderList.Clear();
 			foreach (KeyValuePair<SearchType, SearchProvider> keyValuePair in SearchHelper._registeredSearchProviders)
 			{
-				if ((type & keyValuePair.Key) != (SearchType)0)
+				if ((type & keyValuePair.Key) != 0)
 				{
 					this._searchProviderList.Add(keyValuePair.Value);
 				}

@@ -372,7 +372,7 @@ namespace PelteMex.LWData
 
 			for (int c = 0; c < rec.References.Count; c++)
 			{
-				TagReference tr = (TagReference)rec.References[c];
+				TagReference tr = rec.References[c];
 				if (tr.TagType == ttype && tr.TagObject == tobj)
 				{
 					rec.References.RemoveAt(c);

@@ -431,7 +431,7 @@ public class BrevityVocabularyProvider : IVocabularyProvider
     private double ComputeCandidateScore(Parteme parteme)
     {
         // Normalize frequency (Brevity 'Frequency' is a raw count; scale to reasonable range)
-        double freqScore = Math.Min(((Lexeme)parteme).Frequency / 100.0, 10.0);
+        double freqScore = Math.Min(parteme.Frequency / 100.0, 10.0);
 
         // Recency/user affinity boost
         double userBoost = 0;
@@ -461,11 +461,11 @@ public class BrevityVocabularyProvider : IVocabularyProvider
         double offensivePenalty = 0;
         if (userBoost == 0)
         {
-            if (((Lexeme)parteme).Frequency < 30)
+            if (parteme.Frequency < 30)
             {
                 offensivePenalty = -3.0;  // Very rare words get heavy penalty
             }
-            else if (((Lexeme)parteme).Frequency < 80)
+            else if (parteme.Frequency < 80)
             {
                 offensivePenalty = -1.5;  // Rare words get moderate penalty
             }
@@ -666,7 +666,7 @@ public class BrevityVocabularyProvider : IVocabularyProvider
         }
 
         // Sorted by raw frequency only; user boosts are applied later, at query time.
-        scored.Sort((a, b) => ((Lexeme)b).Frequency.CompareTo(((Lexeme)a).Frequency));
+        scored.Sort((a, b) => b.Frequency.CompareTo(a.Frequency));
 
         // Publish atomically only if we're still on the same locale — if the
         // user switched locales while we were scanning, discard this build.

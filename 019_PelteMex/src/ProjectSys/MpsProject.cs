@@ -226,7 +226,7 @@ namespace ProjectSys
             XPathNodeIterator children = node.SelectChildren(XPathNodeType.Element);
             while (children.MoveNext())
             {
-                XPathNavigator child = (XPathNavigator)children.Current;
+                XPathNavigator child = children.Current;
 
                 if (string.Equals(child.Name, "events", StringComparison.OrdinalIgnoreCase))
                 {
@@ -640,7 +640,7 @@ namespace ProjectSys
 
             public ImportInfo(IAppMngr appMngr, MpsManager mpsMngr, IAtomDC dc)
             {
-                this.Context = new MpsContext(mpsMngr, (AseEngine)appMngr.ScriptEngine, null);
+                this.Context = new MpsContext(mpsMngr, appMngr.ScriptEngine, null);
 
                 var host = new BasicMainWndHost();
                 this.MainWindow = new MainWindow(appMngr, this.Context, host, dc);

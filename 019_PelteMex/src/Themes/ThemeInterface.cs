@@ -227,7 +227,7 @@ namespace PelteMex.Themes
                     else
                         return null;
                 }
-                return (T)_list[idx];
+                return _list[idx];
             }
         }
     }

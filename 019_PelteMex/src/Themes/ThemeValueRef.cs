@@ -711,7 +711,7 @@ namespace PelteMex.Themes
 		{
 			// Unlike the other references, a missing attribute still yields an explicit value,
 			// which is the parser's fallback of 0, so loading the element always sets SetVal.
-			SetVal = (T)(object)TextConverter.Enum(typeof(T), node.GetAttribute(keyValue, string.Empty), 0);
+			SetVal = (T)TextConverter.Enum(typeof(T), node.GetAttribute(keyValue, string.Empty), 0);
 		}
 
 		/// <summary>

@@ -606,7 +606,7 @@ namespace PelteMex.AseCore.Ast
 		}
 
 		public AseTableRow(string name, List<AseSingleVar> varList)
-			: base((System.Collections.IEnumerable)varList)
+			: base(varList)
 		{
 			this.Name = name;
 		}

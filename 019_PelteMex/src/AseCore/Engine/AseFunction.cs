@@ -32,12 +32,12 @@ public class AseFunction : AseFunctionInfo
 
         // no defaults for ActionAttr members, so we can inherit/override from owner attr
         _tag         = (attr != null) ? attr.Tag : 0;
-        ActionCategory category  = (ownerAttr != null) ? (ActionCategory)ownerAttr.Categories : 0;
+        ActionCategory category  = (ownerAttr != null) ? ownerAttr.Categories : 0;
 
         if (attr != null)
         {
             _descriptionKey = attr.DescriptionKey;
-            if ((long)attr.Categories != 0)
+            if (attr.Categories != 0)
             {
                 category = attr.Categories;
             }

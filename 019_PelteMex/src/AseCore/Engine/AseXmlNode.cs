@@ -585,7 +585,7 @@ namespace PelteMex.AseCore.Engine
             [ActionParam("XmlSetValue_param_xPathQuery")] string xPathQuery
             )
         {
-            XmlSetValue(context, newValue, xPathQuery, (object[])null);
+            XmlSetValue(context, newValue, xPathQuery, null);
         }
 
         [ActionAttr("XmlSetValue3_DescriptionKey")]

@@ -32,7 +32,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <param name="rect">The rectangle</param>
 		/// <param name="outline">The pen</param>
 		public EllipseDrawShape(RectangleF rect, Pen outline)
-			: this(rect, outline, (Brush)null)
+			: this(rect, outline, null)
 		{
 		}
 
@@ -42,7 +42,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <param name="rect">The rectangle</param>
 		/// <param name="brush">The brush.</param>
 		public EllipseDrawShape(RectangleF rect, Brush brush)
-			: this(rect, (Pen)null, brush)
+			: this(rect, null, brush)
 		{
 		}
 
@@ -70,7 +70,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <param name="height">The height.</param>
 		/// <param name="outline">The pen</param>
 		public EllipseDrawShape(float x, float y, float width, float height, Pen outline)
-			: this(x, y, width, height, outline, (Brush)null)
+			: this(x, y, width, height, outline, null)
 		{
 		}
 
@@ -83,7 +83,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <param name="height">The height.</param>
 		/// <param name="brush">The brush.</param>
 		public EllipseDrawShape(float x, float y, float width, float height, Brush brush)
-			: this(x, y, width, height, (Pen)null, brush)
+			: this(x, y, width, height, null, brush)
 		{
 		}
 

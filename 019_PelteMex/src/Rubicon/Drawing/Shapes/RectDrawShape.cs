@@ -19,7 +19,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <param name="rect">The rectangle.</param>
 		/// <param name="outline">The pen outline.</param>
 		public RectDrawShape(AtomRectF rect, Pen outline)
-			: this(rect, outline, (Brush)null)
+			: this(rect, outline, null)
 		{
 		}
 
@@ -29,7 +29,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <param name="rect">The rectangle.</param>
 		/// <param name="fill">The brush.</param>
 		public RectDrawShape(AtomRectF rect, Brush fill)
-			: this(rect, (Pen)null, fill)
+			: this(rect, null, fill)
 		{
 		}
 
