@@ -121,8 +121,8 @@ namespace PelteMex.AseActionCommon
 
 			// A tag counts as unset when it equals a boxed int 0, the field default. A tag of 0L
 			// or 0.0 does not equal it and so counts as set.
-			int blah = 0;
-			if (!blah.Equals(other._tag) && blah.Equals(_tag))
+			int unsetTag = 0;
+			if (!unsetTag.Equals(other._tag) && unsetTag.Equals(_tag))
 			{
 				_tag = other._tag;
 			}

@@ -62,14 +62,14 @@ namespace PelteMex.Atom
 					if (OwningTextContent != null && OwningTextContent.Owner != null)
 					{
 						atom = OwningTextContent.Owner;
-						object ohgee = atom.MainWindow.EvaluateExpression(_code, atom);
-						if (ohgee == null)
+						object result = atom.MainWindow.EvaluateExpression(_code, atom);
+						if (result == null)
 						{
 							_text = null;
 						}
 						else
 						{
-							_text = ohgee.ToString();
+							_text = result.ToString();
 						}
 					}
 					// A null result or a missing owner both end up as "", so GetText never returns

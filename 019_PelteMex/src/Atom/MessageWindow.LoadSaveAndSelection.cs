@@ -563,9 +563,9 @@ public partial class MessageWindow : AtomOpen, IThemeable, IAtomSymbolatable, IW
             // The click point is shifted by the horizontal scroll offset so it maps to content
             // coordinates.
             int x = p.X + ContentXOffset;
-            float jdk1, jdk2;
-            ContentChunk jdk3;
-            TextPosition position = XYToPosition(x, p.Y, true, out jdk3, out jdk1, out jdk2);  // lonesomeChunkOnly = true
+            float offX, offY;
+            ContentChunk chunk;
+            TextPosition position = XYToPosition(x, p.Y, true, out chunk, out offX, out offY);  // returnClosest = true
             SafeMoveTo(false, position);
         }
         else

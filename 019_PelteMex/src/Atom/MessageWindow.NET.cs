@@ -1102,7 +1102,7 @@ namespace PelteMex.Atom
         /// </summary>
         private async Task<bool> ChunkHandleRightClick(ContentChunk chunk, TextPosition pos, MouseEventArgs e)
         {
-            var useEffSymby = LWDataManager.EffectiveSymbolatePrefs;
+            var symbolatePrefs = LWDataManager.EffectiveSymbolatePrefs;
             SymButtonChunk sbChunk = chunk as SymButtonChunk;
             if (sbChunk != null)
             {

@@ -1089,13 +1089,13 @@ public abstract class DataManager : IDisposable
                 freeAfterRec    = (afterIdx >= 0);
 
         // combine adjacent free record if we can find one
-        byte[]  foo = new byte[50];
+        byte[]  blankHeader = new byte[50];
         // remove the before record
         if (freeBeforeRec)
             {
             var beforeRec  = _freeRecords[beforeIdx];
             if (Seek(freeLoc))
-                _fileStream.Write(foo, 0, foo.Length);
+                _fileStream.Write(blankHeader, 0, blankHeader.Length);
             freeLoc    -= beforeRec._recordSize;
             freeSize   += beforeRec._recordSize;
             _freeRecords.RemoveAt(beforeIdx);
@@ -1109,7 +1109,7 @@ public abstract class DataManager : IDisposable
             var afterRec   = _freeRecords[afterIdx];
             freeSize   += afterRec._recordSize;
             if (Seek(afterRec._recordLoc))
-                _fileStream.Write(foo, 0, foo.Length);
+                _fileStream.Write(blankHeader, 0, blankHeader.Length);
             try
                 {
                 _freeRecords.RemoveAt(afterIdx);
