@@ -44,9 +44,9 @@ public class TextPosition
         set { _inChunkIdx = value; }
     }
 
-    public TextPosition(TextContent cntnt)
+    public TextPosition(TextContent content)
     {
-        _content = cntnt;
+        _content = content;
     }
 
     public TextPosition(TextPosition pos)
@@ -58,9 +58,9 @@ public class TextPosition
         _inChunkIdx = pos.InChunkIdx;
     }
 
-    public TextPosition(TextContent cntnt, int paraIdx, int lineIdx, int chunkIdx, int inChunkIdx)
+    public TextPosition(TextContent content, int paraIdx, int lineIdx, int chunkIdx, int inChunkIdx)
     {
-        _content = cntnt;
+        _content = content;
         _paraIdx = paraIdx;
         _lineIdx = lineIdx;
         _chunkIdx = chunkIdx;

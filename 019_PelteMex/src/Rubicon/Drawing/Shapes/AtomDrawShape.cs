@@ -15,9 +15,9 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		public List<AtomRenderData> RenderData { get; set; }
 		public string AtomId { get; set; }
 
-		public AtomDrawShape(string atonId, List<AtomRenderData> renderData)
+		public AtomDrawShape(string atomId, List<AtomRenderData> renderData)
 		{
-			AtomId = atonId;
+			AtomId = atomId;
 			RenderData = renderData;
 		}
 
