@@ -1769,7 +1769,6 @@ namespace PelteMex.Atom
             // Checkboxes will convert into answers.
             var tmpAnswers = new List<MultipleChoiceAnswer>();
 
-            var plc = Children;
             bool labelFound = false;
             bool answerFound = false;
             bool checkBoxFound = false;
@@ -1778,7 +1777,7 @@ namespace PelteMex.Atom
 
             // Iterate thru all the children.
             // Identify and cache a label and answers.
-            foreach (var child in plc)
+            foreach (var child in Children)
             {
                 if (child is Label)
                 {
