@@ -206,8 +206,8 @@ namespace PelteMex.Atom
             // handler, so it must happen before the button is used.
             PlayPauseBtn = playPauseBtn;
             _videoBox.AddChild(PlayPauseBtn);
-            PlayPauseBtn.BoundingBox = new Rectangle(position, top, 72, CtrlH);
-            position += 72 + 5;
+            PlayPauseBtn.BoundingBox = new Rectangle(position, top, PlayW, CtrlH);
+            position += PlayW + CtrlMarginW;
 
             // Stop Button
             Button stopBtn = new Button(_videoBox.MainWindow);
@@ -216,8 +216,8 @@ namespace PelteMex.Atom
             SetCapabilities(stopBtn);
             StopBtn = stopBtn;
             _videoBox.AddChild(StopBtn);
-            StopBtn.BoundingBox = new Rectangle(position, top, 55, CtrlH);
-            position += 55 + 5;
+            StopBtn.BoundingBox = new Rectangle(position, top, CtrlW, CtrlH);
+            position += CtrlW + CtrlMarginW;
 
             // Repeat Button
             if (showRepeat)
@@ -228,7 +228,7 @@ namespace PelteMex.Atom
                 SetCapabilities(repeatBtn);
                 RepeatBtn = repeatBtn;
                 _videoBox.AddChild(RepeatBtn);
-                RepeatBtn.BoundingBox = new Rectangle(position, top, 55, CtrlH);
+                RepeatBtn.BoundingBox = new Rectangle(position, top, CtrlW, CtrlH);
 
                 // Repeat Label Button
                 TextFormatting labelTextFormat = new TextFormatting(
@@ -238,12 +238,12 @@ namespace PelteMex.Atom
                 // UpdateUiStatus later sets its text and colour from the player.
                 RepeatLabel = new Label(_videoBox.MainWindow, "ON", labelTextFormat,
                     HorizontalJust.Center, VerticalJust.Top,
-                    new Rectangle(position, top + CtrlH, 55, CtrlMarginH));
+                    new Rectangle(position, top + CtrlH, CtrlW, CtrlMarginH));
                 RepeatLabel.GenerateUniqueId();
                 _videoBox.AddChild(RepeatLabel);
                 // The first centring gap goes after the repeat group, or in its place when repeat
                 // is hidden.
-                position += 55 + 5 + horizSpacing;
+                position += CtrlW + CtrlMarginW + horizSpacing;
             }
             else
             {
@@ -259,8 +259,8 @@ namespace PelteMex.Atom
                 SetCapabilities(jumpReverseBtn);
                 JumpReverseBtn = jumpReverseBtn;
                 _videoBox.AddChild(JumpReverseBtn);
-                JumpReverseBtn.BoundingBox = new Rectangle(position, top, 55, CtrlH);
-                position += 55 + 5;
+                JumpReverseBtn.BoundingBox = new Rectangle(position, top, CtrlW, CtrlH);
+                position += CtrlW + CtrlMarginW;
 
                 if (showProgress)
                 {
@@ -284,8 +284,8 @@ namespace PelteMex.Atom
                 SetCapabilities(jumpForwardBtn);
                 JumpForwardBtn = jumpForwardBtn;
                 _videoBox.AddChild(JumpForwardBtn);
-                JumpForwardBtn.BoundingBox = new Rectangle(position, top, 55, CtrlH);
-                position += 55 + 5 + horizSpacing;
+                JumpForwardBtn.BoundingBox = new Rectangle(position, top, CtrlW, CtrlH);
+                position += CtrlW + CtrlMarginW + horizSpacing;
             }
             else
             {
@@ -301,8 +301,8 @@ namespace PelteMex.Atom
                 SetCapabilities(volDownBtn);
                 VolDownBtn = volDownBtn;
                 _videoBox.AddChild(VolDownBtn);
-                VolDownBtn.BoundingBox = new Rectangle(position, top, 55, CtrlH);
-                position += 55 + 5;
+                VolDownBtn.BoundingBox = new Rectangle(position, top, CtrlW, CtrlH);
+                position += CtrlW + CtrlMarginW;
 
                 if (showVolSlider)
                 {
@@ -316,7 +316,7 @@ namespace PelteMex.Atom
                     // The slider is shorter than a button, so it is pushed down by the margin to
                     // line up within the row.
                     VolSlider.BoundingBox = new Rectangle(position, top + marginY, volSliderWidth, 8);
-                    position += volSliderWidth + 5;
+                    position += volSliderWidth + CtrlMarginW;
                 }
 
                 // Volume Up
@@ -326,8 +326,8 @@ namespace PelteMex.Atom
                 SetCapabilities(volUpBtn);
                 VolUpBtn = volUpBtn;
                 _videoBox.AddChild(VolUpBtn);
-                VolUpBtn.BoundingBox = new Rectangle(position, top, 55, CtrlH);
-                position += 55 + 5;
+                VolUpBtn.BoundingBox = new Rectangle(position, top, CtrlW, CtrlH);
+                position += CtrlW + CtrlMarginW;
             }
 
             // Mute Btn
@@ -337,7 +337,7 @@ namespace PelteMex.Atom
             SetCapabilities(muteBtn);
             MuteBtn = muteBtn;
             _videoBox.AddChild(MuteBtn);
-            MuteBtn.BoundingBox = new Rectangle(position, top, 55, CtrlH);
+            MuteBtn.BoundingBox = new Rectangle(position, top, CtrlW, CtrlH);
 
             _controlsShown = true;
         }

@@ -215,9 +215,9 @@ namespace PelteMex.LWData
 			}
 			// The removal starts at index 999 and removes Count - 1000 items, so 999 results are
 			// left. For example, 1500 results lose 501 and keep 999.
-			if (list.Count > 1000)
+			if (list.Count > MaxResultCount)
 			{
-				list.RemoveRange(999, list.Count - 1000);
+				list.RemoveRange(999, list.Count - MaxResultCount);
 			}
 			return list;
 		}
@@ -261,9 +261,9 @@ namespace PelteMex.LWData
 			{
 				LWDataManager.LanguageManager.GetDirectories(list, tagCores[0], true, false, new Comparison<SearchResult>(SearchHelper.CompareResults));
 			}
-			if (list.Count > 1000)
+			if (list.Count > MaxResultCount)
 			{
-				list.RemoveRange(999, list.Count - 1000);
+				list.RemoveRange(999, list.Count - MaxResultCount);
 			}
 			return list;
 		}
@@ -287,9 +287,9 @@ namespace PelteMex.LWData
 			{
 				list.Sort(new Comparison<SearchResult>(SearchHelper.CompareResults));
 			}
-			if (list.Count > 1000)
+			if (list.Count > MaxResultCount)
 			{
-				list.RemoveRange(999, list.Count - 1000);
+				list.RemoveRange(999, list.Count - MaxResultCount);
 			}
 			return list;
 		}
@@ -324,9 +324,9 @@ namespace PelteMex.LWData
 			{
 				list.Sort(CompareResults);
 			}
-			if (list.Count > 1000)
+			if (list.Count > MaxResultCount)
 			{
-				list.RemoveRange(999, list.Count - 1000);
+				list.RemoveRange(999, list.Count - MaxResultCount);
 			}
 			return list;
 		}

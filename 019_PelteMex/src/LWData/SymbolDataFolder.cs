@@ -97,7 +97,7 @@ public class SymbolDataFolder : SortedDataFolder
         }
         // Field order here must match ReadData; version 4 is the first to include every field
         // written below.
-        bw.Write((byte)4);
+        bw.Write(_currentVersion);
         bw.Write(IsReadOnly);
         bw.Write(string.IsNullOrEmpty(FamilyName) ? "" : FamilyName);
         bw.Write(string.IsNullOrEmpty(GroupName) ? "" : GroupName);

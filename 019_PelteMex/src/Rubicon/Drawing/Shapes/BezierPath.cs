@@ -29,7 +29,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// </summary>
 		public AtomPointF p4 { get; set; }
 		/// <summary>
-		/// This constant is not read. GetCurveBounds uses its own literal 40 for the step count.
+		/// Number of steps GetCurveBounds samples along a curve.
 		/// </summary>
 		private const float CurveStep = 40.0f;
 
@@ -65,7 +65,7 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 
 			// Sampling uses 40 steps, so the result approximates the curve's extent rather than
 			// giving exact extrema.
-			step = 1.0f / 40.0f;
+			step = 1.0f / CurveStep;
 
 			// Init the button bounds to max values.
 			minX = minY = float.MaxValue;
