@@ -339,7 +339,7 @@ namespace PelteMex.TitanConverter
 			{
 				// Flag 0x02 marks an indirect action whose text is taken from the button's first
 				// text item. If the button has no text item, the result is "".
-				if (titanAction.HasFlag(0x02))
+				if (titanAction.HasFlag(TitanAction.UseLabelBit))
 				{
 					// Button contents
 					if (titanButton != null)

@@ -359,7 +359,7 @@ namespace PelteMex.TitanConverter
 					if (insertCharacter)
 					{
 						// The key path is skipped only when both flag 2 and flag 4 are set.
-						if (!titanAction.HasFlag(2) || !titanAction.HasFlag(4))
+						if (!titanAction.HasFlag(TitanAction.UseLabelBit) || !titanAction.HasFlag(TitanAction.AppendSpaceBit))
 						{
 							char ch = stringToInsert[0];
 
@@ -476,13 +476,13 @@ namespace PelteMex.TitanConverter
 					{
 						result = "InsertNewLine()";
 					}
-					else if (titanAction.HasFlag(2))
+					else if (titanAction.HasFlag(TitanAction.UseLabelBit))
 					{
 						// To insert line, but compensate for "times" and "pays" like is done in Titan to space correctly.
 						result = "InsertLabel()";
 
 						// Character is the text just typed before the label got inserted.
-						if (!titanAction.HasFlag(4))
+						if (!titanAction.HasFlag(TitanAction.AppendSpaceBit))
 						{
 							// An empty string leaves '\0', which falls to the default case and
 							// adds a Backspace.
@@ -526,7 +526,7 @@ namespace PelteMex.TitanConverter
 					fileText = fileText.Replace("\r\n", "\\r\\n"); // Replace in case text has intentional \r\n that is not a linebreak
 					// A "\n" is always appended to the written text. The third argument is FALSE
 					// when flag 1 is set and TRUE otherwise.
-					result = $"WriteTextToFile({ConvertEmbeddedToAction(fileName, titanButton, titanBoard)}, {ConvertEmbeddedToAction(fileText, titanButton, titanBoard)} + \"\\n\", {(titanAction.HasFlag(1) ? "FALSE" : "TRUE")})";
+					result = $"WriteTextToFile({ConvertEmbeddedToAction(fileName, titanButton, titanBoard)}, {ConvertEmbeddedToAction(fileText, titanButton, titanBoard)} + \"\\n\", {(titanAction.HasFlag(TitanAction.UseClearFileBit) ? "FALSE" : "TRUE")})";
 					break;
 			}
 
@@ -544,7 +544,7 @@ namespace PelteMex.TitanConverter
 			{
 				case TitanActionEnum.Speak:
 
-					if (titanAction.HasFlag(2))
+					if (titanAction.HasFlag(TitanAction.UseLabelBit))
 					{
 						// Speak label.
 						result = "SpeakLabel()";
@@ -560,7 +560,7 @@ namespace PelteMex.TitanConverter
 					// Flag 1 limits highlighting to words. Without it, words and symbols are
 					// highlighted.
 					string setting = "HighlightWordAndSymbol";
-					if (titanAction.HasFlag(1))
+					if (titanAction.HasFlag(TitanAction.ReadTextOnly))
 						setting = "HighlightWord";
 					result = $"ReadAndHighlight(thisObject, \"{setting}\", TRUE)";
 					break;
@@ -570,7 +570,7 @@ namespace PelteMex.TitanConverter
 					// With flag 1, the file is read now and each line becomes one choice in a
 					// RANDOM block. If the file does not exist, only a warning is added and no
 					// script is produced.
-					if (titanAction.HasFlag(1))
+					if (titanAction.HasFlag(TitanAction.UseRandom))
 					{
 						if (!File.Exists(speakFilePath))
 						{
@@ -634,7 +634,7 @@ namespace PelteMex.TitanConverter
 				case TitanActionEnum.ChangeBoardBack:
 				case TitanActionEnum.ChangeBoardForward:
 					// The message window is cleared unless flag 1 is set.
-					if (!titanAction.HasFlag(1)) // Is not checked, meaning clear label.
+					if (!titanAction.HasFlag(TitanAction.MaintainMessageDisplay)) // Is not checked, meaning clear label.
 						resultList.Add("ClearMessageWindow()");
 					break;
 			}

@@ -96,7 +96,7 @@ namespace PelteMex.TitanConverter
 					// Flag 1 on the quick picture action asks for changes to be saved; SaveChanges
 					// is emitted only when every quick picture on the board has that flag,
 					// otherwise a warning is raised instead.
-					if (GetSpecificAction(titanButton, TitanActionEnum.QuickPicture).HasFlag(1))
+					if (GetSpecificAction(titanButton, TitanActionEnum.QuickPicture).HasFlag(TitanAction.SaveChangesBit))
 					{
 						if (AllQuickPicturesSaveChanges(titanBoard))
 						{
@@ -878,7 +878,7 @@ namespace PelteMex.TitanConverter
 
 			foreach (TitanAction titanAction in quickPictureActionList)
 			{
-				if (titanAction.HasFlag(1) == false)
+				if (titanAction.HasFlag(TitanAction.SaveChangesBit) == false)
 				{
 					return false; // one action didn't save, we don't allow quick pictures in this manner unless they all do
 				}

@@ -55,22 +55,22 @@ namespace PelteMex.TitanConverter
                     if (lineWidth != uint.MaxValue)
                         resultList.Add(string.Format("SetBorderWidth({0}, {1})", object1, ConvertDimension((int)lineWidth)));
                     // Handle hide/show
-                    if ((titanAction.Flags & 14) != 0)
+                    if ((titanAction.Flags & TitanAction.UseHiddenBits) != 0)
                     {
-                        if (titanAction.HasFlag(2))
+                        if (titanAction.HasFlag(TitanAction.UseHiddenSetBit))
                             resultList.Add(string.Format("Hide({0})", object1));
-                        else if (titanAction.HasFlag(4))
+                        else if (titanAction.HasFlag(TitanAction.UseHiddenUnsetBit))
                             resultList.Add(string.Format("Show({0})", object1));
                         else
                             resultList.Add(string.Format("SetHidden({0}, !GetHidden({0}))", object1));
                     }
 
                     // Handle selectable
-                    if ((titanAction.Flags & 224) != 0)
+                    if ((titanAction.Flags & TitanAction.UseUnselectBits) != 0)
                     {
-                        if (titanAction.HasFlag(32))
+                        if (titanAction.HasFlag(TitanAction.UseUnselectSetBit))
                             resultList.Add(string.Format("SetSelectable({0}, FALSE)", object1));
-                        else if (titanAction.HasFlag(64))
+                        else if (titanAction.HasFlag(TitanAction.UseUnselectUnsetBit))
                             resultList.Add(string.Format("SetSelectable({0}, TRUE)", object1));
                         else
                             resultList.Add(string.Format("SetSelectable({0}, !GetSelectable({0}))", object1));
@@ -138,9 +138,9 @@ namespace PelteMex.TitanConverter
                             object2 = ConvertEmbeddedToExpression(object2, titanButton, titanBoard);
                             // Flag 4 moves by an offset and wins over flag 2, which centres the
                             // object on the point by subtracting half its width and height.
-                            if (titanAction.HasFlag(4))
+                            if (titanAction.HasFlag(TitanAction.UseOffsetBit))
                                 resultAction = string.Format("MovePosition({0}, {1})", object1, object2);
-                            else if (titanAction.HasFlag(2))
+                            else if (titanAction.HasFlag(TitanAction.UseCenterBit))
                                 resultList.Add(string.Format(
                                     "SetPosition({0}, GetXpos(NewPosition({1})) - GetWidth({0})/2, GetYpos(NewPosition({1})) - GetHeight({0})/2)", object1, object2));
                             else
@@ -159,9 +159,9 @@ namespace PelteMex.TitanConverter
                         if (IsNumber(y))
                             y = ConvertDimension(100 * Convert.ToInt32(y)).ToString();
 
-                        if (titanAction.HasFlag(4))
+                        if (titanAction.HasFlag(TitanAction.UseOffsetBit))
                             resultAction = string.Format("MovePosition({0}, {1}, {2})", object1, x, y);
-                        else if (titanAction.HasFlag(2))
+                        else if (titanAction.HasFlag(TitanAction.UseCenterBit))
                             resultAction = string.Format("SetPosition({0}, {1} - GetWidth({0})/2, {2} - GetHeight({0})/2)", object1, x, y);
                         else
                             resultAction = string.Format("SetPosition({0}, {1}, {2})", object1, x, y);
@@ -282,7 +282,7 @@ namespace PelteMex.TitanConverter
             resultList.Add(resultAction);
 
         // Process the global setting argument.
-        if (titanAction.HasFlag(1))
+        if (titanAction.HasFlag(TitanAction.SaveChangesBit))
         {
             AddWarning(WarningTypeEnum.SetButtonXSaveChanges, titanBoard);
             resultList.Add("SaveChanges()");
@@ -358,7 +358,7 @@ namespace PelteMex.TitanConverter
                     else
                     {
                         string relative = "GetScreenRectangle(thisObject)";
-                        if (titanAction.HasFlag(1))
+                        if (titanAction.HasFlag(TitanAction.PlayMovieInMessageDisplay))
                             relative = "GetScreenRectangle(GetScreenObject(\"message_window\"))";
 
                         // The rectangle is stored in a local variable, so it is read once for all
@@ -433,14 +433,14 @@ namespace PelteMex.TitanConverter
                         text = ConvertEmbeddedToExpression(text, titanButton, titanBoard);
                         // Flag 2 takes the speech from the button's label instead of the stored
                         // text.
-                        if (pictureParameterAction.HasFlag(2))
+                        if (pictureParameterAction.HasFlag(TitanAction.UseLabelBit))
                             resultList.Add(string.Format("PictureSpeech(GetText(thisObject))"));
                         else
                             resultList.Add(string.Format("PictureSpeech({0})", ConvertReturnsToMarkup(text, true)));
                         // Flag 1 attaches the speech to the picture without also speaking it now.
-                        if (!pictureParameterAction.HasFlag(1))
+                        if (!pictureParameterAction.HasFlag(TitanAction.SuppressSpeech))
                         {
-                            if (pictureParameterAction.HasFlag(2))
+                            if (pictureParameterAction.HasFlag(TitanAction.UseLabelBit))
                                 resultList.Add(string.Format("SpeakLabel()"));
                             else
                                 resultList.Add(string.Format("SpeakText({0})", ConvertReturnsToMarkup(text, true)));
