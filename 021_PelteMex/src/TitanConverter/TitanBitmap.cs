@@ -180,7 +180,7 @@ namespace PelteMex.TitanConverter
     {
       // Leading item type tag for a bitmap; Read does not consume it, so the caller must read it
       // first.
-      bw.Write(0);
+      bw.Write((int)TitanItemEnum.Bitmap);
 
       base.Write(bw, version, true);
 

@@ -71,19 +71,19 @@ namespace PelteMex.TitanConverter
             // These type codes must match the codes written by each subclass's Write.
             switch (itemTypeInt)
             {
-                case 0:
+                case (int)TitanItemEnum.Bitmap:
                     titanItem = new TitanBitmapItem();
                     break;
 
-                case 1:
+                case (int)TitanItemEnum.Text:
                     titanItem = new TitanTextItem();
                     break;
 
-                case 2:
+                case (int)TitanItemEnum.Line:
                     titanItem = new TitanLineItem();
                     break;
 
-                case 3:
+                case (int)TitanItemEnum.Metafile:
                     titanItem = new TitanMetafileItem();
                     break;
 

@@ -25,7 +25,7 @@ namespace PelteMex.TitanConverter
     public override void Write(BinaryWriter bw, short version)
     {
       // Leading item type tag for a line, read by the caller rather than by Read.
-      bw.Write(2);
+      bw.Write((int)TitanItemEnum.Line);
 
       base.Write(bw, version, true);
 

@@ -48,7 +48,7 @@ namespace PelteMex.TitanConverter
         public override void Write(BinaryWriter bw, Int16 version)
         {
             // Metafiles store no colour, so false is passed to match Read.
-            bw.Write((int)3);   //metafile enumeration value
+            bw.Write((int)TitanItemEnum.Metafile);   //metafile enumeration value
             base.Write(bw, version, false);
 
             if (Data == null)

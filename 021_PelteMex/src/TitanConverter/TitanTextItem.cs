@@ -87,7 +87,7 @@ namespace PelteMex.TitanConverter
         {
             // The type code is written by the item itself, since CreateAndRead expects it before
             // the shared header.
-            bw.Write((int)1);       //text item enum
+            bw.Write((int)TitanItemEnum.Text);       //text item enum
             base.Write(bw, version, true);
             // The text is written back with the string helper rather than encoded with the font's
             // code page, so the bytes can differ from the ones read.
