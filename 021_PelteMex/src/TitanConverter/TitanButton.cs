@@ -777,7 +777,7 @@ namespace PelteMex.TitanConverter
 
                     // Bits 0x20 and 0x40 change only the warning text; the result is false either
                     // way.
-                    if ((Flags & 0x00000020) != 0 || (Flags & 0x00000040) != 0)
+                    if ((Flags & (int)TitanButtonFlag.Sprite) != 0 || (Flags & (int)TitanButtonFlag.Target) != 0)
                     {
                         TitanBoard.AddWarning("No support for movable buttons");
                     }

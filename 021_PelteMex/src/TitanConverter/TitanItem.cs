@@ -38,19 +38,19 @@ namespace PelteMex.TitanConverter
             get
             {
                 // Bit 0x0010 marks the item as anchored.
-                return (Flags & 0x0010) != 0;
+                return (Flags & (int)TitanItemFlag.Anchored) != 0;
             }
             set
             {
                 if (value)
                 {
-                    Flags |= 0x0010;
+                    Flags |= (int)TitanItemFlag.Anchored;
                 }
                 else
                 {
                     // Clearing the bit keeps the other flag bits. The operands widen to int, so
                     // the compound assignment casts the result back to Int16.
-                    Flags &= (~0x0010);
+                    Flags &= (~(int)TitanItemFlag.Anchored);
                 }
             }
         }
