@@ -290,9 +290,9 @@ namespace PelteMex.TitanConverter
 		/// <returns>TitanComparisonTypeEnum value</returns>
 		public TitanComparisonTypeEnum GetComparisonType(TitanAction titanAction)
 		{
-			// Bits 8 to 11 of the flags hold the comparison type. The mask 3840 is 0xF00, so flags
-			// 0x0312 give (0x0300 >> 8) = 3.
-			return (TitanComparisonTypeEnum)((titanAction.Flags & 3840L) >> 8);
+			// Bits 8 to 11 of the flags hold the comparison type, so flags 0x0312 give
+			// (0x0300 >> 8) = 3.
+			return (TitanComparisonTypeEnum)((titanAction.Flags & TitanAction.ComparisonTypeMask) >> TitanAction.ComparisonTypeShift);
 		}
 		/// <summary>
 		/// Create a symbolReference for bitmapItem.
