@@ -118,7 +118,7 @@ namespace PelteMex.TitanConverter
       bw.Write((int)ActionType);
 
       if (UsesFlags(version))
-        bw.Write((int)Flags);
+        bw.Write(Flags);
 
       // Null and empty payloads are both written as a zero size.
       if (Data == null || Data.Length == 0)

@@ -658,25 +658,25 @@ namespace PelteMex.TitanConverter
             }
 
             bw.Write((Int16)Sequence);
-            bw.Write((int)Corner);
+            bw.Write(Corner);
             TitanHelper.WriteColor(bw, BodyColor);
-            bw.Write((int)Thickness);
+            bw.Write(Thickness);
             TitanHelper.WriteColor(bw, BorderColor);
             TitanHelper.WriteBoolean(bw, IsShadowed);
 
             if (version >= 107)
             {
-                bw.Write((int)VertexCount);
+                bw.Write(VertexCount);
             }
 
-            bw.Write((int)(version == 106 ? VertexCount : UsageCount));
+            bw.Write(version == 106 ? VertexCount : UsageCount);
 
             if (version >= 118)
             {
-                bw.Write((int)Flags);
+                bw.Write(Flags);
             }
 
-            bw.Write((int)KeyCode);
+            bw.Write(KeyCode);
             TitanHelper.WriteBoolean(bw, InCustomSequence);
             bw.Write((Int16)StopScanType);
 
@@ -720,7 +720,7 @@ namespace PelteMex.TitanConverter
             }
             else
             {
-                bw.Write((int)ItemList.Count);
+                bw.Write(ItemList.Count);
             }
 
             if ((ItemList != null) && (ItemList.Count > 0))

@@ -105,7 +105,7 @@ namespace PelteMex.TitanConverter
         public static string ReadString(IO.BinaryReader br, int codePage)
         {
             string result = "";
-            var length = (int)br.ReadInt32();
+            var length = br.ReadInt32();
 
             if (length > 0)
             {
@@ -120,7 +120,7 @@ namespace PelteMex.TitanConverter
 
         public static byte[]? ReadStringData(IO.BinaryReader br)
         {
-            var length = (int)br.ReadInt32();
+            var length = br.ReadInt32();
             if (length == 0)
                 return null;
 
@@ -168,7 +168,7 @@ namespace PelteMex.TitanConverter
             }
 
             var resultBytes = GetTitanEncoding(CodePage).GetBytes(text);
-            bw.Write((int)resultBytes.Length + 1);
+            bw.Write(resultBytes.Length + 1);
             bw.Write(resultBytes);
             bw.Write((byte)0);
         }

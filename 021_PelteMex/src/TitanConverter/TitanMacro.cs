@@ -89,7 +89,7 @@ namespace PelteMex.TitanConverter
 
             if (version >= 119)
             {
-                bw.Write((int)Flags);
+                bw.Write(Flags);
             }
 
             //write the number of actions

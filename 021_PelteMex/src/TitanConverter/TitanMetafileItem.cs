@@ -57,7 +57,7 @@ namespace PelteMex.TitanConverter
             }
             else
             {
-                bw.Write((int)Data.Length);
+                bw.Write(Data.Length);
                 bw.Write(Data);
             }
 

@@ -109,7 +109,7 @@ namespace PelteMex.TitanConverter
             if ((currentButton.ButtonType == TitanButtonType.Prediction) || 
                 (currentButton.ButtonType == TitanButtonType.Filename))
             {
-                bw.Write((int)ButtonNumber);
+                bw.Write(ButtonNumber);
             }
             else if (currentButton.ButtonType == TitanButtonType.Symbolate)
             {

@@ -171,12 +171,12 @@ namespace PelteMex.TitanConverter
                 bw.Write((int)1);
             }
 
-            bw.Write((int)GraphicHeight);
-            bw.Write((int)GraphicWidth);
-            bw.Write((int)EdgeBuffer);
-            bw.Write((int)LineBuffer);
-            bw.Write((int)HorizontalBuffer);
-            bw.Write((int)VerticalBuffer);
+            bw.Write(GraphicHeight);
+            bw.Write(GraphicWidth);
+            bw.Write(EdgeBuffer);
+            bw.Write(LineBuffer);
+            bw.Write(HorizontalBuffer);
+            bw.Write(VerticalBuffer);
         }
     }
 }
