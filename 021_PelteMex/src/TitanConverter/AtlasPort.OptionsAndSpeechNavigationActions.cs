@@ -26,7 +26,7 @@ namespace PelteMex.TitanConverter
 
 		public static bool UseScriptedCentering = false;
 
-        private static readonly Lock MyExportPageLock = new();
+        private static readonly Lock ExportPageLock = new();
         private static readonly Lock ExportTextLock = new();
 
 		private sealed class NoBoardsConvertedException : Exception

@@ -649,7 +649,7 @@ namespace PelteMex.TitanConverter {
         }
         public void ExportPage(TitanBoard titanBoard) {
             // The lock serialises page exports because they share the CurrentAtlas* state.
-            using(Lock.Scope scope=MyExportPageLock.EnterScope()) {
+            using(Lock.Scope scope=ExportPageLock.EnterScope()) {
                 string pageFolder=GetAtlasPageFolder(titanBoard);
                 MpsProject myProject=ParentProject;
                 if(!string.IsNullOrEmpty(pageFolder))
