@@ -468,14 +468,14 @@ namespace PelteMex.TitanConverter {
 				// alignment, not a button.
 				if (label == "\n") {
 					// "paralead" to specify a paragraph break
-					string texal = "center";
+					string justification = "center";
 					if (symbolateInfo.HorizontalAlign == StringAlignment.Near) {
-						texal = "left";
+						justification = "left";
 					}
 					else if (symbolateInfo.HorizontalAlign == StringAlignment.Far) {
-						texal = "right";
+						justification = "right";
 					}
-					symbolString.AppendFormat(@"{{:p just={0} indent=0 linelead=1 paralead=1}}", texal);
+					symbolString.AppendFormat(@"{{:p just={0} indent=0 linelead=1 paralead=1}}", justification);
 				}
 				else {
 					bool foundColor = false;

@@ -246,19 +246,19 @@ namespace PelteMex.TitanConverter
 				// macro's actions does not carry into the next.
 				RemoveBlocks();
 				PrepareForActionProcessing();
-				List<string> squirrels = new List<string>();
+				List<string> scriptLines = new List<string>();
 				foreach (TitanAction titanAction in titanMacro.ActionList)
 				{
-					squirrels.AddRange(ExportAction(titanAction, titanMacro.ActionList, null, titanBoard));
+					scriptLines.AddRange(ExportAction(titanAction, titanMacro.ActionList, null, titanBoard));
 				}
 				// The refresh call is added after all of the macro's actions, so it runs last.
 				if (NeedsVariableRefresh)
 				{
-					squirrels.Add("RefreshAllVariables()");
+					scriptLines.Add("RefreshAllVariables()");
 				}
 				// Blocks are cleared once the macro's actions have been exported.
 				ClearBlock(TitanBlockEnum.All);
-				mpsMacro.Script = string.Join("\r\n", squirrels.ToArray());
+				mpsMacro.Script = string.Join("\r\n", scriptLines.ToArray());
 				// A macro that already exists with the same name is updated in place, and only
 				// when its script differs byte for byte. Identical scripts leave it untouched.
 				MpsMacro existingMacro = parentFolder.GetMacro(name);

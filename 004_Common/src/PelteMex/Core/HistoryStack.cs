@@ -314,7 +314,7 @@ namespace PelteMex.Core
         /// </summary>
         protected bool Advance(int steps, bool notify)
         {
-            int forcnt = this.Stack.Count - (this.CurIdx + 1);
+            int forwardCount = this.Stack.Count - (this.CurIdx + 1);
             if (steps < 0)
             {
                 if (this.CurIdx < 0)
@@ -330,9 +330,9 @@ namespace PelteMex.Core
             }
             else if (steps > 0)
             {
-                if (steps > forcnt)
+                if (steps > forwardCount)
                 {
-                    steps = forcnt;
+                    steps = forwardCount;
                 }
             }
 

@@ -273,8 +273,8 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
         public override int IndexFromX(float x)
         {
             // XFromIndex adds both offsets; this mapping reverses it by subtracting both.
-            var fancyX = x - SymbolOverhang() - CenteringOffset();
-            return base.IndexFromX(fancyX);
+            var contentX = x - SymbolOverhang() - CenteringOffset();
+            return base.IndexFromX(contentX);
         }
 
         public override float XFromIndex(int idx)
