@@ -410,10 +410,10 @@ namespace PelteMex.TitanConverter {
         }
         public void AddPopups(TitanBoard titanBoard,List<string> popupBoardPathList) {
             List<TitanAction> popupActionList=GetSpecificActionList(titanBoard,TitanActionEnum.PopUpBoard);
-            foreach(TitanAction myAction in popupActionList) {
+            foreach(TitanAction popupAction in popupActionList) {
                 // Paths are lowercased, so the duplicate check is case-insensitive.
                 // IsBoardPathInList relies on the list holding lowercase entries.
-                string popupBoard=myAction.GetString().ToLower();
+                string popupBoard=popupAction.GetString().ToLower();
                 // Skip if text does not contain a constant (i.e. likely a variable)
                 if(ContainsVariable(popupBoard))
                     continue;
@@ -651,13 +651,13 @@ namespace PelteMex.TitanConverter {
             // The lock serialises page exports because they share the CurrentAtlas* state.
             using(Lock.Scope scope=ExportPageLock.EnterScope()) {
                 string pageFolder=GetAtlasPageFolder(titanBoard);
-                MpsProject myProject=ParentProject;
+                MpsProject pageProject=ParentProject;
                 if(!string.IsNullOrEmpty(pageFolder))
-                myProject=ParentProject.GetProjectRelative(pageFolder);
-                if(myProject==null)
-                myProject=ParentProject.AddRelativeProject(pageFolder);
-                if(myProject==null)
-                myProject=ParentProject;
+                pageProject=ParentProject.GetProjectRelative(pageFolder);
+                if(pageProject==null)
+                pageProject=ParentProject.AddRelativeProject(pageFolder);
+                if(pageProject==null)
+                pageProject=ParentProject;
 
                 CurrentAtlasPage=Page.Factory(LocalMainWindow);
                 CurrentAtlasPage.PreparePageForBoardmakerImport(titanBoard.FullPath);
@@ -666,11 +666,11 @@ namespace PelteMex.TitanConverter {
                 int i=1;
                 // Names that are already taken get a numeric suffix, such as "Board 1". The
                 // attempts stop at 999, after which the last name tried is used.
-                while(myProject.Contains(pageName)&&i<1000) {
+                while(pageProject.Contains(pageName)&&i<1000) {
                     pageName=string.Format("{0} {1}",titanBoard.Name,i++);
                 }
                 CurrentAtlasPage.Name=pageName;
-                if(!Page.AddPage(LocalMainWindow.ProjectContext,CurrentAtlasPage,myProject,null,false))
+                if(!Page.AddPage(LocalMainWindow.ProjectContext,CurrentAtlasPage,pageProject,null,false))
                     return;
                 if(CurrentAtlasPage?.PageRecord!=null)
                     _importedPageRecords.Add(CurrentAtlasPage.PageRecord);

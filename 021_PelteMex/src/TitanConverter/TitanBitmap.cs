@@ -161,15 +161,15 @@ namespace PelteMex.TitanConverter
     {
       base.Read(br, version, true);
 
-      int tempLen = br.ReadInt32();
+      int dataLength = br.ReadInt32();
 
-      if (tempLen > 0)
+      if (dataLength > 0)
       {
         LocalInfo = new TitanBitmapInfoHeader();
         LocalInfo.Read(br);
         // The stored length covers the 40-byte header too, so only the rest is read as image data.
-        tempLen -= TitanBitmapInfoHeader.SizeInBytes;
-        Data = br.ReadBytes(tempLen);
+        dataLength -= TitanBitmapInfoHeader.SizeInBytes;
+        Data = br.ReadBytes(dataLength);
       }
 
       if (version >= 115)
