@@ -501,7 +501,7 @@ namespace PelteMex.TitanConverter
 			// 8 bit cp437 box glyphs being mapped to unicode.
 			// NOTE: if any button text contains characters outside of the cp1252 character
 			// set, the string will be corrupted before being written to the Atlas page.
-			System.Text.Encoding encoding = TitanHelper.GetTitanEncoding(1252);
+			System.Text.Encoding encoding = TitanHelper.GetTitanEncoding(TitanHelper.CodePage);
 
 			// This routine assumes that the first 
 			// string terminates 
@@ -544,7 +544,7 @@ namespace PelteMex.TitanConverter
 			// 8 bit cp437 box glyphs being mapped to unicode.
 			// NOTE: if any button text contains characters outside of the cp1252 character
 			// set, the string will be corrupted before being written to the Atlas page.
-			Encoding encoding = TitanHelper.GetTitanEncoding(1252);
+			Encoding encoding = TitanHelper.GetTitanEncoding(TitanHelper.CodePage);
 
 			// This routine assumes that the first 
 			// string terminates 

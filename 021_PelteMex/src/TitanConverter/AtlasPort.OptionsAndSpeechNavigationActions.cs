@@ -580,7 +580,7 @@ namespace PelteMex.TitanConverter
 						{
 							// Lines are decoded with code page 1252. Blank lines are skipped, and
 							// double quotes are escaped so they stay inside the string literal.
-							var strArray = File.ReadAllLines(speakFilePath, TitanHelper.GetTitanEncoding(1252));
+							var strArray = File.ReadAllLines(speakFilePath, TitanHelper.GetTitanEncoding(TitanHelper.CodePage));
 							resultList.Add("RANDOM");
 							foreach (string line in strArray)
 							{

@@ -201,7 +201,7 @@ namespace PelteMex.TitanConverter
 
     public string GetString()
     {
-      return GetString(1252);
+      return GetString(TitanHelper.CodePage);
     }
 
     /// <summary>
@@ -214,7 +214,7 @@ namespace PelteMex.TitanConverter
 
     public void SetString(string text)
     {
-      SetString(text, 1252);
+      SetString(text, TitanHelper.CodePage);
     }
 
     public void SetString(string text, int codePage)
@@ -246,7 +246,7 @@ namespace PelteMex.TitanConverter
     /// </summary>
     private void GetTwoStringsFromDataBuffer(byte[] data, out string string1, out string string2)
     {
-      Encoding encoding = TitanHelper.GetTitanEncoding(1252);
+      Encoding encoding = TitanHelper.GetTitanEncoding(TitanHelper.CodePage);
 
       int endOfString1 = Array.IndexOf(data, (byte)0);
       // With no zero byte the whole buffer becomes the first string and the second is empty.
