@@ -51,7 +51,7 @@ namespace PelteMex.TitanConverter
             Reserved2 = 0;
             // The pixel offset counts from the start of the file, so the 14-byte header comes
             // before the offset the info header gives.
-            OffsetBits = (UInt32)14 + bitmapItem.LocalInfo.GetBitmapDataOffset();
+            OffsetBits = (UInt32)SizeInBytes + bitmapItem.LocalInfo.GetBitmapDataOffset();
         }
 
         /// <summary>
