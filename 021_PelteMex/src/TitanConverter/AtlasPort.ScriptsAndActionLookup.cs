@@ -1019,7 +1019,7 @@ namespace PelteMex.TitanConverter
 		{
 			// Values below 154 are single action types matched exactly; higher values are group
 			// types expanded by the switch below.
-			if ((int)targetActionType < 154) // before spec actions
+			if (targetActionType < TitanActionEnum.Limit) // before spec actions
 			{
 				return titanAction.ActionType == targetActionType;
 			}
