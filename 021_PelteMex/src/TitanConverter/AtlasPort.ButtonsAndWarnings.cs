@@ -129,33 +129,33 @@ namespace PelteMex.TitanConverter {
 			}
 			else {
 				CurrentAtlasButton.ButtonType = ButtonType.Group;
-				((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.FreeForm;
+				CurrentAtlasButton.LayoutType = AtomLayoutType.FreeForm;
 			}
 
 			// May replace the AtomOpen type with Text. Steps below that cast to AtomOpen or branch
 			// on ButtonType depend on this outcome.
 			ExportButtonType(titanButton, titanBoard);
 
-			((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Rectangle;
+			CurrentAtlasButton.Shape = ShapeType.Rectangle;
 
 			ExportButtonName(titanButton, titanBoard);
 
 			ExportButtonRegion(titanButton, parentButton);
 
-			if (titanButton.IsHidden) { ((Atom.Atom)CurrentAtlasButton).Hidden = true; }
+			if (titanButton.IsHidden) { CurrentAtlasButton.Hidden = true; }
 
 			// Parent buttons are never selectable themselves. An unselectable parent is disabled
 			// as well and recorded as a warning.
 			if (titanButton.IsParent) {
-				((Atom.Atom)CurrentAtlasButton).Selectable = false;
+				CurrentAtlasButton.Selectable = false;
 				if (titanButton.IsUnselectable) {
 					AddWarning(WarningTypeEnum.ScanUnselectable, titanBoard);
-					((Atom.Atom)CurrentAtlasButton).Disabled = true;
+					CurrentAtlasButton.Disabled = true;
 				}
 			}
 			else {
 				if (titanButton.IsUnselectable) {
-					((Atom.Atom)CurrentAtlasButton).Selectable = false;
+					CurrentAtlasButton.Selectable = false;
 				}
 			}
 
@@ -167,26 +167,26 @@ namespace PelteMex.TitanConverter {
 
 			ExportButtonStyle(titanButton, titanBoard);
 
-			if (titanButton.IsMovable) { if (titanButton.HasFlag(TitanButtonFlag.SpriteCloner)) { ((Atom.Atom)CurrentAtlasButton).DragType = MovableObjectType.Copy; } else { ((Atom.Atom)CurrentAtlasButton).DragType = MovableObjectType.Move; } }
+			if (titanButton.IsMovable) { if (titanButton.HasFlag(TitanButtonFlag.SpriteCloner)) { CurrentAtlasButton.DragType = MovableObjectType.Copy; } else { CurrentAtlasButton.DragType = MovableObjectType.Move; } }
 
 			if (titanButton.IsTarget) {
-				((Atom.Atom)CurrentAtlasButton).IsTarget = true;
+				CurrentAtlasButton.IsTarget = true;
 
 				// With scripted centering, a target centres dropped items only when it starts
 				// empty.
 				if (AtlasPort.UseScriptedCentering)
 				{
 					if (titanButton.HasFlag(TitanButtonFlag.TargetCenter) && titanButton.ItemCount == 0)
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.AutoCenter;
+						CurrentAtlasButton.LayoutType = AtomLayoutType.AutoCenter;
 					else
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.FreeForm;
+						CurrentAtlasButton.LayoutType = AtomLayoutType.FreeForm;
 				}
 				else
 				{
 					if (titanButton.HasFlag(TitanButtonFlag.TargetCenter))
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.AutoCenter;
+						CurrentAtlasButton.LayoutType = AtomLayoutType.AutoCenter;
 					else
-						((AtomOpen)CurrentAtlasButton).LayoutType = AtomLayoutType.FreeForm;
+						CurrentAtlasButton.LayoutType = AtomLayoutType.FreeForm;
 				}
 			}
 
@@ -209,7 +209,7 @@ namespace PelteMex.TitanConverter {
 				ExportSymbolateButtonDetails(titanButton, titanBoard);
 			}
 
-			if (CurrentAtlasButton.ButtonType == ButtonType.Group || CurrentAtlasButton.ButtonType == ButtonType.Symbolate) { ((AtomOpen)CurrentAtlasButton).ClipContent = ThemeClipContent.Fit; }
+			if (CurrentAtlasButton.ButtonType == ButtonType.Group || CurrentAtlasButton.ButtonType == ButtonType.Symbolate) { CurrentAtlasButton.ClipContent = ThemeClipContent.Fit; }
 
 			if (CurrentAtlasButton.ButtonType == ButtonType.Standard) {
 				ExportNormalButton(titanButton, titanBoard);
@@ -385,8 +385,8 @@ namespace PelteMex.TitanConverter {
 			if (textItem != null) {
 				string atlasButtonText = ConvertTitanTextToAtlasText(textItem.Text, titanButton, titanBoard);
 				CurrentAtlasButton.MarkedUpText = atlasButtonText;
-				((Atom.Atom)CurrentAtlasButton).TextColor = ConvertColor(textItem.ItemColor);
-				((Atom.Atom)CurrentAtlasButton).Font = ExportFont(textItem.Font);
+				CurrentAtlasButton.TextColor = ConvertColor(textItem.ItemColor);
+				CurrentAtlasButton.Font = ExportFont(textItem.Font);
 			}
 
 			// The second text item is converted but not used.
@@ -419,7 +419,7 @@ namespace PelteMex.TitanConverter {
 			if(symbolateInfo.UseFixedWidth) { atlasSymbolateInfo.SymsAllSameWidth = true; }
 			CurrentAtlasButton.SymbolateProps = atlasSymbolateInfo;
 			FontDescr fontDesc = ExportFont(titanButton.Status.Font);
-			((Atom.Atom)CurrentAtlasButton).PropertyFont = fontDesc;
+			CurrentAtlasButton.PropertyFont = fontDesc;
 			if (symbolateInfo.HorizontalAlign == StringAlignment.Near) {
 				CurrentAtlasButton.HorzJust = PelteMex.Core.HorizontalJust.Left;
 			}
@@ -430,7 +430,7 @@ namespace PelteMex.TitanConverter {
 				CurrentAtlasButton.HorzJust = PelteMex.Core.HorizontalJust.Center;
 			}
 			CurrentAtlasButton.VertJust = PelteMex.Core.VerticalJust.Top;
-			((Atom.Atom)CurrentAtlasButton).PropertyTextColor = ConvertColor(titanButton.Status.Color);
+			CurrentAtlasButton.PropertyTextColor = ConvertColor(titanButton.Status.Color);
 
 			StringBuilder symbolString = new StringBuilder(100);
 			for (int itemIndex = 0; itemIndex < titanButton.ItemCount; ++itemIndex) {
@@ -507,7 +507,7 @@ namespace PelteMex.TitanConverter {
 			// LineBuffer is in hundred-thousandths of the line height and is rounded to the
 			// nearest unit. For example, 25000 with a height of 40 gives 10.
 			int lineSpace = (int)(((symbolateInfo.LineBuffer / 100000d) * height) + 0.5);
-			((Atom.Atom)CurrentAtlasButton).PropertyLineLeading = lineSpace;
+			CurrentAtlasButton.PropertyLineLeading = lineSpace;
 			CurrentAtlasButton.MarkedUpText = symbolString.ToString();
 		}
 
@@ -601,7 +601,7 @@ namespace PelteMex.TitanConverter {
 		}
 
 		public int ConvertDimension(int titanDimension) {
-			return (int)(Scale * (double)titanDimension);
+			return (int)(Scale * titanDimension);
 		}
 
 		public int ConvertThickness(int titanThickness) {
@@ -627,29 +627,29 @@ namespace PelteMex.TitanConverter {
 		/// <param name="titanBoard"></param>
 		public void ExportButtonGraphics(TitanButton titanButton, TitanBoard titanBoard) {
 			if (titanButton.IsTransparent) {
-				((Atom.Atom)CurrentAtlasButton).BgColor = Color.Transparent;
+				CurrentAtlasButton.BgColor = Color.Transparent;
 			}
 			else {
-				((Atom.Atom)CurrentAtlasButton).BgColor = ConvertColor(titanButton.BodyColor);
+				CurrentAtlasButton.BgColor = ConvertColor(titanButton.BodyColor);
 			}
 
 			bool isShadowed = IsShadowedInAtlas(titanButton, titanBoard, false);
 			if (!isShadowed) {
-				((Atom.Atom)CurrentAtlasButton).BorderColor = ConvertColor(titanButton.BorderColor);
+				CurrentAtlasButton.BorderColor = ConvertColor(titanButton.BorderColor);
 			}
 			// Odd Titan thickness means a grooved border. This is checked before ConvertThickness
 			// strips the odd unit.
 			if (titanButton.Thickness % 2 == 1) {
-				((Atom.Atom)CurrentAtlasButton).BorderStyle = ThemeLineStyle.LineGroove;
+				CurrentAtlasButton.BorderStyle = ThemeLineStyle.LineGroove;
 			}
 			if (!isShadowed) {
 				int atlasBorderWidth = ConvertThickness(titanButton.Thickness);
-				((Atom.Atom)CurrentAtlasButton).BorderWidth = atlasBorderWidth;
+				CurrentAtlasButton.BorderWidth = atlasBorderWidth;
 				// Zero width is turned into a 1-wide transparent border instead of no border, so
 				// the button keeps the same border geometry as bordered buttons.
 				if (atlasBorderWidth == 0) {
-					((Atom.Atom)CurrentAtlasButton).BorderColor = Color.Transparent;
-					((Atom.Atom)CurrentAtlasButton).BorderWidth = 1;
+					CurrentAtlasButton.BorderColor = Color.Transparent;
+					CurrentAtlasButton.BorderWidth = 1;
 				}
 			}
 		}
@@ -708,32 +708,32 @@ namespace PelteMex.TitanConverter {
 				return;
 
 			if (IsShadowedInAtlas(titanButton, titanBoard, true)) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RectangleChiseledEdge;
+				CurrentAtlasButton.Shape = ShapeType.RectangleChiseledEdge;
 				return;
 			}
 			if (titanButton.Corner < 0) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Circle;
+				CurrentAtlasButton.Shape = ShapeType.Circle;
 				return;
 			}
 			if (titanButton.Corner == 0) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.Rectangle;
+				CurrentAtlasButton.Shape = ShapeType.Rectangle;
 				return;
 			}
 			// Corner radius bands are inclusive upper bounds checked in ascending order.
 			// Reordering them changes which shape wins. Negative corners mean a circle.
 			if (titanButton.Corner <= 15300) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect1;
+				CurrentAtlasButton.Shape = ShapeType.RoundedRect1;
 				return;
 			}
 			if (titanButton.Corner <= 20800) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect2;
+				CurrentAtlasButton.Shape = ShapeType.RoundedRect2;
 				return;
 			}
 			if (titanButton.Corner <= 52000) {
-				((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect3;
+				CurrentAtlasButton.Shape = ShapeType.RoundedRect3;
 				return;
 			}
-			((Atom.Atom)CurrentAtlasButton).Shape = ShapeType.RoundedRect4;
+			CurrentAtlasButton.Shape = ShapeType.RoundedRect4;
 		}
 
 		public void AddWarning(WarningTypeEnum warningType, TitanBoard titanBoard) {
