@@ -14,7 +14,7 @@ public static class ThemeFontHelper
 	public static ThemeProp ConvertThemePropFontToPixels(ThemePropHelper helper)
 	{
 		// Works on a clone, so the helper's own font size is left as it was.
-		return ConvertThemePropFontToPixels((ThemeProp)((ThemeProp)helper).Clone());
+		return ConvertThemePropFontToPixels((ThemeProp)helper.Clone());
 	}
 
 	/// <summary>

@@ -51,7 +51,7 @@ namespace PelteMex.TitanConverter
             Reserved2 = 0;
             // The pixel offset counts from the start of the file, so the 14-byte header comes
             // before the offset the info header gives.
-            OffsetBits = (UInt32)SizeInBytes + bitmapItem.LocalInfo.GetBitmapDataOffset();
+            OffsetBits = SizeInBytes + bitmapItem.LocalInfo.GetBitmapDataOffset();
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace PelteMex.TitanConverter
             Size = (UInt32)(TitanBitmapFileHeader.SizeInBytes + buffer.Length);
             Reserved1 = 0;
             Reserved2 = 0;
-            OffsetBits = (UInt32)TitanBitmapFileHeader.SizeInBytes + info.GetBitmapDataOffset();
+            OffsetBits = TitanBitmapFileHeader.SizeInBytes + info.GetBitmapDataOffset();
         }
 
         /// <summary>

@@ -489,7 +489,7 @@ namespace PelteMex.TitanConverter
             var fs = IO.File.Create(boardPath);
             var bw = new IO.BinaryWriter(fs);
 
-            bw.Write((Int16)version);
+            bw.Write(version);
             Write(bw, version);
 
             bw.Close();

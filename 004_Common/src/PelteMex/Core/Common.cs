@@ -240,14 +240,14 @@ namespace PelteMex.Core
 			if (hJust == HorizontalJust.Left)
 				rect.X = container.Left;
 			else if (hJust == HorizontalJust.Center)
-				rect.X = container.X + (int)((container.Width - rect.Width) / 2);
+				rect.X = container.X + (container.Width - rect.Width) / 2;
 			else if (hJust == HorizontalJust.Right)
 				rect.X = container.Right - rect.Width;
 
 			if (vJust == VerticalJust.Top)
 				rect.Y = container.Top;
 			else if (vJust == VerticalJust.Center)
-				rect.Y = container.Y + (int)((container.Height - rect.Height) / 2);
+				rect.Y = container.Y + (container.Height - rect.Height) / 2;
 			else if (vJust == VerticalJust.Bottom)
 				rect.Y = container.Bottom - rect.Height;
 

@@ -633,7 +633,7 @@ namespace PelteMex.Core
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)this.GetEnumerator();
+            return this.GetEnumerator();
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace PelteMex.Core
                 TreeList<NODETYPE> destList = new TreeList<NODETYPE>();
                 destList._owner = owner;
                 this.DoClone(destList);
-                return (TreeList<NODETYPE>)destList;
+                return destList;
             }
 
             protected override void OnAdd(NODETYPE item)

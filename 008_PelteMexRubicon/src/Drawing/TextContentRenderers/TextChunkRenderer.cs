@@ -147,7 +147,7 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
                 // width before it.
                 if (idx > 0)
                     newWd -= (int)MeasureDisplayStringWidth(dc, text.Substring(0, idx), _chunk.TextFormat.FontDescr);
-                drawShapeData.Add(new RectDrawShape(new RectangleF(x, y, newWd, GetHeight(out var descent)), (Color)_chunk.TextFormat.BackgroundColor, null, 1));
+                drawShapeData.Add(new RectDrawShape(new RectangleF(x, y, newWd, GetHeight(out var descent)), _chunk.TextFormat.BackgroundColor, null, 1));
             }
 
             DrawString(drawShapeData, dc, text.Substring(idx), _chunk.TextFormat.FontDescr, _chunk.TextFormat.TheColor, x, y);

@@ -104,7 +104,7 @@ public class MetafileHelper {
         writer.Write((ushort) metafileHeader.DpiX);
         writer.Write(0u);
 
-        ushort tempChecksum = (ushort) 0;
+        ushort tempChecksum = 0;
 
         // Set up the checksum.
         tempChecksum ^= BitConverter.ToUInt16(data, 0);
