@@ -153,7 +153,7 @@ namespace PelteMex.AseActions
                     else if (format == ActionDocFormat.HTML)
                         writer.WriteLine("\t\t<h1>" + pair.Key + "</h1>");
                     else if (format == ActionDocFormat.XHTML)
-                        writer.WriteLine("<h1>" + Core.TextConverter.HtmpAmpersand(pair.Key) + "</h1>");
+                        writer.WriteLine("<h1>" + Core.TextConverter.HtmlAmpersand(pair.Key) + "</h1>");
                     else
                     {
                         writer.WriteLine("============================================================");
@@ -470,7 +470,7 @@ namespace PelteMex.AseActions
                 sw.WriteLine("<h3>" + functionInfo.GetPrototypeString(detailed) + "</h3>");
                 if (!string.IsNullOrEmpty(action.Description))
                 {
-                    sw.WriteLine("<p>" + Core.TextConverter.HtmpAmpersand(action.Description) + "</p>");
+                    sw.WriteLine("<p>" + Core.TextConverter.HtmlAmpersand(action.Description) + "</p>");
                 }
             }
             else

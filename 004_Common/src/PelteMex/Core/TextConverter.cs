@@ -30,7 +30,7 @@ namespace PelteMex.Core
 
 
         /// <summary>Since ampersand is a special character in HTML and SVG, if it appears standalone, it won't be displayed, this method corrects that</summary>
-        public static string HtmpAmpersand(string str)
+        public static string HtmlAmpersand(string str)
         {
             if (string.IsNullOrEmpty(str)) return null;
 
