@@ -444,7 +444,7 @@ namespace PelteMex.TitanConverter {
         }
         /// <summary>
         /// Block types form a stack whose tail is the innermost open block. Nothing is removed when
-        /// the tail is None.
+        /// the tail is Null.
         /// </summary>
         public TitanBlockEnum PopBlock() {
             TitanBlockEnum block=BlockTail;
