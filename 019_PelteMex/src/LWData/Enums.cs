@@ -190,7 +190,7 @@ namespace PelteMex.LWData
 		ActionTag,
 		MacroTag,
 		ProjectTag,
-		// kinds of the second copy of this enum (FileObject.2.cs)
+		// kinds of the second copy of this enum, which stood beside TagReference
 		AuthorTag,
 		TemplateTag,
 		SystemTemplateTag,
