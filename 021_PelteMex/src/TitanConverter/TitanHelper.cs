@@ -35,7 +35,7 @@ namespace PelteMex.TitanConverter
         public const int CodePage = 1252;
 
         public const uint ComparisonTypeMask = 0xf00;        // and with this to get comparison type in high nibble
-        public const uint ComparisonTypeUnask = 0xffffF0ff;  // and with this to clear all but comparison type
+        public const uint ComparisonTypeUnmask = 0xffffF0ff;  // and with this to clear the comparison type
         public const int ComparisonTypeShifter = 8;
 
         public const int UnitsPerInch = 100000;
