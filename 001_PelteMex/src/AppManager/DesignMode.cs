@@ -1786,9 +1786,9 @@ public class DesignMode: AppModeHandler
                 var parent = atom.Parent;
                 if (parent == null)
                     Console.WriteLine("ClipboardCopySelections -> atom.Parent == null");
-                var flag = parent == null || !parent.HasCapability(Capability.UNDELETABLE);
+                var hitForParent = parent == null || !parent.HasCapability(Capability.UNDELETABLE);
                 var clone = (Atom.Atom) atom.Clone();
-                _designMngr.ClipboardList.Add(new ClipboardItem(clone, _owner.MainWindow, flag));
+                _designMngr.ClipboardList.Add(new ClipboardItem(clone, _owner.MainWindow, hitForParent));
                 // Boxes are mapped into the coordinates of the top page in the same way as in
                 // CalculateSelectionBounds. destinationBox becomes the union of all copied boxes.
                 if (atom.Parent is not null && atom.Parent != page)

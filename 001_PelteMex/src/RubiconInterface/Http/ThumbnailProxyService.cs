@@ -184,9 +184,9 @@ public class ThumbnailProxyService
 
             // All fetches start together; the shared semaphore keeps at most ten in flight.
             var results = await Task.WhenAll(tasks).ConfigureAwait(false);
-            var dictionary = results.ToDictionary(r => r.Url, r => r.DataUrl);
+            var dataUrlByUrl = results.ToDictionary(r => r.Url, r => r.DataUrl);
             
-            return System.Text.Json.JsonSerializer.Serialize(dictionary);
+            return System.Text.Json.JsonSerializer.Serialize(dataUrlByUrl);
         }
         catch (Exception ex)
         {

@@ -101,13 +101,13 @@ public class TelemetryInteropService
         if (string.IsNullOrWhiteSpace(name))
             return;
 
-        var list = ToProperties(properties);
+        var eventProperties = ToProperties(properties);
         // Measurements are merged into the same string dictionary and overwrite a property with
         // the same key. For example, a measurement of 2.5 is sent as "2.5" in every culture.
         foreach (var (key, value) in ToMeasurements(measurements))
-            list[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            eventProperties[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-        customEvents.TrackEvent(name, list);
+        customEvents.TrackEvent(name, eventProperties);
     }
 
     /// <summary>
