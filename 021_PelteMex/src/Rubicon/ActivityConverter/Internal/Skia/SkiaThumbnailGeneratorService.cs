@@ -76,19 +76,19 @@ internal sealed class SkiaThumbnailGeneratorService : IThumbnailGeneratorService
     private void DrawAtomList(SKCanvas canvas, IEnumerable<AtomRenderData> update)
     {
         // The input is read twice, so it is materialised once.
-        var list = update as List<AtomRenderData> ?? update.ToList();
-        if (list.Count == 0)
+        var atomRenders = update as List<AtomRenderData> ?? update.ToList();
+        if (atomRenders.Count == 0)
             return;
 
         var renderByParent = new Dictionary<string, List<AtomRenderData>>(StringComparer.Ordinal);
         var idsToRender = new HashSet<string>(StringComparer.Ordinal);
-        foreach (var atomRender in list)
+        foreach (var atomRender in atomRenders)
         {
             if (!string.IsNullOrEmpty(atomRender.AtomId)) idsToRender.Add(atomRender.AtomId);
         }
 
         var rootAtomRenders = new List<AtomRenderData>();
-        foreach (var atomRender in list)
+        foreach (var atomRender in atomRenders)
         {
             string parentAtomId = atomRender.ParentAtomId;
             if (string.IsNullOrEmpty(parentAtomId) || !idsToRender.Contains(parentAtomId))
