@@ -618,13 +618,13 @@ public class MediaSorter
 				{
 					if (tag2 is RelationTag)
 					{
-						int value1 = (int)tag1.TagRelation;
-						int value2 = (int)tag2.TagRelation;
-						if (value1 > value2)
+						int relation1 = (int)tag1.TagRelation;
+						int relation2 = (int)tag2.TagRelation;
+						if (relation1 > relation2)
 						{
 							return -1;
 						}
-						if (value2 > value1)
+						if (relation2 > relation1)
 						{
 							return 1;
 						}
@@ -665,13 +665,13 @@ public class MediaSorter
 				{
 					if (tag2 is LinkTag)
 					{
-						int value1 = (int)tag1.TagRelation;
-						int value2 = (int)tag2.TagRelation;
-						if (value1 > value2)
+						int relation1 = (int)tag1.TagRelation;
+						int relation2 = (int)tag2.TagRelation;
+						if (relation1 > relation2)
 						{
 							return -1;
 						}
-						if (value2 > value1)
+						if (relation2 > relation1)
 						{
 							return 1;
 						}
@@ -1912,26 +1912,26 @@ public class MediaSorter
 							Sense sense1 = result1.Sense;
 							Sense sense2 = result2.Sense;
 							bool partial1 = false;
-							string[] list1 = sense1.GetSimpleLabels(ActiveLanguage);
-							if (list1.Length == 0)
+							string[] labels1 = sense1.GetSimpleLabels(ActiveLanguage);
+							if (labels1.Length == 0)
 							{
 								partial1 = true;
-								list1 = sense1.GetAmalgamatedLabelList(null, ActiveLanguage).ToArray();
+								labels1 = sense1.GetAmalgamatedLabelList(null, ActiveLanguage).ToArray();
 							}
-							string label1 = string.Join(" | ", list1);
-							if (partial1 && list1.Length > 0)
+							string label1 = string.Join(" | ", labels1);
+							if (partial1 && labels1.Length > 0)
 							{
 								label1 = "<" + label1 + ">";
 							}
 							bool partial2 = false;
-							string[] list2 = sense2.GetSimpleLabels(ActiveLanguage);
-							if (list2.Length == 0)
+							string[] labels2 = sense2.GetSimpleLabels(ActiveLanguage);
+							if (labels2.Length == 0)
 							{
 								partial2 = true;
-								list2 = sense2.GetAmalgamatedLabelList(null, ActiveLanguage).ToArray();
+								labels2 = sense2.GetAmalgamatedLabelList(null, ActiveLanguage).ToArray();
 							}
-							string label2 = string.Join(" | ", list2);
-							if (partial2 && list2.Length > 0)
+							string label2 = string.Join(" | ", labels2);
+							if (partial2 && labels2.Length > 0)
 							{
 								label2 = "<" + label2 + ">";
 							}
