@@ -59,8 +59,8 @@ public abstract class ThemedComboBox : ThemeSubClass
         {
             // The Base rectangle is inset by 1 on each side, so a 100x20 rectangle becomes 98x18.
             // Other rectangle types come back unchanged.
-            int num = 1;
-            return ThemeHelper.InsetRect(rect, num, num, num, num);
+            int inset = 1;
+            return ThemeHelper.InsetRect(rect, inset, inset, inset, inset);
         }
 
         return rect;
