@@ -27,8 +27,8 @@ namespace PelteMex.Rubicon.Mobile.JsConversion.JsonConverters
 
             // Both keys must be present; a missing key yields a null token and the int cast
             // throws.
-            var obj = JObject.Load(reader);
-            return new Size((int)obj["width"], (int)obj["height"]);
+            var sizeJson = JObject.Load(reader);
+            return new Size((int)sizeJson["width"], (int)sizeJson["height"]);
         }
     }
 }
