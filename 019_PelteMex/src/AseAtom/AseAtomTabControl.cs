@@ -64,10 +64,10 @@ public class AtomTabControlRef : AtomRef
 		[ActionAttr(null, "SetTabWidth_DescriptionKey")]
 		set
 		{
-			double num = value;
+			double width = value;
 			// Sizes are cut to whole pixels, and the fraction is dropped rather than rounded, so
 			// 40.7 becomes 40.
-			_tabControl.TabWidth = (int)num;
+			_tabControl.TabWidth = (int)width;
 		}
 	}
 
@@ -84,8 +84,8 @@ public class AtomTabControlRef : AtomRef
 		[ActionAttr(null, "SetTabHeight_DescriptionKey")]
 		set
 		{
-			double num = value;
-			_tabControl.TabHeight = (int)num;
+			double height = value;
+			_tabControl.TabHeight = (int)height;
 		}
 	}
 

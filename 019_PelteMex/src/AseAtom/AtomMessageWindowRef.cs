@@ -718,14 +718,14 @@ namespace PelteMex.AseAtom
 			MessageWindow messageWindow = MsgWin(context);
 			if (messageWindow != null)
 			{
-				int num = messageWindow.CurrentPageNumber();
+				int pageNumber = messageWindow.CurrentPageNumber();
 				// A negative index is passed through unchanged so that it still reads as "no page"
 				// to callers; only real indices shift, so index 0 is reported as page 1.
-				if (num >= 0)
+				if (pageNumber >= 0)
 				{
-					num++;
+					pageNumber++;
 				}
-				return num;
+				return pageNumber;
 			}
 			// -1 doubles as the "no message window" result, the same value a negative page index
 			// yields, so callers cannot tell the two apart.
@@ -738,12 +738,12 @@ namespace PelteMex.AseAtom
 		{
 			// Converts the window's 0-based index to the 1-based number scripts see, keeping
 			// negative values as they are.
-			int num = _msgWin.CurrentPageNumber();
-			if (num >= 0)
+			int pageNumber = _msgWin.CurrentPageNumber();
+			if (pageNumber >= 0)
 			{
-				num++;
+				pageNumber++;
 			}
-			return num;
+			return pageNumber;
 		}
 
 		[ActionAttr(null, "GetMessageFileName_DescriptionKey")]
