@@ -60,19 +60,19 @@ namespace PelteMex.AseCore.Ast
 		protected virtual bool CanConvertTo(AseVarType type) { return false; }
 		protected int ToInt(Object obj)
 		{
-			int num;
+			int result;
 			try
 			{
 				// Any value Convert cannot turn into an int becomes -1, which the one-based index
 				// checks reject.
-				num = Convert.ToInt32(obj);
+				result = Convert.ToInt32(obj);
 			}
 			catch
 			{
-				num = -1;
+				result = -1;
 			}
 
-			return num;
+			return result;
 		}
 
 		// Static functions
@@ -333,11 +333,11 @@ namespace PelteMex.AseCore.Ast
 			else if (numItems > MAX_LIST_SIZE)
 				numItems = MAX_LIST_SIZE;
 
-			int[] array = new int[numItems];
+			int[] permutation = new int[numItems];
 			// Fill in values
 			int val = zeroBase ? 0 : 1;
 			for (int i = 0; i < numItems; i++)
-				array[i] = i + val;
+				permutation[i] = i + val;
 			// Shuffle them
 			int numShuffles = numItems * 2 + rand.Next(numItems);
 			for (int i = 0; i < numShuffles; i++)
@@ -345,12 +345,12 @@ namespace PelteMex.AseCore.Ast
 				int idx1 = rand.Next(numItems);
 				int idx2 = rand.Next(numItems);
 				// swap 
-				int val1 = array[idx1];
-				array[idx1] = array[idx2];
-				array[idx2] = val1;
+				int val1 = permutation[idx1];
+				permutation[idx1] = permutation[idx2];
+				permutation[idx2] = val1;
 			}
 
-			return array;
+			return permutation;
 		}
 
 		public void Clear()
@@ -430,11 +430,11 @@ namespace PelteMex.AseCore.Ast
 		public void ShuffleElements(AseContext context)
 		{
 			// Get a new ordering
-			int[] array = ShuffleArray(context, _maxUsed, true);
+			int[] newOrder = ShuffleArray(context, _maxUsed, true);
 			// Only the first _maxUsed elements are kept, so padding slots beyond the count are
 			// discarded.
 			List<AseSingleVar> newList = new List<AseSingleVar>(_maxUsed);
-			foreach (int index in array)
+			foreach (int index in newOrder)
 				newList.Add(_list[index]);
 			_list = newList;
 		}

@@ -119,7 +119,7 @@ public class AseFunctionInfo
 		// Example output with types: "int Foo(int a, string b)"; without types: "Foo(a, b)".
 		string text = ((!includeTypes || _returnParam == null) ? (Name + "(") : (GetTypeName(_returnParam.Type) + " " + Name + "("));
 		int i = 0;
-		int num = 0;
+		int shown = 0;
 		for (; i < _params.Length; i++)
 		{
 			// The context parameter is skipped by the same rule as in GetUID, so it never shows in
@@ -130,7 +130,7 @@ public class AseFunctionInfo
 			}
 			if (includeTypes)
 			{
-				if (num > 0)
+				if (shown > 0)
 				{
 					text = text + ", " + GetTypeName(_params[i].Type) + " " + _params[i].Name;
 				}
@@ -139,7 +139,7 @@ public class AseFunctionInfo
 					text = text + GetTypeName(_params[i].Type) + " " + _params[i].Name;
 				}
 			}
-			else if (num > 0)
+			else if (shown > 0)
 			{
 				text = text + ", " + _params[i].Name;
 			}
@@ -147,7 +147,7 @@ public class AseFunctionInfo
 			{
 				text += _params[i].Name;
 			}
-			num++;
+			shown++;
 		}
 		return text + ")";
 	}
@@ -178,21 +178,21 @@ public class AseFunctionInfo
 	{
 		// Context functions receive the context implicitly, so callers supply one argument fewer
 		// than declared.
-		int num = _params.Length;
+		int expectedCount = _params.Length;
 		if (_isContextFunc)
 		{
-			num--;
+			expectedCount--;
 		}
 		// Varargs need at least the declared count: with three declared parameters, three or more
 		// arguments match.
 		if (_isVarArg)
 		{
-			if (numParams < num)
+			if (numParams < expectedCount)
 			{
 				return false;
 			}
 		}
-		else if (numParams != num)
+		else if (numParams != expectedCount)
 		{
 			return false;
 		}

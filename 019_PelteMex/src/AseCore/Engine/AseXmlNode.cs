@@ -391,12 +391,12 @@ namespace PelteMex.AseCore.Engine
                 return attrTable;
             }
 
-            string[] list = new string[2];
+            string[] row = new string[2];
             foreach (XmlAttribute attr in _node.Attributes)
             {
-                list[0] = attr.Name;
-                list[1] = attr.Value;
-                attrTable.AddRow(null, list);
+                row[0] = attr.Name;
+                row[1] = attr.Value;
+                attrTable.AddRow(null, row);
             }
 
             return attrTable;
@@ -480,7 +480,7 @@ namespace PelteMex.AseCore.Engine
                 return;
             }
 
-            string[] list = new string[2];
+            string[] pair = new string[2];
             int keyVal = 0;
 
             // The list is read as alternating name, value pairs, one-based. For example, {"id",
@@ -491,10 +491,10 @@ namespace PelteMex.AseCore.Engine
                 object val = attrList.GetElement(n);  // on error, returns null
                 // A missing or null element becomes a null value. When that value is in the value
                 // slot, XmlSetAttribute removes the attribute.
-                list[keyVal] = val?.ToString();
+                pair[keyVal] = val?.ToString();
                 if (keyVal == 1)
                 {
-                    XmlSetAttribute(context, list[0], list[1]);
+                    XmlSetAttribute(context, pair[0], pair[1]);
                 }
 
                 // Toggles between 0 (name slot) and 1 (value slot). The pair is applied only after
