@@ -851,8 +851,8 @@ namespace PelteMex.Atom
             string filename;
             do
             {
-                string num = ix.ToString();
-                filename = "File" + num + info.ExtensionList[0];
+                string numberText = ix.ToString();
+                filename = "File" + numberText + info.ExtensionList[0];
                 ix++;
             } while (File.Exists(Path.Combine(startPath, filename)));
 

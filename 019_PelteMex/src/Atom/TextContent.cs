@@ -1092,12 +1092,12 @@ namespace PelteMex.Atom
         {
             if (text == null)
                 return null;
-            string text1 = text.Replace("\r", "");
-            text1 = text1.Replace("\n","{:p}");
+            string processed = text.Replace("\r", "");
+            processed = processed.Replace("\n","{:p}");
             if (noWrap)
-                text1 = Regex.Replace(text1, @"{:p.*?}", "");
+                processed = Regex.Replace(processed, @"{:p.*?}", "");
 
-            return text1;
+            return processed;
         }
 
         private TextPosition InsertChunk(ContentChunk chunk, TextPosition pos)
