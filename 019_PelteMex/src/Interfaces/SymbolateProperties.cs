@@ -47,20 +47,20 @@ namespace PelteMex.Interfaces
     /// </summary>
     public static string SymbolateWordsString(List<string> words)
     {
-      string list = "";
+      string joined = "";
 
       if (words == null)
-        return list;
+        return joined;
 
       foreach (string word in words)
       {
-        if (list.Length > 0)
-          list = list + "|";
+        if (joined.Length > 0)
+          joined = joined + "|";
 
-        list = list + word;
+        joined = joined + word;
       }
 
-      return list;
+      return joined;
     }
 
     /// <summary>
@@ -72,12 +72,12 @@ namespace PelteMex.Interfaces
       if (words == null)
         return null;
 
-      var list = new List<string>(words.Count);
+      var copy = new List<string>(words.Count);
 
       foreach (var word in words)
-        list.Add(word);
+        copy.Add(word);
 
-      return list;
+      return copy;
     }
   }
 }
