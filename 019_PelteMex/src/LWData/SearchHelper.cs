@@ -440,15 +440,15 @@ namespace PelteMex.LWData
 			{
 				// This assumes the Tags property is never null; the tags are split on commas and
 				// are not trimmed.
-				string[] array = propList[ContentPropertyList.Type.Tags].Split(new char[]
+				string[] tags = propList[ContentPropertyList.Type.Tags].Split(new char[]
 				{
 					','
 				});
-				if (array != null && array.Length != 0)
+				if (tags != null && tags.Length != 0)
 				{
-					foreach (string text in array)
+					foreach (string tag in tags)
 					{
-						if (IsSearchMatch(text, searchEntry))
+						if (IsSearchMatch(tag, searchEntry))
 						{
 							return true;
 						}
@@ -484,14 +484,14 @@ namespace PelteMex.LWData
 			}
 			// Every space-separated word must appear in the text. Consecutive spaces produce empty
 			// words, and an empty word always matches.
-			string[] array = searchEntry.SearchTerm.Split(new char[]
+			string[] words = searchEntry.SearchTerm.Split(new char[]
 			{
 				' '
 			});
-			string text2 = text.ToLowerInvariant();
-			for (int i = 0; i < array.Length; i++)
+			string lowerText = text.ToLowerInvariant();
+			for (int i = 0; i < words.Length; i++)
 			{
-				if (!text2.Contains(array[i].Trim().ToLowerInvariant()))
+				if (!lowerText.Contains(words[i].Trim().ToLowerInvariant()))
 				{
 					return false;
 				}
@@ -541,10 +541,10 @@ namespace PelteMex.LWData
 					{
 						return 1;
 					}
-					int num = string.Compare(result1.BestString, result2.BestString);
-					if (num != 0)
+					int textOrder = string.Compare(result1.BestString, result2.BestString);
+					if (textOrder != 0)
 					{
-						return num;
+						return textOrder;
 					}
 				}
 				else
@@ -581,20 +581,20 @@ namespace PelteMex.LWData
 
 		public static float ScoreText(string text, string literalText, string searchTerm, string literalSearchTerm)
 		{
-			int num = text.IndexOf(searchTerm);
-			if (num < 0)
+			int matchIndex = text.IndexOf(searchTerm);
+			if (matchIndex < 0)
 			{
 				return 0f;
 			}
-			float num2 = SearchHelper.ScoreTextFast(text, num, searchTerm);
+			float score = SearchHelper.ScoreTextFast(text, matchIndex, searchTerm);
 			// A start-of-text match whose first character also matches in case gets +0.001, which
 			// only breaks ties. This reads literalSearchTerm[0], so the literal term must not be
 			// empty.
-			if (num == 0 && searchTerm.Length > 0 && literalText[0] == literalSearchTerm[0])
+			if (matchIndex == 0 && searchTerm.Length > 0 && literalText[0] == literalSearchTerm[0])
 			{
-				num2 += 0.001f;
+				score += 0.001f;
 			}
-			return num2;
+			return score;
 		}
 
 		/// <summary>
@@ -602,22 +602,22 @@ namespace PelteMex.LWData
 		/// </summary>
 		public static float ScoreMultiword(string text, string literalText, string searchTerm, string literalSearchTerm)
 		{
-			string[] array = searchTerm.Split(new char[]
+			string[] words = searchTerm.Split(new char[]
 			{
 				' '
 			});
-			float num = 0f;
-			for (int i = 0; i < array.Length; i++)
+			float bestScore = 0f;
+			for (int i = 0; i < words.Length; i++)
 			{
-				string text2 = array[i].Trim();
-				string searchTerm2 = text2.ToLowerInvariant();
-				float score = SearchHelper.ScoreText(text, literalText, searchTerm2, text2);
-				if (score > num)
+				string literalWord = words[i].Trim();
+				string word = literalWord.ToLowerInvariant();
+				float score = SearchHelper.ScoreText(text, literalText, word, literalWord);
+				if (score > bestScore)
 				{
-					num = score;
+					bestScore = score;
 				}
 			}
-			return num;
+			return bestScore;
 		}
 
 		public static float ScoreTextFast(string text, int index, string searchTerm)
@@ -641,15 +641,15 @@ namespace PelteMex.LWData
 			}
 			else if (index == 0 || text[index - 1] == ' ')
 			{
-				// num marks the end of the word that contains the match.
-				int num = text.IndexOf(' ', index + searchTerm.Length);
-				if (num < 0)
+				// wordEnd marks the end of the word that contains the match.
+				int wordEnd = text.IndexOf(' ', index + searchTerm.Length);
+				if (wordEnd < 0)
 				{
-					num = text.Length;
+					wordEnd = text.Length;
 				}
 				// A whole word scores 4 at the start and 3 after a space, plus the term's length
 				// as a share of the text. For example, "cat" in "cat food" scores 4 + 3/8 = 4.375.
-				if (index + searchTerm.Length == num)
+				if (index + searchTerm.Length == wordEnd)
 				{
 					if (index == 0)
 					{
@@ -662,11 +662,11 @@ namespace PelteMex.LWData
 					// A word-prefix match blends how much of the word is covered with how much of
 					// the text is covered. For example, "ca" is too short, but "cat" in "catalog"
 					// scores 2 + 0.8×3/7 + 0.2×3/7 ≈ 2.43.
-					return 2f + 0.8f * (float)searchTerm.Length / (float)(num - index) + 0.2f * (float)searchTerm.Length / (float)text.Length;
+					return 2f + 0.8f * (float)searchTerm.Length / (float)(wordEnd - index) + 0.2f * (float)searchTerm.Length / (float)text.Length;
 				}
 				else
 				{
-					return 1f + 0.8f * (float)searchTerm.Length / (float)(num - index) + 0.2f * (float)searchTerm.Length / (float)text.Length;
+					return 1f + 0.8f * (float)searchTerm.Length / (float)(wordEnd - index) + 0.2f * (float)searchTerm.Length / (float)text.Length;
 				}
 			}
 			else
