@@ -194,7 +194,7 @@ public class LanguageBoss : ISearchable
         // A null setting falls back to the default library list; an empty string is used as given
         // and yields no libraries, so every symbol is then filtered out.
         var librarySettings = (_symbolLibrarySettings?.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries)) ?? DefaultLibrarySettings.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-        var dictionary = new Dictionary<string, bool>();
+        var libraryFlags = new Dictionary<string, bool>();
 
         foreach (var setting in librarySettings)
         {
@@ -206,13 +206,13 @@ public class LanguageBoss : ISearchable
             var keyValue = "Library:" + value;
             // The first occurrence of a library wins; later duplicates, even with a different
             // flag, are ignored.
-            if (!dictionary.ContainsKey(keyValue))
+            if (!libraryFlags.ContainsKey(keyValue))
             {
-                dictionary.Add(keyValue, onFlag);
+                libraryFlags.Add(keyValue, onFlag);
             }
         }
 
-        return dictionary;
+        return libraryFlags;
     }
 
     public SymbolDataManager GetLibrary(string libraryName)

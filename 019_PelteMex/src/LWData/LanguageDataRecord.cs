@@ -90,13 +90,13 @@ public class LanguageDataRecord : DataRecord
             SerializationContext wmCtx = serializationContext;
             // Header version: 9 and later add a 64-bit value and a counted string list, which are
             // read only to skip past them.
-            int num = br.ReadInt32();
+            int version = br.ReadInt32();
             br.ReadString();
-            if (num >= 9)
+            if (version >= 9)
             {
                 br.ReadInt64();
-                int num2 = br.ReadInt32();
-                for (int i = 0; i < num2; i++)
+                int stringCount = br.ReadInt32();
+                for (int i = 0; i < stringCount; i++)
                 {
                     _ = br.ReadString();
                 }

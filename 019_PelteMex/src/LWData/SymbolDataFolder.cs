@@ -144,9 +144,9 @@ public class SymbolDataFolder : SortedDataFolder
         LibraryVersion = br.ReadInt32();
         LibraryStamp = br.ReadString();
         LibraryDescription = br.ReadString();
-        int num = br.ReadInt32();
-        CompositeNameList = new List<string>(num);
-        for (int i = 0; i < num; i++)
+        int compositeCount = br.ReadInt32();
+        CompositeNameList = new List<string>(compositeCount);
+        for (int i = 0; i < compositeCount; i++)
         {
             CompositeNameList.Add(br.ReadString());
         }

@@ -160,17 +160,17 @@ public class SymbolDataRecord : DataRecord
             int count = (int)fileInfo.Length;
             while (count > 0)
             {
-                int num = 4096;
-                if (num > count)
+                int chunkSize = 4096;
+                if (chunkSize > count)
                 {
-                    num = count;
+                    chunkSize = count;
                 }
-                if (fileStream.Read(buffer, 0, num) != num)
+                if (fileStream.Read(buffer, 0, chunkSize) != chunkSize)
                 {
                     return false;
                 }
-                bw.Write(buffer, 0, num);
-                count -= num;
+                bw.Write(buffer, 0, chunkSize);
+                count -= chunkSize;
             }
             return true;
         }, null, compressionType);

@@ -683,9 +683,9 @@ namespace PelteMex.LWData
                 XPathNavigator current = xPathNodeIterator.Current;
                 if (string.Equals(current.Name, "imgInfo", StringComparison.OrdinalIgnoreCase))
                 {
-                    int num = TextConverter.Int(current.GetAttribute("frames", string.Empty), 0);
-                    _numFrames += num;
-                    list.Add(new ImageInfo(TextConverter.Int(current.GetAttribute("w", string.Empty), 0), TextConverter.Int(current.GetAttribute("h", string.Empty), 0), num));
+                    int frames = TextConverter.Int(current.GetAttribute("frames", string.Empty), 0);
+                    _numFrames += frames;
+                    list.Add(new ImageInfo(TextConverter.Int(current.GetAttribute("w", string.Empty), 0), TextConverter.Int(current.GetAttribute("h", string.Empty), 0), frames));
                 }
             }
 

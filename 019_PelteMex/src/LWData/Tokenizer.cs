@@ -132,10 +132,10 @@ namespace PelteMex.LWData
                     return TokenType.Period;
                 default:
                     {
-                        bool flag = false;
+                        bool negative = false;
                         if (c == '-')
                         {
-                            flag = true;
+                            negative = true;
                             c = NextChar();
                         }
                         if (char.IsDigit(c))
@@ -151,13 +151,13 @@ namespace PelteMex.LWData
                             // A digit run too large for an int makes int.Parse throw out of
                             // GetToken.
                             number = int.Parse(token);
-                            if (flag)
+                            if (negative)
                             {
                                 number = -number;
                             }
                             return TokenType.Number;
                         }
-                        if (flag)
+                        if (negative)
                         {
                             prevChar = c;
                             c = '-';

@@ -48,18 +48,18 @@ namespace PelteMex.LWData
             try
             {
                 streamReader = new StreamReader(fname, true);
-                string text;
-                while ((text = streamReader.ReadLine()) != null)
+                string line;
+                while ((line = streamReader.ReadLine()) != null)
                 {
-                    string[] array = text.Split('\t');
-                    if (array.Length != 2 || array[0].Length <= 0 || _usage.ContainsKey(array[0]))
+                    string[] fields = line.Split('\t');
+                    if (fields.Length != 2 || fields[0].Length <= 0 || _usage.ContainsKey(fields[0]))
                     {
                         continue;
                     }
-                    int num = ParseCount(array[1]);
-                    if (num > 0)
+                    int count = ParseCount(fields[1]);
+                    if (count > 0)
                     {
-                        _usage.Add(array[0], num);
+                        _usage.Add(fields[0], count);
                     }
                 }
             }

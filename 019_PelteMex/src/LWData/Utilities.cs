@@ -24,9 +24,9 @@ namespace PelteMex.LWData
                 Match match = matchCollection[0];
                 string value = match.ToString();
                 // Convert.ToInt16 throws OverflowException when n exceeds 32767.
-                int num = Convert.ToInt16(value.Replace("(", "").Replace(")", ""));
-                num++;
-                string text = "(" + num.ToString() + ")";
+                int suffixNumber = Convert.ToInt16(value.Replace("(", "").Replace(")", ""));
+                suffixNumber++;
+                string text = "(" + suffixNumber.ToString() + ")";
                 str = baseName.Substring(0, baseName.Length - value.Length) + text;
             }
             return str;
