@@ -65,7 +65,7 @@ namespace Brevity
 
         public override IEnumerator<Token> GetTokenEnumerator()
         {
-            foreach (Audio audio in AudioList) yield return (Token)audio;
+            foreach (Audio audio in AudioList) yield return audio;
         }       
 
 

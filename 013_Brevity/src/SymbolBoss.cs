@@ -81,7 +81,7 @@ public class SymbolBoss : TokenBoss
   public SymbolBoss(LanguageModel parentModel)
   {
     ParentModel = parentModel;
-    SymbolList = new List<Symbol>((int)(10000));
+    SymbolList = new List<Symbol>(10000);
     SoloSearchDictionary = null;
     SearchDictionaryStyle = DictionaryStyleEnum.None;
     _allSearchDictionaries = null;

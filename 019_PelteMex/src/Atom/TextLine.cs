@@ -1227,7 +1227,7 @@ namespace PelteMex.Atom
 						// The marker index is an offset inside nextChunk, so it is shifted by
 						// prevChunk's length before the append changes that length. Example: prev
 						// "hello" (5) and a marker at 2 in next give 7.
-						prevChunk.MarkerIndex = (int) prevChunk.UnicodeText.Length + nextChunk.MarkerIndex;
+						prevChunk.MarkerIndex = prevChunk.UnicodeText.Length + nextChunk.MarkerIndex;
 					}
 
 					prevChunk.AppendText(nextChunk.UnicodeText.Text);

@@ -277,7 +277,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
                 return null;
             }
 
-            var atom = (AtomOpen)_atom.Parent;
+            var atom = _atom.Parent;
             if (_atom.Parent == null)
             {
                 atom = (AtomOpen)_atom.MainWindow.CurrentPage
