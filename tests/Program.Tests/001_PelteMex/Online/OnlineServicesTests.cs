@@ -1,9 +1,13 @@
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Autofac;
+using Microsoft.Extensions.Logging.Abstractions;
+using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Bmo.Api;
 using PelteMex.Rubicon.Bmo.Api.Model;
+using PelteMex.Rubicon.Bmo.Session;
 using PelteMex.Rubicon.FileSync.Models;
 using PelteMex.Rubicon.FileSync.Service;
 using PelteMex.Rubicon.Infrastructure;
@@ -156,6 +160,18 @@ public class OnlineServicesTests
             .Single(d => d.TryGetProperty("name", out var name) && name.GetString() == "Board Opened");
         Assert.Equal("Weather", data.GetProperty("properties").GetProperty("board").GetString());
         Assert.Equal("3", data.GetProperty("properties").GetProperty("pages").GetString());
+    }
+
+    [Fact]
+    public void RelativePath_RefusesAPathInAnotherUsersFolder()
+    {
+        var paths = DispatchProxy.Create<IUserPathConfig, OnlineHarness.RootedPaths>();
+        ((OnlineHarness.RootedPaths)(object)paths).Root = Path.Combine(Path.GetTempPath(), "data");
+        var provider = new FileSyncUserProvider(paths, null!, NullLogger<FileSyncUserProvider>.Instance);
+        provider.Initialize(new BmoSessionUser { Email = "a@school.org", SsoId = "1" });
+
+        Assert.Equal(Path.Combine("A", "Board.bpf"), provider.RelativePath(Path.Combine(paths.UserProjectsPath, "a@school.org", "A", "Board.bpf")));
+        Assert.Throws<InvalidOperationException>(() => provider.RelativePath(Path.Combine(paths.UserProjectsPath, "b@school.org", "Board.bpf")));
     }
 
     /// <summary>Saves the file in the user's folder and waits until sync has uploaded it and recorded it as in sync.</summary>

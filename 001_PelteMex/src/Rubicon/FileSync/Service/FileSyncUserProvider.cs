@@ -59,12 +59,13 @@ public class FileSyncUserProvider : DisposableBase, IFileSyncUserProvider
         string normalized = absolutePath.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
 
         // GetRelativePath returns the original (normalized) path unchanged when
-        // normalized is not under CurrentUserPath.
+        // normalized shares no root with CurrentUserPath, and a path climbing out with ".." when it
+        // lies elsewhere on the same root.
         string relativePath = Path.GetRelativePath(CurrentUserPath, normalized);
 
-        // An unchanged result is the signal that the path is outside the user folder. A path equal
-        // to CurrentUserPath itself yields "." and is accepted.
-        if (!relativePath.Equals((normalized)))
+        // An unchanged or climbing result is the signal that the path is outside the user folder.
+        // A path equal to CurrentUserPath itself yields "." and is accepted.
+        if (!relativePath.Equals((normalized)) && relativePath != ".." && !relativePath.StartsWith(".." + Path.DirectorySeparatorChar))
         {
             return relativePath;
         }
