@@ -17,11 +17,11 @@ public class CallbackWrapper<T>
 {
     public Func<T, Task<string>> CallbackFunc { get; set; }
 
-    public void Callback(T arg)
+    public Task<string> Callback(T arg)
     {
-        // The returned task is dropped, so the result string and any exception are never seen by
-        // the invoker.
-        CallbackFunc?.Invoke(arg);
+        // The proxy awaits the returned task, so the result string or its exception reaches the
+        // invoker.
+        return CallbackFunc?.Invoke(arg);
     }
 
     public CallbackWrapper(Func<T, Task<string>> callbackFunc)

@@ -147,6 +147,15 @@ public sealed class RubiconObjectTests : IDisposable
         Assert.Equal(0.5, progress.GetProperty("progress").GetDouble());
     }
 
+    [Fact]
+    public async Task ACallbackThatReturnsAValueAnswersThePageWithIt()
+    {
+        var length = (RubiconCallback)RubiconCallbackBuilder.Instance.Create<string, int>(text => text.Length);
+        var later = (RubiconCallback)RubiconCallbackBuilder.Instance.Create<string, int>(async text => await Task.FromResult(text.Length * 2));
+        Assert.Equal("3", Success(await Post(Call(length.Proxy.InstanceKey, "Callback", """["abc"]""", "1")), "1").GetString());
+        Assert.Equal("6", Success(await Post(Call(later.Proxy.InstanceKey, "Callback", """["abc"]""", "2")), "2").GetString());
+    }
+
     private List<string> Scripts
     {
         get { lock (_scripts) return [.. _scripts]; }
