@@ -215,11 +215,11 @@ namespace PelteMex.AppManager
       // Get position in screen space.
       Drawing.Point pt = _owner.PageToScreen(e.Location);
 
-      // A right click still goes on to the overlay hit test below, so it can set an order as a
-      // left click does.
+      // A right click goes to the object menu only; it sets no order and changes no group.
       if (e.Button == DVAtlasCore.RubiconRefactorInterfaces.MouseButtons.Right)
       {
         ObjectMenu(e);
+        return OpResult.Continue;
       }
 
       // Check if over the active, hot overlay.

@@ -62,4 +62,15 @@ public class DesignToolsTests(EngineFixture engine)
             d.Activity.GetInputInterface().KeyUp(new KeyboardEvent { Key = key, Code = code ?? key });
         }
     }
+
+    [Fact]
+    public async Task ARightClickOnAScanIndicatorLeavesTheOrder()
+    {
+        using var d = await DesignSurface.Open(engine, "RightScan");
+        Atom b1 = d.Place(100, 100), b2 = d.Place(300, 100);
+        d.Designer.SetCurrentTool(DesignToolType.ScanOrder);
+        d.Click(new(d.Bounds(b2).X + 5, d.Bounds(b2).Y + 5), 2);
+        Assert.Equal([1, 2], new[] { b1, b2 }.Select(b => b.ScanOrder));
+        Assert.NotEqual(GroupScanType.Custom, d.Page.GroupScanType);
+    }
 }
