@@ -276,7 +276,7 @@ namespace PelteMex.AppManager
         	_freeformButton.BoundingBox = boundingBox;
 
 			// Offically add button now.
-            if (!_owner.AtomAdd(_freeformButton, _owner.PageToScreen(_freeformButton.BoundingBox.Location), false))
+            if (!_owner.AtomAdd(_freeformButton, _owner.PageToScreen(_owner.Owner.MainWindow.CurrentPage.ClientToLocal(_freeformButton.BoundingBox.Location)), false))
 				return DoCancel();
 
             _freeformButton.ValidateName();

@@ -64,13 +64,25 @@ public class DesignToolsTests(EngineFixture engine)
     }
 
     [Fact]
-    public async Task ARightClickOnAScanIndicatorLeavesTheOrder()
+    public async Task ARightClickOnAScanIndicatorLeavesTheOrderAndAFreeformButtonIsPlacedWhereItIsDrawn()
     {
-        using var d = await DesignSurface.Open(engine, "RightScan");
+        using var d = await DesignSurface.Open(engine, "RightScanFreeform");
         Atom b1 = d.Place(100, 100), b2 = d.Place(300, 100);
         d.Designer.SetCurrentTool(DesignToolType.ScanOrder);
         d.Click(new(d.Bounds(b2).X + 5, d.Bounds(b2).Y + 5), 2);
         Assert.Equal([1, 2], new[] { b1, b2 }.Select(b => b.ScanOrder));
         Assert.NotEqual(GroupScanType.Custom, d.Page.GroupScanType);
+
+        // A triangle drawn with the freeform tool: the button's bounds on the page are the outline's.
+        d.Designer.SetCurrentTool(DesignToolType.FreeformButton);
+        IInputInterface input = d.Activity.GetInputInterface();
+        Point[] outline = [d.Mode.PageToScreen(new Point(100, 300)), d.Mode.PageToScreen(new Point(200, 300)), d.Mode.PageToScreen(new Point(150, 400))];
+        input.MouseMove(new MouseEvent { X = outline[0].X, Y = outline[0].Y });
+        input.MouseDown(new MouseEvent { Buttons = 1, X = outline[0].X, Y = outline[0].Y });
+        foreach (Point p in outline.Skip(1))
+            input.MouseMove(new MouseEvent { Buttons = 1, X = p.X, Y = p.Y });
+        input.MouseUp(new MouseEvent { X = outline[2].X, Y = outline[2].Y });
+        Atom freeform = Assert.Single(d.Page.Children.OfType<FreeformButton>());
+        Assert.Equal(new Rectangle(100, 300, 100, 100), d.Bounds(freeform));
     }
 }
