@@ -159,8 +159,14 @@ namespace PelteMex.Rubicon.Activities.Service
 
             try
             {
-                // The live dictionary is handed over without taking the gate.
-                await _userProvider.SaveStorageValue(StorageServiceSaveKey, _items)
+                // Persists a snapshot taken under the gate rather than the live dictionary.
+                Dictionary<string, SynchronizationItem> snapshot;
+                lock (_gate)
+                {
+                    snapshot = new Dictionary<string, SynchronizationItem>(_items, StringComparer.OrdinalIgnoreCase);
+                }
+
+                await _userProvider.SaveStorageValue(StorageServiceSaveKey, snapshot)
                     .ConfigureAwait(continueOnCapturedContext: false);
                 _logger.LogDebug("SaveAsync: Saved {Count} sync item(s).", _items.Count);
             }
