@@ -25,19 +25,17 @@ namespace PelteMex.Rubicon
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1404:Add ConfigureAwait(false) to async call", Justification = "<Pending>")]
     public static void Initialize(bool initializeUi)
     {
-      // Without a UI nothing here is registered, so renderers and factories stay unset.
-      if (!initializeUi)
-      {
-        return;
-      }
-
       // Factory Registration Methods
       FontCalculatorFactory.Register<FontCalculator>();
-      RenderingSetup.Initialize();
+      // Without a UI only the renderers and the video player stay unset.
+      if (initializeUi)
+      {
+        RenderingSetup.Initialize();
 
-      AtomRendererRegistry.RegisterApplicationRenderers();
+        AtomRendererRegistry.RegisterApplicationRenderers();
 
-      MediaPlayerFactory.SetCreator((appManger, atomMedia) => new VideoPlayerRendererCommander(appManger, atomMedia));
+        MediaPlayerFactory.SetCreator((appManger, atomMedia) => new VideoPlayerRendererCommander(appManger, atomMedia));
+      }
       InputHelperRegistry.Register();
       ScanningHelperFactory.RegisterHelper(new ScanningHelper());
 
