@@ -4,6 +4,10 @@ using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
+using PelteMex.Rubicon.Themes;
+using PelteMex.Themes;
+using PelteMex.Core;
+using System.Drawing;
 
 namespace Program.Tests.Engine;
 
@@ -57,6 +61,19 @@ public class RenderDataTests(EngineFixture engine)
         var label = Assert.IsType<LabelRenderData>(data.Values.Single(d => d.ParentAtomId == symbol));
         Assert.Equal(16, label.Shapes.Cast<TextDrawShape>().Single().Font.Size);
         Assert.Equal(12, ((AtomFont)board.Activity.GetDesignerInterface().GetAtom(board.Hello).PropertyValues.First(p => p.Name == "Font").Value).Size);
+    }
+
+    [Fact]
+    public void TheCompassRadioButtonHasAFlatFrameAndAShadedDot()
+    {
+        var theme = (Theme)engine.AppMngr.Themes.GetThemeOrDefault(new Guid("C9A69CE8-1E87-4329-BA33-49C1421CA13A"));
+        ThemeGradient Fill(ThemeStateControlClassPart part)
+        {
+            var drawer = new ShapeDrawer();
+            theme.Classes[ThemeClassType.StateControl].Parts[(int)part].Draw(drawer, new Rectangle(0, 0, 16, 16), null, ControlState.CheckedNormal);
+            return drawer.GetShapeData().OfType<PathDrawShape>().First(p => p.Fill != null).Fill.Gradient;
+        }
+        Assert.Equal((ThemeGradient.None, ThemeGradient.CircleOut), (Fill(ThemeStateControlClassPart.RadioFrame), Fill(ThemeStateControlClassPart.RadioRadio)));
     }
 
     /// <summary>The text shapes of the label inside a button's symbol area: text and colour.</summary>

@@ -248,8 +248,8 @@ namespace PelteMex.Rubicon.RubiconThemes
          RadioCheckProps.Shape = ShapeType.Circle;
          RadioCheckProps.BorderColor = Color.FromArgb(255, 21, 95, 147);
          RadioCheckProps.BgColor = Color.FromArgb(255, 112, 190, 218);
-         RadioFrameProps.BgGradient = ThemeGradient.CircleOut;
-         RadioFrameProps.BgGradientColor = Color.FromArgb(255, 21, 95, 147);
+         RadioCheckProps.BgGradient = ThemeGradient.CircleOut;
+         RadioCheckProps.BgGradientColor = Color.FromArgb(255, 21, 95, 147);
          RadioCheckProps.BorderWidth = 1;
       }
 
