@@ -5,9 +5,12 @@ using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Rubicon.Themes;
+using PelteMex.Rubicon.Design;
 using PelteMex.Themes;
 using PelteMex.Core;
+using PelteMex.AppManager;
 using System.Drawing;
+using Label = PelteMex.Atom.Label;
 
 namespace Program.Tests.Engine;
 
@@ -61,6 +64,26 @@ public class RenderDataTests(EngineFixture engine)
         var label = Assert.IsType<LabelRenderData>(data.Values.Single(d => d.ParentAtomId == symbol));
         Assert.Equal(16, label.Shapes.Cast<TextDrawShape>().Single().Font.Size);
         Assert.Equal(12, ((AtomFont)board.Activity.GetDesignerInterface().GetAtom(board.Hello).PropertyValues.First(p => p.Name == "Font").Value).Size);
+    }
+
+    [Fact]
+    public async Task ATextColourHighlightOverASoundAfterOtherTextRedrawsTheSoundsWholeText()
+    {
+        using var d = await DesignSurface.Open(engine, "RenderSound");
+        d.Designer.SetCurrentTool(DesignToolType.Label);
+        d.Drag(new(100, 100), new(500, 160));
+        var label = (Label)Assert.Single(d.Mode.SelectionList).Atom;
+        await d.Designer.SetAtomValues([new AtomValueChanges { AtomId = label.UniqueId, Changes = [
+            new AtomPropertyValue("RichTextEditorMarkedUpText", "Hello {:sound='bell'}", AtomPropertyType.RichText)] }]);
+        label.ClearHighlights();
+        label.AddToHighlights(label.TextContent.StartPositionOf(), label.TextContent.EndPositionOf(), TTSRangeHighlightType.TextColor, Color.Blue);
+
+        var surface = d.Activity.GetDrawingSurfaceInterface();
+        var drawn = new List<AtomRenderData>();
+        for (var update = surface.GetAtomsToRender(true); update != null; update = update.PendingUpdates ? surface.GetAtomsToRender() : null)
+            drawn.AddRange(update.Updates);
+        var shapes = drawn.OfType<LabelRenderData>().Last(l => l.AtomId == label.UniqueId).Shapes;
+        Assert.Contains("[bell]", shapes.OfType<TextDrawShape>().Where(t => t.TextColor.ToArgb() == Color.Blue.ToArgb()).Select(t => t.Text));
     }
 
     [Fact]

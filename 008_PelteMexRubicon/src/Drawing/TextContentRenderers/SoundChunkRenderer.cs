@@ -30,9 +30,8 @@ namespace PelteMex.Rubicon.Drawing.TextContentRenderers
 
             DrawString(shapeData, dc, txt, font, _chunk.GetAdjustedColor(_chunk.TextFormat.TheColor), x, y);
 
-            // Passes the position rounded to whole pixels as the index and length, e.g. x = 10.6
-            // gives 11.
-            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, txt, (int)(x + 0.5f), (int)(y + 0.5f), font);
+            // The range (0, -1) takes the whole chunk text.
+            DrawHighlights(shapeData, HighlightDrawTime.AfterContent, dc, highlights, x, y, txt, 0, -1, font);
 
             return shapeData;
         }
