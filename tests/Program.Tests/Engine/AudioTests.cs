@@ -1,7 +1,11 @@
+using System.Reflection;
 using System.Text.Json;
 using PelteMex.AtlasUI;
 using PelteMex.Atom;
+using PelteMex.Core;
 using PelteMex.Rubicon.AtomScripts;
+using PelteMex.Rubicon.Media;
+using PelteMex.Rubicon.TTS;
 using PelteMex.Rubicon.Rubicon;
 using Microsoft.Extensions.Logging.Abstractions;
 using ProjectSys;
@@ -63,6 +67,31 @@ public class AudioTests(EngineFixture engine)
         Assert.Equal(["Start"], recorder.Requests);
         Assert.IsNotType<RecordSoundDialog>(Window.TopPage);
         Assert.Null(Window.ProjectContext.MediaManager.GetRecordByRefName("SOUND:Hello", out _));
+    }
+
+    [Fact]
+    public async Task SpokenMarkupGivesEachWordItsOwnHighlightBookmarkAcrossTags()
+    {
+        var marks = new List<string>();
+        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var info = new TTSBookmarkInfo(TTSHighlightType.HighlightWord, default, default, default, default,
+            (type, bookmark, _) => { if (type == TTSBookmarkCallbackType.Mark) marks.Add(bookmark); });
+        var sounds = new SoundManager(null, null, null, DispatchProxy.Create<ITextToSpeechService, SpeakAll>());
+        sounds.ProcessAndSpeakText(null, "Hi you {:silence=100}there", false, info, () => done.TrySetResult());
+        await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(["highlight#0", "highlight#1", "highlight#2"], marks);
+    }
+
+    /// <summary>A speech service that reaches the end of each text at once.</summary>
+    public class SpeakAll : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            var speech = (SpeechDelegate)args![1]!;
+            speech((string)args[0]!, new ReadTextEvent(ReadTextTrigger.Word, null, int.MaxValue, 0), null!);
+            speech((string)args[0]!, ReadTextEvent.End, null!);
+            return null;
+        }
     }
 
     private async Task<Board> Build(string name, string seconds)

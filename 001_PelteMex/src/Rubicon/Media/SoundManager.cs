@@ -619,11 +619,10 @@ namespace PelteMex.Rubicon.Media
             // Alternates between plain text before the next tag and one parsed tag, until
             // ConsumeUpToTag sets text to null.
             MyPromptBuilder pb = new MyPromptBuilder();
+            // Bookmark numbering runs on across chunks, so each highlight index names one word.
+            int mark = 0;
             do
             {
-                // Bookmark numbering restarts at 0 for each chunk, so highlight indexes repeat
-                // across chunks.
-                int mark = 0;
                 string processedText = TextMarkupTag.ConsumeUpToTag(TextMarkupTagType.AnyTag, true, ref text);
                 if (processedText?.Length > 0)
                 {
