@@ -747,7 +747,7 @@ namespace Briteza.Tts.Nuance
 
                 // The synthesis thread owns the blocking engine calls, so Speak and Halt can
                 // return while audio is being produced.
-                _synthesisThread = new NuanceSynthesisThread(_voiceHandle, _nativeMethods);
+                _synthesisThread = new NuanceSynthesisThread(_voiceHandle, _nativeMethods, OnSynthesisRejected);
                 _callbackThread = new NuanceCallbackThread();
 
                 _audioSamples = new NuanceSampleData();
@@ -1012,6 +1012,7 @@ namespace Briteza.Tts.Nuance
                     // before Synthesize was queued.
                     _audioStreamer.Stream(this);
                     _callbackThread.SpeechBegan();
+                    _synthesisThread.Began = true;
                 }
                 else if (ns == VE_MSG.VE_MSG_ENDPROCESS)
                 {
@@ -1152,6 +1153,18 @@ namespace Briteza.Tts.Nuance
                     SpeechError?.Invoke(this, ex);
                     _callbackThread.SpeechEnded();
                 }
+            }
+
+            /// <summary>
+            /// Runs on the synthesis thread when the engine refuses the text before BEGINPROCESS.
+            /// No streamer was started, so no StreamComplete would bring End; the utterance ends
+            /// here as a failure to start does in SpeakAsyncLocked.
+            /// </summary>
+            private void OnSynthesisRejected(NUAN_ERROR ec)
+            {
+                _callbackThread.SpeechBegan();
+                SpeechError?.Invoke(this, new NuanceTtsException("nuance_ProcessText2Speech failed", String.Format("{0}", ec), (uint)ec));
+                _callbackThread.SpeechEnded();
             }
 
             private async Task HaltAsyncLocked()
@@ -1450,11 +1463,18 @@ namespace Briteza.Tts.Nuance
 
                 private readonly IntPtr _voice;
                 private readonly INativeMethods _nativeMethods;
+                private readonly Action<NUAN_ERROR> _rejected;
 
-                public NuanceSynthesisThread(IntPtr voice, INativeMethods nativeMethods)
+                /// <summary>
+                /// Set by OnNuanceOutNotify on BEGINPROCESS, on this thread, during the call.
+                /// </summary>
+                public bool Began { get; set; }
+
+                public NuanceSynthesisThread(IntPtr voice, INativeMethods nativeMethods, Action<NUAN_ERROR> rejected)
                 {
                     _voice = voice;
                     _nativeMethods = nativeMethods;
+                    _rejected = rejected;
                 }
 
                 public void Synthesize(string text)
@@ -1483,8 +1503,16 @@ namespace Briteza.Tts.Nuance
                                 // This call blocks the worker thread for the whole utterance.
                                 // During it the engine raises OnNuanceOutNotify on this thread,
                                 // and a Stop call from another thread makes it return early.
-                                _nativeMethods.ProcessText2Speech(_voice, textFormat, handle.AddrOfPinnedObject(), byteCount);
+                                Began = false;
+                                NUAN_ERROR ec = _nativeMethods.ProcessText2Speech(_voice, textFormat, handle.AddrOfPinnedObject(), byteCount);
                                 handle.Free();
+
+                                // An error before BEGINPROCESS starts no streamer, so End would
+                                // never come and the voice would stay busy.
+                                if (ec != NUAN_OK && !Began)
+                                {
+                                    _rejected(ec);
+                                }
                             }
                             break;
                     }

@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using Briteza.Tts;
 using Briteza.Tts.Nuance;
+using Briteza.Tts.Nuance.Interop;
+using Briteza.Tts.Nuance.StandIn;
 
 namespace Program.Tests.Speech;
 
@@ -58,6 +60,37 @@ public class NuanceEngineTests
         Assert.Equal(ReadTextTrigger.End, events[^1].Item1);
         Assert.False(voice.IsSpeaking);
 
+        var (again, againEnd, againDelegate) = Recorder();
+        voice.Speak(new SpeakableText("Again", "en-US"), "", againDelegate, null);
+        await againEnd.Task.WaitAsync(Timeout);
+        Assert.Equal([ReadTextTrigger.Start, ReadTextTrigger.Word, ReadTextTrigger.End], again.Select(e => e.Item1));
+    }
+
+    /// <summary>The stand-in engine, whose text is refused before processing begins while Refuse is set.</summary>
+    private class RefusingNative : StandInNativeMethods, INativeMethods
+    {
+        public bool Refuse = true;
+        NUAN_ERROR INativeMethods.ProcessText2Speech(nint voice, VE_TEXTFORMAT format, nint textBytes, int numTextBytes) =>
+            Refuse ? NUAN_ERROR.NUAN_E_TTS_VOICENOTFOUND : ProcessText2Speech(voice, format, textBytes, numTextBytes);
+    }
+
+    private class RefusingEngine(NuanceVoiceData data, RefusingNative native)
+        : NuanceEngine(null, data, new StandInAudioStreamerFactory(10), native);
+
+    [Fact]
+    public async Task TextTheEngineRefusesEndsAndTheVoiceSpeaksAgain()
+    {
+        using var data = new NuanceVoiceData();
+        NuanceVoiceData.WriteVoice(data.BuiltIn, "ENU", "Tom", "Male");
+        var native = new RefusingNative();
+        using var engine = new RefusingEngine(data, native);
+        using var voice = engine.FactoryVoice((await engine.GetVoicesAsync(default)).Single());
+        var (events, end, speechDelegate) = Recorder();
+        voice.Speak(new SpeakableText("Hello", "en-US"), "", speechDelegate, null);
+        await end.Task.WaitAsync(Timeout);
+        Assert.Equal([ReadTextTrigger.Start, ReadTextTrigger.End], events.Select(e => e.Item1));
+
+        native.Refuse = false;
         var (again, againEnd, againDelegate) = Recorder();
         voice.Speak(new SpeakableText("Again", "en-US"), "", againDelegate, null);
         await againEnd.Task.WaitAsync(Timeout);
