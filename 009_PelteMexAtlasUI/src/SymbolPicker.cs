@@ -340,9 +340,10 @@ namespace PelteMex.AtlasUI
 
                     SmartSym smartSym = button.SmartSymbol;
 
-                    // The previous symbol reference is disposed before the button is reused for
-                    // another result.
+                    // The previous symbol reference is disposed and cleared before the button is
+                    // reused for another result, so an equal symbol does not keep the disposed one.
                     smartSym.SymbolRef?.Dispose();
+                    smartSym.SymbolRef = null;
 
                     if (result.ResultType == SearchResultType.Symbol)
                     {
