@@ -4,6 +4,7 @@ using Boardmaker.AppHostServices.Prediction;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using PelteMex.LWData;
+using PelteMex.Prediction;
 using Program.Tests.Engine;
 
 namespace Program.Tests.AppHostServices;
@@ -38,6 +39,25 @@ public sealed class TextPredictionServiceTests(EngineFixture engine)
         {
             File.Delete(model);
         }
+    }
+
+    [Fact]
+    public void AtSentenceStart_CompletionsFromEveryVocabularyAreRankedByScore()
+    {
+        var predictor = new BrevityWordPredictor([], [new Vocabulary(("hello", 5)), new Vocabulary(("help", 50))], null, "en-US");
+        IReadOnlyList<string>? words = null;
+        predictor.GetPredictions("he", "he", 1, w => words = w);
+        Assert.Equal(["help"], words);
+    }
+
+    private sealed class Vocabulary(params (string Word, double Score)[] words) : IVocabularyProvider
+    {
+        public IReadOnlyList<ScoredWord> GetCandidatesByPrefix(string prefix, int count) => words.Select(w => new ScoredWord(w.Word, w.Score)).ToList();
+        public IReadOnlyList<ScoredWord> GetTopCandidates(int count) => [];
+        public void RecordUsage(string word) { }
+        public bool Load(string locale) => true;
+        public void Save() { }
+        public bool HasLocale(string locale) => true;
     }
 
     private sealed class ErrorLog : ILogger<SwiftKeyPredictionEngineFactory>

@@ -216,10 +216,10 @@ public class BrevityWordPredictor : IWordPredictor, System.IDisposable
                         allCandidates[i] = new ScoredWord(c.Word, c.Score + contextDelta, c.Source);
                 }
             }
-
-            // Re-sort by score descending (scores have changed)
-            allCandidates.Sort((a, b) => b.Score.CompareTo(a.Score));
         }
+
+        // Sort by score descending, across providers and after any context rerank
+        allCandidates.Sort((a, b) => b.Score.CompareTo(a.Score));
 
         // Return with deduplication across providers
         foreach (var c in allCandidates)
