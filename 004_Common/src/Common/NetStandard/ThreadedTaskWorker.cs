@@ -7,19 +7,14 @@ namespace Common.NetStandard
     /// Runs each task in order on the worker thread, posting TaskFinished to the creator's context
     /// after every task.
     /// </summary>
-    public class ThreadedTaskWorker : Worker
+    public class ThreadedTaskWorker(List<IWorkerTask> taskList, ThreadPriority threadPriority, int sleepTime) : Worker(threadPriority)
     {
         public delegate void TaskFinishedHandler(IWorkerTask task);
         public event TaskFinishedHandler? TaskFinished;
 
-        private readonly List<IWorkerTask> _taskList;
-        private readonly int _sleepTime;
-
-        public ThreadedTaskWorker(List<IWorkerTask> taskList, ThreadPriority threadPriority, int sleepTime) : base(threadPriority)
-        {
-            _taskList = taskList;
-            _sleepTime = sleepTime;
-        }
+        // Set by initializers, which run before the base constructor starts the worker thread.
+        private readonly List<IWorkerTask> _taskList = taskList;
+        private readonly int _sleepTime = sleepTime;
 
         protected override void DoWork(CancellationToken ct)
         {
