@@ -81,14 +81,13 @@ public class TagCore : Tag, IComparable<TagCore>
     public bool IsDisabled { get; set; }
     public int HelperCount { get; set; }
     /// <summary>
-    /// This returns true even for a node with exactly one child, so it is not the opposite of
-    /// IsBranch, which is true for any nonempty ChildList.
+    /// The opposite of IsBranch: true only when ChildList is null or empty.
     /// </summary>
     public bool IsLeaf
     {
         get
         {
-            if (ChildList != null && ChildList.Count > 1)
+            if (ChildList != null && ChildList.Count > 0)
                 return false;
             return true;
         }

@@ -48,4 +48,13 @@ public class LanguageModelTests
         Assert.Equal(["apple", "apply"], search.LemmaBoss.GetWordListFromNeighbors("appla", 1));
         Assert.Equal(["apple"], search.LemmaBoss.GetWordListFromNeighbors("aple", 1));
     }
+
+    [Fact]
+    public void TagWithOneChildIsNoLeaf()
+    {
+        var model = new LanguageModel("test", Directory.CreateTempSubdirectory().FullName, NullLogger.Instance);
+        TagCore fruit = model.TagBoss.CreateTagCore("Cat:Fruit");
+        Assert.False(fruit.DefaultParent.IsLeaf);
+        Assert.True(fruit.IsLeaf);
+    }
 }
