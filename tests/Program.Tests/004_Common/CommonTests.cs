@@ -1,13 +1,28 @@
 using Common.NetStandard;
+using PelteMex.Core;
 
 namespace Program.Tests.Core;
 
 public class CommonTests
 {
+    private sealed class Node : TreeListNode<Node> { }
+
     private sealed class CountingTask : IWorkerTask
     {
         public int Done;
         public void DoTask(CancellationToken ct) => Interlocked.Increment(ref Done);
+    }
+
+    [Fact]
+    public void ClonedChildrenNameTheCloneAsParent()
+    {
+        var root = new Node();
+        root.InsertAtEnd(new Node());
+
+        Node copy = root.Clone();
+
+        Assert.Same(copy, copy.Children.First.Parent);
+        Assert.Same(root, root.Children.First.Parent);
     }
 
     [Fact]

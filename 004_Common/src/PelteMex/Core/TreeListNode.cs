@@ -190,8 +190,8 @@ namespace PelteMex.Core
 
             if (this._children != null)
             {
-                // Copied children are cloned with this node, not destNode, as their owner.
-                dstTreeNode._children = this._children.Clone((THISTYPE)this);
+                // Copied children are cloned with destNode as their owner, so they name it as parent.
+                dstTreeNode._children = this._children.Clone((THISTYPE)destNode);
             }
         }
 
