@@ -303,8 +303,8 @@ namespace Brevity {
           bw.Write(affix.SourceString);
           bw.Write(affix.TargetString);
           bw.Write((Byte)affix.Qualifier);
-          // TargetSyllableCount is written so the layout is fixed; LoadFromBinary reads it and
-          // discards it.
+          // LoadFromBinary restores TargetSyllableCount as the leading digit the Affix constructor
+          // parses.
           bw.Write((Byte)affix.TargetSyllableCount);
         }
       }
@@ -334,7 +334,7 @@ namespace Brevity {
           QualifierEnum qualifier = (QualifierEnum)br.ReadByte();
           Byte syllableCount = br.ReadByte();
           if(context.IncludeInflectors == true) {
-            Affix affix = new Affix(sourceString, targetString, qualifier);
+            Affix affix = new Affix(syllableCount > 0 ? syllableCount + sourceString : sourceString, targetString, qualifier);
             inflection.AddAffix(affix);
           }
         }

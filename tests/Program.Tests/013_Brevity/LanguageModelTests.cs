@@ -57,4 +57,20 @@ public class LanguageModelTests
         Assert.False(fruit.DefaultParent.IsLeaf);
         Assert.True(fruit.IsLeaf);
     }
+
+    [Fact]
+    public void AffixKeepsItsSyllableCountThroughBinary()
+    {
+        var model = new LanguageModel("test", Directory.CreateTempSubdirectory().FullName, NullLogger.Instance);
+        var inflector = new Inflector(model.CultureBoss.ActiveLanguage);
+        inflector.CreateInflection("JJ", "JJR").AddAffix(new Affix("2-er", "", QualifierEnum.Unknown));
+        var context = new SerializationContext(StorageMethodEnum.ClassicBinary) { IncludeInflectors = true };
+        using var stream = new MemoryStream();
+        inflector.SaveToBinary(new BinaryWriter(stream), 17, context);
+        stream.Position = 0;
+        var loaded = new Inflector(model.CultureBoss.ActiveLanguage);
+        loaded.LoadFromBinary(new BinaryReader(stream), 17, context);
+        Affix affix = Assert.Single(loaded.InflectionList[0].AffixList);
+        Assert.Equal(("er", 2), (affix.SourceString, affix.TargetSyllableCount));
+    }
 }
