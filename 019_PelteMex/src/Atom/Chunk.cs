@@ -259,12 +259,13 @@ namespace PelteMex.Atom
 		public virtual TextPosition InsertText(string plainText, TextPosition pos) 
 		{
 			TextPosition retPos = new TextPosition(pos);
-			// Insertion is only accepted before an existing character, so an empty chunk or an
-			// index at the end returns the position unchanged and nothing is added.
-			if(pos.InChunkIdx < 0  ||  pos.InChunkIdx >= _unicodeText.Length)
+			// Insertion is accepted before an existing character or at the end, which is all of an
+			// empty chunk; an index past the end returns the position unchanged.
+			if(pos.InChunkIdx < 0  ||  pos.InChunkIdx > _unicodeText.Length)
 				return retPos;
 
-			_unicodeText = _unicodeText.Insert(pos.InChunkIdx, plainText);
+			bool atEnd = pos.InChunkIdx == _unicodeText.Length;
+			_unicodeText = atEnd ? _unicodeText.Concat(plainText) : _unicodeText.Insert(pos.InChunkIdx, plainText);
 			int lenAdded = plainText.Length;
             
 			// A marker at or after the insertion point moves right by the inserted length so it
@@ -272,7 +273,15 @@ namespace PelteMex.Atom
 			if(MarkerName != null  &&  pos.InChunkIdx <= MarkerIndex)
 				MarkerIndex += lenAdded;
 
-			retPos.InChunkIdx += lenAdded;
+			// Past the end there is no character of this chunk, so the position after text added
+			// there is the start of the next chunk.
+			if(atEnd)
+			{
+				retPos.ChunkIdx++;
+				retPos.InChunkIdx = 0;
+			}
+			else
+				retPos.InChunkIdx += lenAdded;
 			ChunkRenderer.InvalidateCache();
 			return retPos;
 		}

@@ -100,4 +100,18 @@ public class RichTextEditorTests(EngineFixture engine)
         editor.Undo();
         Assert.Equal("Hello", editor.GetReadableText());
     }
+
+    [Fact]
+    public async Task LettersTypedBeforeAButtonWithoutALabelAreKept()
+    {
+        // A symbol button with no label is an empty chunk; the letters typed at it go into its label.
+        using var d = await DesignSurface.Open(engine, "RichTextEmptyButton");
+        using RichTextEditorInterface editor = d.Activity.GetRichTextEditorInterface();
+        editor.LoadEditor("{:button label='' symbol=''}Hi", "");
+        editor.GetDrawingSurfaceInterface().SizeChanged(400, 60);
+        editor.GetInputInterface().KeyDown(new KeyboardEvent { Key = "Home", Code = "Home" });
+        foreach (char c in "ab")
+            editor.GetInputInterface().KeyDown(new KeyboardEvent { Key = c.ToString(), Code = "Key" + char.ToUpperInvariant(c) });
+        Assert.Equal("abHi", editor.GetReadableText());
+    }
 }
