@@ -215,9 +215,7 @@ namespace PelteMex.Atom
       // Only the answer list is cleared; the z-order snapshot is kept.
       Clear(); // clears the arrays
 
-      // Copied answers are attached to the source collection's owner, not this collection's
-      // original owner.
-      _owner = copy._owner;
+      // Copied answers are attached to this collection's owner, not the source collection's.
 
       foreach (MultipleChoiceAnswer copyAnswer in copy._answers)
       {

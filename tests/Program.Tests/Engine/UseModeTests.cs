@@ -74,6 +74,19 @@ public class UseModeTests(EngineFixture engine)
         board.Click(325, 325);
         Assert.Equal("Hi ", board.MessageText());
     }
+
+    [Fact]
+    public async Task AnswersCopiedFromAnotherQuestionSelectOnTheirOwnQuestion()
+    {
+        using var board = await Board.Build(engine, "Answers");
+        MainWindow window = engine.AppMngr.AppUI.CurrentWindow.MainWindow;
+        var question = new MultipleChoiceQuestion(window, "Tea?", ["yes", "no"], 0);
+        var other = new MultipleChoiceQuestion(window, "Cake?", ["one", "two"], 0);
+        question.Answers = other.Answers;
+        question.Answers[1]!.Checked = true;
+        Assert.Same(question.Answers[1], question.SelectedAnswer);
+        Assert.Null(other.SelectedAnswer);
+    }
 }
 
 /// <summary>
