@@ -99,6 +99,18 @@ public class RenderDataTests(EngineFixture engine)
         Assert.Equal((ThemeGradient.None, ThemeGradient.CircleOut), (Fill(ThemeStateControlClassPart.RadioFrame), Fill(ThemeStateControlClassPart.RadioRadio)));
     }
 
+    [Theory]
+    [InlineData(ControlState.CheckedHot)]
+    [InlineData(ControlState.CheckedPressed)]
+    public void TheSystemPagesRadioButtonHoveredOrPressedWhileCheckedKeepsItsShadedDot(ControlState state)
+    {
+        var theme = (Theme)engine.AppMngr.Themes.GetThemeOrDefault(new Guid("C2FDA14E-EECC-4C68-B0A1-D8FBC625ED14"));
+        var drawer = new ShapeDrawer();
+        theme.Classes[ThemeClassType.StateControl].GetSubClass(new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0))
+            .Parts[(int)ThemeStateControlClassPart.RadioRadio].Draw(drawer, new Rectangle(0, 0, 16, 16), null, state);
+        Assert.Equal(ThemeGradient.DownLeft, drawer.GetShapeData().OfType<EllipseDrawShape>().Single().Fill.Gradient);
+    }
+
     /// <summary>The text shapes of the label inside a button's symbol area: text and colour.</summary>
     private static IEnumerable<(string, int)> Label(Dictionary<string, AtomRenderData> data, string button)
     {

@@ -82,9 +82,10 @@ namespace PelteMex.Rubicon.RubiconThemes
                 public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
                 {
                     ThemeProp drawProp;
-                    // Only CheckedNormal and Mixed use the checked colours. Every other state, including
-                    // CheckedHot and CheckedPressed, falls back to the grey unchecked prop.
-                    if (state == ControlState.CheckedNormal || state == ControlState.Mixed)
+                    // As in the check part, CheckedNormal, CheckedHot, CheckedPressed and Mixed use the
+                    // checked colours. Every other state falls back to the grey unchecked prop.
+                    if (state == ControlState.CheckedNormal || state == ControlState.Mixed ||
+                        state == ControlState.CheckedHot || state == ControlState.CheckedPressed)
                     {
                         drawProp = _prop;
                     }
@@ -112,7 +113,8 @@ namespace PelteMex.Rubicon.RubiconThemes
                 public override void Draw(ShapeDrawer drawer, Rectangle rect, ThemeProp props, ControlState state)
                 {
                     ThemeProp drawProp;
-                    if (state == ControlState.CheckedNormal || state == ControlState.Mixed)
+                    if (state == ControlState.CheckedNormal || state == ControlState.Mixed ||
+                        state == ControlState.CheckedHot || state == ControlState.CheckedPressed)
                     {
                         drawProp = _prop;
                     }
