@@ -18,9 +18,9 @@ namespace PelteMex.Rubicon.InteropServices.Images;
 public class SystemDrawingAtomImage : IImage, IDisposable
 {
     /// <summary>
-    /// Keeps the encoded bytes an image was loaded from; IsValid and GetNativeImage depend on it
-    /// being set, and an image made from a Image object or a file leaves it null until
-    /// GetNativeImage encodes one.
+    /// Keeps the encoded bytes an image was loaded from; GetNativeImage depends on it being set,
+    /// and an image made from a Image object or a file leaves it null until GetNativeImage
+    /// encodes one.
     /// </summary>
     private byte[] _imageData;
     private Image _image;
@@ -275,7 +275,7 @@ public class SystemDrawingAtomImage : IImage, IDisposable
     }
 
     /// <inheritdoc />
-    public bool IsValid => _imageData != null;
+    public bool IsValid => _image != null;
 
     /// <inheritdoc />
     public int Height => _image.Height;
