@@ -7,7 +7,11 @@ using Brevity;
 using Microsoft.Extensions.Logging.Abstractions;
 using PelteMex.Atom.Render;
 using PelteMex.AtlasCore.NetStandard.BrevitySearch;
+using PelteMex.AtlasCore.NetStandard.Atom.Render;
 using PelteMex.LWData;
+using PelteMex.Rubicon.Drawing.AtomRenderers;
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Rubicon.ActivityConverter;
 using PelteMex.Rubicon.InteropServices.Images;
 using PelteMex.TitanConverter;
@@ -179,6 +183,28 @@ public class HeadlessActivityConverterTests(ConvertedBoard converted) : IClassFi
         Assert.All(new[] { between, below }, c => Assert.True(c.Red > 240 && c.Green > 240 && c.Blue > 240, c.ToString()));
         // Each button's label is drawn in its button, so the second button holds dark text too.
         Assert.Contains(Enumerable.Range(600, 340).SelectMany(x => Enumerable.Range(80, 340).Select(y => thumbnail.GetPixel(x, y))), c => c.Blue < 100);
+    }
+
+    [Fact]
+    public void AButtonsBackgroundImageIsPaintedOverItsBackgroundFill()
+    {
+        using var green = new SKBitmap(10, 10);
+        green.Erase(SKColors.Lime);
+        using var button = new ButtonRenderData
+        {
+            AtomId = "b", Rect = new AtomRect(0, 0, 10, 10),
+            Background = [new RectDrawShape(new AtomRectF(0, 0, 10, 10), System.Drawing.Color.Red)],
+            BackgroundImage = new AtomBackgroundImageRenderData
+            {
+                ImageSrc = new RefCountedImageProxy(ImageFactory.LoadFromData(green.Encode(SKEncodedImageFormat.Png, 100).ToArray())),
+                Rect = new AtomRectF(0, 0, 10, 10),
+            },
+        };
+
+        byte[] png = SkiaThumbnailRasterizer.Create([LegacyBoards.FontDir]).GenerateThumbnail([button], new AtomSizeF(10, 10), false);
+
+        using SKBitmap thumbnail = SKBitmap.Decode(png);
+        Assert.Equal(SKColors.Lime, thumbnail.GetPixel(5, 5));
     }
 
     [Fact]

@@ -177,8 +177,8 @@ internal sealed class SkiaThumbnailGeneratorService : IThumbnailGeneratorService
                 _painter.Paint(canvas, line.Line);
                 break;
             case ButtonRenderData button:
-                PaintBackgroundImage(canvas, button.BackgroundImage, button.Rect);
                 _painter.Paint(canvas, button.Background);
+                PaintBackgroundImage(canvas, button.BackgroundImage, button.Rect);
                 _painter.Paint(canvas, button.GridLines);
                 break;
             case PageRenderData page:
