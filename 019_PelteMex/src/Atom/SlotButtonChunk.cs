@@ -43,8 +43,8 @@ public class SlotButtonChunk : SymButtonChunk
     }
 
     /// <summary>
-    /// Unlike EncodeMarkup, this output carries no height. The label, slot and value are written as
-    /// they stand, without passing through EmbeddableLabel.
+    /// Unlike EncodeMarkup, this output carries no height. The label, slot and value pass through
+    /// EmbeddableLabel, as EncodeMarkup writes them.
     /// </summary>
     public override string GetMarkedUpText(TextFormatting prevFormat, bool includeFormatting, int pos1, int pos2)
     {
@@ -53,7 +53,7 @@ public class SlotButtonChunk : SymButtonChunk
         _markedUpTextBuilder.Length = 0;
         if (includeFormatting) _markedUpTextBuilder.Append(_format.GetMarkup(prevFormat));
         _markedUpTextBuilder.Append("{:slotButton label='");
-        _markedUpTextBuilder.Append(UnicodeText.Text);
+        _markedUpTextBuilder.Append(TextContent.EmbeddableLabel(UnicodeText.Text));
         _markedUpTextBuilder.Append("' symbol='");
         if (_symbolRef != null)
             _markedUpTextBuilder.Append(TextContent.EmbeddableLabel(_symbolRef.MarkupIdentifier));
@@ -65,9 +65,9 @@ public class SlotButtonChunk : SymButtonChunk
             _markedUpTextBuilder.Append("'");
         }
         _markedUpTextBuilder.Append(" slot='");
-        _markedUpTextBuilder.Append(_slot);
+        _markedUpTextBuilder.Append(TextContent.EmbeddableLabel(_slot));
         _markedUpTextBuilder.Append("' value='");
-        _markedUpTextBuilder.Append(_filler);
+        _markedUpTextBuilder.Append(TextContent.EmbeddableLabel(_filler));
         _markedUpTextBuilder.Append("'}");
         return _markedUpTextBuilder.ToString();
     }

@@ -114,4 +114,25 @@ public class RichTextEditorTests(EngineFixture engine)
             editor.GetInputInterface().KeyDown(new KeyboardEvent { Key = c.ToString(), Code = "Key" + char.ToUpperInvariant(c) });
         Assert.Equal("abHi", editor.GetReadableText());
     }
+
+    [Fact]
+    public async Task ASlotButtonWhoseLabelSlotAndValueHoldAnApostropheReadsBackAsWritten()
+    {
+        using var d = await DesignSurface.Open(engine, "RichTextSlotButton");
+        d.Designer.SetCurrentTool(DesignToolType.Label);
+        d.Drag(new(100, 100), new(500, 160));
+        string label = Assert.Single(d.Mode.SelectionList).Atom.UniqueId;
+        await Set(@"{:slotButton label='it\'s' symbol='' slot='who\'s' value='it\'s'}");
+        string saved = Markup();
+        Assert.Contains(@"{:slotButton label='it\'s' symbol='' slot='who\'s' value='it\'s'}", saved);
+
+        // The label's saved text, set again, reads back as the same slot button.
+        await Set(saved);
+        Assert.Equal((saved, "it's"), (Markup(), d.Designer.GetAtomTextPlain(label)));
+
+        string Markup() => (string)d.Designer.GetAtom(label).PropertyValues.First(p => p.Name == "RichTextEditorMarkedUpText").Value;
+        Task Set(string markup) => d.Designer.SetAtomValues([new AtomValueChanges { AtomId = label, Changes = [
+            new AtomPropertyValue("RichTextEditorMarkedUpText", markup, AtomPropertyType.RichText)] }]);
+    }
+
 }
