@@ -39,7 +39,7 @@ public class SpeechEffectChunk : ContentChunk
     }
 
     public override ContentChunk DeepCopyOf()
-        => new SpeechEffectChunk(_parentTextLine, new TextFormatting(_format), _speechStyle, _effect);
+        => new SpeechEffectChunk(_parentTextLine, new TextFormatting(_format), SpeechStyle.Copy(_speechStyle), _effect);
 
     public override bool IsSelectable()
         => true;

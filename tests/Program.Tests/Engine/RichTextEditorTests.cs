@@ -135,4 +135,12 @@ public class RichTextEditorTests(EngineFixture engine)
             new AtomPropertyValue("RichTextEditorMarkedUpText", markup, AtomPropertyType.RichText)] }]);
     }
 
+    [Fact]
+    public void ACopiedSpeechEffectKeepsItsOwnSpeechStyle()
+    {
+        var effect = new SpeechEffectChunk(null, new TextFormatting(new FontDescr(), Color.Black, Color.White), new SpeechStyle(), "laugh");
+        ContentChunk copy = effect.DeepCopyOf();
+        copy.TheSpeechStyle.HasPitch = true;
+        Assert.False(effect.TheSpeechStyle.HasPitch);
+    }
 }
