@@ -124,11 +124,11 @@ public class SymbolDataManager : DataManager.DataManager
         }
         if (colorPreference == ColorPreferenceEnum.MonoOnly)
         {
-            return symbolRecord.LoadImage(1);
+            return symbolRecord.LoadImage(symbolRecord.MonoFrameOffset);
         }
         // Any other preference uses the mono frame when one exists and otherwise falls back to the
         // colour frame.
-        return symbolRecord.HasMonoImage ? symbolRecord.LoadImage(1) : symbolRecord.LoadImage(0);
+        return symbolRecord.HasMonoImage ? symbolRecord.LoadImage(symbolRecord.MonoFrameOffset) : symbolRecord.LoadImage(0);
     }
 
     public IImage? GetImage(string id, int index)

@@ -56,6 +56,32 @@ public class SymbolSearchTests(EngineFixture engine)
         });
     }
 
+    [Fact]
+    public void TheMonoImageOfASymbolWithTwoColourFramesIsTheFrameAfterThem()
+    {
+        // Colour frames 10 and 20 pixels wide, then the mono frame 30 pixels wide.
+        string path = Path.Combine(engine.Root, "Frames.library");
+        using (var file = new LibraryFile())
+        {
+            file.Open(path);
+            var folder = new SymbolDataFolder("Frames", false) { LibraryName = "Frames", FamilyName = "Frames" };
+            file.RootFolder!.Add(folder);
+            var symbol = new SymbolDataRecord("1") { MonoFrameCount = 1 };
+            folder.Add(symbol);
+            foreach (int width in new[] { 10, 20, 30 })
+                symbol.AddAltStream((writer, _) => { writer.Write(Png(width)); return true; }, null, DataManager.RecordCompressionEnum.Default);
+        }
+        using var symbols = new SymbolDataManager(NullLogger.Instance);
+        symbols.OpenReadOnly(path);
+        Assert.Equal((30, 30), (symbols.GetImage("1", ColorPreferenceEnum.MonoOnly)!.Width, symbols.GetImage("1", ColorPreferenceEnum.MonoThenColor)!.Width));
+
+        static byte[] Png(int width)
+        {
+            using var bitmap = new SkiaSharp.SKBitmap(width, 10);
+            return bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray();
+        }
+    }
+
     /// <summary>
     /// Runs <paramref name="test"/> with the engine's language model and libraries replaced by the small libraries;
     /// puts the fixture's back afterwards.
