@@ -35,6 +35,8 @@ public class FilesTests
         Assert.Equal("héllo board", (await page.Call(files, "ReadText", file)).GetString());
         byte[] text = Encoding.UTF8.GetBytes("héllo board");
         Assert.Equal(text, File.ReadAllBytes(file));
+        // A write that cannot be made reaches the page as an error, not as saved.
+        Assert.False((await page.Send(new { type = "InvokeMethod", proxyKey = files, methodName = "WriteText", parameters = new object[] { Path.Combine(folder, "missing", "note.txt"), "lost" } })).Success);
         Assert.Equal(Convert.ToHexString(MD5.HashData(text)), (await page.Call(files, "GetMd5Hash", file)).GetString());
         Assert.Equal(Convert.ToBase64String(text), (await page.Call(files, "GetBase64", file)).GetString());
         await page.Call(files, "CopyFile", file, copy);

@@ -76,8 +76,7 @@ namespace PelteMex.Rubicon.Files
             => File.SetAttributes(filePath, File.GetAttributes(filePath) | FileAttributes.Hidden);
         
         /// <summary>
-        /// Errors are logged and swallowed, so callers cannot tell a failed write from a successful
-        /// one.
+        /// Errors are logged and rethrown, so a failed write faults the returned task.
         /// </summary>
         public async Task WriteText(string fileName, string fileData)
         {
@@ -95,6 +94,7 @@ namespace PelteMex.Rubicon.Files
             catch (Exception ex)
             {
                 _logger.LogError(ex,$"{nameof(WriteText)} error");
+                throw;
             }
         }
 
