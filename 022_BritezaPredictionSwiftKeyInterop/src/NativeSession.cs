@@ -43,9 +43,8 @@ namespace Briteza.Prediction.SwiftKey.Interop
                 return Task.FromResult(false);
             }
 
-            // The native load result is ignored, so true only means the call was made.
-            _nativeMethods.SessionLoad(Impl, modelSet.Impl);
-            return Task.FromResult(true);
+            // The native load result is passed on, so false means the models were not loaded.
+            return Task.FromResult(_nativeMethods.SessionLoad(Impl, modelSet.Impl));
         }
 
         public Task EnableStochasticTokenization(bool enable)

@@ -81,6 +81,16 @@ public sealed class SwiftKeyPredictionEngineTests : IDisposable
         Assert.Contains(_logger.Errors, e => e.StartsWith("Failed to write to trainer"));
     }
 
+    [Fact]
+    public async Task SessionLoad_ReportsAModelSetTheEngineCannotLoad()
+    {
+        var sdk = NativeSdkFactory.CreateNativeSwiftkeySdk();
+        using var session = await sdk.CreateSession(TestKey);
+        using var missing = await sdk.CreateModelSetDescription(Path.Combine(_root, "missing.txt"));
+
+        Assert.False(await session.Load(missing));
+    }
+
     private SwiftKeyPredictionEngine NewEngine(string key) =>
         _engine = new(NativeSdkFactory.CreateNativeSwiftkeySdk(), _paths, _logger, new Unzip(), key);
 
