@@ -109,8 +109,8 @@ public class RelationTag : Tag
         // Check based on source token type and relation
         switch (tokenType)
         {
-        // Sense accepts most relations but not TetheredTo, Duplicate, the variants or the media
-        // relations. Those are reached only through the other token types below.
+        // Sense accepts most relations and TetheredTo, but not Duplicate, the variants or the
+        // media relations. Those are reached only through the other token types below.
         case TokenTypeEnum.Sense:
             // Senses can have all categorical relations + tethered_to.
             switch (tagRelation)
@@ -130,6 +130,7 @@ public class RelationTag : Tag
             // Non-ontological relationships
             TagRelationEnum.SimilarTo or
             TagRelationEnum.SeeAlso or
+            TagRelationEnum.TetheredTo or
             // Linguistic relationships
             TagRelationEnum.PluralOf or
             TagRelationEnum.SingularOf or

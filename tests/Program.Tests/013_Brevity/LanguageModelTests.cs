@@ -59,6 +59,13 @@ public class LanguageModelTests
     }
 
     [Fact]
+    public void SenseAcceptsTetheredLinksLikeTheOtherTokenTypes()
+    {
+        foreach (TokenTypeEnum type in new[] { TokenTypeEnum.Symbol, TokenTypeEnum.Sense, TokenTypeEnum.Parteme, TokenTypeEnum.Lexeme, TokenTypeEnum.Audio, TokenTypeEnum.Video })
+            Assert.True(RelationTag.IsRelationCompatibleWithToken(TagRelationEnum.TetheredTo, type), type.ToString());
+    }
+
+    [Fact]
     public void AffixKeepsItsSyllableCountThroughBinary()
     {
         var model = new LanguageModel("test", Directory.CreateTempSubdirectory().FullName, NullLogger.Instance);
