@@ -3,8 +3,13 @@ namespace PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces
 	public class SupportedActionService
 	{
 		/// <summary>
-		/// The setter is private and nothing in this class assigns it, so Instance reads null here.
+		/// Null until SetInstance is called; with none set, every action counts as supported.
 		/// </summary>
 		public static ISupportedActionService Instance { get; private set; }
+
+		public static void SetInstance(ISupportedActionService supportedActionService)
+		{
+			Instance = supportedActionService;
+		}
 	}
 }
