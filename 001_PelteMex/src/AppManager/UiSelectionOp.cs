@@ -98,6 +98,9 @@ public class UiSelectionOp : UiMarqueeOp
         _hoverFrame = new DesignSelection(SelectionFrameStyle.Ghost, null);
         _dynamic = dynamic;
         _didNudge = false;
+        // An initial atom gets its hover frame, as one the pointer moves onto would.
+        if (curAtom is not null)
+            SetHoverRect(curAtom);
     }
 
     #region Op overrides

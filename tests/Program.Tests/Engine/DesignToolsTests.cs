@@ -1,5 +1,7 @@
 using System.Drawing;
 using PelteMex.AppManager;
+using PelteMex.AtlasCore.Base.Input;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Atom;
 using PelteMex.Rubicon.Design;
 using PelteMex.Rubicon.Input;
@@ -84,5 +86,15 @@ public class DesignToolsTests(EngineFixture engine)
         input.MouseUp(new MouseEvent { X = outline[2].X, Y = outline[2].Y });
         Atom freeform = Assert.Single(d.Page.Children.OfType<FreeformButton>());
         Assert.Equal(new Rectangle(100, 300, 100, 100), d.Bounds(freeform));
+    }
+
+    [Fact]
+    public async Task ADynamicSelectionOpStartedOnAButtonTakesThePointerOverEmptySpace()
+    {
+        using var d = await DesignSurface.Open(engine, "DynamicStart");
+        Atom button = d.Place(100, 100);
+        var op = new UiSelectionOp(d.Mode, true, button);
+        IOp? newOp = null;
+        Assert.Equal(OpResult.None, op.OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, 600, 500, 0), ref newOp));
     }
 }
