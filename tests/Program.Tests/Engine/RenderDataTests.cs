@@ -10,6 +10,8 @@ using PelteMex.Themes;
 using PelteMex.Core;
 using PelteMex.AppManager;
 using System.Drawing;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using Label = PelteMex.Atom.Label;
 
 namespace Program.Tests.Engine;
@@ -109,6 +111,29 @@ public class RenderDataTests(EngineFixture engine)
         theme.Classes[ThemeClassType.StateControl].GetSubClass(new ThemeSubClassId(ThemeSubClassGroup.System, 0, 0))
             .Parts[(int)ThemeStateControlClassPart.RadioRadio].Draw(drawer, new Rectangle(0, 0, 16, 16), null, state);
         Assert.Equal(ThemeGradient.DownLeft, drawer.GetShapeData().OfType<EllipseDrawShape>().Single().Fill.Gradient);
+    }
+
+    [Fact]
+    public void AnArcTurnedAQuarterOrMirroredIsDrawnOnTheTurnedOrMirroredPartOfItsEllipse()
+    {
+        // A quarter of a 20 by 10 ellipse, clockwise from its right end (20,5) to its bottom (10,10).
+        string Drawn(AtomMatrix matrix)
+        {
+            var path = new DrawingPath();
+            path.AddArc(0, 0, 20, 10, 0, 90);
+            path.Transform(matrix);
+            var drawer = new ShapeDrawer();
+            drawer.DrawPath(path, new PelteMex.Rubicon.Drawing.Shapes.Pen(Color.Black));
+            string svg = Assert.IsType<PathDrawShape>(Assert.Single(drawer.GetShapeData())).Path;
+            return Regex.Replace(svg, @"-?\d+(\.\d+)?(E-?\d+)?", n => (Math.Round(double.Parse(n.Value, CultureInfo.InvariantCulture), 3) + 0).ToString(CultureInfo.InvariantCulture)).Trim();
+        }
+        var turn = new AtomMatrix();
+        turn.Rotate(90);
+        var mirror = new AtomMatrix();
+        mirror.Scale(-1, 1);
+        // Turned clockwise, the arc runs clockwise from (-5,20) to (-10,10); mirrored, anticlockwise from (-20,5) to (-10,10).
+        Assert.Equal("M -5 20 A5 10 0 0 1 -10 10", Drawn(turn));
+        Assert.Equal("M -20 5 A10 5 0 0 0 -10 10", Drawn(mirror));
     }
 
     /// <summary>The text shapes of the label inside a button's symbol area: text and colour.</summary>

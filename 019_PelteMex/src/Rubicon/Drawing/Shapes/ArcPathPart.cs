@@ -1,4 +1,5 @@
 using PelteMex.Core;
+using System;
 using System.Drawing;
 
 namespace PelteMex.Rubicon.Drawing.Shapes
@@ -46,16 +47,29 @@ namespace PelteMex.Rubicon.Drawing.Shapes
 		/// <inheritdoc/>
 		public void Transform(AtomMatrix matrix)
 		{
-			// Only the bounding box is transformed. The start and sweep angles stay unchanged, so
-			// a rotation or mirror does not carry over to the arc's angles.
+			// The bounding box is transformed and kept with a positive size. A quarter turn swaps
+			// the box's axes and a mirror reflects them, so the start angle follows the arc onto the
+			// same part of the ellipse, and a mirror reverses the sweep. A turn by another angle
+			// cannot be held, as the ellipse's axes stay level.
 			RectangleF initialBounds = new RectangleF(X, Y, Width, Height);
 
 			RectangleF tBounds = matrix.TransformRect(initialBounds);
 
-			X = tBounds.X;
-			Y = tBounds.Y;
-			Width = tBounds.Width;
-			Height = tBounds.Height;
+			X = Math.Min(tBounds.Left, tBounds.Right);
+			Y = Math.Min(tBounds.Top, tBounds.Bottom);
+			Width = Math.Abs(tBounds.Width);
+			Height = Math.Abs(tBounds.Height);
+
+			float[] m = matrix.Elements;
+			bool turned = Math.Abs(m[0]) < Math.Abs(m[2]);
+			if (turned)
+				StartAngle = 90 - StartAngle;
+			if ((turned ? m[2] : m[0]) < 0)
+				StartAngle = 180 - StartAngle;
+			if ((turned ? m[1] : m[3]) < 0)
+				StartAngle = -StartAngle;
+			if (m[0] * m[3] - m[1] * m[2] < 0)
+				SweepAngle = -SweepAngle;
 		}
 	}
 }
