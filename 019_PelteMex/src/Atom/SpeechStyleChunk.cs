@@ -77,7 +77,7 @@ public class SpeechStyleChunk : ContentChunk
     }
 
     public override ContentChunk DeepCopyOf()
-        => new SpeechStyleChunk(_parentTextLine, new TextFormatting(_format), _speechStyle);
+        => new SpeechStyleChunk(_parentTextLine, new TextFormatting(_format), SpeechStyle.Copy(_speechStyle));
 
     public override bool IsSelectable()
     // Users may want to cut out a speech style in order to edit parts of the

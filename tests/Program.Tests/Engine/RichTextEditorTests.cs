@@ -136,11 +136,14 @@ public class RichTextEditorTests(EngineFixture engine)
     }
 
     [Fact]
-    public void ACopiedSpeechEffectKeepsItsOwnSpeechStyle()
+    public void ACopiedSpeechEffectOrStyleKeepsItsOwnSpeechStyle()
     {
-        var effect = new SpeechEffectChunk(null, new TextFormatting(new FontDescr(), Color.Black, Color.White), new SpeechStyle(), "laugh");
-        ContentChunk copy = effect.DeepCopyOf();
-        copy.TheSpeechStyle.HasPitch = true;
-        Assert.False(effect.TheSpeechStyle.HasPitch);
+        var format = new TextFormatting(new FontDescr(), Color.Black, Color.White);
+        foreach (ContentChunk chunk in new ContentChunk[] { new SpeechEffectChunk(null, format, new SpeechStyle(), "laugh"), new SpeechStyleChunk(null, format, new SpeechStyle()) })
+        {
+            ContentChunk copy = chunk.DeepCopyOf();
+            copy.TheSpeechStyle.HasPitch = true;
+            Assert.False(chunk.TheSpeechStyle.HasPitch, chunk.GetType().Name);
+        }
     }
 }
